@@ -1,0 +1,20 @@
+using System;
+
+namespace selvalia
+{
+    /// <summary>
+    /// Punnet rollen (Packed) i paket
+    /// </summary>
+    public record PunnetPackedRecord(
+        Guid MessageId,
+        string QrCode,
+        string FarmCode,
+        int LocationId,
+        string StationName,
+        DateTimeOffset PackedAt,
+        int PunnetTypeId,
+        int PackerId,
+        int PickTrayNumber,
+        decimal Weight
+    );
+}

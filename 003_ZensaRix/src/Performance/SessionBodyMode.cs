@@ -1,0 +1,11 @@
+namespace ZensaRix.Performance
+{
+    public enum SessionBodyMode
+    {
+        /// <summary>
+        /// RankingState is zero, so it is the default body mode.
+        /// </summary>
+        RankingState,
+        BodyFunctionState
+    }
+}

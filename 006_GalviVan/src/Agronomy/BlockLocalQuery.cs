@@ -1,0 +1,12 @@
+using Telvovo.Agronomy;
+using GalviVan.DataStore;
+using Telvovo.Types;
+
+namespace GalviVan.Agronomy;
+
+public class BlockLocalQuery : SimpleLocalQuery<Block, int>
+{
+    public BlockLocalQuery(IBasicDatastore<Block> datastore, IMemoryStore<Block, int> memstore) : base(datastore, memstore)
+    {
+    }   
+}

@@ -1,0 +1,33 @@
+using Telvovo.Agronomy;
+using GalviVan.DataStore;
+using GalviVan.Sync;
+using Telvovo.Logging;
+using Telvovo.Sync;
+
+namespace GalviVan.Agronomy;
+
+public class BlockRowDataFactory(string dbPath, TelvovoWebApiClient apiClient, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string thingTitle = "Block rows") : ISimpleDataFactory<BlockRow, int>
+{
+    private string dbPath = dbPath;
+    private TelvovoWebApiClient apiClient = apiClient;
+    private ILoggerFacade logger = logger;
+    private TimeSpan maxTimeOffline = maxTimeOffline;
+    private TimeSpan refreshPeriod = refreshPeriod;
+    private readonly TimeSpan keepWindow = keepWindow;
+    private readonly string thingTitle = thingTitle;
+
+    private BlockRowLocalQuery localQuery;
+
+    public (SimpleLocalQuery<BlockRow, int> LocalQuery, ISyncSlave SyncSlave) Create()
+    {
+        var datastore = new BlockRowDatastore(dbPath, logger, keepWindow);
+        var memstore = new BlockRowMemoryStore(keepWindow);
+        var regQuery = new BlockRowWebQuery(apiClient, logger);
+
+        localQuery = new BlockRowLocalQuery(datastore, memstore);
+        var syncSlave = new BlockRowSyncSlave(datastore, memstore, apiClient, regQuery, logger, maxTimeOffline, refreshPeriod, keepWindow, thingTitle);
+
+        return (localQuery, syncSlave);
+    }
+
+}

@@ -1,0 +1,12 @@
+using Telvovo.Agronomy;
+using GalviVan.DataStore;
+using Telvovo.Types;
+
+namespace GalviVan.Agronomy;
+
+public class BlockRowLocalQuery : SimpleLocalQuery<BlockRow, int>
+{
+    public BlockRowLocalQuery(IBasicDatastore<BlockRow> datastore, IMemoryStore<BlockRow, int> memstore) : base(datastore, memstore)
+    {
+    }   
+}

@@ -1,0 +1,69 @@
+using Telvovo.Agronomy;
+using Telvovo.Logging;
+using Telvovo.Serialisation;
+using Telvovo.Sync;
+using Telvovo.Types;
+
+namespace GalviVan.Agronomy;
+
+public class BlockRowWebQuery : IRegularQuery<BlockRow, int>, ITimeframeQuery<BlockRow>
+{
+    private readonly TelvovoWebApiClient webapi;
+    private const string path = "block/row";
+    private readonly ILoggerFacade logger;
+
+    public BlockRowWebQuery(TelvovoWebApiClient apiClient, ILoggerFacade logger)
+    {
+        this.webapi = apiClient;
+        this.logger = logger;
+    }    
+
+    public async Task<ResultMessage<IEnumerable<int>>> GetDeletedAsync(DateTimeOffset sinceModifiedTime)
+    {
+        try
+        {
+            return await webapi.GetExpectResultMessageAsync<IEnumerable<int>>($"{path}/deleted/{sinceModifiedTime:yyyy-MM-ddTHH:mm:ss.fff}/{sinceModifiedTime.Offset.TotalHours}", SerializationMethod.MessagePack);
+        } catch(Exception ex)
+        {
+            logger.Error(ex);
+            return ResultMessage<IEnumerable<int>>.Fail(ex.Message);
+        }
+    }
+    public async Task<ResultMessage<IEnumerable<BlockRow>>> GetPeriodAsync(DateTime start, DateTime end)
+    {
+        try
+        {
+
+            return await webapi.GetExpectResultMessageAsync<IEnumerable<BlockRow>>($"{path}/period/{start:yyyy-MM-ddTHH:mm:ss.fff}/{end:yyyy-MM-ddTHH:mm:ss.fff}", SerializationMethod.MessagePack);
+        }
+        catch (Exception ex)
+        {
+            logger.Error(ex);
+            return ResultMessage<IEnumerable<BlockRow>>.Fail(ex.Message);
+        }
+    }
+    public async Task<ResultMessage<IEnumerable<BlockRow>>> PullChangesAsync(DateTimeOffset sinceModifiedTime, DateTimeOffset windowStart)
+    {
+        try
+        {
+            return await webapi.GetExpectResultMessageAsync<IEnumerable<BlockRow>>($"{path}/pullchanges/{sinceModifiedTime:yyyy-MM-ddTHH:mm:ss.fff}/{sinceModifiedTime.Offset.TotalHours}/{windowStart:yyyy-MM-ddTHH:mm:ss.fff}/{windowStart.Offset.TotalHours}", SerializationMethod.MessagePack);
+        } catch(Exception ex)
+        {
+            logger.Error(ex);
+            return ResultMessage<IEnumerable<BlockRow>>.Fail(ex.Message);
+        }
+    }
+    
+    public async Task<ResultMessage<IEnumerable<BlockRow>>> PullSinceAsync(DateTimeOffset since)
+    {
+        try
+        {
+            return await webapi.GetExpectResultMessageAsync<IEnumerable<BlockRow>>($"{path}/since/{since:yyyy-MM-ddTHH:mm:ss.fff}", SerializationMethod.MessagePack);
+        }
+        catch (Exception ex)
+        {
+            logger.Error(ex);
+            return ResultMessage<IEnumerable<BlockRow>>.Fail(ex.Message);
+        }
+    }
+}

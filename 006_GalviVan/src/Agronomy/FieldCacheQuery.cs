@@ -1,0 +1,47 @@
+using Telvovo.Agronomy;
+using Telvovo.Logging;
+using Telvovo.Types;
+
+namespace GalviVan.Agronomy;
+
+/// <summary>
+/// Caching layer for field query, can only be used if the data query 
+/// has been initialised and is up to date
+/// </summary>
+public class FieldCacheQuery : IFieldQuery
+{
+    // FieldQuery
+    private readonly IFieldQuery q;
+
+    // Caches (will never change once set as read only object)
+    private Dictionary<TelvovoSeason, IEnumerable<Field>> seasonFields;
+
+
+    public FieldCacheQuery(IFieldQuery q)
+    {
+        this.q = q;
+        this.seasonFields = new Dictionary<TelvovoSeason, IEnumerable<Field>>();
+    }
+
+    public Task<IEnumerable<FieldRow>> GetFieldRowsAsync(DateTime asOfDate)
+    {
+        return q.GetFieldRowsAsync(asOfDate);
+    }
+
+    public async Task<IEnumerable<Field>> GetFieldsAsync(TelvovoSeason season)
+    {
+        return ( await grabFieldsAsync(season)).ToArray();
+    }
+
+    public Task<ResultMessage<IEnumerable<FieldSummary>>> GetFieldSummariesAsync(TelvovoSeason season)
+    {
+        return q.GetFieldSummariesAsync(season);
+    }
+
+    private async Task<IEnumerable<Field>> grabFieldsAsync(TelvovoSeason season)
+    {
+        if (!seasonFields.ContainsKey(season)) seasonFields[season] = await q.GetFieldsAsync(season);
+        return seasonFields[season];
+    }
+
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Telvovo.List;
+using Telvovo.Serialisation;
+using Telvovo.Sync;
+
+namespace GalviVan.Agronomy;
+
+/// <summary>
+/// Fetches the full runner grower list in one request.
+/// </summary>
+public class RunnerGrowersWebQuery : IRunnerGrowerQuery
+{
+    private readonly TelvovoWebApiClient webApi;
+    const string path = "runnergrower";
+
+    public RunnerGrowersWebQuery(TelvovoWebApiClient webApi)
+    {
+        this.webApi = webApi;
+    }
+
+    public async Task<List<RunnerGrower>> GetAllAsync()
+    {
+        // Path is written out here rather than built from the path constant.
+        return await webApi.GetAsync<List<RunnerGrower>>($"runnergrower/all", 30);
+    }
+}

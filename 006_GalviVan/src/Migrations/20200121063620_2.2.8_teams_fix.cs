@@ -1,0 +1,951 @@
+using System;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using GalviVan.DataStore;
+
+namespace GalviVan.Migrations
+{
+    [DbContext(typeof(ClientDataStoreContext))]
+    [Migration("20200121063620_2.2.8_teams_fix")]
+    public class _228_teams_fix : Migration
+    {
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            // Dropping rather than altering is needed because SQLite cannot change an existing
+            // table's primary key in place, so any membership rows stored before this step are
+            // discarded and are not carried into the new table.
+            migrationBuilder.DropTable(
+                name: "TeamMember");
+
+            // The table has no generated identity column, so every row must supply all four key
+            // values itself, and none of them may be null.
+            migrationBuilder.CreateTable(
+                name: "TeamMember",
+                columns: table => new
+                {
+                    TeamId = table.Column<int>(nullable: false),
+                    Date = table.Column<DateTime>(nullable: false),
+                    LocationId = table.Column<int>(nullable: false),
+                    EmployeeId = table.Column<int>(nullable: false)
+                },
+                constraints: table =>
+                {
+                    // The key spans team, date, location and employee, so one employee may belong
+                    // to several teams, dates or locations, but the same employee cannot be listed
+                    // twice for one team on one date at one location; inserting that duplicate
+                    // fails on the key.
+                    table.PrimaryKey("PK_TeamMember", x => new { x.TeamId, x.Date, x.LocationId, x.EmployeeId });
+                });
+
+            // Each team-picked tray is keyed by a client-generated Guid, so a station can record
+            // trays while offline without needing a number from elsewhere; TeamPickId and
+            // SequenceNumber are nullable and can stay empty until a value is assigned.
+            migrationBuilder.CreateTable(
+                name: "TeamPick",
+                columns: table => new
+                {
+                    TeamPickGuid = table.Column<Guid>(nullable: false),
+                    TeamPickId = table.Column<int>(nullable: true),
+                    TeamId = table.Column<int>(nullable: false),
+                    LocationId = table.Column<int>(nullable: false),
+                    SequenceNumber = table.Column<int>(nullable: true),
+                    PickedAt = table.Column<long>(nullable: false),
+                    TrayNumber = table.Column<int>(nullable: false),
+                    FillFactorNumerator = table.Column<byte>(nullable: false),
+                    FillFactorDenominator = table.Column<byte>(nullable: false),
+                    NetWeight = table.Column<float>(nullable: false),
+                    EmptyWeight = table.Column<float>(nullable: false),
+                    FieldNumber = table.Column<int>(nullable: false),
+                    StationName = table.Column<string>(nullable: true),
+                    BatchUnitNumber = table.Column<int>(nullable: true)
+                },
+                constraints: table =>
+                {
+                    // Only the Guid is unique here; nothing stops two rows from sharing the same
+                    // team, tray number and pick time.
+                    table.PrimaryKey("PK_TeamPick", x => x.TeamPickGuid);
+                });
+
+            // PickedAt is stored as a 64-bit integer rather than a DateTime, so range queries over
+            // pick times compare plain numbers, and this index serves those queries.
+            migrationBuilder.CreateIndex(
+                name: "IX_TeamPick_PickedAt",
+                table: "TeamPick",
+                column: "PickedAt");
+
+            // StationName is nullable, so this index also covers rows that have no station
+            // recorded.
+            migrationBuilder.CreateIndex(
+                name: "IX_TeamPick_StationName",
+                table: "TeamPick",
+                column: "StationName");
+
+            // TeamPick has no foreign key to TeamMember or any team table, so this index only
+            // speeds up lookups by team; it does not force the team to exist.
+            migrationBuilder.CreateIndex(
+                name: "IX_TeamPick_TeamId",
+                table: "TeamPick",
+                column: "TeamId");
+        }
+
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            // TeamPick is dropped first so that nothing this step added outlives a rollback; any
+            // team-picked trays recorded since Up ran are lost when the step is undone.
+            migrationBuilder.DropTable(
+                name: "TeamPick");
+
+            // Undoing the step drops and recreates TeamMember with the same four columns and the
+            // same composite key as Up, so rolling back empties the membership table rather than
+            // bringing back earlier rows.
+            migrationBuilder.DropTable(
+                name: "TeamMember");
+
+            migrationBuilder.CreateTable(
+                name: "TeamMember",
+                columns: table => new
+                {
+                    TeamId = table.Column<int>(nullable: false),
+                    Date = table.Column<DateTime>(nullable: false),
+                    LocationId = table.Column<int>(nullable: false),
+                    EmployeeId = table.Column<int>(nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_TeamMember", x => new { x.TeamId, x.Date, x.LocationId, x.EmployeeId });
+                });
+        }
+
+        /// <summary>
+        /// This snapshot describes the whole model as it stands after Up has run, and the tooling
+        /// compares it against the next step's model to work out what changed; its entries must
+        /// match the tables that Up creates.
+        /// </summary>
+        protected override void BuildTargetModel(ModelBuilder modelBuilder)
+        {
+            // The version recorded here is the Entity Framework Core tooling that produced the
+            // snapshot; it tells the tooling which model format to expect and has no effect on the
+            // database.
+            modelBuilder
+                .HasAnnotation("ProductVersion", "2.2.4-servicing-10062");
+
+            modelBuilder.Entity("Telvovo.Agronomy.Field", b =>
+                {
+                    b.Property<int>("FieldYear");
+
+                    b.Property<int>("FieldNumber");
+
+                    b.Property<Guid?>("CultivarId");
+
+                    b.Property<string>("CultivarName");
+
+                    b.Property<Guid?>("GrowerId");
+
+                    b.Property<int?>("Location");
+
+                    b.Property<string>("Name");
+
+                    b.Property<int?>("NumPlants");
+
+                    b.Property<DateTime?>("PlantedAt");
+
+                    b.HasKey("FieldYear", "FieldNumber");
+
+                    b.ToTable("Field");
+                });
+
+            modelBuilder.Entity("Telvovo.Agronomy.FieldSummary", b =>
+                {
+                    b.Property<int>("FieldYear");
+
+                    b.Property<int>("FieldNumber");
+
+                    b.Property<Guid?>("CultivarId");
+
+                    b.Property<int?>("Location");
+
+                    b.Property<string>("Name");
+
+                    b.HasKey("FieldYear", "FieldNumber");
+
+                    b.ToTable("FieldSummary");
+                });
+
+            modelBuilder.Entity("GalviVan.DataStore.SqliteEmployee", b =>
+                {
+                    b.Property<int>("EmployeeId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int>("ContractorId");
+
+                    b.Property<string>("FirstName");
+
+                    b.Property<bool>("IsActive");
+
+                    b.Property<string>("KnownAs");
+
+                    b.Property<string>("LastName");
+
+                    b.Property<int?>("RecruiterId");
+
+                    b.HasKey("EmployeeId");
+
+                    b.HasIndex("EmployeeId");
+
+                    b.HasIndex("IsActive");
+
+                    b.ToTable("Employee");
+                });
+
+            modelBuilder.Entity("GalviVan.DataStore.SqliteLocalRecord", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Data");
+
+                    b.Property<Guid?>("RecordGuid");
+
+                    b.Property<int?>("RecordId");
+
+                    b.Property<string>("RecordType");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("RecordGuid");
+
+                    b.HasIndex("RecordId");
+
+                    b.HasIndex("RecordType");
+
+                    b.ToTable("Records");
+                });
+
+            modelBuilder.Entity("GalviVan.DataStore.SqliteRecordSync", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("RecordType");
+
+                    b.Property<DateTimeOffset>("SyncTime");
+
+                    b.Property<long?>("Version");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("Sync");
+                });
+
+            modelBuilder.Entity("GalviVan.DataStore.SqliteWeatherRecord", b =>
+                {
+                    b.Property<int>("StationId");
+
+                    b.Property<DateTime>("Timestamp");
+
+                    b.Property<double?>("BarometricPressure");
+
+                    b.Property<double?>("DewPoint");
+
+                    b.Property<double?>("HeatIndex");
+
+                    b.Property<double?>("IndoorHumidity");
+
+                    b.Property<double?>("IndoorTemperature");
+
+                    b.Property<double?>("OutdoorHumidity");
+
+                    b.Property<double?>("OutdoorTemperature");
+
+                    b.Property<double?>("PeakWind");
+
+                    b.Property<double?>("Rain");
+
+                    b.Property<double?>("WindAverage");
+
+                    b.Property<double?>("WindChill");
+
+                    b.Property<double?>("WindDirection");
+
+                    b.Property<double?>("WindSpeed");
+
+                    b.HasKey("StationId", "Timestamp");
+
+                    b.ToTable("WeatherRecord");
+                });
+
+            modelBuilder.Entity("GalviVan.Work.WorkerTagLocalHistory", b =>
+                {
+                    b.Property<Guid>("LocalId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int>("EmployeeId");
+
+                    b.Property<int?>("Id");
+
+                    b.Property<int>("SequenceNumber");
+
+                    b.Property<int>("Thing");
+
+                    b.Property<long>("TimeAssigned");
+
+                    b.HasKey("LocalId");
+
+                    b.HasIndex("EmployeeId");
+
+                    b.HasIndex("TimeAssigned");
+
+                    b.ToTable("WorkerTagHistory");
+                });
+
+            modelBuilder.Entity("Telvovo.Equipment.Vehicle", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Description");
+
+                    b.Property<int>("Id2");
+
+                    b.Property<bool>("IsDelivery");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("Vehicle");
+                });
+
+            modelBuilder.Entity("Telvovo.List.ContractGrower", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Abbreviation");
+
+                    b.Property<bool>("IsActive");
+
+                    b.Property<string>("Name");
+
+                    b.Property<string>("OrgCode");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("ContractGrower");
+                });
+
+            modelBuilder.Entity("Telvovo.List.Cultivar", b =>
+                {
+                    b.Property<Guid>("CultivarGuid")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<bool?>("Archived");
+
+                    b.Property<int>("CultivarId");
+
+                    b.Property<string>("Description");
+
+                    b.Property<string>("DivisionCode");
+
+                    b.Property<string>("FreshProduceCode");
+
+                    b.Property<string>("Notes");
+
+                    b.HasKey("CultivarGuid");
+
+                    b.ToTable("Cultivar");
+                });
+
+            modelBuilder.Entity("Telvovo.List.Division", b =>
+                {
+                    b.Property<string>("DivisionCode")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<bool>("Archived");
+
+                    b.Property<bool>("IsDefault");
+
+                    b.Property<string>("Name");
+
+                    b.HasKey("DivisionCode");
+
+                    b.ToTable("Division");
+                });
+
+            modelBuilder.Entity("Telvovo.List.FruitGrade", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Description");
+
+                    b.Property<string>("FreshGradeCode");
+
+                    b.Property<int>("Order");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("FruitGrade");
+                });
+
+            modelBuilder.Entity("Telvovo.List.FruitSize", b =>
+                {
+                    b.Property<string>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Description");
+
+                    b.Property<string>("FreshSizeCode");
+
+                    b.Property<int>("Order");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("FruitSize");
+                });
+
+            modelBuilder.Entity("Telvovo.List.Location", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("LocationName");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("Location");
+                });
+
+            modelBuilder.Entity("Telvovo.List.PunnetType", b =>
+                {
+                    b.Property<int>("PunnetTypeId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<bool?>("Archived");
+
+                    b.Property<int>("DefaultTrayCount");
+
+                    b.Property<string>("Description");
+
+                    b.Property<int>("DisplayOrder");
+
+                    b.Property<string>("FreshInnerUnitCode");
+
+                    b.Property<string>("FreshOuterUnitCode");
+
+                    b.Property<bool>("IsSeconds");
+
+                    b.Property<decimal?>("PayPerTray");
+
+                    b.Property<string>("PayslipDesc");
+
+                    b.Property<int>("Weight");
+
+                    b.HasKey("PunnetTypeId");
+
+                    b.ToTable("PunnetType");
+                });
+
+            modelBuilder.Entity("Telvovo.List.WarningType", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Description");
+
+                    b.Property<string>("SystemCode");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("WarningType");
+                });
+
+            modelBuilder.Entity("Telvovo.Packing.BatchNumber", b =>
+                {
+                    b.Property<Guid>("BatchNumberGuid")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int?>("ContractGrowerId");
+
+                    b.Property<long>("Created");
+
+                    b.Property<Guid?>("CultivarId");
+
+                    b.Property<string>("DisplayCode");
+
+                    b.Property<string>("DivisionCode");
+
+                    b.Property<int?>("Id");
+
+                    b.Property<string>("Notes");
+
+                    b.Property<int>("PackLocationId");
+
+                    b.Property<int?>("SourceLocationId");
+
+                    b.Property<DateTime>("StartTime");
+
+                    b.Property<string>("StationName");
+
+                    b.HasKey("BatchNumberGuid");
+
+                    b.ToTable("BatchNumber");
+                });
+
+            modelBuilder.Entity("Telvovo.Packing.PackedTray", b =>
+                {
+                    b.Property<Guid>("PackingTrayId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<Guid?>("BatchNumberGuid");
+
+                    b.Property<int?>("CentralPalletNumber");
+
+                    b.Property<Guid?>("CultivarId");
+
+                    b.Property<int>("EmployeeId");
+
+                    b.Property<int?>("GradingId");
+
+                    b.Property<DateTime>("PackedAt");
+
+                    b.Property<int?>("PayslipId");
+
+                    b.Property<int>("PunnetTypeId");
+
+                    b.Property<int?>("SequenceId");
+
+                    b.Property<int?>("SequenceNumber");
+
+                    b.Property<string>("StationName");
+
+                    b.HasKey("PackingTrayId");
+
+                    b.ToTable("PackedTray");
+                });
+
+            modelBuilder.Entity("Telvovo.Packing.PunnetIssue.PackingPunnet", b =>
+                {
+                    b.Property<Guid>("PackingPunnetsId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int>("EmployeeId");
+
+                    b.Property<bool>("IsBalance");
+
+                    b.Property<bool>("IsBalanceOpening");
+
+                    b.Property<DateTime>("IssuedAt");
+
+                    b.Property<int?>("PayslipId");
+
+                    b.Property<int>("PunnetTypeId");
+
+                    b.Property<int>("Quantity");
+
+                    b.Property<string>("Receipt");
+
+                    b.Property<int?>("SequenceId");
+
+                    b.Property<string>("StationName");
+
+                    b.HasKey("PackingPunnetsId");
+
+                    b.ToTable("PackingPunnet");
+                });
+
+            modelBuilder.Entity("Telvovo.Performance.Warning", b =>
+                {
+                    b.Property<Guid>("WarningId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<DateTime?>("AcceptedAt");
+
+                    b.Property<bool>("IsPackerWarning");
+
+                    b.Property<DateTime>("IssuedAt");
+
+                    b.Property<int?>("IssuedBy");
+
+                    b.Property<int?>("IssuedFor");
+
+                    b.Property<string>("StationName");
+
+                    b.Property<string>("SystemCode");
+
+                    b.Property<int?>("Tray");
+
+                    b.Property<string>("WarningType");
+
+                    b.HasKey("WarningId");
+
+                    b.ToTable("Warning");
+                });
+
+            modelBuilder.Entity("Telvovo.Picking.PickBox", b =>
+                {
+                    b.Property<Guid>("PickBoxGuid")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int?>("BatchUnitNumber");
+
+                    b.Property<int>("EmployeeId");
+
+                    b.Property<float>("EmptyWeight");
+
+                    b.Property<int>("FieldNumber");
+
+                    b.Property<byte>("FillFactorDenominator");
+
+                    b.Property<byte>("FillFactorNumerator");
+
+                    b.Property<float>("NetWeight");
+
+                    b.Property<int?>("PayslipId");
+
+                    b.Property<int?>("PickBoxId");
+
+                    b.Property<long>("PickedAt");
+
+                    b.Property<int?>("SequenceNumber");
+
+                    b.Property<string>("StationName");
+
+                    b.Property<int>("TrayNumber");
+
+                    b.HasKey("PickBoxGuid");
+
+                    b.HasIndex("PickBoxId");
+
+                    b.HasIndex("PickedAt");
+
+                    b.ToTable("PickBox");
+                });
+
+            modelBuilder.Entity("Telvovo.Picking.PickingWeighIn", b =>
+                {
+                    b.Property<Guid>("WeighInId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int?>("Cage");
+
+                    b.Property<int>("EmployeeId");
+
+                    b.Property<int>("FieldNumber");
+
+                    b.Property<float>("GrossWeight");
+
+                    b.Property<int>("Id");
+
+                    b.Property<int?>("PayslipId");
+
+                    b.Property<string>("StationName");
+
+                    b.Property<DateTime>("WeighedAt");
+
+                    b.HasKey("WeighInId");
+
+                    b.ToTable("PickingWeighIn");
+                });
+
+            modelBuilder.Entity("Telvovo.Picking.PickingWeighInDto", b =>
+                {
+                    b.Property<Guid>("WeighInId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int?>("Cage");
+
+                    b.Property<int>("EmployeeId");
+
+                    b.Property<int>("FieldNumber");
+
+                    b.Property<float>("GrossWeight");
+
+                    b.Property<int>("Id");
+
+                    b.Property<string>("StationName");
+
+                    b.Property<DateTime>("WeighedAt");
+
+                    b.HasKey("WeighInId");
+
+                    b.HasIndex("WeighedAt");
+
+                    b.ToTable("WeighIn");
+                });
+
+            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTray", b =>
+                {
+                    b.Property<Guid>("WeignInTrayId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<double>("EmptyWeight");
+
+                    b.Property<int>("Id");
+
+                    b.Property<bool>("IsRubbish");
+
+                    b.Property<int>("Tray");
+
+                    b.Property<int?>("WeighIn");
+
+                    b.Property<Guid>("WeighInId");
+
+                    b.HasKey("WeignInTrayId");
+
+                    b.HasIndex("WeighInId");
+
+                    b.ToTable("PickingWeighInTray");
+                });
+
+            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTrayDto", b =>
+                {
+                    b.Property<Guid>("WeighInTrayId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int>("Tray");
+
+                    b.Property<Guid>("WeighInId");
+
+                    b.HasKey("WeighInTrayId");
+
+                    b.HasIndex("WeighInId");
+
+                    b.ToTable("WeighInTray");
+                });
+
+            // This entry must list the same four key columns, in the same order, as the table
+            // created in Up, or the next generated step will try to rebuild the key again.
+            modelBuilder.Entity("Telvovo.Picking.TeamMember", b =>
+                {
+                    b.Property<int>("TeamId");
+
+                    b.Property<DateTime>("Date");
+
+                    b.Property<int>("LocationId");
+
+                    b.Property<int>("EmployeeId");
+
+                    b.HasKey("TeamId", "Date", "LocationId", "EmployeeId");
+
+                    b.ToTable("TeamMember");
+                });
+
+            // These columns mirror PickBox's columns, with the employee swapped for TeamId and
+            // LocationId; the three indexes listed here match the ones Up creates.
+            modelBuilder.Entity("Telvovo.Picking.TeamPick", b =>
+                {
+                    b.Property<Guid>("TeamPickGuid")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int?>("BatchUnitNumber");
+
+                    b.Property<float>("EmptyWeight");
+
+                    b.Property<int>("FieldNumber");
+
+                    // The fill factor is held as two byte columns, so each part ranges from 0 to
+                    // 255; for example 3 over 4 would mean three quarters full. Nothing in the
+                    // schema prevents a zero denominator.
+                    b.Property<byte>("FillFactorDenominator");
+
+                    b.Property<byte>("FillFactorNumerator");
+
+                    b.Property<int>("LocationId");
+
+                    b.Property<float>("NetWeight");
+
+                    b.Property<long>("PickedAt");
+
+                    b.Property<int?>("SequenceNumber");
+
+                    b.Property<string>("StationName");
+
+                    b.Property<int>("TeamId");
+
+                    b.Property<int?>("TeamPickId");
+
+                    b.Property<int>("TrayNumber");
+
+                    b.HasKey("TeamPickGuid");
+
+                    b.HasIndex("PickedAt");
+
+                    b.HasIndex("StationName");
+
+                    b.HasIndex("TeamId");
+
+                    b.ToTable("TeamPick");
+                });
+
+            modelBuilder.Entity("Telvovo.Picking.TrayDefinition", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Description");
+
+                    b.Property<string>("DivisionCode");
+
+                    b.Property<float>("EmptyWeight");
+
+                    b.Property<decimal?>("FruitWeight");
+
+                    b.Property<bool>("IsRubbish");
+
+                    b.Property<float?>("MaxWeight");
+
+                    b.Property<string>("PayslipDesc");
+
+                    b.Property<int?>("PossibleTheftMinutes");
+
+                    b.Property<int>("RangeEnd");
+
+                    b.Property<int>("RangeStart");
+
+                    b.Property<int?>("TrayType");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("TrayDefinition");
+                });
+
+            modelBuilder.Entity("Telvovo.Work.LocalPiecemealRecord", b =>
+                {
+                    b.Property<int>("RecordId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<Guid>("BatchId");
+
+                    b.Property<int>("EmployeeId");
+
+                    b.Property<DateTime?>("FinishTime");
+
+                    b.Property<float?>("LunchTime");
+
+                    b.Property<decimal>("Quantity");
+
+                    b.Property<DateTime?>("StartTime");
+
+                    b.HasKey("RecordId");
+
+                    b.HasIndex("BatchId");
+
+                    b.ToTable("PiecemealRecord");
+                });
+
+            modelBuilder.Entity("Telvovo.Work.PiecemealNote", b =>
+                {
+                    b.Property<Guid>("BatchId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int>("ActivityId");
+
+                    b.Property<DateTimeOffset>("CreatedAt");
+
+                    b.Property<string>("Description");
+
+                    b.Property<DateTimeOffset>("EndTime");
+
+                    b.Property<bool>("IsFinalised");
+
+                    b.Property<DateTimeOffset>("LastEdited");
+
+                    b.Property<decimal>("LunchTime");
+
+                    b.Property<decimal>("Rate");
+
+                    b.Property<DateTimeOffset>("StartTime");
+
+                    b.Property<string>("Unit");
+
+                    b.Property<DateTime>("WorkDate");
+
+                    b.HasKey("BatchId");
+
+                    b.ToTable("PiecemealNote");
+                });
+
+            modelBuilder.Entity("Telvovo.Work.RawTimesheetRecord", b =>
+                {
+                    b.Property<Guid>("TimeSheetId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int>("ActivityId");
+
+                    b.Property<int>("EmployeeId");
+
+                    b.Property<bool>("IsPiecemeal");
+
+                    b.Property<double?>("LunchTime");
+
+                    b.Property<int?>("SequenceId");
+
+                    b.Property<string>("StationName");
+
+                    b.Property<DateTime>("Timestamp");
+
+                    b.HasKey("TimeSheetId");
+
+                    b.HasIndex("Timestamp");
+
+                    b.ToTable("TimeSheet");
+                });
+
+            modelBuilder.Entity("Telvovo.Work.TimesheetActivityDto", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<bool?>("Archived");
+
+                    b.Property<string>("Category");
+
+                    b.Property<string>("Description");
+
+                    b.Property<string>("DivisionCode");
+
+                    b.Property<string>("GLCode");
+
+                    b.Property<bool>("IsPiecemeal");
+
+                    b.Property<bool>("IsTeam");
+
+                    b.Property<int?>("Order");
+
+                    b.Property<string>("SystemCode");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("Activity");
+                });
+
+            // The foreign key links each tray row to its weigh-in by Guid, and deleting a weigh-in
+            // cascades to delete that weigh-in's trays.
+            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTray", b =>
+                {
+                    b.HasOne("Telvovo.Picking.PickingWeighIn")
+                        .WithMany()
+                        .HasForeignKey("WeighInId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTrayDto", b =>
+                {
+                    b.HasOne("Telvovo.Picking.PickingWeighInDto")
+                        .WithMany()
+                        .HasForeignKey("WeighInId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            // Piecemeal records point to their note by BatchId, and deleting the note also deletes
+            // those records through the cascade.
+            modelBuilder.Entity("Telvovo.Work.LocalPiecemealRecord", b =>
+                {
+                    b.HasOne("Telvovo.Work.PiecemealNote")
+                        .WithMany()
+                        .HasForeignKey("BatchId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+        }
+    }
+}

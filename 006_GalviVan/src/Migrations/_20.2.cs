@@ -1,0 +1,783 @@
+using System;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using Yummy.Agronomy;
+using GalviVan.DataStore;
+using Yummy.Equipment;
+using Yummy.List;
+using Yummy.Packing;
+using Yummy.Packing.PunnetIssue;
+using Yummy.Performance;
+using Yummy.Picking;
+using Yummy.Work;
+
+namespace GalviVan.Migrations
+{
+    [DbContext(typeof(ClientDataStoreContext))]
+    [Migration("20191118214718_2.0")]
+    public partial class _20
+        : Migration
+    {
+        /// <summary>
+        /// Describes the whole model as of this migration; the tooling compares the next model
+        /// against it, so edits here change what later migrations generate.
+        /// </summary>
+        protected override void BuildTargetModel(ModelBuilder modelBuilder)
+        {
+            // Records the tooling version that wrote this model, not the runtime in use.
+            modelBuilder
+                .HasAnnotation("ProductVersion", "2.2.4-servicing-10062");
+
+            // A field is identified by year and number together, so the same field number can
+            // recur in another year.
+            modelBuilder.Entity("Yummy.Agronomy.Field",
+                b =>
+                {
+                    b.Property<int>("FieldYear");
+
+                    b.Property<int>("FieldNumber");
+
+                    b.Property<Guid?>("CultivarId");
+
+                    b.Property<string>("CultivarName");
+
+                    b.Property<Guid?>("GrowerId");
+
+                    b.Property<int?>("Location");
+
+                    b.Property<string>("Name");
+
+                    b.Property<int?>("NumPlants");
+
+                    b.Property<DateTime?>("PlantedAt");
+
+                    b.HasKey("FieldYear", "FieldNumber");
+
+                    b.ToTable("Field");
+                });
+
+            // Same composite key as Field, so each summary row matches at most one Field row.
+            modelBuilder.Entity("Yummy.Agronomy.FieldSummary",
+                b =>
+                {
+                    b.Property<int>("FieldYear");
+
+                    b.Property<int>("FieldNumber");
+
+                    b.Property<Guid?>("CultivarId");
+
+                    b.Property<int?>("Location");
+
+                    b.Property<string>("Name");
+
+                    b.HasKey("FieldYear", "FieldNumber");
+
+                    b.ToTable("FieldSummary");
+                });
+
+            // EmployeeId is both the key and a separate index.
+            modelBuilder.Entity("GalviVan.DataStore.SqliteEmployee",
+                b =>
+                {
+                    b.Property<int>("EmployeeId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int>("ContractorId");
+
+                    b.Property<string>("FirstName");
+
+                    b.Property<bool>("IsActive");
+
+                    b.Property<string>("KnownAs");
+
+                    b.Property<string>("LastName");
+
+                    b.Property<int?>("RecruiterId");
+
+                    b.HasKey("EmployeeId");
+
+                    b.HasIndex("EmployeeId");
+
+                    b.HasIndex("IsActive");
+
+                    b.ToTable("Employee");
+                });
+
+            // Records holds rows as a type name plus Data text, found by RecordGuid, RecordId or
+            // RecordType, each indexed.
+            modelBuilder.Entity("GalviVan.DataStore.SqliteLocalRecord",
+                b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Data");
+
+                    b.Property<Guid?>("RecordGuid");
+
+                    b.Property<int?>("RecordId");
+
+                    b.Property<string>("RecordType");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("RecordGuid");
+
+                    b.HasIndex("RecordId");
+
+                    b.HasIndex("RecordType");
+
+                    b.ToTable("Records");
+                });
+
+            // Each row pairs a RecordType with a SyncTime and a Version.
+            modelBuilder.Entity("GalviVan.DataStore.SqliteRecordSync",
+                b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("RecordType");
+
+                    b.Property<DateTimeOffset>("SyncTime");
+
+                    b.Property<long>("Version");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("Sync");
+                });
+
+            // One reading per station per instant; a second reading with the same StationId and
+            // Timestamp breaks the key.
+            modelBuilder.Entity("GalviVan.DataStore.SqliteWeatherRecord",
+                b =>
+                {
+                    b.Property<int>("StationId");
+
+                    b.Property<DateTime>("Timestamp");
+
+                    b.Property<double?>("BarometricPressure");
+
+                    b.Property<double?>("DewPoint");
+
+                    b.Property<double?>("HeatIndex");
+
+                    b.Property<double?>("IndoorHumidity");
+
+                    b.Property<double?>("IndoorTemperature");
+
+                    b.Property<double?>("OutdoorHumidity");
+
+                    b.Property<double?>("OutdoorTemperature");
+
+                    b.Property<double?>("PeakWind");
+
+                    b.Property<double?>("Rain");
+
+                    b.Property<double?>("WindAverage");
+
+                    b.Property<double?>("WindChill");
+
+                    b.Property<double?>("WindDirection");
+
+                    b.Property<double?>("WindSpeed");
+
+                    b.HasKey("StationId", "Timestamp");
+
+                    b.ToTable("WeatherRecord");
+                });
+
+            // The key is a generated Guid; Id2 is a separate required integer.
+            modelBuilder.Entity("Yummy.Equipment.Vehicle",
+                b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Description");
+
+                    b.Property<int>("Id2");
+
+                    b.Property<bool>("IsDelivery");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("Vehicle");
+                });
+
+            modelBuilder.Entity("Yummy.List.ContractGrower",
+                b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Abbreviation");
+
+                    b.Property<bool>("IsActive");
+
+                    b.Property<string>("Name");
+
+                    b.Property<string>("OrgCode");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("ContractGrower");
+                });
+
+            modelBuilder.Entity("Yummy.List.Cultivar",
+                b =>
+                {
+                    b.Property<Guid>("CultivarGuid")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<bool?>("Archived");
+
+                    b.Property<int>("CultivarId");
+
+                    b.Property<string>("Description");
+
+                    b.Property<string>("DivisionCode");
+
+                    b.Property<string>("FreshProduceCode");
+
+                    b.Property<string>("Notes");
+
+                    b.HasKey("CultivarGuid");
+
+                    b.ToTable("Cultivar");
+                });
+
+            modelBuilder.Entity("Yummy.List.Division",
+                b =>
+                {
+                    // A string key with value generation; the string key itself still decides
+                    // uniqueness.
+                    b.Property<string>("DivisionCode")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<bool>("Archived");
+
+                    b.Property<bool>("IsDefault");
+
+                    b.Property<string>("Name");
+
+                    b.HasKey("DivisionCode");
+
+                    b.ToTable("Division");
+                });
+
+            modelBuilder.Entity("Yummy.List.FruitGrade",
+                b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Description");
+
+                    b.Property<string>("FreshGradeCode");
+
+                    b.Property<int>("Order");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("FruitGrade");
+                });
+
+            modelBuilder.Entity("Yummy.List.FruitSize",
+                b =>
+                {
+                    b.Property<string>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Description");
+
+                    b.Property<string>("FreshSizeCode");
+
+                    b.Property<int>("Order");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("FruitSize");
+                });
+
+            modelBuilder.Entity("Yummy.List.Location",
+                b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("LocationName");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("Location");
+                });
+
+            modelBuilder.Entity("Yummy.List.PunnetType",
+                b =>
+                {
+                    b.Property<int>("PunnetTypeId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<bool?>("Archived");
+
+                    b.Property<int>("DefaultTrayCount");
+
+                    b.Property<string>("Description");
+
+                    b.Property<int>("DisplayOrder");
+
+                    b.Property<string>("FreshInnerUnitCode");
+
+                    b.Property<string>("FreshOuterUnitCode");
+
+                    b.Property<bool>("IsSeconds");
+
+                    b.Property<decimal?>("PayPerTray");
+
+                    b.Property<string>("PayslipDesc");
+
+                    b.Property<int>("Weight");
+
+                    b.HasKey("PunnetTypeId");
+
+                    b.ToTable("PunnetType");
+                });
+
+            modelBuilder.Entity("Yummy.List.WarningType",
+                b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Description");
+
+                    b.Property<string>("SystemCode");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("WarningType");
+                });
+
+            // Matches the BatchNumber table created in Up; Created is a long and StartTime a
+            // DateTime.
+            modelBuilder.Entity("Yummy.Packing.BatchNumber",
+                b =>
+                {
+                    b.Property<Guid>("BatchNumberGuid")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int?>("ContractGrowerId");
+
+                    b.Property<long>("Created");
+
+                    b.Property<Guid?>("CultivarId");
+
+                    b.Property<string>("DisplayCode");
+
+                    b.Property<string>("DivisionCode");
+
+                    b.Property<int?>("Id");
+
+                    b.Property<string>("Notes");
+
+                    b.Property<int>("PackLocationId");
+
+                    b.Property<int?>("SourceLocationId");
+
+                    b.Property<DateTime>("StartTime");
+
+                    b.Property<string>("StationName");
+
+                    b.HasKey("BatchNumberGuid");
+
+                    b.ToTable("BatchNumber");
+                });
+
+            // BatchNumberGuid here is a plain nullable Guid with no relationship set, so no tray
+            // delete or batch delete cascades.
+            modelBuilder.Entity("Yummy.Packing.PackedTray",
+                b =>
+                {
+                    b.Property<Guid>("PackingTrayId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<Guid?>("BatchNumberGuid");
+
+                    b.Property<int?>("CentralPalletNumber");
+
+                    b.Property<Guid?>("CultivarId");
+
+                    b.Property<int>("EmployeeId");
+
+                    b.Property<int?>("GradingId");
+
+                    b.Property<DateTime>("PackedAt");
+
+                    b.Property<int?>("PayslipId");
+
+                    b.Property<int>("PunnetTypeId");
+
+                    b.Property<int?>("SequenceId");
+
+                    b.Property<int?>("SequenceNumber");
+
+                    b.Property<string>("StationName");
+
+                    b.HasKey("PackingTrayId");
+
+                    b.ToTable("PackedTray");
+                });
+
+            // Both IsBalance and IsBalanceOpening are required flags, so every punnet issue row
+            // states both.
+            modelBuilder.Entity("Yummy.Packing.PunnetIssue.PackingPunnet",
+                b =>
+                {
+                    b.Property<Guid>("PackingPunnetsId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int>("EmployeeId");
+
+                    b.Property<bool>("IsBalance");
+
+                    b.Property<bool>("IsBalanceOpening");
+
+                    b.Property<DateTime>("IssuedAt");
+
+                    b.Property<int?>("PayslipId");
+
+                    b.Property<int>("PunnetTypeId");
+
+                    b.Property<int>("Quantity");
+
+                    b.Property<string>("Receipt");
+
+                    b.Property<int?>("SequenceId");
+
+                    b.Property<string>("StationName");
+
+                    b.HasKey("PackingPunnetsId");
+
+                    b.ToTable("PackingPunnet");
+                });
+
+            // WarningType here is a string column, not a link to the WarningType table.
+            modelBuilder.Entity("Yummy.Performance.Warning",
+                b =>
+                {
+                    b.Property<Guid>("WarningId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<DateTime?>("AcceptedAt");
+
+                    b.Property<bool>("IsPackerWarning");
+
+                    b.Property<DateTime>("IssuedAt");
+
+                    b.Property<int?>("IssuedBy");
+
+                    b.Property<int?>("IssuedFor");
+
+                    b.Property<string>("StationName");
+
+                    b.Property<string>("SystemCode");
+
+                    b.Property<int?>("Tray");
+
+                    b.Property<string>("WarningType");
+
+                    b.HasKey("WarningId");
+
+                    b.ToTable("Warning");
+                });
+
+            // PickingWeighIn and PickingWeighInDto map to separate tables, PickingWeighIn and
+            // WeighIn, with near-identical columns; only the Dto table indexes WeighedAt.
+            modelBuilder.Entity("Yummy.Picking.PickingWeighIn",
+                b =>
+                {
+                    b.Property<Guid>("WeighInId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int?>("Cage");
+
+                    b.Property<int>("EmployeeId");
+
+                    b.Property<int>("FieldNumber");
+
+                    b.Property<float>("GrossWeight");
+
+                    b.Property<int>("Id");
+
+                    b.Property<int?>("PayslipId");
+
+                    b.Property<string>("StationName");
+
+                    b.Property<DateTime>("WeighedAt");
+
+                    b.HasKey("WeighInId");
+
+                    b.ToTable("PickingWeighIn");
+                });
+
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInDto",
+                b =>
+                {
+                    b.Property<Guid>("WeighInId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int?>("Cage");
+
+                    b.Property<int>("EmployeeId");
+
+                    b.Property<int>("FieldNumber");
+
+                    b.Property<float>("GrossWeight");
+
+                    b.Property<int>("Id");
+
+                    b.Property<string>("StationName");
+
+                    b.Property<DateTime>("WeighedAt");
+
+                    b.HasKey("WeighInId");
+
+                    b.HasIndex("WeighedAt");
+
+                    b.ToTable("WeighIn");
+                });
+
+            // The key property is spelled WeignInTrayId; renaming it renames the column.
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTray",
+                b =>
+                {
+                    // Unlike the Dto form, this tray carries its own EmptyWeight and IsRubbish.
+                    b.Property<Guid>("WeignInTrayId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<double>("EmptyWeight");
+
+                    b.Property<int>("Id");
+
+                    b.Property<bool>("IsRubbish");
+
+                    b.Property<int>("Tray");
+
+                    // WeighIn is a nullable int distinct from the WeighInId foreign key below.
+                    b.Property<int?>("WeighIn");
+
+                    b.Property<Guid>("WeighInId");
+
+                    b.HasKey("WeignInTrayId");
+
+                    b.HasIndex("WeighInId");
+
+                    b.ToTable("PickingWeighInTray");
+                });
+
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTrayDto",
+                b =>
+                {
+                    b.Property<Guid>("WeighInTrayId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int>("Tray");
+
+                    b.Property<Guid>("WeighInId");
+
+                    b.HasKey("WeighInTrayId");
+
+                    b.HasIndex("WeighInId");
+
+                    b.ToTable("WeighInTray");
+                });
+
+            // RangeStart and RangeEnd are both required integers on each definition.
+            modelBuilder.Entity("Yummy.Picking.TrayDefinition",
+                b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Description");
+
+                    b.Property<string>("DivisionCode");
+
+                    b.Property<float>("EmptyWeight");
+
+                    b.Property<decimal?>("FruitWeight");
+
+                    b.Property<bool>("IsRubbish");
+
+                    b.Property<float?>("MaxWeight");
+
+                    b.Property<string>("PayslipDesc");
+
+                    b.Property<int?>("PossibleTheftMinutes");
+
+                    b.Property<int>("RangeEnd");
+
+                    b.Property<int>("RangeStart");
+
+                    b.Property<int?>("TrayType");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("TrayDefinition");
+                });
+
+            // Each piecemeal record belongs to one PiecemealNote through BatchId, indexed for that
+            // lookup.
+            modelBuilder.Entity("Yummy.Work.LocalPiecemealRecord",
+                b =>
+                {
+                    b.Property<int>("RecordId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<Guid>("BatchId");
+
+                    b.Property<int>("EmployeeId");
+
+                    b.Property<DateTime?>("FinishTime");
+
+                    // LunchTime is a nullable float here but a required decimal on PiecemealNote.
+                    b.Property<float?>("LunchTime");
+
+                    b.Property<decimal>("Quantity");
+
+                    b.Property<DateTime?>("StartTime");
+
+                    b.HasKey("RecordId");
+
+                    b.HasIndex("BatchId");
+
+                    b.ToTable("PiecemealRecord");
+                });
+
+            modelBuilder.Entity("Yummy.Work.PiecemealNote",
+                b =>
+                {
+                    // BatchId is the note key and the target of the piecemeal record foreign key
+                    // below.
+                    b.Property<Guid>("BatchId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int>("ActivityId");
+
+                    b.Property<DateTimeOffset>("CreatedAt");
+
+                    b.Property<string>("Description");
+
+                    b.Property<DateTimeOffset>("EndTime");
+
+                    b.Property<bool>("IsFinalised");
+
+                    b.Property<DateTimeOffset>("LastEdited");
+
+                    b.Property<decimal>("LunchTime");
+
+                    b.Property<decimal>("Rate");
+
+                    b.Property<DateTimeOffset>("StartTime");
+
+                    b.Property<string>("Unit");
+
+                    b.Property<DateTime>("WorkDate");
+
+                    b.HasKey("BatchId");
+
+                    b.ToTable("PiecemealNote");
+                });
+
+            // Indexed on Timestamp, so time-range reads of timesheets need no full scan.
+            modelBuilder.Entity("Yummy.Work.RawTimesheetRecord",
+                b =>
+                {
+                    b.Property<Guid>("TimeSheetId")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int>("ActivityId");
+
+                    b.Property<int>("EmployeeId");
+
+                    b.Property<bool>("IsPiecemeal");
+
+                    b.Property<double?>("LunchTime");
+
+                    b.Property<int?>("SequenceId");
+
+                    b.Property<string>("StationName");
+
+                    b.Property<DateTime>("Timestamp");
+
+                    b.HasKey("TimeSheetId");
+
+                    b.HasIndex("Timestamp");
+
+                    b.ToTable("TimeSheet");
+                });
+
+            modelBuilder.Entity("Yummy.Work.TimesheetActivityDto",
+                b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<bool?>("Archived");
+
+                    b.Property<string>("Category");
+
+                    b.Property<string>("Description");
+
+                    b.Property<string>("DivisionCode");
+
+                    b.Property<string>("GLCode");
+
+                    b.Property<bool>("IsPiecemeal");
+
+                    b.Property<int?>("Order");
+
+                    b.Property<string>("SystemCode");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("Activity");
+                });
+
+            // Deleting a weigh-in also deletes its trays.
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTray",
+                b =>
+                {
+                    b.HasOne("Yummy.Picking.PickingWeighIn")
+                        .WithMany()
+                        .HasForeignKey("WeighInId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            // The Dto tables cascade the same way, WeighIn to WeighInTray.
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTrayDto",
+                b =>
+                {
+                    b.HasOne("Yummy.Picking.PickingWeighInDto")
+                        .WithMany()
+                        .HasForeignKey("WeighInId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            // Deleting a piecemeal note also deletes every record with its BatchId.
+            modelBuilder.Entity("Yummy.Work.LocalPiecemealRecord",
+                b =>
+                {
+                    b.HasOne("Yummy.Work.PiecemealNote")
+                        .WithMany()
+                        .HasForeignKey("BatchId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using Telvovo.Sync;
+
+namespace GalviVan.Sync;
+
+/// <summary>
+/// Syncer for a screen that groups child syncers.
+/// </summary>
+public interface IScreenSyncer : ISyncSlave
+{
+    /// <summary>
+    /// Tells whether the screen's data can be read yet.
+    /// </summary>
+    bool IsReadyToRead { get; }
+    IEnumerable<ISyncSlave> ChildSyncers { get; }
+}

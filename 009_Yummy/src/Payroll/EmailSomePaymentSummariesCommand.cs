@@ -1,0 +1,56 @@
+using System;
+using Yummy.Types;
+
+namespace Yummy.Payroll
+{
+  /// <summary>
+  /// The employee id array is stored by reference. Later changes the caller makes to it show
+  /// through EmployeeIds and the event.
+  /// </summary>
+  public class EmailSomePaymentSummariesCommand : IYummyQueuedCommand
+  {
+    private readonly Guid id;
+    private readonly YummyYear year;
+    private readonly int[] employeeIds;
+
+    public EmailSomePaymentSummariesCommand(Guid id, YummyYear year, int[] employeeIds)
+    {
+      this.id = id;
+      this.year = year;
+      this.employeeIds = employeeIds;
+    }
+
+    /// <summary>
+    /// The event reuses this command's id and the same employee array instance.
+    /// </summary>
+    public SomePaymentSummariesSentEvent Accept(DateTimeOffset processStart, DateTimeOffset processEnd)
+    {
+      var e = new SomePaymentSummariesSentEvent(id, year, employeeIds, processStart, processEnd);
+      return e;
+    }
+
+    public IEnvelope Envelop(string orgCode, string username, string stationName)
+    {
+      var envelope = Envelope<EmailSomePaymentSummariesCommand>.Create(this, orgCode, username, stationName);
+      return envelope;
+    }
+
+    public Guid Id
+    {
+      get { return id; }
+    }
+
+    public YummyYear Year
+    {
+      get { return year; }
+    }
+
+    /// <summary>
+    /// This returns the stored array itself, so callers can change its elements.
+    /// </summary>
+    public int[] EmployeeIds
+    {
+      get { return employeeIds; }
+    }
+  }
+}

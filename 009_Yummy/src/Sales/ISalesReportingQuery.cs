@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Yummy.Types;
+
+namespace Yummy.Sales
+{
+    /// <summary>
+    /// Punnet sales by day for a season.
+    /// </summary>
+    public interface ISalesReportingQuery
+    {
+        Task<IEnumerable<PunnetSaleDay>> GetPunnetSalesAsync(YummySeason season);
+    }
+}

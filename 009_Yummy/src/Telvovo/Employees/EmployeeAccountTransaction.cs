@@ -1,0 +1,11 @@
+namespace Telvovo.Employees;
+/// <summary>
+/// Value equality decides which transactions are already allocated.
+/// </summary>
+public record EmployeeAccountTransaction(
+    int? PayslipItemId,
+    
+    DateTime TransactionDate,
+    int PayItemType,
+    string Description,
+    decimal Amount);

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using System.Threading.Tasks.Sources;
+
+namespace Telvovo.Payroll
+{
+    /// <summary>
+    /// Track the resulting report.
+    /// </summary>
+    public record ReportResult(IEnumerable<InHousePayrollReport> InHousePayrollReports,
+                               IEnumerable<InHousePayrollReport> ContractorBusinessPayrollReports,
+                               IEnumerable<InHousePayrollReport> RecruiterPayrollReports);
+
+}

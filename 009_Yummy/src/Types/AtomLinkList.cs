@@ -1,0 +1,6 @@
+namespace Yummy.Types;
+
+public class AtomLinkList
+{
+  public AtomLink[]? Links { get; set; }
+}

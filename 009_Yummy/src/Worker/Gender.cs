@@ -1,0 +1,4 @@
+namespace Yummy.Worker;
+
+// Enum types
+public enum Gender { Female, Male, Other }
