@@ -13,13 +13,19 @@ namespace selvalia
 {
   public class QualityWebQuery
   {
-    private Uri apiUri = new Uri("https://quality-api.example");
+    /// <summary>
+    /// Address of the quality web API; the caller may point it elsewhere.
+    /// </summary>
+    public Uri ApiUri { get; set; } = new Uri("https://quality-api.example");
 
-    private string qaStorageConnection = "DefaultEndpointsProtocol=https;AccountName=<storage-account-name>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
+    /// <summary>
+    /// Connection string of the blob storage holding the tray photos; the caller may point it elsewhere.
+    /// </summary>
+    public string QaStorageConnection { get; set; } = "DefaultEndpointsProtocol=https;AccountName=<storage-account-name>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
 
     public async Task<IEnumerable<PickTrayCheck>> GetPickTrayChecks(string farmCode, DateTime day)
     {
-      using var client = new HttpClient { BaseAddress = apiUri };
+      using var client = new HttpClient { BaseAddress = ApiUri };
       client.DefaultRequestHeaders.Add("Authorisation", "<api-key>");
       // Only the date part of the day is sent; the time is dropped. A non-success status throws
       // instead of returning null.
@@ -36,7 +42,7 @@ namespace selvalia
 
     public async Task<byte[]> DownloadBlobAsync(string containerName, string path, CancellationToken? cancellationToken = default)
     {
-      var service = new BlobServiceClient(qaStorageConnection);
+      var service = new BlobServiceClient(QaStorageConnection);
       var container = service.GetBlobContainerClient(containerName);
       var blob = container.GetBlockBlobClient(path);
       try

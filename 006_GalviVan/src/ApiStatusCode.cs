@@ -1,4 +1,4 @@
-using Telvovo.Types;
+using Yummy.Types;
 
 namespace GalviVan;
 
@@ -13,5 +13,6 @@ public enum ApiStatusCode
     ServerError,
     Unauthorised,
     Timeout,
-    BadTime
+    BadTime,
+    SendError
 }

@@ -1,5 +1,5 @@
 using GalviVan.DataStore;
-using Telvovo.Sync;
+using Yummy.Sync;
 
 namespace GalviVan;
 using System;

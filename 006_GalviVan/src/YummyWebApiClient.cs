@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Yummy.Central;
 using GalviVan.App;
-using Yummy.Exceptions;
 using Yummy.Logging;
 using Yummy.Serialisation;
 using Yummy.Types;
@@ -108,10 +107,10 @@ public class YummyWebApiClient
     /// Throws on transport errors and on a final non-success status; returns default only when the
     /// body cannot be deserialised.
     /// </summary>
-    public async Task<T?> GetAsync<T>(string path, int timeout=DefaultGetTimeout)
+    public async Task<T?> GetAsync<T>(string path, int timeoutSeconds=DefaultGetTimeout)
     {
         using var client = CreateHttpClient(baseAddress, tokenService.GetToken);
-        client.Timeout = TimeSpan.FromSeconds(timeout);
+        client.Timeout = TimeSpan.FromSeconds(timeoutSeconds);
         // Read before the request so the retry test below can tell whether the call went out
         // without a token.
         var token= tokenService.GetToken();
@@ -155,7 +154,7 @@ public class YummyWebApiClient
                 return result;
             }
         }
-        logger.Log(response.ReasonPhrase, Category.Error, Priority.High);
+        logger.Log(response.ReasonPhrase, Category.Exception, Priority.High);
         var debugPath = client.BaseAddress.AbsoluteUri + path;
         logger.Log(debugPath, Category.Debug, Priority.High);
         // Throws HttpRequestException for a failing status; the plain exception after it is
@@ -168,30 +167,33 @@ public class YummyWebApiClient
     /// Non-default methods fetch the payload as a JSON byte array and then decode it with the
     /// chosen serializer.
     /// </summary>
-    public async Task<T?> GetAsync<T>(string path, SerializationMethod serializationMethod, int timeout=DefaultGetTimeout)
+    public async Task<T?> GetAsync<T>(string path, SerializationMethod serializationMethod, int timeoutSeconds=DefaultGetTimeout)
     {
         if (serializationMethod == SerializationMethod.Default)
         {
-            return await GetAsync<T>(path, timeout);
+            return await GetAsync<T>(path, timeoutSeconds);
         }
 
-        var bytes = await GetAsync<byte[]>(path, timeout);
+        var bytes = await GetAsync<byte[]>(path, timeoutSeconds);
         var serializer = Utils.GetSerializer(serializationMethod);
         return serializer.Deserialize<T>(bytes);
     }
+
+    public Task<ResultMessage<T>> GetExpectResultMessageAsync<T>(string path, int timeoutSeconds=DefaultGetTimeout) =>
+        GetExpectResultMessageAsync<T>(path, SerializationMethod.Default, timeoutSeconds);
 
     /// <summary>
     /// Never throws: every failure, including connection loss, comes back as a failed
     /// ResultMessage.
     /// </summary>
-    public async Task<ResultMessage<T>> GetExpectResultMessageAsync<T>(string path, SerializationMethod serializationMethod, int timeout=DefaultGetTimeout)
+    public async Task<ResultMessage<T>> GetExpectResultMessageAsync<T>(string path, SerializationMethod serializationMethod, int timeoutSeconds=DefaultGetTimeout)
     {
         try
         {
             if (serializationMethod==SerializationMethod.Default)
-                return await GetAsync<ResultMessage<T>>(path, timeout);
+                return await GetAsync<ResultMessage<T>>(path, timeoutSeconds);
             
-            var result = await GetAsync<ResultMessage<byte[]>>(path, timeout);
+            var result = await GetAsync<ResultMessage<byte[]>>(path, timeoutSeconds);
             // A successful reply with no payload is turned into an empty byte array, so the
             // serializer always gets input and the message reads "no records".
             if (result.Success && result.Result == null)
@@ -224,14 +226,14 @@ public class YummyWebApiClient
     /// Unlike GetExpectResultMessageAsync, a successful reply with a null payload is passed
     /// straight to the serializer.
     /// </summary>
-    public async Task<ResultMessage<T>> GetResultMessageAsync<T>(string path, SerializationMethod serializationMethod, int timeout=DefaultGetTimeout)
+    public async Task<ResultMessage<T>> GetResultMessageAsync<T>(string path, SerializationMethod serializationMethod, int timeoutSeconds=DefaultGetTimeout)
     {
         if (serializationMethod == SerializationMethod.Default)
         {
-            return await GetResultMessageAsync<T>(path, timeout);
+            return await GetResultMessageAsync<T>(path, timeoutSeconds);
         }
 
-        var result=await GetResultMessageAsync<byte[]>(path,timeout);
+        var result=await GetResultMessageAsync<byte[]>(path,timeoutSeconds);
         if (result.Success)
         {
             var serializer = Utils.GetSerializer(serializationMethod);
@@ -245,13 +247,13 @@ public class YummyWebApiClient
     /// Gets a token up front when none is held, and fails before sending anything if one still
     /// cannot be obtained.
     /// </summary>
-    public async Task<ResultMessage<T>> GetResultMessageAsync<T>(string path, int timeout=DefaultGetTimeout)
+    public async Task<ResultMessage<T>> GetResultMessageAsync<T>(string path, int timeoutSeconds=DefaultGetTimeout)
     {
         try
         {
             using var client = CreateHttpClient(baseAddress,tokenService.GetToken );
             {
-                client.Timeout = TimeSpan.FromSeconds(timeout);
+                client.Timeout = TimeSpan.FromSeconds(timeoutSeconds);
                 var token = tokenService.GetToken();
                 if (string.IsNullOrEmpty(token))
                 {
@@ -288,7 +290,7 @@ public class YummyWebApiClient
 
                 }
 
-                logger.Log(response.ReasonPhrase, Category.Error, Priority.High);
+                logger.Log(response.ReasonPhrase, Category.Exception, Priority.High);
                 var debugPath = client.BaseAddress.AbsoluteUri + path;
                 logger.Log(debugPath, Category.Debug, Priority.High);
                 return ResultMessage<T>.Fail(response.ReasonPhrase);
@@ -314,14 +316,14 @@ public class YummyWebApiClient
     /// <summary>
     /// Convenience overload that cannot be cancelled except by the timeout.
     /// </summary>
-    public Task<ResultMessage> PostAsync<T>(string path, T content, int timeout=DefaultPostTimeout)
+    public Task<ResultMessage> PostAsync<T>(string path, T content, int timeoutSeconds=DefaultPostTimeout)
     {
-        return PostAsync<T>(path, content, CancellationToken.None, timeout);
+        return PostAsync<T>(path, content, CancellationToken.None, timeoutSeconds);
     }
-    public async Task<ResultMessage> PostAsync<T>(string path, T content, CancellationToken cancellationToken, int timeout=DefaultPostTimeout)
+    public async Task<ResultMessage> PostAsync<T>(string path, T content, CancellationToken cancellationToken, int timeoutSeconds=DefaultPostTimeout)
     {
         using var client = CreateHttpClient(baseAddress, tokenService.GetToken);
-        client.Timeout = TimeSpan.FromSeconds(timeout);
+        client.Timeout = TimeSpan.FromSeconds(timeoutSeconds);
         var stringContent = new StringContent(JsonConvert.SerializeObject(content, Utils.JsonSettings), Encoding.UTF8, "application/json");
         HttpResponseMessage response;
         try
@@ -330,7 +332,7 @@ public class YummyWebApiClient
         }
         catch (Exception ex)
         {
-            await messageStream.SendAsync<InternetStateMessage>(new(false,ex.Message));
+            await messageStream.SendAsync(new InternetStateMessage(false,ex.Message));
             logger.Error(ex);
             return new ResultMessage(false, ex.Message);
         }
@@ -359,10 +361,10 @@ public class YummyWebApiClient
         return new ResultMessage(false, response.ReasonPhrase+": " + message);
     }
 
-    public async Task<ResultMessage> PostExpectResultMessageAsync<T>(string path, T content,  int timeout=DefaultPostTimeout)
+    public async Task<ResultMessage> PostExpectResultMessageAsync<T>(string path, T content,  int timeoutSeconds=DefaultPostTimeout)
     {
         using var client = CreateHttpClient(baseAddress,tokenService.GetToken );
-        client.Timeout = TimeSpan.FromSeconds(timeout);
+        client.Timeout = TimeSpan.FromSeconds(timeoutSeconds);
         var stringContent = new StringContent(JsonConvert.SerializeObject(content, Utils.JsonSettings), Encoding.UTF8, "application/json");
         HttpResponseMessage response;
         try
@@ -371,7 +373,7 @@ public class YummyWebApiClient
         }
         catch (Exception ex)
         {
-            await messageStream.SendAsync<InternetStateMessage>(new(false,ex.Message));
+            await messageStream.SendAsync(new InternetStateMessage(false,ex.Message));
             return ResultMessage.Fail(ex.Message);
         }
         if (response.IsSuccessStatusCode)
@@ -396,10 +398,10 @@ public class YummyWebApiClient
     /// Only Default and Binary are handled; any other method on a success reply falls through to
     /// the failure below.
     /// </summary>
-    public async Task<ResultMessage<TResult>> PostAsync<T,TResult>(string path, T content, SerializationMethod serializationMethod=SerializationMethod.Default, int timeout=DefaultPostTimeout)
+    public async Task<ResultMessage<TResult>> PostAsync<T,TResult>(string path, T content, SerializationMethod serializationMethod=SerializationMethod.Default, int timeoutSeconds=DefaultPostTimeout)
     {
         using var client = CreateHttpClient(baseAddress, tokenService.GetToken);
-        client.Timeout = TimeSpan.FromSeconds(timeout);
+        client.Timeout = TimeSpan.FromSeconds(timeoutSeconds);
         var stringContent = new StringContent(JsonConvert.SerializeObject(content, Utils.JsonSettings), Encoding.UTF8, "application/json");
         HttpResponseMessage response;
         try
@@ -408,7 +410,7 @@ public class YummyWebApiClient
         }
         catch (Exception ex)
         {
-            await messageStream.SendAsync<InternetStateMessage>(new(false,ex.Message));
+            await messageStream.SendAsync(new InternetStateMessage(false,ex.Message));
             return ResultMessage<TResult>.Fail(ex.Message);
         }
         if (response.IsSuccessStatusCode)

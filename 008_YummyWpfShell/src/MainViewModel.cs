@@ -235,6 +235,10 @@ namespace Yummy.WpfShell
             categories = new ObservableCollection<ScreenCategory>(c);
 
             ShowScreenCommand = new DelegateCommand<IScreen>(ExecuteShowScreen);
+
+            // The web client reports a lost connection on the stream; a pull that comes up to date shows it is back.
+            uiStream?.Subscribe<InternetStateMessage>(e => NoInternetVM = e.TBody.Connected ? null : _noInternetVM);
+            syncMaster.SyncStatusChanged.Subscribe(s => { if (s == SyncerStatus.UpToDate) NoInternetVM = null; });
         }
 
 
@@ -247,6 +251,7 @@ namespace Yummy.WpfShell
 
             LaunchUpdateCommand = new DelegateCommand(ExecuteLaunchUpdate);
             ExitCommand = new DelegateCommand(AppExit);
+            RaisePropertyChanged(string.Empty); // a window bound before Initialise picks up the commands
 
             IScreen screenInstance = categories.FirstOrDefault()?.Screens.FirstOrDefault();
 
@@ -274,7 +279,7 @@ namespace Yummy.WpfShell
 
         private void ExecuteShowScreen(IScreen screen)
         {
-            if (selectedScreen != null && isInitialised)
+            if (selectedScreen != null && isInitialised && selectedScreen != screen)
             {
                 selectedScreen.ScreenViewModel.OnNavigatedFrom();
             }
@@ -314,6 +319,7 @@ namespace Yummy.WpfShell
         /// </summary>
         private void AppExit()
         {
+            Application.Current.Shutdown();
         }
 
 
@@ -384,7 +390,7 @@ namespace Yummy.WpfShell
             updater.DownloadProgressed.Subscribe(downloadProgressed);
             updater.GotAProblem.Subscribe(gotAProblem);
             updater.ReadyToInstall.Subscribe(readyToInstall);
-            updater.CheckForUpdatesAsync(minutesFromNow: 1);
+            updater.CheckForUpdatesAsync(delaySeconds: 60);
 
             UpdaterTitle = $"FMS Version {updater.CurrentVersion}";
             UpdaterMessage = "Latest";

@@ -1,3 +1,5 @@
+using Yummy.Types;
+
 namespace selvalia.PickTrays;
 
 /// <summary>

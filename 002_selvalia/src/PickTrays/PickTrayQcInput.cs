@@ -1,3 +1,5 @@
+using Yummy.Types;
+
 namespace selvalia.PickTrays;
 
 /// <summary>
@@ -5,6 +7,7 @@ namespace selvalia.PickTrays;
 /// TrayDefinitionId are declared non-nullable.
 /// </summary>
 public record PickTrayQcInput(
+    Guid            MessageId,
     long   PickTrayQcId,
     string          FarmCode,
     DateTimeOffset  TakenAt,

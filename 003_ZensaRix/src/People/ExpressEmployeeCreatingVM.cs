@@ -4,10 +4,10 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
-using Telvovo.Central;
-using Telvovo.Employees;
+using Yummy.Central;
+using Yummy.Employees;
 
-using Telvovo.Types;
+using Yummy.Types;
 
 namespace ZensaRix.People
 {
@@ -16,7 +16,7 @@ namespace ZensaRix.People
     /// a server number yet. It tracks the wait for that number, the photo upload and whether the
     /// card has been printed.
     /// </summary>
-    public class ExpressEmployeeCreatingVM : Telvovo.Types.BindableBase
+    public class ExpressEmployeeCreatingVM : Yummy.Types.BindableBase
     {
         readonly IEmployeeQuery query;
         IMessageStream mediator;

@@ -3,8 +3,8 @@ using System;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Windows.Media.Imaging;
-using Telvovo.Employees;
-using Telvovo.Types;
+using Yummy.Employees;
+using Yummy.Types;
 
 namespace ZensaRix.People
 {
@@ -12,7 +12,7 @@ namespace ZensaRix.People
     /// Read-only snapshot of a worker who already has a number. Unlike the creating row, it can be
     /// printed any number of times.
     /// </summary>
-    public class ExpressEmployeeVM : Telvovo.Types.BindableBase
+    public class ExpressEmployeeVM : Yummy.Types.BindableBase
     {
         public ExpressEmployeeVM(int employeeId, 
             string firstName, string lastName, string knownAs,

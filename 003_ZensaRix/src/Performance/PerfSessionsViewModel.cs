@@ -7,8 +7,8 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Windows.Data;
-using Telvovo.Performance;
-using Telvovo.List;
+using Yummy.Performance;
+using Yummy.List;
 
 namespace ZensaRix.Performance
 {

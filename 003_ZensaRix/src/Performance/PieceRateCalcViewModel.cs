@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Telvovo.Performance;
+using Yummy.Performance;
 
 
 namespace ZensaRix.Performance

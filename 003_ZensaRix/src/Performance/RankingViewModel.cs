@@ -7,7 +7,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Windows.Data;
-using Telvovo.Performance;
+using Yummy.Performance;
 
 namespace ZensaRix.Performance
 {

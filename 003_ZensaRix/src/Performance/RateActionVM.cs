@@ -3,7 +3,7 @@ using Prism.Mvvm;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telvovo.Performance;
+using Yummy.Performance;
 
 namespace ZensaRix.Performance
 {

@@ -1,17 +1,17 @@
 using System;
 using System.Security.Cryptography.X509Certificates;
-using Telvovo.Agronomy;
+using Yummy.Agronomy;
 using GalviVan.DataStore;
 using GalviVan.Sync;
-using Telvovo.Logging;
-using Telvovo.Sync;
+using Yummy.Logging;
+using Yummy.Sync;
 
 namespace GalviVan.Agronomy;
 
-public class BlockCellDataFactory(string dbPath, TelvovoWebApiClient apiClient, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string thingTitle = "Block cells") : ISimpleDataFactory<BlockCell, int>
+public class BlockCellDataFactory(string dbPath, YummyWebApiClient apiClient, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string thingTitle = "Block cells") : ISimpleDataFactory<BlockCell, int>
 {
     private string dbPath = dbPath;
-    private TelvovoWebApiClient apiClient = apiClient;
+    private YummyWebApiClient apiClient = apiClient;
     private ILoggerFacade logger = logger;
     private TimeSpan maxTimeOffline = maxTimeOffline;
     private TimeSpan refreshPeriod = refreshPeriod;
@@ -20,7 +20,7 @@ public class BlockCellDataFactory(string dbPath, TelvovoWebApiClient apiClient, 
 
     private BlockCellLocalQuery localQuery;
 
-    public (SimpleLocalQuery<BlockCell, int> LocalQuery, ISyncSlave SyncSlave) Create()
+    public (SimpleLocalQuery<BlockCell, int> localQuery, ISyncSlave syncer) Create()
     {
         var datastore = new BlockCellDatastore(dbPath, logger, keepWindow);
         var memstore = new BlockCellMemoryStore(keepWindow);

@@ -1,6 +1,6 @@
-using Telvovo.Agronomy;
+using Yummy.Agronomy;
 using GalviVan.DataStore;
-using Telvovo.Types;
+using Yummy.Types;
 
 namespace GalviVan.Agronomy;
 

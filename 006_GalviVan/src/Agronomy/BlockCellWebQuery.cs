@@ -1,18 +1,18 @@
-using Telvovo.Agronomy;
-using Telvovo.Logging;
-using Telvovo.Serialisation;
-using Telvovo.Sync;
-using Telvovo.Types;
+using Yummy.Agronomy;
+using Yummy.Logging;
+using Yummy.Serialisation;
+using Yummy.Sync;
+using Yummy.Types;
 
 namespace GalviVan.Agronomy;
 
 public class BlockCellWebQuery : IRegularQuery<BlockCell, int>, ITimeframeQuery<BlockCell>
 {
-    private readonly TelvovoWebApiClient webapi;
+    private readonly YummyWebApiClient webapi;
     private const string path = "block/cell";
     private readonly ILoggerFacade logger;
 
-    public BlockCellWebQuery(TelvovoWebApiClient apiClient, ILoggerFacade logger)
+    public BlockCellWebQuery(YummyWebApiClient apiClient, ILoggerFacade logger)
     {
         this.webapi = apiClient;
         this.logger = logger;

@@ -1,16 +1,16 @@
 using System;
-using Telvovo.Agronomy;
+using Yummy.Agronomy;
 using GalviVan.DataStore;
 using GalviVan.Sync;
-using Telvovo.Logging;
-using Telvovo.Sync;
+using Yummy.Logging;
+using Yummy.Sync;
 
 namespace GalviVan.Agronomy;
 
-public class BlockDataFactory(string dbPath, TelvovoWebApiClient apiClient, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string thingTitle = "Blocks") : ISimpleDataFactory<Block, int>
+public class BlockDataFactory(string dbPath, YummyWebApiClient apiClient, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string thingTitle = "Blocks") : ISimpleDataFactory<Block, int>
 {
     private string dbPath = dbPath;
-    private TelvovoWebApiClient apiClient = apiClient;
+    private YummyWebApiClient apiClient = apiClient;
     private ILoggerFacade logger = logger;
     private TimeSpan maxTimeOffline = maxTimeOffline;
     private TimeSpan refreshPeriod = refreshPeriod;
@@ -19,7 +19,7 @@ public class BlockDataFactory(string dbPath, TelvovoWebApiClient apiClient, ILog
     
     private BlockLocalQuery localQuery;
 
-    public (SimpleLocalQuery<Block, int> LocalQuery, ISyncSlave SyncSlave) Create()
+    public (SimpleLocalQuery<Block, int> localQuery, ISyncSlave syncer) Create()
     {
         var datastore = new BlockDatastore(dbPath, logger, keepWindow);
         var memstore = new BlockMemoryStore(keepWindow);

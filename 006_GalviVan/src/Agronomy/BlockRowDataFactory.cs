@@ -1,15 +1,15 @@
-using Telvovo.Agronomy;
+using Yummy.Agronomy;
 using GalviVan.DataStore;
 using GalviVan.Sync;
-using Telvovo.Logging;
-using Telvovo.Sync;
+using Yummy.Logging;
+using Yummy.Sync;
 
 namespace GalviVan.Agronomy;
 
-public class BlockRowDataFactory(string dbPath, TelvovoWebApiClient apiClient, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string thingTitle = "Block rows") : ISimpleDataFactory<BlockRow, int>
+public class BlockRowDataFactory(string dbPath, YummyWebApiClient apiClient, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string thingTitle = "Block rows") : ISimpleDataFactory<BlockRow, int>
 {
     private string dbPath = dbPath;
-    private TelvovoWebApiClient apiClient = apiClient;
+    private YummyWebApiClient apiClient = apiClient;
     private ILoggerFacade logger = logger;
     private TimeSpan maxTimeOffline = maxTimeOffline;
     private TimeSpan refreshPeriod = refreshPeriod;
@@ -18,7 +18,7 @@ public class BlockRowDataFactory(string dbPath, TelvovoWebApiClient apiClient, I
 
     private BlockRowLocalQuery localQuery;
 
-    public (SimpleLocalQuery<BlockRow, int> LocalQuery, ISyncSlave SyncSlave) Create()
+    public (SimpleLocalQuery<BlockRow, int> localQuery, ISyncSlave syncer) Create()
     {
         var datastore = new BlockRowDatastore(dbPath, logger, keepWindow);
         var memstore = new BlockRowMemoryStore(keepWindow);

@@ -1,18 +1,18 @@
-using Telvovo.Agronomy;
-using Telvovo.Logging;
-using Telvovo.Serialisation;
-using Telvovo.Sync;
-using Telvovo.Types;
+using Yummy.Agronomy;
+using Yummy.Logging;
+using Yummy.Serialisation;
+using Yummy.Sync;
+using Yummy.Types;
 
 namespace GalviVan.Agronomy;
 
 public class BlockRowWebQuery : IRegularQuery<BlockRow, int>, ITimeframeQuery<BlockRow>
 {
-    private readonly TelvovoWebApiClient webapi;
+    private readonly YummyWebApiClient webapi;
     private const string path = "block/row";
     private readonly ILoggerFacade logger;
 
-    public BlockRowWebQuery(TelvovoWebApiClient apiClient, ILoggerFacade logger)
+    public BlockRowWebQuery(YummyWebApiClient apiClient, ILoggerFacade logger)
     {
         this.webapi = apiClient;
         this.logger = logger;

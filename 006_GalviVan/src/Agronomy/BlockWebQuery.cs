@@ -1,18 +1,18 @@
-using Telvovo.Agronomy;
-using Telvovo.Logging;
-using Telvovo.Serialisation;
-using Telvovo.Sync;
-using Telvovo.Types;
+using Yummy.Agronomy;
+using Yummy.Logging;
+using Yummy.Serialisation;
+using Yummy.Sync;
+using Yummy.Types;
 
 namespace GalviVan.Agronomy;
 
 public class BlockWebQuery : IRegularQuery<Block, int>, ITimeframeQuery<Block>
 {
-    private readonly TelvovoWebApiClient webapi;
+    private readonly YummyWebApiClient webapi;
     private const string path = "block/block";
     private readonly ILoggerFacade logger;
 
-    public BlockWebQuery(TelvovoWebApiClient apiClient, ILoggerFacade logger)
+    public BlockWebQuery(YummyWebApiClient apiClient, ILoggerFacade logger)
     {
         this.webapi = apiClient;
         this.logger = logger;

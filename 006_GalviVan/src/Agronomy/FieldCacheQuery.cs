@@ -1,6 +1,6 @@
-using Telvovo.Agronomy;
-using Telvovo.Logging;
-using Telvovo.Types;
+using Yummy.Agronomy;
+using Yummy.Logging;
+using Yummy.Types;
 
 namespace GalviVan.Agronomy;
 
@@ -14,13 +14,13 @@ public class FieldCacheQuery : IFieldQuery
     private readonly IFieldQuery q;
 
     // Caches (will never change once set as read only object)
-    private Dictionary<TelvovoSeason, IEnumerable<Field>> seasonFields;
+    private Dictionary<YummySeason, IEnumerable<Field>> seasonFields;
 
 
     public FieldCacheQuery(IFieldQuery q)
     {
         this.q = q;
-        this.seasonFields = new Dictionary<TelvovoSeason, IEnumerable<Field>>();
+        this.seasonFields = new Dictionary<YummySeason, IEnumerable<Field>>();
     }
 
     public Task<IEnumerable<FieldRow>> GetFieldRowsAsync(DateTime asOfDate)
@@ -28,17 +28,17 @@ public class FieldCacheQuery : IFieldQuery
         return q.GetFieldRowsAsync(asOfDate);
     }
 
-    public async Task<IEnumerable<Field>> GetFieldsAsync(TelvovoSeason season)
+    public async Task<IEnumerable<Field>> GetFieldsAsync(YummySeason season)
     {
         return ( await grabFieldsAsync(season)).ToArray();
     }
 
-    public Task<ResultMessage<IEnumerable<FieldSummary>>> GetFieldSummariesAsync(TelvovoSeason season)
+    public Task<ResultMessage<IEnumerable<FieldSummary>>> GetFieldSummariesAsync(YummySeason season)
     {
         return q.GetFieldSummariesAsync(season);
     }
 
-    private async Task<IEnumerable<Field>> grabFieldsAsync(TelvovoSeason season)
+    private async Task<IEnumerable<Field>> grabFieldsAsync(YummySeason season)
     {
         if (!seasonFields.ContainsKey(season)) seasonFields[season] = await q.GetFieldsAsync(season);
         return seasonFields[season];

@@ -1,9 +1,9 @@
 using System;
-using Telvovo.Agronomy;
+using Yummy.Agronomy;
 using GalviVan.DataStore;
 using GalviVan.Sync;
-using Telvovo.Logging;
-using Telvovo.Sync;
+using Yummy.Logging;
+using Yummy.Sync;
 
 namespace GalviVan.Agronomy
 {
@@ -13,7 +13,7 @@ namespace GalviVan.Agronomy
     public class FieldRowDataFactory : ISimpleDataFactory<FieldRow, (int FieldYear, int FieldNumber)>
     {
         private string dbPath;
-        private TelvovoWebApiClient apiClient;
+        private YummyWebApiClient apiClient;
         private ILoggerFacade logger;
         private TimeSpan maxTimeOffline;
         private TimeSpan refreshPeriod;
@@ -21,7 +21,7 @@ namespace GalviVan.Agronomy
         private int orgStartMonth;
 
         private FieldRowLocalQuery localQuery;
-        public FieldRowDataFactory(string dbPath, TelvovoWebApiClient apiClient, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, int orgStartMonth, string thingTitle = "Field rows")
+        public FieldRowDataFactory(string dbPath, YummyWebApiClient apiClient, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, int orgStartMonth, string thingTitle = "Field rows")
         {
             this.dbPath = dbPath;
             this.apiClient = apiClient;
@@ -45,7 +45,7 @@ namespace GalviVan.Agronomy
             // syncer pulls are what the query reads.
             this.localQuery = new FieldRowLocalQuery(fieldRowDataStore, fieldRowMemstore);
             // The field web query built here is the source the syncer pulls field rows from.
-            FieldRowSyncSlave fieldRowSyncer = new (fieldRowDataStore, fieldRowMemstore, this.apiClient, fieldRowsweb, this.logger, this.maxTimeOffline, this.refreshPeriod, thingTitle: this.thingTitle);
+            FieldRowSyncSlave fieldRowSyncer = new (fieldRowDataStore, fieldRowMemstore, this.apiClient, fieldRowsweb, this.logger, this.maxTimeOffline, this.refreshPeriod, title: this.thingTitle);
 
             return (localQuery, fieldRowSyncer);
         }

@@ -1,5 +1,5 @@
 using GalviVan.DataStore;
-using Telvovo.Agronomy;
+using Yummy.Agronomy;
 namespace GalviVan.Agronomy;
 
 /// <summary>

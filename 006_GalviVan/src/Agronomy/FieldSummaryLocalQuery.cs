@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telvovo.Agronomy;
+using Yummy.Agronomy;
 using GalviVan.DataStore;
-using Telvovo.Types;
+using Yummy.Types;
 
 namespace GalviVan.Agronomy;
 

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telvovo.Agronomy;
-using Telvovo.Serialisation;
-using Telvovo.Sync;
-using Telvovo.Types;
+using Yummy.Agronomy;
+using Yummy.Serialisation;
+using Yummy.Sync;
+using Yummy.Types;
 
 namespace GalviVan.Agronomy;
 
@@ -19,9 +19,9 @@ public class FieldWebQuery :
 {
     private const string path = "field";
     private readonly int orgStartMonth;
-    private readonly TelvovoWebApiClient webapi;
+    private readonly YummyWebApiClient webapi;
 
-    public FieldWebQuery(TelvovoWebApiClient api, int orgStartMonth)
+    public FieldWebQuery(YummyWebApiClient api, int orgStartMonth)
     {
         this.webapi = api;
         this.orgStartMonth = orgStartMonth;
@@ -46,12 +46,12 @@ public class FieldWebQuery :
     /// Only the year of the season start date is sent, for example a season starting 2024-07-01
     /// requests field/2024.
     /// </summary>
-    public async Task<IEnumerable<Field>> GetFieldsAsync(TelvovoSeason season)
+    public async Task<IEnumerable<Field>> GetFieldsAsync(YummySeason season)
     {
-        return await webapi.GetAsync<IEnumerable<Telvovo.Agronomy.Field>>($"{path}/{season.SeasonStartDate.Year}", 30);
+        return await webapi.GetAsync<IEnumerable<Yummy.Agronomy.Field>>($"{path}/{season.SeasonStartDate.Year}", 30);
     }
 
-    public async Task<ResultMessage<IEnumerable<FieldSummary>>> GetFieldSummariesAsync(TelvovoSeason season)
+    public async Task<ResultMessage<IEnumerable<FieldSummary>>> GetFieldSummariesAsync(YummySeason season)
     {
         return await webapi.GetExpectResultMessageAsync<IEnumerable<FieldSummary>>($"{path}/summary/{season.SeasonStartDate.Year}", SerializationMethod.JSON, 30);
     }
@@ -61,7 +61,7 @@ public class FieldWebQuery :
     /// </summary>
     async Task<ResultMessage<IEnumerable<FieldSummary>>> IBasicSyncQuery<FieldSummary>.PullAllAsync()
     {
-        return await GetFieldSummariesAsync(TelvovoSeason.FromDate(DateTime.Now, this.orgStartMonth));
+        return await GetFieldSummariesAsync(YummySeason.FromDate(DateTime.Now, this.orgStartMonth));
     }
 
     /// <summary>
@@ -72,7 +72,7 @@ public class FieldWebQuery :
     {
         try
         {
-            return ResultMessage<IEnumerable<Field>>.Succeed(await GetFieldsAsync(TelvovoSeason.FromDate(DateTime.Now, this.orgStartMonth)));
+            return ResultMessage<IEnumerable<Field>>.Succeed(await GetFieldsAsync(YummySeason.FromDate(DateTime.Now, this.orgStartMonth)));
         }
         catch (Exception e)
         {

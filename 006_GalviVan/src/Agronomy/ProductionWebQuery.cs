@@ -1,5 +1,5 @@
-using Telvovo.Agronomy;
-using Telvovo.Types;
+using Yummy.Agronomy;
+using Yummy.Types;
 
 namespace GalviVan.Agronomy;
 using System;
@@ -12,14 +12,14 @@ using System.Collections.Generic;
 public class ProductionWebQuery : IProductionQuery
 {
     const string path = "production";
-    readonly TelvovoWebApiClient webapi;
+    readonly YummyWebApiClient webapi;
 
-    public ProductionWebQuery(TelvovoWebApiClient api)
+    public ProductionWebQuery(YummyWebApiClient api)
     {
         this.webapi = api;
     }
 
-    public async Task<IEnumerable<FieldProductionDay>> GetFieldProductionAsync(TelvovoSeason season)
+    public async Task<IEnumerable<FieldProductionDay>> GetFieldProductionAsync(YummySeason season)
     {
         var resultMessage = await webapi.GetResultMessageAsync<IEnumerable<FieldProductionDay>>($"{path}/{season.SeasonStartDate.Year}", 30);
 

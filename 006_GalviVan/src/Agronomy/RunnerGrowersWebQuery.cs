@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telvovo.List;
-using Telvovo.Serialisation;
-using Telvovo.Sync;
+using Yummy.List;
+using Yummy.Serialisation;
+using Yummy.Sync;
 
 namespace GalviVan.Agronomy;
 
@@ -12,10 +12,10 @@ namespace GalviVan.Agronomy;
 /// </summary>
 public class RunnerGrowersWebQuery : IRunnerGrowerQuery
 {
-    private readonly TelvovoWebApiClient webApi;
+    private readonly YummyWebApiClient webApi;
     const string path = "runnergrower";
 
-    public RunnerGrowersWebQuery(TelvovoWebApiClient webApi)
+    public RunnerGrowersWebQuery(YummyWebApiClient webApi)
     {
         this.webApi = webApi;
     }

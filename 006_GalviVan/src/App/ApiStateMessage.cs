@@ -1,4 +1,3 @@
-using Yummy.HttpLib;
 
 namespace GalviVan.App;
 

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Yummy.Logging;
 using Yummy.Types;
 using Yummy.App;
-using Yummy.HttpLib;
 
 namespace GalviVan.App;
 
@@ -13,10 +12,10 @@ public class AppSettingsWebQuery : IAppSettingsQuery
 {
     private readonly YummyWebApiClient webapi;
     private readonly ILoggerFacade logger;
-    private readonly Types.IMessageStream mediator;
+    private readonly Yummy.Types.IMessageStream mediator;
     readonly string path = "app";
 
-    public AppSettingsWebQuery(YummyWebApiClient webapi, Types.IMessageStream mediator, ILoggerFacade logger)
+    public AppSettingsWebQuery(YummyWebApiClient webapi, Yummy.Types.IMessageStream mediator, ILoggerFacade logger)
     {
         this.webapi = webapi;
         this.mediator = mediator;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Yummy.App;
 using Yummy.Central;
 using GalviVan.Central;
-using Yummy.HttpLib;
 using Yummy.Logging;
 using Yummy.Serialisation;
 using Yummy.Types;
@@ -40,10 +39,10 @@ public class ConnectionManager
     }
     public Connections Connections => liveConnections ?? savedConnections ?? hardConnections;
     public DateTime? LastCheck { get; private set; }
-    private readonly Logging.ILoggerFacade logger;
+    private readonly Yummy.Logging.ILoggerFacade logger;
     private readonly string orgCode;
     private readonly IAppConfig localConfig;
-    private readonly Types.IMessageStream messageStream;
+    private readonly Yummy.Types.IMessageStream messageStream;
     List<Func<Connections, Task<ResultMessage>>> updateFunctions;
 
     public const string CachedConnectionsKey = "CachedConnectionsKey";

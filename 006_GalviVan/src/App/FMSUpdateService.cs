@@ -5,10 +5,10 @@ using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Specialized;
-using Telvovo.App;
-using Telvovo.Central;
-using Telvovo.Logging;
-using Telvovo.Types;
+using Yummy.App;
+using Yummy.Central;
+using Yummy.Logging;
+using Yummy.Types;
 
 namespace GalviVan.App
 {
@@ -104,7 +104,7 @@ namespace GalviVan.App
                     {
                         var percentComplete = (int)(offset*100 / length);
                         offset = saveStream.Position;
-                        var range = new Azure.HttpRange(offset, bufflength);
+                        var range = new global::Azure.HttpRange(offset, bufflength);
                         var result = await installerBlob.DownloadAsync(range);
                         await result.Value.Content.CopyToAsync(saveStream);
                         if (offset + bufflength >= length)

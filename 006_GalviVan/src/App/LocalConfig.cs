@@ -4,9 +4,9 @@ using System.IO;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Nito.AsyncEx;
-using Telvovo.Logging;
+using Yummy.Logging;
 using Newtonsoft.Json;
-using Telvovo.App;
+using Yummy.App;
 
 namespace GalviVan.App
 {

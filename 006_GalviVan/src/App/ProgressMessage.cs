@@ -1,5 +1,5 @@
 using System;
-using Telvovo.Types;
+using Yummy.Types;
 
 namespace GalviVan.App
 {

@@ -1,12 +1,11 @@
 using System;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using Telvovo.App;
-using Telvovo.App.DataAccess;
+using Yummy.App;
 using GalviVan.Sync;
-using Telvovo.Logging;
-using Telvovo.Sync;
-using Telvovo.Types;
+using Yummy.Logging;
+using Yummy.Sync;
+using Yummy.Types;
 
 
 namespace GalviVan.App
@@ -17,7 +16,7 @@ namespace GalviVan.App
         private readonly Func<string, DateTimeOffset, bool> SetSyncTime;
         private readonly Func<string, DateTimeOffset?> GetSyncTime;
         private readonly Func<Task<bool>> SaveConfig;
-        private readonly TelvovoWebApiClient webapi;
+        private readonly YummyWebApiClient webapi;
         private readonly ILoggerFacade logger;
         private readonly IAppSettingsQuery query;
         private readonly ApplicationDomain[] domains;
@@ -30,7 +29,7 @@ namespace GalviVan.App
         private DateTimeOffset? lastSyncTime = null;
 
 
-        public SettingsSyncSlave(Func<string, string, bool> setSettingHandle, Func<string, DateTimeOffset, bool> setSyncTimeHandle, Func<string, DateTimeOffset?> getSyncTimeHandle, Func<Task<bool>> saveConfigHandle, TelvovoWebApiClient webapi, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, ILoggerFacade logger, IAppSettingsQuery settingsWebQuery, string title, ApplicationDomain[] domains, string lastSyncedAtKey = "AppSettingsLastSyncedAt")
+        public SettingsSyncSlave(Func<string, string, bool> setSettingHandle, Func<string, DateTimeOffset, bool> setSyncTimeHandle, Func<string, DateTimeOffset?> getSyncTimeHandle, Func<Task<bool>> saveConfigHandle, YummyWebApiClient webapi, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, ILoggerFacade logger, IAppSettingsQuery settingsWebQuery, string title, ApplicationDomain[] domains, string lastSyncedAtKey = "AppSettingsLastSyncedAt")
         {
             this.SetKeyValue = setSettingHandle;
             this.SetSyncTime = setSyncTimeHandle;

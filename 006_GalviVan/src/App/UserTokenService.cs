@@ -5,9 +5,9 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using Telvovo.App;
-using Telvovo.Logging;
-using Telvovo.Types;
+using Yummy.App;
+using Yummy.Logging;
+using Yummy.Types;
 
 namespace GalviVan.App
 {
@@ -140,7 +140,7 @@ namespace GalviVan.App
                     // Read tokens         
                     var msg = await response.Content.ReadAsStringAsync();
                     var token = JsonConvert.DeserializeObject<Dictionary<string,string>>(msg);                    
-                    SetToken(token["access_token"]);                    
+                    await SetToken(token["access_token"]);                    
                     return ResultMessage.Succeed("Login successful");
                 } else
                 {

@@ -37,7 +37,7 @@ namespace GalviVan.Azure
             try
             {
                 var blobNameFace = $"{employeeId}{ImageSizeUtils.ImageSizePostfix[ImageSize.Face]}";
-                var blobNameIdCard = $"{employeeId}{ImageSizeUtils.ImageSizePostfix[ImageSize.IDCARD]}";
+                var blobNameIdCard = $"{employeeId}{ImageSizeUtils.ImageSizePostfix[ImageSize.IDCard]}";
                 // Both existence checks start before either is awaited, so the two lookups run in
                 // parallel rather than one after the other.
                 var faceExistsTask = BlobExistsAsync(blobNameFace);

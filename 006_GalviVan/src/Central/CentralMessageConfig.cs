@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Reactive.Subjects;
 using Yummy.Central;
-using Yummy.HttpLib;
 using Yummy.Logging;
 using Yummy.Serialisation;
 using Yummy.Types;

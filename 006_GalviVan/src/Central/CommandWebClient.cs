@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Yummy.Central;
-using Yummy.HttpLib;
 using Yummy.Serialisation;
 using Yummy.Types;
 
@@ -26,7 +25,7 @@ public class CommandWebClient : IAsyncMessageConsumer<IYummyCommand>
     }
     public Task<ResultMessage> ExecuteAsync(CommandRecord record, CancellationToken cancellationToken, int msTimeout)
     {
-        return webapi.PostAsync(commandPath, record, cancellationToken, msTimeout);
+        return webapi.PostAsync(commandPath, record, cancellationToken, msTimeout / 1000);
     }
     public Task<ResultMessage> EnqueueAsync(CommandRecord record)
     {
@@ -35,7 +34,7 @@ public class CommandWebClient : IAsyncMessageConsumer<IYummyCommand>
 
     public async Task ConsumeAsync(IEnvelope<IYummyCommand> env)
     {
-        var record = CommandRecord.FromEnvelope(env, SerializationMethod.Protobuf);
+        var record = CommandRecord.FromEnvelope(env, SerializationMethod.JSON);
         Console.WriteLine("caught a {0}, posting to server", record.CommandType);
         ResultMessage res; 
         if (env.TBody is IYummyOperation) {
@@ -45,7 +44,7 @@ public class CommandWebClient : IAsyncMessageConsumer<IYummyCommand>
             Console.WriteLine("...where it will be queued");
             res = await webapi.PostAsync(commandQueuePath, record);
         } else
-            res = await webapi.PostAsync(commandPath, record, 25000);
+            res = await webapi.PostAsync(commandPath, record, 25);
         if (!res.Success)
             throw new Exception(res.Message);
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Yummy.Central;
-using Yummy.HttpLib;
 
 namespace GalviVan.Central {
     public class CommandWebQuery {

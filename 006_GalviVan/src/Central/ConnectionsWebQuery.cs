@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Yummy.Central;
-using Yummy.HttpLib;
 using Yummy.Serialisation;
 
 namespace GalviVan.Central;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Yummy.Central;
-using Yummy.HttpLib;
 
 namespace GalviVan.Central;
 

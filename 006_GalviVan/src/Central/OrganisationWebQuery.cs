@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Yummy.Central;
-using Yummy.HttpLib;
 
 namespace GalviVan.Central {
     public class OrganisationWebQuery : IOrganisationQuery {

@@ -381,6 +381,19 @@ public class BlockCellDatastore(string fullPath, ILoggerFacade logger, TimeSpan 
         }
     }
 
+    /// <summary>
+    /// The earliest effective date held, or null when the table is empty.
+    /// </summary>
+    public async Task<DateTime?> GetBeginning()
+    {
+        using (await mutex.LockAsync())
+        {
+            using var db = new ClientDataStoreContext(fullPath);
+            if (await db.BlockCell.AsNoTracking().AnyAsync() == false) return null;
+            return await db.BlockCell.AsNoTracking().MinAsync(a => a.EffectiveDate);
+        }
+    }
+
     public async Task<DateTimeOffset?> GetSyncTimeAsync()
     {
         using (await mutex.LockAsync())

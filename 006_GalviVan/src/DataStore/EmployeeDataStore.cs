@@ -304,6 +304,29 @@ namespace GalviVan.DataStore
             return true;
         }
 
+        /// <summary>
+        /// Removes thing's row; an employee not held locally changes nothing.
+        /// </summary>
+        public async Task<bool> RemoveAsync(EmployeeSummary thing)
+        {
+            using (await mutex.LockAsync())
+            {
+                using (ClientDataStoreContext db = new ClientDataStoreContext(fullPath))
+                {
+                    try
+                    {
+                        await db.Database.ExecuteSqlRawAsync("Delete from Employee Where EmployeeId = {0}", thing.EmployeeId);
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.Error(ex);
+                        return false;
+                    }
+                }
+            }
+            return true;
+        }
+
         #endregion BasicDataStore
 
         #region Bus

@@ -234,6 +234,29 @@ namespace GalviVan.DataStore
             return true;
         }
 
+        /// <summary>
+        /// Removes the rate row of thing's employee; an employee without a row changes nothing.
+        /// </summary>
+        public async Task<bool> RemoveAsync(EmployeeHourlyPayRate thing)
+        {
+            using (await mutex.LockAsync())
+            {
+                using (ClientDataStoreContext db = new ClientDataStoreContext(fullPath))
+                {
+                    try
+                    {
+                        await db.Database.ExecuteSqlRawAsync("Delete from [EmployeeHourlyPayRate] Where EmployeeId = {0}", thing.EmployeeId);
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.Error(ex);
+                        return false;
+                    }
+                }
+            }
+            return true;
+        }
+
         #endregion BasicDataStore
 
         #region SyncInfo

@@ -1,4 +1,4 @@
-using Telvovo.Sync;
+using Yummy.Sync;
 
 namespace GalviVan.DataStore;
 

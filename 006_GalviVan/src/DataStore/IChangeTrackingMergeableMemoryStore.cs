@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Telvovo.Sync;
+using Yummy.Sync;
 
 namespace GalviVan.DataStore;
 

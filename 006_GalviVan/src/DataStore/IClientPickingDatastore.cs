@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System;
-using Telvovo.Agronomy;
-using Telvovo.Types;
+using Yummy.Agronomy;
+using Yummy.Types;
 
 namespace GalviVan.DataStore;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Telvovo.Agronomy;
+using Yummy.Agronomy;
 
 namespace GalviVan.DataStore;
 

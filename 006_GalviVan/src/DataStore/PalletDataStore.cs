@@ -1,10 +1,10 @@
 using Nito.AsyncEx;
 
-using Telvovo.App;
-using Telvovo.Logging;
-using Telvovo.Packing;
-using Telvovo.Serialisation;
-using Telvovo.Types;
+using Yummy.App;
+using Yummy.Logging;
+using Yummy.Packing;
+using Yummy.Serialisation;
+using Yummy.Types;
 
 namespace GalviVan.DataStore;
 

@@ -17,7 +17,7 @@ namespace GalviVan.DataStore
         /// either key. RecordType is the runtime type's full name, which is the value Rehydrate
         /// callers use to pick the target type.
         /// </summary>
-        public static SqliteLocalRecord FromPallet(Packing.Pallet p)
+        public static SqliteLocalRecord FromPallet(Yummy.Packing.Pallet p)
         {
             // Serialised with the shared JsonSettings so that Rehydrate, which uses the same
             // settings, reads back the same shape.

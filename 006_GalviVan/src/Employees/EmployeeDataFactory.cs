@@ -19,7 +19,7 @@ namespace GalviVan.Employees
         TimeSpan maxTimeOffline;
         TimeSpan refreshPeriod;
         string thingTitle;
-        App.IAppConfig localUserConfig;
+        Yummy.App.IAppConfig localUserConfig;
         private readonly string employeeAzureConnectionString;
         private string orgCode;
         private Azure.EmployeeAzureClient azureClient;
@@ -31,7 +31,7 @@ namespace GalviVan.Employees
             TimeSpan maxTimeOffline,
             TimeSpan refreshPeriod,
             string orgCode,
-            App.IAppConfig localUserConfig,
+            Yummy.App.IAppConfig localUserConfig,
             string employeeAzureConnectionString,
             string thingTitle = "Employees")
         {

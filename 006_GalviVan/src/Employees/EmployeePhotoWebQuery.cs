@@ -1,5 +1,5 @@
 using Yummy.Types;
-using YummyCore.Employees;
+using Yummy.Employees;
 
 namespace GalviVan.Employees;
 

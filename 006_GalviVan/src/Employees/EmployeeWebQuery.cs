@@ -2,7 +2,7 @@ using Yummy.Employees;
 using Yummy.Serialisation;
 using Yummy.Types;
 using Yummy.Worker;
-using YummyCore.Employees;
+using Yummy.Employees;
 
 namespace GalviVan.Employees;
 

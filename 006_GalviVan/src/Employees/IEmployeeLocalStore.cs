@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using GalviVan.DataStore;
-using Telvovo.Employees;
+using Yummy.Employees;
 
 namespace GalviVan.Employees;
 

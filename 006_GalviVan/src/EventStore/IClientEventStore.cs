@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telvovo.Central;
-using Telvovo.Types;
+using Yummy.Central;
+using Yummy.Types;
 
 namespace GalviVan.EventStore;
 
 /// <summary>
 /// Local store of events that records which have been sent to the server.
 /// </summary>
-public interface IClientEventStore : IAsyncMessageConsumer<ITelvovoEvent>
+public interface IClientEventStore : IAsyncMessageConsumer<IYummyEvent>
 {
     Task Save(EventRecord @event);
     Task<IEnumerable<EventRecord>> GetEventsFor(Guid aggregateId);

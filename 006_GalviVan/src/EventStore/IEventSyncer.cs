@@ -1,13 +1,13 @@
 using System;
 using System.Threading.Tasks;
-using Telvovo.Types;
+using Yummy.Types;
 
 namespace GalviVan.EventStore;
 
 /// <summary>
 /// Sends local events to the server and reports how far syncing has got.
 /// </summary>
-public interface IEventSyncer : IAsyncMessageConsumer<ITelvovoEvent>
+public interface IEventSyncer : IAsyncMessageConsumer<IYummyEvent>
 {
     int Unsynced { get; }
     /// <summary>

@@ -37,12 +37,12 @@ public class PunnetTypeWebQuery : IBasicSyncQuery<PunnetType>, IPunnetTypeQuery
 
     public Task<ResultMessage<IEnumerable<PunnetPayRate>>> GetRatesAsync()
     {
-        return webapi.GetExpectResultMessageAsync<IEnumerable<PunnetPayRate>>($"{path}/rates", Serialisation.SerializationMethod.ProtoBufferBinary);
+        return webapi.GetExpectResultMessageAsync<IEnumerable<PunnetPayRate>>($"{path}/rates", Yummy.Serialisation.SerializationMethod.ProtoBufferBinary);
     }
 
     public Task<ResultMessage<IEnumerable<PackagingCost>>> GetPackagingCostsAsync()
     {
-        return webapi.GetExpectResultMessageAsync<IEnumerable<PackagingCost>>($"{path}/costs", Serialisation.SerializationMethod.ProtoBufferBinary);
+        return webapi.GetExpectResultMessageAsync<IEnumerable<PackagingCost>>($"{path}/costs", Yummy.Serialisation.SerializationMethod.ProtoBufferBinary);
     }
 
     /// <summary>
@@ -51,7 +51,7 @@ public class PunnetTypeWebQuery : IBasicSyncQuery<PunnetType>, IPunnetTypeQuery
     /// </summary>
     public async Task<ResultMessage<IEnumerable<PunnetType>>> PullAllAsync()
     {
-        return await webapi.GetResultMessageAsync<IEnumerable<PunnetType>>(path, Serialisation.SerializationMethod.Json, 30);
+        return await webapi.GetResultMessageAsync<IEnumerable<PunnetType>>(path, Yummy.Serialisation.SerializationMethod.Json, 30);
     }
 
 }

@@ -23,6 +23,6 @@ public class TimesheetActivityWebQuery : IBasicSyncQuery<TimesheetActivityDto>
     public async Task<ResultMessage<IEnumerable<TimesheetActivityDto>>> PullAllAsync()
     {
         var route = $"{path}/activityp";
-        return await webapi.GetResultMessageAsync<IEnumerable<TimesheetActivityDto>>(route, Serialisation.SerializationMethod.ProtoBufferBinary, 30);
+        return await webapi.GetResultMessageAsync<IEnumerable<TimesheetActivityDto>>(route, Yummy.Serialisation.SerializationMethod.ProtoBufferBinary, 30);
     }
 }

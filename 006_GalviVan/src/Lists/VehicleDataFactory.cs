@@ -36,7 +36,7 @@ namespace GalviVan.Lists
         /// The local query and sync slave share the same store and memory cache; calling Create
         /// twice gives two separate caches.
         /// </summary>
-        public (SimpleLocalQuery<Vehicle, Guid> LocalQ, ISyncSlave SyncS) Create()
+        public (SimpleLocalQuery<Vehicle, Guid> localQuery, ISyncSlave syncer) Create()
         {
             var vts = new VehiclesDataStore(dbPath, logger);
             var vtm = new VehiclesMemoryStore();

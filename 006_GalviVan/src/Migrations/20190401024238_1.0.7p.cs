@@ -19,8 +19,8 @@ namespace GalviVan.Migrations
 
             migrationBuilder.CreateTable(name: "PiecemealRecordBackup", columns: table => new
             {
-                RecordId = table.Column<Guid>(nullable: false),
-                BatchId = table.Column<int>(nullable: false),
+                RecordId = table.Column<int>(nullable: false),
+                BatchId = table.Column<Guid>(nullable: false),
                 EmployeeId = table.Column<int>(nullable: false),
                 Quantity = table.Column<decimal>(nullable: false),
                 LunchTime = table.Column<decimal>(nullable: false)
@@ -38,9 +38,9 @@ namespace GalviVan.Migrations
 
             migrationBuilder.CreateTable(name: "PiecemealRecord", columns: table => new
             {
-                RecordId = table.Column<Guid>(nullable: false),
-                BatchId = table.Column<int>(nullable: false)
+                RecordId = table.Column<int>(nullable: false)
                     .Annotation("Sqlite:Autoincrement", true),
+                BatchId = table.Column<Guid>(nullable: false),
                 EmployeeId = table.Column<int>(nullable: false),
                 Quantity = table.Column<decimal>(nullable: false),
                 LunchTime = table.Column<float>(nullable: true),
@@ -77,8 +77,8 @@ namespace GalviVan.Migrations
             // must not exist when either step starts.
             migrationBuilder.CreateTable(name: "PiecemealRecordBackup", columns: table => new
             {
-                RecordId = table.Column<Guid>(nullable: false),
-                BatchId = table.Column<int>(nullable: false),
+                RecordId = table.Column<int>(nullable: false),
+                BatchId = table.Column<Guid>(nullable: false),
                 EmployeeId = table.Column<int>(nullable: false),
                 Quantity = table.Column<decimal>(nullable: false),
                 LunchTime = table.Column<decimal>(nullable: false)
@@ -96,9 +96,9 @@ namespace GalviVan.Migrations
 
             migrationBuilder.CreateTable(name: "PiecemealRecord", columns: table => new
             {
-                RecordId = table.Column<Guid>(nullable: false),
-                BatchId = table.Column<int>(nullable: false)
+                RecordId = table.Column<int>(nullable: false)
                     .Annotation("Sqlite:Autoincrement", true),
+                BatchId = table.Column<Guid>(nullable: false),
                 EmployeeId = table.Column<int>(nullable: false),
                 Quantity = table.Column<decimal>(nullable: false),
                 LunchTime = table.Column<decimal>(nullable: false)

@@ -130,7 +130,7 @@ namespace GalviVan.Migrations
             modelBuilder
                 .HasAnnotation("ProductVersion", "2.2.4-servicing-10062");
 
-            modelBuilder.Entity("Telvovo.Agronomy.Field", b =>
+            modelBuilder.Entity("Yummy.Agronomy.Field", b =>
                 {
                     b.Property<int>("FieldYear");
 
@@ -155,7 +155,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Field");
                 });
 
-            modelBuilder.Entity("Telvovo.Agronomy.FieldSummary", b =>
+            modelBuilder.Entity("Yummy.Agronomy.FieldSummary", b =>
                 {
                     b.Property<int>("FieldYear");
 
@@ -299,7 +299,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WorkerTagHistory");
                 });
 
-            modelBuilder.Entity("Telvovo.Equipment.Vehicle", b =>
+            modelBuilder.Entity("Yummy.Equipment.Vehicle", b =>
                 {
                     b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd();
@@ -315,7 +315,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Vehicle");
                 });
 
-            modelBuilder.Entity("Telvovo.List.ContractGrower", b =>
+            modelBuilder.Entity("Yummy.List.ContractGrower", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -333,7 +333,7 @@ namespace GalviVan.Migrations
                     b.ToTable("ContractGrower");
                 });
 
-            modelBuilder.Entity("Telvovo.List.Cultivar", b =>
+            modelBuilder.Entity("Yummy.List.Cultivar", b =>
                 {
                     b.Property<Guid>("CultivarGuid")
                         .ValueGeneratedOnAdd();
@@ -355,7 +355,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Cultivar");
                 });
 
-            modelBuilder.Entity("Telvovo.List.Division", b =>
+            modelBuilder.Entity("Yummy.List.Division", b =>
                 {
                     b.Property<string>("DivisionCode")
                         .ValueGeneratedOnAdd();
@@ -371,7 +371,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Division");
                 });
 
-            modelBuilder.Entity("Telvovo.List.FruitGrade", b =>
+            modelBuilder.Entity("Yummy.List.FruitGrade", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -387,7 +387,7 @@ namespace GalviVan.Migrations
                     b.ToTable("FruitGrade");
                 });
 
-            modelBuilder.Entity("Telvovo.List.FruitSize", b =>
+            modelBuilder.Entity("Yummy.List.FruitSize", b =>
                 {
                     b.Property<string>("Id")
                         .ValueGeneratedOnAdd();
@@ -403,7 +403,7 @@ namespace GalviVan.Migrations
                     b.ToTable("FruitSize");
                 });
 
-            modelBuilder.Entity("Telvovo.List.Location", b =>
+            modelBuilder.Entity("Yummy.List.Location", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -415,7 +415,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Location");
                 });
 
-            modelBuilder.Entity("Telvovo.List.PunnetType", b =>
+            modelBuilder.Entity("Yummy.List.PunnetType", b =>
                 {
                     b.Property<int>("PunnetTypeId")
                         .ValueGeneratedOnAdd();
@@ -445,7 +445,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PunnetType");
                 });
 
-            modelBuilder.Entity("Telvovo.List.WarningType", b =>
+            modelBuilder.Entity("Yummy.List.WarningType", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -459,7 +459,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WarningType");
                 });
 
-            modelBuilder.Entity("Telvovo.Packing.BatchNumber", b =>
+            modelBuilder.Entity("Yummy.Packing.BatchNumber", b =>
                 {
                     b.Property<Guid>("BatchNumberGuid")
                         .ValueGeneratedOnAdd();
@@ -491,7 +491,7 @@ namespace GalviVan.Migrations
                     b.ToTable("BatchNumber");
                 });
 
-            modelBuilder.Entity("Telvovo.Packing.PackedTray", b =>
+            modelBuilder.Entity("Yummy.Packing.PackedTray", b =>
                 {
                     b.Property<Guid>("PackingTrayId")
                         .ValueGeneratedOnAdd();
@@ -523,7 +523,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PackedTray");
                 });
 
-            modelBuilder.Entity("Telvovo.Packing.PunnetIssue.PackingPunnet", b =>
+            modelBuilder.Entity("Yummy.Packing.PunnetIssue.PackingPunnet", b =>
                 {
                     b.Property<Guid>("PackingPunnetsId")
                         .ValueGeneratedOnAdd();
@@ -553,7 +553,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PackingPunnet");
                 });
 
-            modelBuilder.Entity("Telvovo.Performance.Warning", b =>
+            modelBuilder.Entity("Yummy.Performance.Warning", b =>
                 {
                     b.Property<Guid>("WarningId")
                         .ValueGeneratedOnAdd();
@@ -581,7 +581,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Warning");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickBox", b =>
+            modelBuilder.Entity("Yummy.Picking.PickBox", b =>
                 {
                     b.Property<Guid>("PickBoxGuid")
                         .ValueGeneratedOnAdd();
@@ -621,7 +621,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PickBox");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighIn", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighIn", b =>
                 {
                     b.Property<Guid>("WeighInId")
                         .ValueGeneratedOnAdd();
@@ -647,7 +647,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PickingWeighIn");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInDto", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInDto", b =>
                 {
                     b.Property<Guid>("WeighInId")
                         .ValueGeneratedOnAdd();
@@ -673,7 +673,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WeighIn");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTray", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTray", b =>
                 {
                     b.Property<Guid>("WeignInTrayId")
                         .ValueGeneratedOnAdd();
@@ -697,7 +697,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PickingWeighInTray");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTrayDto", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTrayDto", b =>
                 {
                     b.Property<Guid>("WeighInTrayId")
                         .ValueGeneratedOnAdd();
@@ -715,7 +715,7 @@ namespace GalviVan.Migrations
 
             // This entry must list the same four key columns, in the same order, as the table
             // created in Up, or the next generated step will try to rebuild the key again.
-            modelBuilder.Entity("Telvovo.Picking.TeamMember", b =>
+            modelBuilder.Entity("Yummy.Picking.TeamMember", b =>
                 {
                     b.Property<int>("TeamId");
 
@@ -732,7 +732,7 @@ namespace GalviVan.Migrations
 
             // These columns mirror PickBox's columns, with the employee swapped for TeamId and
             // LocationId; the three indexes listed here match the ones Up creates.
-            modelBuilder.Entity("Telvovo.Picking.TeamPick", b =>
+            modelBuilder.Entity("Yummy.Picking.TeamPick", b =>
                 {
                     b.Property<Guid>("TeamPickGuid")
                         .ValueGeneratedOnAdd();
@@ -777,7 +777,7 @@ namespace GalviVan.Migrations
                     b.ToTable("TeamPick");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.TrayDefinition", b =>
+            modelBuilder.Entity("Yummy.Picking.TrayDefinition", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -809,7 +809,7 @@ namespace GalviVan.Migrations
                     b.ToTable("TrayDefinition");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.LocalPiecemealRecord", b =>
+            modelBuilder.Entity("Yummy.Work.LocalPiecemealRecord", b =>
                 {
                     b.Property<int>("RecordId")
                         .ValueGeneratedOnAdd();
@@ -833,7 +833,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PiecemealRecord");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.PiecemealNote", b =>
+            modelBuilder.Entity("Yummy.Work.PiecemealNote", b =>
                 {
                     b.Property<Guid>("BatchId")
                         .ValueGeneratedOnAdd();
@@ -865,7 +865,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PiecemealNote");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.RawTimesheetRecord", b =>
+            modelBuilder.Entity("Yummy.Work.RawTimesheetRecord", b =>
                 {
                     b.Property<Guid>("TimeSheetId")
                         .ValueGeneratedOnAdd();
@@ -891,7 +891,7 @@ namespace GalviVan.Migrations
                     b.ToTable("TimeSheet");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.TimesheetActivityDto", b =>
+            modelBuilder.Entity("Yummy.Work.TimesheetActivityDto", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -921,17 +921,17 @@ namespace GalviVan.Migrations
 
             // The foreign key links each tray row to its weigh-in by Guid, and deleting a weigh-in
             // cascades to delete that weigh-in's trays.
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTray", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTray", b =>
                 {
-                    b.HasOne("Telvovo.Picking.PickingWeighIn")
+                    b.HasOne("Yummy.Picking.PickingWeighIn")
                         .WithMany()
                         .HasForeignKey("WeighInId")
                         .OnDelete(DeleteBehavior.Cascade);
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTrayDto", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTrayDto", b =>
                 {
-                    b.HasOne("Telvovo.Picking.PickingWeighInDto")
+                    b.HasOne("Yummy.Picking.PickingWeighInDto")
                         .WithMany()
                         .HasForeignKey("WeighInId")
                         .OnDelete(DeleteBehavior.Cascade);
@@ -939,9 +939,9 @@ namespace GalviVan.Migrations
 
             // Piecemeal records point to their note by BatchId, and deleting the note also deletes
             // those records through the cascade.
-            modelBuilder.Entity("Telvovo.Work.LocalPiecemealRecord", b =>
+            modelBuilder.Entity("Yummy.Work.LocalPiecemealRecord", b =>
                 {
-                    b.HasOne("Telvovo.Work.PiecemealNote")
+                    b.HasOne("Yummy.Work.PiecemealNote")
                         .WithMany()
                         .HasForeignKey("BatchId")
                         .OnDelete(DeleteBehavior.Cascade);

@@ -11,6 +11,256 @@ namespace GalviVan.Migrations
     public partial class Initial : Migration
     {
         /// <summary>
+        /// Creates the first fifteen tables of the client database, as the target model below
+        /// describes them.
+        /// </summary>
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.CreateTable(
+                name: "Activity",
+                columns: table => new
+                {
+                    Id = table.Column<int>(nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    Archived = table.Column<bool>(nullable: true),
+                    Category = table.Column<string>(nullable: true),
+                    Description = table.Column<string>(nullable: true),
+                    DivisionCode = table.Column<string>(nullable: true),
+                    GLCode = table.Column<string>(nullable: true),
+                    IsPiecemeal = table.Column<bool>(nullable: false),
+                    Order = table.Column<int>(nullable: true),
+                    SystemCode = table.Column<string>(nullable: true)
+                },
+                constraints: table => table.PrimaryKey("PK_Activity", x => x.Id));
+
+            migrationBuilder.CreateTable(
+                name: "Cultivar",
+                columns: table => new
+                {
+                    CultivarGuid = table.Column<Guid>(nullable: false),
+                    Archived = table.Column<bool>(nullable: true),
+                    CultivarId = table.Column<int>(nullable: false),
+                    Description = table.Column<string>(nullable: true),
+                    DivisionCode = table.Column<string>(nullable: true),
+                    FreshProduceCode = table.Column<string>(nullable: true),
+                    Notes = table.Column<string>(nullable: true)
+                },
+                constraints: table => table.PrimaryKey("PK_Cultivar", x => x.CultivarGuid));
+
+            migrationBuilder.CreateTable(
+                name: "Division",
+                columns: table => new
+                {
+                    DivisionCode = table.Column<string>(nullable: false),
+                    Archived = table.Column<bool>(nullable: false),
+                    IsDefault = table.Column<bool>(nullable: false),
+                    Name = table.Column<string>(nullable: true)
+                },
+                constraints: table => table.PrimaryKey("PK_Division", x => x.DivisionCode));
+
+            migrationBuilder.CreateTable(
+                name: "Employee",
+                columns: table => new
+                {
+                    EmployeeId = table.Column<int>(nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    ContractorId = table.Column<int>(nullable: false),
+                    FirstName = table.Column<string>(nullable: true),
+                    IsActive = table.Column<bool>(nullable: false),
+                    KnownAs = table.Column<string>(nullable: true),
+                    LastName = table.Column<string>(nullable: true)
+                },
+                constraints: table => table.PrimaryKey("PK_Employee", x => x.EmployeeId));
+
+            migrationBuilder.CreateTable(
+                name: "Field",
+                columns: table => new
+                {
+                    FieldYear = table.Column<int>(nullable: false),
+                    FieldNumber = table.Column<int>(nullable: false),
+                    CultivarId = table.Column<Guid>(nullable: true),
+                    CultivarName = table.Column<string>(nullable: true),
+                    GrowerId = table.Column<Guid>(nullable: true),
+                    Location = table.Column<int>(nullable: true),
+                    Name = table.Column<string>(nullable: true),
+                    NumPlants = table.Column<int>(nullable: true),
+                    PlantedAt = table.Column<DateTime>(nullable: true)
+                },
+                constraints: table => table.PrimaryKey("PK_Field", x => new { x.FieldYear, x.FieldNumber }));
+
+            migrationBuilder.CreateTable(
+                name: "PickingWeighIn",
+                columns: table => new
+                {
+                    WeighInId = table.Column<Guid>(nullable: false),
+                    Cage = table.Column<int>(nullable: true),
+                    EmployeeId = table.Column<int>(nullable: false),
+                    FieldNumber = table.Column<int>(nullable: false),
+                    GrossWeight = table.Column<float>(nullable: false),
+                    Id = table.Column<int>(nullable: false),
+                    PayslipId = table.Column<int>(nullable: true),
+                    StationName = table.Column<string>(nullable: true),
+                    WeighedAt = table.Column<DateTime>(nullable: false)
+                },
+                constraints: table => table.PrimaryKey("PK_PickingWeighIn", x => x.WeighInId));
+
+            migrationBuilder.CreateTable(
+                name: "PiecemealNote",
+                columns: table => new
+                {
+                    BatchId = table.Column<Guid>(nullable: false),
+                    ActivityId = table.Column<int>(nullable: false),
+                    CreatedAt = table.Column<DateTimeOffset>(nullable: false),
+                    Description = table.Column<string>(nullable: true),
+                    EndTime = table.Column<DateTimeOffset>(nullable: false),
+                    IsFinalised = table.Column<bool>(nullable: false),
+                    LastEdited = table.Column<DateTimeOffset>(nullable: false),
+                    LunchTime = table.Column<decimal>(nullable: false),
+                    Rate = table.Column<decimal>(nullable: false),
+                    StartTime = table.Column<DateTimeOffset>(nullable: false),
+                    Unit = table.Column<string>(nullable: true),
+                    WorkDate = table.Column<DateTime>(nullable: false)
+                },
+                constraints: table => table.PrimaryKey("PK_PiecemealNote", x => x.BatchId));
+
+            migrationBuilder.CreateTable(
+                name: "Sync",
+                columns: table => new
+                {
+                    Id = table.Column<int>(nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    RecordType = table.Column<string>(nullable: true),
+                    SyncTime = table.Column<DateTimeOffset>(nullable: false),
+                    Version = table.Column<long>(nullable: false)
+                },
+                constraints: table => table.PrimaryKey("PK_Sync", x => x.Id));
+
+            migrationBuilder.CreateTable(
+                name: "TimeSheet",
+                columns: table => new
+                {
+                    TimeSheetId = table.Column<Guid>(nullable: false),
+                    ActivityId = table.Column<int>(nullable: false),
+                    EmployeeId = table.Column<int>(nullable: false),
+                    IsPiecemeal = table.Column<bool>(nullable: false),
+                    LunchTime = table.Column<double>(nullable: true),
+                    SequenceId = table.Column<int>(nullable: true),
+                    StationName = table.Column<string>(nullable: true),
+                    Timestamp = table.Column<DateTime>(nullable: false)
+                },
+                constraints: table => table.PrimaryKey("PK_TimeSheet", x => x.TimeSheetId));
+
+            migrationBuilder.CreateTable(
+                name: "TrayDefinition",
+                columns: table => new
+                {
+                    Id = table.Column<int>(nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    Description = table.Column<string>(nullable: true),
+                    EmptyWeight = table.Column<float>(nullable: false),
+                    IsRubbish = table.Column<bool>(nullable: false),
+                    MaxWeight = table.Column<float>(nullable: true),
+                    PayslipDesc = table.Column<string>(nullable: true),
+                    PossibleTheftMinutes = table.Column<int>(nullable: true),
+                    RangeEnd = table.Column<int>(nullable: false),
+                    RangeStart = table.Column<int>(nullable: false)
+                },
+                constraints: table => table.PrimaryKey("PK_TrayDefinition", x => x.Id));
+
+            migrationBuilder.CreateTable(
+                name: "Vehicle",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(nullable: false),
+                    Description = table.Column<string>(nullable: true),
+                    Id2 = table.Column<int>(nullable: false),
+                    IsDelivery = table.Column<bool>(nullable: false)
+                },
+                constraints: table => table.PrimaryKey("PK_Vehicle", x => x.Id));
+
+            migrationBuilder.CreateTable(
+                name: "Warning",
+                columns: table => new
+                {
+                    WarningId = table.Column<Guid>(nullable: false),
+                    AcceptedAt = table.Column<DateTime>(nullable: true),
+                    IsPackerWarning = table.Column<bool>(nullable: false),
+                    IssuedAt = table.Column<DateTime>(nullable: false),
+                    IssuedBy = table.Column<int>(nullable: true),
+                    IssuedFor = table.Column<int>(nullable: true),
+                    StationName = table.Column<string>(nullable: true),
+                    Tray = table.Column<int>(nullable: true),
+                    WarningType = table.Column<string>(nullable: true)
+                },
+                constraints: table => table.PrimaryKey("PK_Warning", x => x.WarningId));
+
+            migrationBuilder.CreateTable(
+                name: "WarningType",
+                columns: table => new
+                {
+                    Id = table.Column<int>(nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    Description = table.Column<string>(nullable: true)
+                },
+                constraints: table => table.PrimaryKey("PK_WarningType", x => x.Id));
+
+            migrationBuilder.CreateTable(
+                name: "PickingWeighInTray",
+                columns: table => new
+                {
+                    WeignInTrayId = table.Column<Guid>(nullable: false),
+                    EmptyWeight = table.Column<double>(nullable: false),
+                    Id = table.Column<int>(nullable: false),
+                    IsRubbish = table.Column<bool>(nullable: false),
+                    Tray = table.Column<int>(nullable: false),
+                    WeighIn = table.Column<int>(nullable: true),
+                    WeighInId = table.Column<Guid>(nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_PickingWeighInTray", x => x.WeignInTrayId);
+                    table.ForeignKey(
+                        name: "FK_PickingWeighInTray_PickingWeighIn_WeighInId",
+                        column: x => x.WeighInId,
+                        principalTable: "PickingWeighIn",
+                        principalColumn: "WeighInId",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "PiecemealRecord",
+                columns: table => new
+                {
+                    RecordId = table.Column<int>(nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    BatchId = table.Column<Guid>(nullable: false),
+                    EmployeeId = table.Column<int>(nullable: false),
+                    LunchTime = table.Column<decimal>(nullable: false),
+                    Quantity = table.Column<decimal>(nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_PiecemealRecord", x => x.RecordId);
+                    table.ForeignKey(
+                        name: "FK_PiecemealRecord_PiecemealNote_BatchId",
+                        column: x => x.BatchId,
+                        principalTable: "PiecemealNote",
+                        principalColumn: "BatchId",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_PickingWeighInTray_WeighInId",
+                table: "PickingWeighInTray",
+                column: "WeighInId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_PiecemealRecord_BatchId",
+                table: "PiecemealRecord",
+                column: "BatchId");
+        }
+
+        /// <summary>
         /// Tables without foreign keys can be dropped in any order. Only the two principal tables,
         /// PickingWeighIn and PiecemealNote, must come after their dependents.
         /// </summary>

@@ -76,7 +76,7 @@ namespace GalviVan.Migrations
             modelBuilder
                 .HasAnnotation("ProductVersion", "2.2.4-servicing-10062");
 
-            modelBuilder.Entity("Telvovo.Agronomy.Field", b =>
+            modelBuilder.Entity("Yummy.Agronomy.Field", b =>
                 {
                     b.Property<int>("FieldYear");
 
@@ -103,7 +103,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Field");
                 });
 
-            modelBuilder.Entity("Telvovo.Agronomy.FieldSummary", b =>
+            modelBuilder.Entity("Yummy.Agronomy.FieldSummary", b =>
                 {
                     b.Property<int>("FieldYear");
 
@@ -230,7 +230,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WeatherRecord");
                 });
 
-            modelBuilder.Entity("Telvovo.Equipment.Vehicle", b =>
+            modelBuilder.Entity("Yummy.Equipment.Vehicle", b =>
                 {
                     b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd();
@@ -246,7 +246,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Vehicle");
                 });
 
-            modelBuilder.Entity("Telvovo.List.ContractGrower", b =>
+            modelBuilder.Entity("Yummy.List.ContractGrower", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -264,7 +264,7 @@ namespace GalviVan.Migrations
                     b.ToTable("ContractGrower");
                 });
 
-            modelBuilder.Entity("Telvovo.List.Cultivar", b =>
+            modelBuilder.Entity("Yummy.List.Cultivar", b =>
                 {
                     b.Property<Guid>("CultivarGuid")
                         .ValueGeneratedOnAdd();
@@ -286,7 +286,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Cultivar");
                 });
 
-            modelBuilder.Entity("Telvovo.List.Division", b =>
+            modelBuilder.Entity("Yummy.List.Division", b =>
                 {
                     b.Property<string>("DivisionCode")
                         .ValueGeneratedOnAdd();
@@ -302,7 +302,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Division");
                 });
 
-            modelBuilder.Entity("Telvovo.List.FruitGrade", b =>
+            modelBuilder.Entity("Yummy.List.FruitGrade", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -318,7 +318,7 @@ namespace GalviVan.Migrations
                     b.ToTable("FruitGrade");
                 });
 
-            modelBuilder.Entity("Telvovo.List.FruitSize", b =>
+            modelBuilder.Entity("Yummy.List.FruitSize", b =>
                 {
                     b.Property<string>("Id")
                         .ValueGeneratedOnAdd();
@@ -334,7 +334,7 @@ namespace GalviVan.Migrations
                     b.ToTable("FruitSize");
                 });
 
-            modelBuilder.Entity("Telvovo.List.Location", b =>
+            modelBuilder.Entity("Yummy.List.Location", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -346,7 +346,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Location");
                 });
 
-            modelBuilder.Entity("Telvovo.List.PunnetType", b =>
+            modelBuilder.Entity("Yummy.List.PunnetType", b =>
                 {
                     b.Property<int>("PunnetTypeId")
                         .ValueGeneratedOnAdd();
@@ -376,7 +376,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PunnetType");
                 });
 
-            modelBuilder.Entity("Telvovo.List.WarningType", b =>
+            modelBuilder.Entity("Yummy.List.WarningType", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -390,7 +390,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WarningType");
                 });
 
-            modelBuilder.Entity("Telvovo.Packing.BatchNumber", b =>
+            modelBuilder.Entity("Yummy.Packing.BatchNumber", b =>
                 {
                     b.Property<Guid>("BatchNumberGuid")
                         .ValueGeneratedOnAdd();
@@ -424,7 +424,7 @@ namespace GalviVan.Migrations
                     b.ToTable("BatchNumber");
                 });
 
-            modelBuilder.Entity("Telvovo.Packing.PackedTray", b =>
+            modelBuilder.Entity("Yummy.Packing.PackedTray", b =>
                 {
                     b.Property<Guid>("PackingTrayId")
                         .ValueGeneratedOnAdd();
@@ -456,7 +456,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PackedTray");
                 });
 
-            modelBuilder.Entity("Telvovo.Packing.PunnetIssue.PackingPunnet", b =>
+            modelBuilder.Entity("Yummy.Packing.PunnetIssue.PackingPunnet", b =>
                 {
                     b.Property<Guid>("PackingPunnetsId")
                         .ValueGeneratedOnAdd();
@@ -486,7 +486,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PackingPunnet");
                 });
 
-            modelBuilder.Entity("Telvovo.Performance.Warning", b =>
+            modelBuilder.Entity("Yummy.Performance.Warning", b =>
                 {
                     b.Property<Guid>("WarningId")
                         .ValueGeneratedOnAdd();
@@ -517,7 +517,7 @@ namespace GalviVan.Migrations
             // The Guid key with ValueGeneratedOnAdd is filled in by Entity Framework when the row
             // is added and no key is set. It never comes from SQLite. This lets offline stations
             // create rows without clashing keys.
-            modelBuilder.Entity("Telvovo.Picking.PickBox", b =>
+            modelBuilder.Entity("Yummy.Picking.PickBox", b =>
                 {
                     b.Property<Guid>("PickBoxGuid")
                         .ValueGeneratedOnAdd();
@@ -561,7 +561,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PickBox");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighIn", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighIn", b =>
                 {
                     b.Property<Guid>("WeighInId")
                         .ValueGeneratedOnAdd();
@@ -587,7 +587,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PickingWeighIn");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInDto", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInDto", b =>
                 {
                     b.Property<Guid>("WeighInId")
                         .ValueGeneratedOnAdd();
@@ -615,7 +615,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WeighIn");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTray", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTray", b =>
                 {
                     b.Property<Guid>("WeignInTrayId")
                         .ValueGeneratedOnAdd();
@@ -641,7 +641,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PickingWeighInTray");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTrayDto", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTrayDto", b =>
                 {
                     b.Property<Guid>("WeighInTrayId")
                         .ValueGeneratedOnAdd();
@@ -657,7 +657,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WeighInTray");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.TrayDefinition", b =>
+            modelBuilder.Entity("Yummy.Picking.TrayDefinition", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -691,7 +691,7 @@ namespace GalviVan.Migrations
                     b.ToTable("TrayDefinition");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.LocalPiecemealRecord", b =>
+            modelBuilder.Entity("Yummy.Work.LocalPiecemealRecord", b =>
                 {
                     b.Property<int>("RecordId")
                         .ValueGeneratedOnAdd();
@@ -715,7 +715,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PiecemealRecord");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.PiecemealNote", b =>
+            modelBuilder.Entity("Yummy.Work.PiecemealNote", b =>
                 {
                     b.Property<Guid>("BatchId")
                         .ValueGeneratedOnAdd();
@@ -747,7 +747,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PiecemealNote");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.RawTimesheetRecord", b =>
+            modelBuilder.Entity("Yummy.Work.RawTimesheetRecord", b =>
                 {
                     b.Property<Guid>("TimeSheetId")
                         .ValueGeneratedOnAdd();
@@ -775,7 +775,7 @@ namespace GalviVan.Migrations
                     b.ToTable("TimeSheet");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.TimesheetActivityDto", b =>
+            modelBuilder.Entity("Yummy.Work.TimesheetActivityDto", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -801,31 +801,31 @@ namespace GalviVan.Migrations
                     b.ToTable("Activity");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTray", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTray", b =>
                 {
                     // Deleting a PickingWeighIn cascades to its PickingWeighInTray rows, so
                     // removing one weigh-in also removes all of its trays.
-                    b.HasOne("Telvovo.Picking.PickingWeighIn")
+                    b.HasOne("Yummy.Picking.PickingWeighIn")
                         .WithMany()
                         .HasForeignKey("WeighInId")
                         .OnDelete(DeleteBehavior.Cascade);
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTrayDto", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTrayDto", b =>
                 {
                     // The Dto tables follow the same rule. Deleting a WeighIn row deletes its
                     // WeighInTray rows.
-                    b.HasOne("Telvovo.Picking.PickingWeighInDto")
+                    b.HasOne("Yummy.Picking.PickingWeighInDto")
                         .WithMany()
                         .HasForeignKey("WeighInId")
                         .OnDelete(DeleteBehavior.Cascade);
                 });
 
-            modelBuilder.Entity("Telvovo.Work.LocalPiecemealRecord", b =>
+            modelBuilder.Entity("Yummy.Work.LocalPiecemealRecord", b =>
                 {
                     // Deleting a PiecemealNote deletes every PiecemealRecord with that BatchId.
                     // The BatchId index keeps that lookup from scanning the table.
-                    b.HasOne("Telvovo.Work.PiecemealNote")
+                    b.HasOne("Yummy.Work.PiecemealNote")
                         .WithMany()
                         .HasForeignKey("BatchId")
                         .OnDelete(DeleteBehavior.Cascade);

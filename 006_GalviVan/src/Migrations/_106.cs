@@ -77,7 +77,7 @@ namespace GalviVan.Migrations
             // Field is keyed on the pair of year and number, so the same field number can recur in
             // different years. PlantingRecord carries only FieldNumber, with no year, so on its
             // own it does not pick out a single Field row.
-            modelBuilder.Entity("Telvovo.Agronomy.Field", b =>
+            modelBuilder.Entity("Yummy.Agronomy.Field", b =>
                 {
                     b.Property<int>("FieldYear");
 
@@ -207,7 +207,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WeatherRecord");
                 });
 
-            modelBuilder.Entity("Telvovo.Equipment.Vehicle", b =>
+            modelBuilder.Entity("Yummy.Equipment.Vehicle", b =>
                 {
                     b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd();
@@ -223,7 +223,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Vehicle");
                 });
 
-            modelBuilder.Entity("Telvovo.List.Cultivar", b =>
+            modelBuilder.Entity("Yummy.List.Cultivar", b =>
                 {
                     b.Property<Guid>("CultivarGuid")
                         .ValueGeneratedOnAdd();
@@ -245,7 +245,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Cultivar");
                 });
 
-            modelBuilder.Entity("Telvovo.List.Division", b =>
+            modelBuilder.Entity("Yummy.List.Division", b =>
                 {
                     b.Property<string>("DivisionCode")
                         .ValueGeneratedOnAdd();
@@ -261,7 +261,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Division");
                 });
 
-            modelBuilder.Entity("Telvovo.List.WarningType", b =>
+            modelBuilder.Entity("Yummy.List.WarningType", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -273,7 +273,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WarningType");
                 });
 
-            modelBuilder.Entity("Telvovo.Performance.Warning", b =>
+            modelBuilder.Entity("Yummy.Performance.Warning", b =>
                 {
                     b.Property<Guid>("WarningId")
                         .ValueGeneratedOnAdd();
@@ -299,7 +299,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Warning");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighIn", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighIn", b =>
                 {
                     b.Property<Guid>("WeighInId")
                         .ValueGeneratedOnAdd();
@@ -325,7 +325,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PickingWeighIn");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTray", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTray", b =>
                 {
                     b.Property<Guid>("WeignInTrayId")
                         .ValueGeneratedOnAdd();
@@ -349,7 +349,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PickingWeighInTray");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.TrayDefinition", b =>
+            modelBuilder.Entity("Yummy.Picking.TrayDefinition", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -379,7 +379,7 @@ namespace GalviVan.Migrations
                     b.ToTable("TrayDefinition");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.LocalPiecemealRecord", b =>
+            modelBuilder.Entity("Yummy.Work.LocalPiecemealRecord", b =>
                 {
                     b.Property<int>("RecordId")
                         .ValueGeneratedOnAdd();
@@ -399,7 +399,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PiecemealRecord");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.PiecemealNote", b =>
+            modelBuilder.Entity("Yummy.Work.PiecemealNote", b =>
                 {
                     b.Property<Guid>("BatchId")
                         .ValueGeneratedOnAdd();
@@ -434,7 +434,7 @@ namespace GalviVan.Migrations
             // This entry must mirror the columns created in Up; the types and nullability here
             // match those in CreateTable, so changing one without the other leaves the snapshot
             // and the database out of step.
-            modelBuilder.Entity("Telvovo.Work.Planting.PlantingRecord", b =>
+            modelBuilder.Entity("Yummy.Work.Planting.PlantingRecord", b =>
                 {
                     // ValueGeneratedOnAdd on a Guid key means EF fills in a new Guid on insert
                     // when the property is left empty, so callers need not assign one.
@@ -470,7 +470,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PlantingRecord");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.RawTimesheetRecord", b =>
+            modelBuilder.Entity("Yummy.Work.RawTimesheetRecord", b =>
                 {
                     b.Property<Guid>("TimeSheetId")
                         .ValueGeneratedOnAdd();
@@ -494,7 +494,7 @@ namespace GalviVan.Migrations
                     b.ToTable("TimeSheet");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.TimesheetActivityDto", b =>
+            modelBuilder.Entity("Yummy.Work.TimesheetActivityDto", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -522,9 +522,9 @@ namespace GalviVan.Migrations
 
             // Deleting a weigh-in removes its tray rows through the cascade. The relationship runs
             // on the WeighInId Guid, not on the nullable integer WeighIn column.
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTray", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTray", b =>
                 {
-                    b.HasOne("Telvovo.Picking.PickingWeighIn")
+                    b.HasOne("Yummy.Picking.PickingWeighIn")
                         .WithMany()
                         .HasForeignKey("WeighInId")
                         .OnDelete(DeleteBehavior.Cascade);
@@ -532,9 +532,9 @@ namespace GalviVan.Migrations
 
             // Deleting a piecemeal note cascades to every piecemeal record sharing its BatchId, so
             // a batch is removed as a whole.
-            modelBuilder.Entity("Telvovo.Work.LocalPiecemealRecord", b =>
+            modelBuilder.Entity("Yummy.Work.LocalPiecemealRecord", b =>
                 {
-                    b.HasOne("Telvovo.Work.PiecemealNote")
+                    b.HasOne("Yummy.Work.PiecemealNote")
                         .WithMany()
                         .HasForeignKey("BatchId")
                         .OnDelete(DeleteBehavior.Cascade);

@@ -26,7 +26,7 @@ namespace GalviVan.Migrations
 
             // Fields are keyed by year and number together, so the same field number can be reused
             // in a different year without a key clash.
-            modelBuilder.Entity("Telvovo.Agronomy.Field", b =>
+            modelBuilder.Entity("Yummy.Agronomy.Field", b =>
                 {
                     b.Property<int>("FieldYear");
 
@@ -154,7 +154,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WeatherRecord");
                 });
 
-            modelBuilder.Entity("Telvovo.Equipment.Vehicle", b =>
+            modelBuilder.Entity("Yummy.Equipment.Vehicle", b =>
                 {
                     b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd();
@@ -170,7 +170,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Vehicle");
                 });
 
-            modelBuilder.Entity("Telvovo.List.Cultivar", b =>
+            modelBuilder.Entity("Yummy.List.Cultivar", b =>
                 {
                     b.Property<Guid>("CultivarGuid")
                         .ValueGeneratedOnAdd();
@@ -194,7 +194,7 @@ namespace GalviVan.Migrations
 
             // The key is a string marked ValueGeneratedOnAdd, so the key must be supplied on
             // insert.
-            modelBuilder.Entity("Telvovo.List.Division", b =>
+            modelBuilder.Entity("Yummy.List.Division", b =>
                 {
                     b.Property<string>("DivisionCode")
                         .ValueGeneratedOnAdd();
@@ -210,7 +210,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Division");
                 });
 
-            modelBuilder.Entity("Telvovo.List.WarningType", b =>
+            modelBuilder.Entity("Yummy.List.WarningType", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -222,7 +222,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WarningType");
                 });
 
-            modelBuilder.Entity("Telvovo.Performance.Warning", b =>
+            modelBuilder.Entity("Yummy.Performance.Warning", b =>
                 {
                     b.Property<Guid>("WarningId")
                         .ValueGeneratedOnAdd();
@@ -250,7 +250,7 @@ namespace GalviVan.Migrations
 
             // The integer Id is kept beside the guid key and is not unique or indexed here; only
             // WeighInId identifies a row.
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighIn", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighIn", b =>
                 {
                     b.Property<Guid>("WeighInId")
                         .ValueGeneratedOnAdd();
@@ -278,7 +278,7 @@ namespace GalviVan.Migrations
 
             // The key name is spelled WeignInTrayId; renaming the property to correct it would
             // change the column and require its own migration.
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTray", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTray", b =>
                 {
                     b.Property<Guid>("WeignInTrayId")
                         .ValueGeneratedOnAdd();
@@ -306,7 +306,7 @@ namespace GalviVan.Migrations
 
             // RangeStart and RangeEnd are stored as two plain integers; nothing here stops ranges
             // from overlapping or being reversed.
-            modelBuilder.Entity("Telvovo.Picking.TrayDefinition", b =>
+            modelBuilder.Entity("Yummy.Picking.TrayDefinition", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -338,7 +338,7 @@ namespace GalviVan.Migrations
 
             // Each piecework record belongs to one PiecemealNote batch through BatchId, declared
             // as a cascading relationship further down.
-            modelBuilder.Entity("Telvovo.Work.LocalPiecemealRecord", b =>
+            modelBuilder.Entity("Yummy.Work.LocalPiecemealRecord", b =>
                 {
                     b.Property<int>("RecordId")
                         .ValueGeneratedOnAdd();
@@ -358,7 +358,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PiecemealRecord");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.PiecemealNote", b =>
+            modelBuilder.Entity("Yummy.Work.PiecemealNote", b =>
                 {
                     b.Property<Guid>("BatchId")
                         .ValueGeneratedOnAdd();
@@ -392,7 +392,7 @@ namespace GalviVan.Migrations
 
             // PlantingRecord is the only entity changed by this migration: RatePerPlant is the new
             // nullable decimal column.
-            modelBuilder.Entity("Telvovo.Work.Planting.PlantingRecord", b =>
+            modelBuilder.Entity("Yummy.Work.Planting.PlantingRecord", b =>
                 {
                     b.Property<Guid>("Guid")
                         .ValueGeneratedOnAdd();
@@ -432,7 +432,7 @@ namespace GalviVan.Migrations
 
             // TimeSheet holds raw timestamped rows per employee and activity rather than
             // start-to-end spans.
-            modelBuilder.Entity("Telvovo.Work.RawTimesheetRecord", b =>
+            modelBuilder.Entity("Yummy.Work.RawTimesheetRecord", b =>
                 {
                     b.Property<Guid>("TimeSheetId")
                         .ValueGeneratedOnAdd();
@@ -458,7 +458,7 @@ namespace GalviVan.Migrations
                     b.ToTable("TimeSheet");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.TimesheetActivityDto", b =>
+            modelBuilder.Entity("Yummy.Work.TimesheetActivityDto", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -486,18 +486,18 @@ namespace GalviVan.Migrations
 
             // Relationships are declared after all entities so both ends exist; deleting a
             // weigh-in deletes its trays.
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTray", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTray", b =>
                 {
-                    b.HasOne("Telvovo.Picking.PickingWeighIn")
+                    b.HasOne("Yummy.Picking.PickingWeighIn")
                         .WithMany()
                         .HasForeignKey("WeighInId")
                         .OnDelete(DeleteBehavior.Cascade);
                 });
 
             // Deleting a PiecemealNote deletes every piecework record in its batch.
-            modelBuilder.Entity("Telvovo.Work.LocalPiecemealRecord", b =>
+            modelBuilder.Entity("Yummy.Work.LocalPiecemealRecord", b =>
                 {
-                    b.HasOne("Telvovo.Work.PiecemealNote")
+                    b.HasOne("Yummy.Work.PiecemealNote")
                         .WithMany()
                         .HasForeignKey("BatchId")
                         .OnDelete(DeleteBehavior.Cascade);

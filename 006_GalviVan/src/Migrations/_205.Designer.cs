@@ -15,7 +15,7 @@ namespace GalviVan.Migrations
 #pragma warning disable 612, 618
             modelBuilder.HasAnnotation("ProductVersion", "2.2.4-servicing-10062");
 
-            modelBuilder.Entity("Telvovo.Agronomy.Field", b =>
+            modelBuilder.Entity("Yummy.Agronomy.Field", b =>
                 {
                     b.Property<int>("FieldYear");
 
@@ -40,7 +40,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Field");
                 });
 
-            modelBuilder.Entity("Telvovo.Agronomy.FieldSummary", b =>
+            modelBuilder.Entity("Yummy.Agronomy.FieldSummary", b =>
                 {
                     b.Property<int>("FieldYear");
 
@@ -184,7 +184,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WorkerTagHistory");
                 });
 
-            modelBuilder.Entity("Telvovo.Equipment.Vehicle", b =>
+            modelBuilder.Entity("Yummy.Equipment.Vehicle", b =>
                 {
                     b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd();
@@ -200,7 +200,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Vehicle");
                 });
 
-            modelBuilder.Entity("Telvovo.List.ContractGrower", b =>
+            modelBuilder.Entity("Yummy.List.ContractGrower", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -218,7 +218,7 @@ namespace GalviVan.Migrations
                     b.ToTable("ContractGrower");
                 });
 
-            modelBuilder.Entity("Telvovo.List.Cultivar", b =>
+            modelBuilder.Entity("Yummy.List.Cultivar", b =>
                 {
                     b.Property<Guid>("CultivarGuid")
                         .ValueGeneratedOnAdd();
@@ -240,7 +240,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Cultivar");
                 });
 
-            modelBuilder.Entity("Telvovo.List.Division", b =>
+            modelBuilder.Entity("Yummy.List.Division", b =>
                 {
                     b.Property<string>("DivisionCode")
                         .ValueGeneratedOnAdd();
@@ -256,7 +256,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Division");
                 });
 
-            modelBuilder.Entity("Telvovo.List.FruitGrade", b =>
+            modelBuilder.Entity("Yummy.List.FruitGrade", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -272,7 +272,7 @@ namespace GalviVan.Migrations
                     b.ToTable("FruitGrade");
                 });
 
-            modelBuilder.Entity("Telvovo.List.FruitSize", b =>
+            modelBuilder.Entity("Yummy.List.FruitSize", b =>
                 {
                     b.Property<string>("Id")
                         .ValueGeneratedOnAdd();
@@ -288,7 +288,7 @@ namespace GalviVan.Migrations
                     b.ToTable("FruitSize");
                 });
 
-            modelBuilder.Entity("Telvovo.List.Location", b =>
+            modelBuilder.Entity("Yummy.List.Location", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -300,7 +300,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Location");
                 });
 
-            modelBuilder.Entity("Telvovo.List.PunnetType", b =>
+            modelBuilder.Entity("Yummy.List.PunnetType", b =>
                 {
                     b.Property<int>("PunnetTypeId")
                         .ValueGeneratedOnAdd();
@@ -330,7 +330,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PunnetType");
                 });
 
-            modelBuilder.Entity("Telvovo.List.WarningType", b =>
+            modelBuilder.Entity("Yummy.List.WarningType", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -344,7 +344,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WarningType");
                 });
 
-            modelBuilder.Entity("Telvovo.Packing.BatchNumber", b =>
+            modelBuilder.Entity("Yummy.Packing.BatchNumber", b =>
                 {
                     b.Property<Guid>("BatchNumberGuid")
                         .ValueGeneratedOnAdd();
@@ -376,7 +376,7 @@ namespace GalviVan.Migrations
                     b.ToTable("BatchNumber");
                 });
 
-            modelBuilder.Entity("Telvovo.Packing.PackedTray", b =>
+            modelBuilder.Entity("Yummy.Packing.PackedTray", b =>
                 {
                     b.Property<Guid>("PackingTrayId")
                         .ValueGeneratedOnAdd();
@@ -408,7 +408,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PackedTray");
                 });
 
-            modelBuilder.Entity("Telvovo.Packing.PunnetIssue.PackingPunnet", b =>
+            modelBuilder.Entity("Yummy.Packing.PunnetIssue.PackingPunnet", b =>
                 {
                     b.Property<Guid>("PackingPunnetsId")
                         .ValueGeneratedOnAdd();
@@ -438,7 +438,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PackingPunnet");
                 });
 
-            modelBuilder.Entity("Telvovo.Performance.Warning", b =>
+            modelBuilder.Entity("Yummy.Performance.Warning", b =>
                 {
                     b.Property<Guid>("WarningId")
                         .ValueGeneratedOnAdd();
@@ -466,7 +466,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Warning");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickBox", b =>
+            modelBuilder.Entity("Yummy.Picking.PickBox", b =>
                 {
                     b.Property<Guid>("PickBoxGuid")
                         .ValueGeneratedOnAdd();
@@ -506,7 +506,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PickBox");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighIn", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighIn", b =>
                 {
                     b.Property<Guid>("WeighInId")
                         .ValueGeneratedOnAdd();
@@ -532,7 +532,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PickingWeighIn");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInDto", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInDto", b =>
                 {
                     b.Property<Guid>("WeighInId")
                         .ValueGeneratedOnAdd();
@@ -558,7 +558,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WeighIn");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTray", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTray", b =>
                 {
                     b.Property<Guid>("WeignInTrayId")
                         .ValueGeneratedOnAdd();
@@ -582,7 +582,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PickingWeighInTray");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTrayDto", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTrayDto", b =>
                 {
                     b.Property<Guid>("WeighInTrayId")
                         .ValueGeneratedOnAdd();
@@ -598,7 +598,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WeighInTray");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.TrayDefinition", b =>
+            modelBuilder.Entity("Yummy.Picking.TrayDefinition", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -630,7 +630,7 @@ namespace GalviVan.Migrations
                     b.ToTable("TrayDefinition");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.LocalPiecemealRecord", b =>
+            modelBuilder.Entity("Yummy.Work.LocalPiecemealRecord", b =>
                 {
                     b.Property<int>("RecordId")
                         .ValueGeneratedOnAdd();
@@ -654,7 +654,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PiecemealRecord");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.PiecemealNote", b =>
+            modelBuilder.Entity("Yummy.Work.PiecemealNote", b =>
                 {
                     b.Property<Guid>("BatchId")
                         .ValueGeneratedOnAdd();
@@ -686,7 +686,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PiecemealNote");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.RawTimesheetRecord", b =>
+            modelBuilder.Entity("Yummy.Work.RawTimesheetRecord", b =>
                 {
                     b.Property<Guid>("TimeSheetId")
                         .ValueGeneratedOnAdd();
@@ -712,7 +712,7 @@ namespace GalviVan.Migrations
                     b.ToTable("TimeSheet");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.TimesheetActivityDto", b =>
+            modelBuilder.Entity("Yummy.Work.TimesheetActivityDto", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -738,25 +738,25 @@ namespace GalviVan.Migrations
                     b.ToTable("Activity");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTray", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTray", b =>
                 {
-                    b.HasOne("Telvovo.Picking.PickingWeighIn")
+                    b.HasOne("Yummy.Picking.PickingWeighIn")
                         .WithMany()
                         .HasForeignKey("WeighInId")
                         .OnDelete(DeleteBehavior.Cascade);
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTrayDto", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTrayDto", b =>
                 {
-                    b.HasOne("Telvovo.Picking.PickingWeighInDto")
+                    b.HasOne("Yummy.Picking.PickingWeighInDto")
                         .WithMany()
                         .HasForeignKey("WeighInId")
                         .OnDelete(DeleteBehavior.Cascade);
                 });
 
-            modelBuilder.Entity("Telvovo.Work.LocalPiecemealRecord", b =>
+            modelBuilder.Entity("Yummy.Work.LocalPiecemealRecord", b =>
                 {
-                    b.HasOne("Telvovo.Work.PiecemealNote")
+                    b.HasOne("Yummy.Work.PiecemealNote")
                         .WithMany()
                         .HasForeignKey("BatchId")
                         .OnDelete(DeleteBehavior.Cascade);

@@ -148,7 +148,7 @@ namespace GalviVan.Migrations
             // The composite key means a field number is only unique within a year. The same
             // FieldNumber can appear again under a different FieldYear, while a repeated pair is
             // rejected.
-            modelBuilder.Entity("Telvovo.Agronomy.Field", b =>
+            modelBuilder.Entity("Yummy.Agronomy.Field", b =>
                 {
                     b.Property<int>("FieldYear");
 
@@ -175,7 +175,7 @@ namespace GalviVan.Migrations
 
             // Uses the same composite key as Field. A summary row is identified by the same
             // year-and-number pair as its field.
-            modelBuilder.Entity("Telvovo.Agronomy.FieldSummary", b =>
+            modelBuilder.Entity("Yummy.Agronomy.FieldSummary", b =>
                 {
                     b.Property<int>("FieldYear");
 
@@ -332,7 +332,7 @@ namespace GalviVan.Migrations
                     b.ToTable("WorkerTagHistory");
                 });
 
-            modelBuilder.Entity("Telvovo.Equipment.Vehicle", b =>
+            modelBuilder.Entity("Yummy.Equipment.Vehicle", b =>
                 {
                     b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd();
@@ -348,7 +348,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Vehicle");
                 });
 
-            modelBuilder.Entity("Telvovo.List.ContractGrower", b =>
+            modelBuilder.Entity("Yummy.List.ContractGrower", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -366,7 +366,7 @@ namespace GalviVan.Migrations
                     b.ToTable("ContractGrower");
                 });
 
-            modelBuilder.Entity("Telvovo.List.Cultivar", b =>
+            modelBuilder.Entity("Yummy.List.Cultivar", b =>
                 {
                     b.Property<Guid>("CultivarGuid")
                         .ValueGeneratedOnAdd();
@@ -390,7 +390,7 @@ namespace GalviVan.Migrations
 
             // The key is the string DivisionCode. Cultivar, BatchNumber, TrayDefinition and
             // Activity all refer to it by the same string, with no declared relationship.
-            modelBuilder.Entity("Telvovo.List.Division", b =>
+            modelBuilder.Entity("Yummy.List.Division", b =>
                 {
                     b.Property<string>("DivisionCode")
                         .ValueGeneratedOnAdd();
@@ -406,7 +406,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Division");
                 });
 
-            modelBuilder.Entity("Telvovo.List.FruitGrade", b =>
+            modelBuilder.Entity("Yummy.List.FruitGrade", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -422,7 +422,7 @@ namespace GalviVan.Migrations
                     b.ToTable("FruitGrade");
                 });
 
-            modelBuilder.Entity("Telvovo.List.FruitSize", b =>
+            modelBuilder.Entity("Yummy.List.FruitSize", b =>
                 {
                     b.Property<string>("Id")
                         .ValueGeneratedOnAdd();
@@ -438,7 +438,7 @@ namespace GalviVan.Migrations
                     b.ToTable("FruitSize");
                 });
 
-            modelBuilder.Entity("Telvovo.List.Location", b =>
+            modelBuilder.Entity("Yummy.List.Location", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -450,7 +450,7 @@ namespace GalviVan.Migrations
                     b.ToTable("Location");
                 });
 
-            modelBuilder.Entity("Telvovo.List.PunnetType", b =>
+            modelBuilder.Entity("Yummy.List.PunnetType", b =>
                 {
                     b.Property<int>("PunnetTypeId")
                         .ValueGeneratedOnAdd();
@@ -480,7 +480,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PunnetType");
                 });
 
-            modelBuilder.Entity("Telvovo.List.WarningType", b =>
+            modelBuilder.Entity("Yummy.List.WarningType", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -496,7 +496,7 @@ namespace GalviVan.Migrations
 
             // Created is a long while StartTime is a DateTime, so the two are stored in different
             // forms. The nullable Id sits alongside the Guid key.
-            modelBuilder.Entity("Telvovo.Packing.BatchNumber", b =>
+            modelBuilder.Entity("Yummy.Packing.BatchNumber", b =>
                 {
                     b.Property<Guid>("BatchNumberGuid")
                         .ValueGeneratedOnAdd();
@@ -530,7 +530,7 @@ namespace GalviVan.Migrations
 
             // The Guid PackingTrayId is the key. PayslipId, SequenceId and SequenceNumber are all
             // optional here.
-            modelBuilder.Entity("Telvovo.Packing.PackedTray", b =>
+            modelBuilder.Entity("Yummy.Packing.PackedTray", b =>
                 {
                     b.Property<Guid>("PackingTrayId")
                         .ValueGeneratedOnAdd();
@@ -564,7 +564,7 @@ namespace GalviVan.Migrations
 
             // Each row records a Quantity of one PunnetType issued to one employee. IsBalance and
             // IsBalanceOpening are stored as separate flags.
-            modelBuilder.Entity("Telvovo.Packing.PunnetIssue.PackingPunnet", b =>
+            modelBuilder.Entity("Yummy.Packing.PunnetIssue.PackingPunnet", b =>
                 {
                     b.Property<Guid>("PackingPunnetsId")
                         .ValueGeneratedOnAdd();
@@ -596,7 +596,7 @@ namespace GalviVan.Migrations
 
             // IssuedBy, IssuedFor and Tray are optional. AcceptedAt stays null until a value is
             // set.
-            modelBuilder.Entity("Telvovo.Performance.Warning", b =>
+            modelBuilder.Entity("Yummy.Performance.Warning", b =>
                 {
                     b.Property<Guid>("WarningId")
                         .ValueGeneratedOnAdd();
@@ -626,7 +626,7 @@ namespace GalviVan.Migrations
 
             // Must mirror the PickBox table built in Up: the same columns, SequenceNumber
             // nullable, and the same two indexes.
-            modelBuilder.Entity("Telvovo.Picking.PickBox", b =>
+            modelBuilder.Entity("Yummy.Picking.PickBox", b =>
                 {
                     b.Property<Guid>("PickBoxGuid")
                         .ValueGeneratedOnAdd();
@@ -671,7 +671,7 @@ namespace GalviVan.Migrations
             // PickingWeighIn and PickingWeighInDto are separate entities with their own tables,
             // PickingWeighIn and WeighIn. Their trays are likewise kept apart, in
             // PickingWeighInTray and WeighInTray.
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighIn", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighIn", b =>
                 {
                     b.Property<Guid>("WeighInId")
                         .ValueGeneratedOnAdd();
@@ -697,7 +697,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PickingWeighIn");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInDto", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInDto", b =>
                 {
                     b.Property<Guid>("WeighInId")
                         .ValueGeneratedOnAdd();
@@ -725,7 +725,7 @@ namespace GalviVan.Migrations
 
             // Carries both an int? WeighIn and a Guid WeighInId. Only WeighInId is the foreign
             // key, as declared further down.
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTray", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTray", b =>
                 {
                     b.Property<Guid>("WeignInTrayId")
                         .ValueGeneratedOnAdd();
@@ -749,7 +749,7 @@ namespace GalviVan.Migrations
                     b.ToTable("PickingWeighInTray");
                 });
 
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTrayDto", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTrayDto", b =>
                 {
                     b.Property<Guid>("WeighInTrayId")
                         .ValueGeneratedOnAdd();
@@ -768,7 +768,7 @@ namespace GalviVan.Migrations
             // RangeStart and RangeEnd are both required ints. MaxWeight, FruitWeight and
             // PossibleTheftMinutes are optional, and FruitWeight is a decimal while the other
             // weights are floats.
-            modelBuilder.Entity("Telvovo.Picking.TrayDefinition", b =>
+            modelBuilder.Entity("Yummy.Picking.TrayDefinition", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -802,7 +802,7 @@ namespace GalviVan.Migrations
 
             // Each record belongs to one PiecemealNote through BatchId. BatchId is indexed for
             // that lookup.
-            modelBuilder.Entity("Telvovo.Work.LocalPiecemealRecord", b =>
+            modelBuilder.Entity("Yummy.Work.LocalPiecemealRecord", b =>
                 {
                     b.Property<int>("RecordId")
                         .ValueGeneratedOnAdd();
@@ -828,7 +828,7 @@ namespace GalviVan.Migrations
 
             // The note's Guid BatchId is the parent key for LocalPiecemealRecord. Its time fields
             // are DateTimeOffset, while WorkDate is a plain DateTime.
-            modelBuilder.Entity("Telvovo.Work.PiecemealNote", b =>
+            modelBuilder.Entity("Yummy.Work.PiecemealNote", b =>
                 {
                     b.Property<Guid>("BatchId")
                         .ValueGeneratedOnAdd();
@@ -861,7 +861,7 @@ namespace GalviVan.Migrations
                 });
 
             // Indexed on Timestamp. SequenceId and LunchTime are optional.
-            modelBuilder.Entity("Telvovo.Work.RawTimesheetRecord", b =>
+            modelBuilder.Entity("Yummy.Work.RawTimesheetRecord", b =>
                 {
                     b.Property<Guid>("TimeSheetId")
                         .ValueGeneratedOnAdd();
@@ -887,7 +887,7 @@ namespace GalviVan.Migrations
                     b.ToTable("TimeSheet");
                 });
 
-            modelBuilder.Entity("Telvovo.Work.TimesheetActivityDto", b =>
+            modelBuilder.Entity("Yummy.Work.TimesheetActivityDto", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd();
@@ -915,27 +915,27 @@ namespace GalviVan.Migrations
 
             // Relationships are declared after every entity so that both ends already exist in the
             // model. Deleting a PickingWeighIn deletes its PickingWeighInTray rows.
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTray", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTray", b =>
                 {
-                    b.HasOne("Telvovo.Picking.PickingWeighIn")
+                    b.HasOne("Yummy.Picking.PickingWeighIn")
                         .WithMany()
                         .HasForeignKey("WeighInId")
                         .OnDelete(DeleteBehavior.Cascade);
                 });
 
             // Deleting a PickingWeighInDto deletes its WeighInTray rows.
-            modelBuilder.Entity("Telvovo.Picking.PickingWeighInTrayDto", b =>
+            modelBuilder.Entity("Yummy.Picking.PickingWeighInTrayDto", b =>
                 {
-                    b.HasOne("Telvovo.Picking.PickingWeighInDto")
+                    b.HasOne("Yummy.Picking.PickingWeighInDto")
                         .WithMany()
                         .HasForeignKey("WeighInId")
                         .OnDelete(DeleteBehavior.Cascade);
                 });
 
             // Deleting a PiecemealNote also deletes every LocalPiecemealRecord with its BatchId.
-            modelBuilder.Entity("Telvovo.Work.LocalPiecemealRecord", b =>
+            modelBuilder.Entity("Yummy.Work.LocalPiecemealRecord", b =>
                 {
-                    b.HasOne("Telvovo.Work.PiecemealNote")
+                    b.HasOne("Yummy.Work.PiecemealNote")
                         .WithMany()
                         .HasForeignKey("BatchId")
                         .OnDelete(DeleteBehavior.Cascade);

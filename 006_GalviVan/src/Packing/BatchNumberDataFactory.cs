@@ -2,6 +2,7 @@ using Yummy.Central;
 using GalviVan.DataStore;
 using GalviVan.Sync;
 using Yummy.Logging;
+using Yummy.Packing;
 using Yummy.Sync;
 using Yummy.Types;
 

@@ -12,7 +12,7 @@ namespace GalviVan.Packing
     /// Keeps this station's pool of claimed central pallet numbers. Used numbers are taken out as
     /// packed events arrive and are claimed or reserved again when the pool runs low.
     /// </summary>
-    public class ClientCachedCentralPalletNumberStore : IClientCentralPalletNumberStore, Types.IAsyncMessageConsumer<PalletPackedEvent>
+    public class ClientCachedCentralPalletNumberStore : IClientCentralPalletNumberStore, Yummy.Types.IAsyncMessageConsumer<PalletPackedEvent>
     {
         private readonly string LastPalletPoolNumberAssigned;
         private readonly string LastPalletPoolNumberAssignTime = "LastPalletPoolNumberAssignTime";

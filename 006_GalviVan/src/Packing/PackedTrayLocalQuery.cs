@@ -12,7 +12,7 @@ namespace GalviVan.Packing
     /// Reads packed trays from the local store, forwards the report queries to the central web
     /// service, and keeps the local store and memory cache current from scan events.
     /// </summary>
-    public class PackedTrayLocalQuery : SeriousLocalQuery<PackedTray, Guid>, ITrayPackingQuery, Types.IAsyncMessageConsumer<PackTraysScannedEvent>
+    public class PackedTrayLocalQuery : SeriousLocalQuery<PackedTray, Guid>, ITrayPackingQuery, Yummy.Types.IAsyncMessageConsumer<PackTraysScannedEvent>
     {
         private readonly PackedTrayWebQuery webQuery;
         private int shiftHours;
@@ -49,12 +49,12 @@ namespace GalviVan.Packing
             return await datastore.GetPeriodAsync(start, end);
         }
 
-        public Task<IEnumerable<(string Row, int Packed, int Sold)>> GetPackedVsSoldAsync(DateTime startDate, DateTime endDate)
+        public Task<IEnumerable<(string trayLabel, int packed, int sold)>> GetPackedVsSoldAsync(DateTime startDate, DateTime endDate)
         {
             return webQuery.GetPackedVsSoldAsync(startDate, endDate);
         }
 
-        public async Task ConsumeAsync(Types.IEnvelope<PackTraysScannedEvent> message)
+        public async Task ConsumeAsync(Yummy.Types.IEnvelope<PackTraysScannedEvent> message)
         {
             var cmd = message.TBody;
             // The local store is written before the memory cache, so a failed insert leaves the

@@ -36,7 +36,7 @@ namespace GalviVan.Packing
             return new List<PackedTray>();
         }
 
-        public async Task<IEnumerable<(string Row, int Packed, int Sold)>> GetPackedVsSoldAsync(DateTime startDate, DateTime endDate)
+        public async Task<IEnumerable<(string trayLabel, int packed, int sold)>> GetPackedVsSoldAsync(DateTime startDate, DateTime endDate)
         {
             var res = await webapi.GetResultMessageAsync<IEnumerable<(string Row, int Packed, int Sold)>>($"{path}/comparetosold/{startDate:yyyy-MM-dd}/{endDate:yyyy-MM-dd}/{shiftHours}");
             // The result is copied into an array so the returned sequence is fully read before it

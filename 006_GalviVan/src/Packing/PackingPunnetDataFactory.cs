@@ -2,10 +2,10 @@ using System;
 using GalviVan.DataStore;
 using GalviVan.Packing.PunnetIssue;
 using GalviVan.Sync;
-using Telvovo.Logging;
-using Telvovo.Packing.PunnetIssue;
-using Telvovo.Sync;
-using Telvovo.Types;
+using Yummy.Logging;
+using Yummy.Packing.PunnetIssue;
+using Yummy.Sync;
+using Yummy.Types;
 
 namespace GalviVan.Packing
 {
@@ -16,7 +16,7 @@ namespace GalviVan.Packing
     public class PackingPunnetDataFactory
     {
         private string dbPath;
-        private TelvovoWebApiClient apiClient;
+        private YummyWebApiClient apiClient;
         private readonly ILoggerFacade logger;
         private readonly TimeSpan maxTimeOffline;
         private readonly TimeSpan refreshPeriod;
@@ -25,7 +25,7 @@ namespace GalviVan.Packing
         private readonly string thingTitle;
         private PunnetIssueLocalQuery localQuery;
 
-        public PackingPunnetDataFactory(string dbPath, TelvovoWebApiClient apiClient, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, TimeSpan keepInMemoryWindow, string thingTitle = "Packing Punnets")
+        public PackingPunnetDataFactory(string dbPath, YummyWebApiClient apiClient, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, TimeSpan keepInMemoryWindow, string thingTitle = "Packing Punnets")
         {
             this.dbPath = dbPath;
             this.apiClient = apiClient;

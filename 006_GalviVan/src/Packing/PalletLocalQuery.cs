@@ -10,9 +10,9 @@ namespace GalviVan.Packing
     /// Pallets held both in the local store and in a memory cache. Sale and pallet events update
     /// the store first, then the cache copy if one is loaded.
     /// </summary>
-    public class PalletLocalQuery : SeriousLocalQuery<Pallet, Guid>, IPalletQuery, Types.IAsyncMessageConsumer<PalletPackedEvent>, Types.IAsyncMessageConsumer<PalletDeletedEvent>,
-        Types.IAsyncMessageConsumer<PalletAddedToSaleEvent>, Types.IAsyncMessageConsumer<PalletFixedEvent>, Types.IAsyncMessageConsumer<PalletRemovedFromSaleEvent>,
-        Types.IAsyncMessageConsumer<SaleDeletedEvent>, Types.IAsyncMessageConsumer<SaleShippedEvent>, Types.IAsyncMessageConsumer<SaleTraysPricedEvent>
+    public class PalletLocalQuery : SeriousLocalQuery<Pallet, Guid>, IPalletQuery, Yummy.Types.IAsyncMessageConsumer<PalletPackedEvent>, Yummy.Types.IAsyncMessageConsumer<PalletDeletedEvent>,
+        Yummy.Types.IAsyncMessageConsumer<PalletAddedToSaleEvent>, Yummy.Types.IAsyncMessageConsumer<PalletFixedEvent>, Yummy.Types.IAsyncMessageConsumer<PalletRemovedFromSaleEvent>,
+        Yummy.Types.IAsyncMessageConsumer<SaleDeletedEvent>, Yummy.Types.IAsyncMessageConsumer<SaleShippedEvent>, Yummy.Types.IAsyncMessageConsumer<SaleTraysPricedEvent>
     {
         private readonly PalletWebQuery webQuery;
         private readonly PalletMemoryStore mstore;
@@ -84,7 +84,7 @@ namespace GalviVan.Packing
             return cpq.IsCurrentRangeMaxingOutAsync(orgCode);
         }
 
-        public async Task ConsumeAsync(Types.IEnvelope<PalletPackedEvent> message)
+        public async Task ConsumeAsync(Yummy.Types.IEnvelope<PalletPackedEvent> message)
         {
             await initMemstore();
             var cmd = message.TBody;
@@ -96,7 +96,7 @@ namespace GalviVan.Packing
             memstore.AddOrUpdate(p);
         }
 
-        public async Task ConsumeAsync(Types.IEnvelope<PalletDeletedEvent> message)
+        public async Task ConsumeAsync(Yummy.Types.IEnvelope<PalletDeletedEvent> message)
         {
             await initMemstore();
             var cmd = message.TBody;
@@ -105,7 +105,7 @@ namespace GalviVan.Packing
             memstore.Delete(cmd.PalletGuid);
         }
 
-        public async Task ConsumeAsync(Types.IEnvelope<PalletAddedToSaleEvent> message)
+        public async Task ConsumeAsync(Yummy.Types.IEnvelope<PalletAddedToSaleEvent> message)
         {
             await initMemstore();
             var cmd = message.TBody;
@@ -122,7 +122,7 @@ namespace GalviVan.Packing
             
         }
 
-        public async Task ConsumeAsync(Types.IEnvelope<PalletFixedEvent> message)
+        public async Task ConsumeAsync(Yummy.Types.IEnvelope<PalletFixedEvent> message)
         {
             var cmd = message.TBody;
 
@@ -138,7 +138,7 @@ namespace GalviVan.Packing
                 p2.Apply(message);
         }
 
-        public async Task ConsumeAsync(Types.IEnvelope<PalletRemovedFromSaleEvent> message)
+        public async Task ConsumeAsync(Yummy.Types.IEnvelope<PalletRemovedFromSaleEvent> message)
         {
             var cmd = message.TBody;
 
@@ -154,7 +154,7 @@ namespace GalviVan.Packing
                 p2.Apply(message);
         }
 
-        public async Task ConsumeAsync(Types.IEnvelope<SaleDeletedEvent> message)
+        public async Task ConsumeAsync(Yummy.Types.IEnvelope<SaleDeletedEvent> message)
         {
             await initMemstore();
             var cmd = message.TBody;
@@ -168,7 +168,7 @@ namespace GalviVan.Packing
             }
         }
 
-        public async Task ConsumeAsync(Types.IEnvelope<SaleShippedEvent> message)
+        public async Task ConsumeAsync(Yummy.Types.IEnvelope<SaleShippedEvent> message)
         {
             await initMemstore();
             try
@@ -189,7 +189,7 @@ namespace GalviVan.Packing
             }
         }
 
-        public async Task ConsumeAsync(Types.IEnvelope<SaleTraysPricedEvent> message)
+        public async Task ConsumeAsync(Yummy.Types.IEnvelope<SaleTraysPricedEvent> message)
         {
             var cmd = message.TBody;
 

@@ -51,6 +51,34 @@ namespace GalviVan.Packing
             return testTrays;
         }
 
+        public Task<IEnumerable<Pallet>> GetSeasonAsync(YummySeason season)
+        {
+            return Task.FromResult<IEnumerable<Pallet>>(createTestPallets());
+        }
+
+        public Task<Pallet> GetAsync(Guid palletGuid)
+        {
+            return Task.FromResult(createTestPallets().FirstOrDefault(p => p.PalletGuid == palletGuid));
+        }
+
+        public Task<IEnumerable<int>> GetClaimedUnusedAsync(string orgCode, string username, string stationName)
+        {
+            return Task.FromResult<IEnumerable<int>>(Array.Empty<int>());
+        }
+
+        /// <summary>
+        /// The range that holds the central numbers of the test pallets.
+        /// </summary>
+        public Task<ReservedCentralNumberRange> GetCurrentReservedRangeAsync(string orgCode)
+        {
+            return Task.FromResult(new ReservedCentralNumberRange { OrgCode = orgCode, RangeStart = 130_001 - 100_020, RangeEnd = 130_019 - 100_020 });
+        }
+
+        public Task<bool> IsCurrentRangeMaxingOutAsync(string orgCode)
+        {
+            return Task.FromResult(false);
+        }
+
         public Task<int?> GetGrowerAutoIntegerAsync(Guid palletGuid)
         {
             return Task.FromResult<int?>(123456);

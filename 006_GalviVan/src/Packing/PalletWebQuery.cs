@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Telvovo.Packing;
-using Telvovo.Serialisation;
-using Telvovo.Sync;
-using Telvovo.Types;
+using Yummy.Packing;
+using Yummy.Serialisation;
+using Yummy.Sync;
+using Yummy.Types;
 
 namespace GalviVan.Packing
 {
@@ -16,10 +16,10 @@ namespace GalviVan.Packing
     /// </summary>
     public class PalletWebQuery : IRegularQuery<Pallet, Guid>, ITimeframeQuery<Pallet>
     {
-        private readonly TelvovoWebApiClient webapi;
+        private readonly YummyWebApiClient webapi;
         private readonly string path = "pallet";
 
-        public PalletWebQuery(TelvovoWebApiClient webapi)
+        public PalletWebQuery(YummyWebApiClient webapi)
         {
             this.webapi = webapi;
         }

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Telvovo.Sales;
-using Telvovo.Types;
+using Yummy.Sales;
+using Yummy.Types;
 
 
 namespace GalviVan.Packing
@@ -36,12 +36,12 @@ namespace GalviVan.Packing
             return Task.FromResult(createTestSales().AsEnumerable());
         }
 
-        public Task<IEnumerable<Sale>> GetSeasonAsync(Telvovo.Types.TelvovoSeason season)
+        public Task<IEnumerable<Sale>> GetSeasonAsync(Yummy.Types.YummySeason season)
         {
             return Task.FromResult(createTestSales().AsEnumerable());
         }
 
-        public Task<IEnumerable<Sale>> GetFullSalesAsync(TelvovoSeason season)
+        public Task<IEnumerable<Sale>> GetFullSalesAsync(YummySeason season)
         {
             return Task.FromResult(new List<Sale>() as IEnumerable<Sale>);
         }
@@ -67,7 +67,7 @@ namespace GalviVan.Packing
                     DateTime.Now.AddDays(1),
                     null,
                     "ref " + i,
-                    new Telvovo.Packing.Pallet[] { },
+                    new Yummy.Packing.Pallet[] { },
                     null,
                     DateTime.Today.AddDays(2),
                     null, null,

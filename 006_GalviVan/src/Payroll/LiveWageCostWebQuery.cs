@@ -1,8 +1,8 @@
-using Telvovo.Payroll;
+using Yummy.Payroll;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telvovo.Types;
+using Yummy.Types;
 
 namespace GalviVan.Payroll;
 
@@ -11,9 +11,9 @@ namespace GalviVan.Payroll;
 /// </summary>
 public class LiveWageCostWebQuery : IPayrollCostQuery
 {
-    private readonly TelvovoWebApiClient apiClient;
+    private readonly YummyWebApiClient apiClient;
 
-    public LiveWageCostWebQuery(TelvovoWebApiClient apiClient)
+    public LiveWageCostWebQuery(YummyWebApiClient apiClient)
     {
         this.apiClient = apiClient;
     }

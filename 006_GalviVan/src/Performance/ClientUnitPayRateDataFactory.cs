@@ -35,7 +35,7 @@ namespace GalviVan.Performance
         /// Each call builds fresh stores and overwrites the localQuery field, so only the pair from
         /// the latest call is kept on this factory.
         /// </summary>
-        public (SimpleLocalQuery<ClientUnitPayRate, (int, string, int, string, string)> localQuery, ISyncSlave syncSlave) Create()
+        public (SimpleLocalQuery<ClientUnitPayRate, (int, string, int, string, string)> localQuery, ISyncSlave syncer) Create()
         {
             var datastore = new ClientUnitPayRateDatastore(dbPath, logger);
 

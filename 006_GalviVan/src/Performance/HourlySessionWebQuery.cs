@@ -19,7 +19,7 @@ namespace GalviVan.Performance
             this.webapi = api;
         }
 
-        public WorkSourceTable[] SourceTables => new WorkSourceTable[] { WorkSourceTable.Time };
+        public WorkSourceTable[] SourceTables => new WorkSourceTable[] { WorkSourceTable.Timesheet };
 
         public async Task<ResultMessage<IEnumerable<ISessionStats>>> GetSessionsAsync(DateTime workDate)
         {
@@ -33,16 +33,16 @@ namespace GalviVan.Performance
         {
             // trimEvents becomes "True" or "False" in the path. The body is MsgPack and 10 is
             // passed as the final argument.
-            var resultMessage = await webapi.PostAsync<WorkSessionVars, IEnumerable<PerfWorker>>($"{path}/hourlysessiondata/{trimEvents}", sessionVars, Serialisation.SerializationMethod.MsgPack, 10);
+            var resultMessage = await webapi.PostAsync<WorkSessionVars, IEnumerable<PerfWorker>>($"{path}/hourlysessiondata/{trimEvents}", sessionVars, Yummy.Serialisation.SerializationMethod.MsgPack, 10);
             return new ResultMessage<IEnumerable<IPerfWorker>>(resultMessage.Success, resultMessage.Message, resultMessage.Result?.Cast<IPerfWorker>());
         }
 
         /// <summary>
         /// This query has no rates, so it always succeeds with an empty array.
         /// </summary>
-        public Task<ResultMessage<IEnumerable<Payroll.SessionRate>>> GetRatesAsync(WorkSessionVars sessionVars)
+        public Task<ResultMessage<IEnumerable<Yummy.Payroll.SessionRate>>> GetRatesAsync(WorkSessionVars sessionVars)
         {
-            return Task.FromResult(ResultMessage<IEnumerable<Payroll.SessionRate>>.Succeed(Array.Empty<Payroll.SessionRate>()));
+            return Task.FromResult(ResultMessage<IEnumerable<Yummy.Payroll.SessionRate>>.Succeed(Array.Empty<Yummy.Payroll.SessionRate>()));
         }
     }
 }

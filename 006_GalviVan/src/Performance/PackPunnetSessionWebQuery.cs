@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Telvovo.Performance;
-using Telvovo.Payroll;
-using Telvovo.Serialisation;
-using Telvovo.Types;
+using Yummy.Performance;
+using Yummy.Payroll;
+using Yummy.Serialisation;
+using Yummy.Types;
 
 namespace GalviVan.Performance;
 
@@ -16,21 +16,21 @@ namespace GalviVan.Performance;
 public class PackPunnetSessionWebQuery : ISessionQuery
 {
     const string path = "packsession";
-    readonly TelvovoWebApiClient webapi;
+    readonly YummyWebApiClient webapi;
 
-    public PackPunnetSessionWebQuery(TelvovoWebApiClient api)
+    public PackPunnetSessionWebQuery(YummyWebApiClient api)
     {
         this.webapi = api;
     }
 
-    public WorkSourceTable[] SourceTables => [WorkSourceTable.PackPunnets];
+    public WorkSourceTable[] SourceTables => [WorkSourceTable.PackingPunnet];
 
     public async Task<ResultMessage<IEnumerable<ISessionStats>>> GetSessionsAsync(DateTime workDate)
     {
         // The date is formatted as yyyy-MM-dd, so the time of day is dropped; for example
         // 2024-03-05 14:00 asks for the whole day. The session list is read with MessagePack and a
         // 30-second limit.
-        ResultMessage<IEnumerable<Packing.PackSession>> result = await webapi.GetExpectResultMessageAsync<IEnumerable<Packing.PackSession>>($"{path}/punnetsessions/{workDate:yyyy-MM-dd}/" , SerializationMethod.MessagePack, 30) ;
+        ResultMessage<IEnumerable<Yummy.Packing.PackSession>> result = await webapi.GetExpectResultMessageAsync<IEnumerable<Yummy.Packing.PackSession>>($"{path}/punnetsessions/{workDate:yyyy-MM-dd}/" , SerializationMethod.MessagePack, 30) ;
         // If the call fails, Result may be null, and the null-conditional cast then passes a null
         // list on with the failure flag and message.
         return new ResultMessage<IEnumerable<ISessionStats>>(result.Success, result.Message, result.Result?.Cast<ISessionStats>());
@@ -40,7 +40,7 @@ public class PackPunnetSessionWebQuery : ISessionQuery
     {
         // The trimEvents flag goes into the path as True or False. Unlike the session list, this
         // call uses JSON with a 10-second limit.
-        ResultMessage<IEnumerable<Packing.PerfPacker>> result = await webapi.PostAsync<WorkSessionVars, IEnumerable<Packing.PerfPacker>>($"{path}/perfpackerdata/{trimEvents}", sessionVars , SerializationMethod.Json, 10);
+        ResultMessage<IEnumerable<Yummy.Packing.PerfPacker>> result = await webapi.PostAsync<WorkSessionVars, IEnumerable<Yummy.Packing.PerfPacker>>($"{path}/perfpackerdata/{trimEvents}", sessionVars , SerializationMethod.Json, 10);
         return new ResultMessage<IEnumerable<IPerfWorker>>(result.Success, result.Message, result.Result?.Cast<IPerfWorker>());
     }
 

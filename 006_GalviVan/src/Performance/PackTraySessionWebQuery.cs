@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Telvovo.Performance;
-using Telvovo.Payroll;
-using Telvovo.Types;
-using Telvovo.Serialisation;
+using Yummy.Performance;
+using Yummy.Payroll;
+using Yummy.Types;
+using Yummy.Serialisation;
 
 namespace GalviVan.Performance;
 
@@ -16,14 +16,14 @@ namespace GalviVan.Performance;
 public class PackTraySessionWebQuery : ISessionQuery
 {
     const string path = "packsession";
-    readonly TelvovoWebApiClient webapi;
+    readonly YummyWebApiClient webapi;
 
-    public PackTraySessionWebQuery(TelvovoWebApiClient api)
+    public PackTraySessionWebQuery(YummyWebApiClient api)
     {
         this.webapi = api;
     }
 
-    public WorkSourceTable[] SourceTables => [WorkSourceTable.PackTrays];
+    public WorkSourceTable[] SourceTables => [WorkSourceTable.PackingTray];
 
     public async Task<ResultMessage<IEnumerable<ISessionStats>>> GetSessionsAsync(DateTime workDate)
     {
@@ -37,7 +37,7 @@ public class PackTraySessionWebQuery : ISessionQuery
     {
         // Tray session data is still read as PerfPacker, so punnet and tray packers share one
         // worker type.
-        ResultMessage<IEnumerable<Packing.PerfPacker>> result = await webapi.PostAsync<WorkSessionVars, IEnumerable<Packing.PerfPacker>>($"{path}/traypackersessiondata/{trimEvents}", sessionVars , SerializationMethod.Json, 10);
+        ResultMessage<IEnumerable<Yummy.Packing.PerfPacker>> result = await webapi.PostAsync<WorkSessionVars, IEnumerable<Yummy.Packing.PerfPacker>>($"{path}/traypackersessiondata/{trimEvents}", sessionVars , SerializationMethod.Json, 10);
         return new ResultMessage<IEnumerable<IPerfWorker>>(result.Success, result.Message, result.Result?.Cast<IPerfWorker>());
     }
 

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Telvovo.Performance;
-using Telvovo.Picking;
-using Telvovo.Payroll;
-using Telvovo.Types;
-using Telvovo.Serialisation;
+using Yummy.Performance;
+using Yummy.Picking;
+using Yummy.Payroll;
+using Yummy.Types;
+using Yummy.Serialisation;
 
 namespace GalviVan.Performance;
 
@@ -16,14 +16,14 @@ namespace GalviVan.Performance;
 public class PickSessionWebQuery : ISessionQuery
 {
     const string path = "picksession";
-    readonly TelvovoWebApiClient webapi;
+    readonly YummyWebApiClient webapi;
 
-    public PickSessionWebQuery(TelvovoWebApiClient api)
+    public PickSessionWebQuery(YummyWebApiClient api)
     {
         this.webapi = api;
     }
 
-    public WorkSourceTable[] SourceTables => [WorkSourceTable.Picking];
+    public WorkSourceTable[] SourceTables => [WorkSourceTable.PickRecord];
 
     public async Task<ResultMessage<IEnumerable<ISessionStats>>> GetSessionsAsync(DateTime workDate)
     {

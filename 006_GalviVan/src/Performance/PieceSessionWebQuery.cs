@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Telvovo.Performance;
-using Telvovo.Payroll;
-using Telvovo.Types;
-using Telvovo.Serialisation;
+using Yummy.Performance;
+using Yummy.Payroll;
+using Yummy.Types;
+using Yummy.Serialisation;
 
 namespace GalviVan.Performance;
 
@@ -16,14 +16,14 @@ namespace GalviVan.Performance;
 public class PieceSessionWebQuery : ISessionQuery
 {
     const string path = "worksession";
-    readonly TelvovoWebApiClient webapi;
+    readonly YummyWebApiClient webapi;
 
-    public PieceSessionWebQuery(TelvovoWebApiClient api)
+    public PieceSessionWebQuery(YummyWebApiClient api)
     {
         this.webapi = api;
     }
 
-    public WorkSourceTable[] SourceTables => [WorkSourceTable.PackPieces];
+    public WorkSourceTable[] SourceTables => [WorkSourceTable.Piecework];
 
     public async Task<ResultMessage<IEnumerable<ISessionStats>>> GetSessionsAsync(DateTime workDate)
     {

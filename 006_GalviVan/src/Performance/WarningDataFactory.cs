@@ -1,12 +1,12 @@
 using GalviVan.DataStore;
 using System;
 using GalviVan.Sync;
-using Telvovo.Logging;
+using Yummy.Logging;
 using GalviVan.Performance;
-using Telvovo.Sync;
-using Telvovo.Types;
-using Telvovo.Performance;
-using Telvovo.Picking;
+using Yummy.Sync;
+using Yummy.Types;
+using Yummy.Performance;
+using Yummy.Picking;
 
 namespace GalviVan.Performance
 {
@@ -17,7 +17,7 @@ namespace GalviVan.Performance
     public class WarningDataFactory
     {
         private readonly string dbPath;
-        private readonly TelvovoWebApiClient apiClient;
+        private readonly YummyWebApiClient apiClient;
         private readonly ILoggerFacade logger;
         private readonly TimeSpan timeOffline, refreshPeriod, keepWindow,keepInMemoryWindow;
         private readonly string thingTitle;
@@ -28,7 +28,7 @@ namespace GalviVan.Performance
         /// </summary>
         private WarningLocalQuery localQuery;
 
-        public WarningDataFactory(string dbPath, TelvovoWebApiClient apiClient, ILoggerFacade logger, TimeSpan timeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow,TimeSpan keepInMemoryWindow, string thingTitle = "Warning")
+        public WarningDataFactory(string dbPath, YummyWebApiClient apiClient, ILoggerFacade logger, TimeSpan timeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow,TimeSpan keepInMemoryWindow, string thingTitle = "Warning")
         {
             this.dbPath = dbPath;
             this.apiClient = apiClient;

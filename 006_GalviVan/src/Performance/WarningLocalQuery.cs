@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using GalviVan;
-using Telvovo.Performance;
-using Telvovo.Picking;
-using Telvovo.Types;
+using Yummy.Performance;
+using Yummy.Picking;
+using Yummy.Types;
 using GalviVan.DataStore;
 using System.Collections.Immutable;
 
@@ -59,8 +59,8 @@ public class WarningLocalQuery : SeriousLocalQuery<Warning, Guid>,
                                     null,
                                     b,
                                     false,
-                                    issuedAt: ev.PickedAt.DateTime,
-                                    warningSourceIdentifier: "PICKING")))
+                                    acceptedAt: null,
+                                    systemCode: "PICKING")))
                                     .ToList();
         // Nothing is written when the pick raised no warnings.
         if (warnings.Any())
@@ -94,7 +94,7 @@ public class WarningLocalQuery : SeriousLocalQuery<Warning, Guid>,
     /// </summary>
     /// <param name="week"></param>
     /// <returns></returns>
-    public async Task<IEnumerable<Warning>> GetPendingWarningsAsync(TelvovoWeek week)
+    public async Task<IEnumerable<Warning>> GetPendingWarningsAsync(YummyWeek week)
     {
         await initMemstore();
         // The same window rule applies, using the date on which the week starts.

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telvovo.Sync;
+using Yummy.Sync;
 using GalviVan.DataStore;
-using Telvovo.List;
-using Telvovo.Types;
-using Telvovo.Performance;
+using Yummy.List;
+using Yummy.Types;
+using Yummy.Performance;
 
 namespace GalviVan.Performance
 {

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telvovo.Sync;
-using Telvovo.Types;
-using Telvovo.Performance;
-using Telvovo.List;
+using Yummy.Sync;
+using Yummy.Types;
+using Yummy.Performance;
+using Yummy.List;
 
 namespace GalviVan.Performance;
 
@@ -14,9 +14,9 @@ namespace GalviVan.Performance;
 public class WarningTypeWebQuery : IBasicSyncQuery<WarningType>
 {
     const string path = "performance";
-    private readonly TelvovoWebApiClient webapi;
+    private readonly YummyWebApiClient webapi;
 
-    public WarningTypeWebQuery(TelvovoWebApiClient webapi)
+    public WarningTypeWebQuery(YummyWebApiClient webapi)
     {
         this.webapi = webapi;
     }

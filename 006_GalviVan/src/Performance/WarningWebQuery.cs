@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telvovo.Performance;
+using Yummy.Performance;
 
-using Telvovo.Serialisation;
-using Telvovo.Sync;
-using Telvovo.Types;
+using Yummy.Serialisation;
+using Yummy.Sync;
+using Yummy.Types;
 
 namespace GalviVan.Performance;
 
@@ -15,9 +15,9 @@ namespace GalviVan.Performance;
 public class WarningWebQuery : ITimeframeQuery<Warning>
 {
     const string path = "performance";
-    private TelvovoWebApiClient webapi;
+    private YummyWebApiClient webapi;
 
-    public WarningWebQuery(TelvovoWebApiClient webapi)
+    public WarningWebQuery(YummyWebApiClient webapi)
     {
         this.webapi = webapi;
     }

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telvovo.Agronomy;
-using Telvovo.Types;
+using Yummy.Agronomy;
+using Yummy.Types;
 
 namespace GalviVan.Picking;
 /// <summary>

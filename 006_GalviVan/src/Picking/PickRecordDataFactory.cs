@@ -42,8 +42,8 @@ public class PickRecordDataFactory {
     /// event-driven changes land in the same stores.
     /// </summary>
     public (PickRecordLocalQuery LocalQuery, ISyncSlave Slave) Create() {
-        var datastore = new Client.DataStore.PickRecordDatastore(dbPath, logger, keepWindow);
-        var memstore = new Client.DataStore.PickRecordMemoryStore(keepInMemoryWindow);
+        var datastore = new DataStore.PickRecordDatastore(dbPath, logger, keepWindow);
+        var memstore = new DataStore.PickRecordMemoryStore(keepInMemoryWindow);
 
         var webQuery = new PickRecordWebQuery(apiClient, logger);
         localQuery = new PickRecordLocalQuery(

@@ -14,9 +14,9 @@ public class PickRecordWebQuery : IRegularQuery<PickRecord, Guid>,
     private const string path = "pickrecord";
 
     private readonly YummyWebApiClient webapi;
-    private readonly Logging.ILoggerFacade logger;
+    private readonly Yummy.Logging.ILoggerFacade logger;
 
-    public PickRecordWebQuery(YummyWebApiClient apiClient, Logging.ILoggerFacade logger) {
+    public PickRecordWebQuery(YummyWebApiClient apiClient, Yummy.Logging.ILoggerFacade logger) {
         webapi = apiClient;
         this.logger = logger;
     }

@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Telvovo.Picking;
+using Yummy.Picking;
 using GalviVan.DataStore;
-using Telvovo.Types;
+using Yummy.Types;
 
 namespace GalviVan.Picking
 {
@@ -24,12 +24,12 @@ namespace GalviVan.Picking
 			PickRecordAddedEvent ev = message.TBody;
 			// Records without a sequence number are dropped; each kept one takes the event's
 			// PickedAt as its time.
-			var sequences = ev.Containers.Where((ScannedPickRecord a) => a.SequenceNumber.sequenceNumber.HasValue).Select((ScannedPickRecord a) => 
+			var sequences = ev.Containers.Where((ScannedPickRecord a) => a.SequenceNumber.seq.HasValue).Select((ScannedPickRecord a) => 
 			{
 				// The first constructor argument is always passed as null here; only the record's
 				// own sequence number is filled in.
 				int? sequenceNumber = null;
-				return new PickSequence(sequenceNumber, a.SequenceNumber.pickSequenceGuid, a.PickRecordGuid, a.EmployeeId, ev.PickedAt, a.SequenceNumber.sequenceNumber.Value);
+				return new PickSequence(sequenceNumber, a.SequenceNumber.verification, a.PickRecordGuid, a.EmployeeId, ev.PickedAt, a.SequenceNumber.seq.Value);
 			}).ToList();
 
 			// An event with no sequenced records touches neither store.

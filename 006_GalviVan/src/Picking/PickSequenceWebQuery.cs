@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telvovo;
-using Telvovo.Types;
-using Telvovo.Picking;
-using Telvovo.Sync;
-using Telvovo.Serialisation;
-using Telvovo.Logging;
+using Yummy;
+using Yummy.Types;
+using Yummy.Picking;
+using Yummy.Sync;
+using Yummy.Serialisation;
+using Yummy.Logging;
 
 namespace GalviVan.Picking;
 
@@ -17,10 +17,10 @@ namespace GalviVan.Picking;
 public class PickSequenceWebQuery : IRegularQuery<PickSequence, Guid>, ITimeframeQuery<PickSequence>
 {
 	private const string path = "picksequence";
-	private readonly TelvovoWebApiClient webapi;
+	private readonly YummyWebApiClient webapi;
 	private readonly ILoggerFacade logger;
 
-	public PickSequenceWebQuery(TelvovoWebApiClient apiClient, ILoggerFacade logger)
+	public PickSequenceWebQuery(YummyWebApiClient apiClient, ILoggerFacade logger)
 	{
 		webapi = apiClient;
 		this.logger = logger;

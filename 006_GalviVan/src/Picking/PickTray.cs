@@ -3,14 +3,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
-using Telvovo.Events;
-using Telvovo.Serialisation;
-using Telvovo.Types;
-using Telvovo.Picking;
+using Yummy.Serialisation;
+using Yummy.Types;
+using Yummy.Picking;
 using GalviVan.DataStore;
 using GalviVan.Sync;
-using Telvovo.Sync;
-using Telvovo.Logging;
+using Yummy.Sync;
+using Yummy.Logging;
 
 
 namespace GalviVan.Picking
@@ -22,7 +21,7 @@ namespace GalviVan.Picking
 	public class PickTrayDataFactory
 	{
 		private readonly string dbPath;
-		private readonly TelvovoWebApiClient apiClient;
+		private readonly YummyWebApiClient apiClient;
 		private readonly ILoggerFacade logger;
 		private readonly TimeSpan timeOffline;
 		private readonly TimeSpan refreshPeriod;
@@ -31,7 +30,7 @@ namespace GalviVan.Picking
 		private readonly string thingTitle;
 		private PickTrayLocalQuery localQuery;
 
-		public PickTrayDataFactory(string dbPath, TelvovoWebApiClient apiClient, ILoggerFacade logger,
+		public PickTrayDataFactory(string dbPath, YummyWebApiClient apiClient, ILoggerFacade logger,
 			TimeSpan timeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, TimeSpan keepInMemoryWindow, string thingTitle = "Pick tray")
 		{
 			this.dbPath = dbPath;
@@ -76,7 +75,7 @@ namespace GalviVan.Picking
 			PickRecordAddedEvent ev = message.TBody;
 			// Only records with at least one tray whose id differs from the record's own UnitId
 			// count. Other events are ignored.
-			var trayIds = ev.Containers.Where((ScannedPickRecord a) => a.Trays.Any() && a.Trays.Any((b) => b.tray != a.UnitId));
+			var trayIds = ev.Containers.Where((ScannedPickRecord a) => a.Trays.Any() && a.Trays.Any((b) => b.trayNumber != a.UnitId));
 			if(trayIds.Any())
 			{
 				// The datastore must also consume PickRecordAddedEvent. If it does not, the cast

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telvovo.Picking;
-using Telvovo.Sync;
-using Telvovo.Types;
-using Telvovo.Serialisation;
-using Telvovo.Logging;
+using Yummy.Picking;
+using Yummy.Sync;
+using Yummy.Types;
+using Yummy.Serialisation;
+using Yummy.Logging;
 
 namespace GalviVan.Picking
 {
@@ -16,10 +16,10 @@ namespace GalviVan.Picking
 	public class PickTrayWebQuery : IRegularQuery<PickTray, Guid>, ITimeframeQuery<PickTray>
 	{
 		private const string path = "picktray";
-		private readonly TelvovoWebApiClient webapi;
+		private readonly YummyWebApiClient webapi;
 		private readonly ILoggerFacade logger;
 
-		public PickTrayWebQuery(TelvovoWebApiClient apiClient, ILoggerFacade logger)
+		public PickTrayWebQuery(YummyWebApiClient apiClient, ILoggerFacade logger)
 		{
 			webapi = apiClient;
 			this.logger = logger;

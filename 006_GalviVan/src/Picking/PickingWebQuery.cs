@@ -35,14 +35,14 @@ public class PickingWebQuery : IPickingQuery,
     /// Null means the call failed, while an empty list means no rates.
     /// </summary>
     public async Task<IEnumerable<DailyPickRate>?> GetPickRateAsync(DateTime date, string divisionCode, int locationId) {
-        var res = await webapi.GetResultMessageAsync<IEnumerable<DailyPickRate>>($"{statsPath}/dailyrate/{date:yyyy-MM-dd}/{divisionCode}/{locationId}", requestDebounce: 30);
+        var res = await webapi.GetResultMessageAsync<IEnumerable<DailyPickRate>>($"{statsPath}/dailyrate/{date:yyyy-MM-dd}/{divisionCode}/{locationId}", timeoutSeconds: 30);
         if (res.Success) {
             return res.Result!;
         }
         return null;
     }
     public async Task<IEnumerable<DailyPickRate>?> GetPickRatesForPeriodAsync(DateTime start, DateTime end) {
-        var res = await webapi.GetResultMessageAsync<IEnumerable<DailyPickRate>>($"{statsPath}/dailyrate/period/{start:yyyy-MM-dd}/{end:yyyy-MM-dd}", requestDebounce: 30);
+        var res = await webapi.GetResultMessageAsync<IEnumerable<DailyPickRate>>($"{statsPath}/dailyrate/period/{start:yyyy-MM-dd}/{end:yyyy-MM-dd}", timeoutSeconds: 30);
         if (res.Success) {
             return res.Result!;
         }
@@ -66,7 +66,7 @@ public class PickingWebQuery : IPickingQuery,
     /// up so the sync can see the failure.
     /// </summary>
     public async Task<IEnumerable<TrayDefinition>> GetTrayDefinitions() {
-        var res = await webapi.GetResultMessageAsync<IEnumerable<TrayDefinition>>($"{pickingPath}/traydefinitions", requestDebounce: 30);
+        var res = await webapi.GetResultMessageAsync<IEnumerable<TrayDefinition>>($"{pickingPath}/traydefinitions", timeoutSeconds: 30);
         if (res.Success) {
             return res.Result!;
         }
@@ -74,7 +74,7 @@ public class PickingWebQuery : IPickingQuery,
     }
 
     async Task<ResultMessage<IEnumerable<TrayDefinition>>> IBasicSyncQuery<TrayDefinition>.PullAllAsync() {
-        return await webapi.GetResultMessageAsync<IEnumerable<TrayDefinition>>($"{pickingPath}/traydefinitions", requestDebounce: 30);
+        return await webapi.GetResultMessageAsync<IEnumerable<TrayDefinition>>($"{pickingPath}/traydefinitions", timeoutSeconds: 30);
     }
 
     /// <summary>

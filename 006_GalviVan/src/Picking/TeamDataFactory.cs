@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using Telvovo;
-using Telvovo.Logging;
-using Telvovo.Picking;
-using Telvovo.Picking.Messages;
-using Telvovo.Sync;
+using Yummy;
+using Yummy.Logging;
+using Yummy.Picking;
+using Yummy.Picking.Messages;
+using Yummy.Sync;
 using GalviVan.DataStore;
 using GalviVan.Sync;
-using Telvovo.Types;
+using Yummy.Types;
 
 namespace GalviVan.Picking
 {
@@ -21,7 +21,7 @@ namespace GalviVan.Picking
 	public class TeamDataFactory
 	{
 		private readonly string dbPath;
-		private readonly TelvovoWebApiClient apiClient;
+		private readonly YummyWebApiClient apiClient;
 		private readonly ILoggerFacade logger;
 		private readonly TimeSpan timeOffline;
 		private readonly TimeSpan refreshPeriod;
@@ -30,7 +30,7 @@ namespace GalviVan.Picking
 		private readonly string thingTitle;
 		private TeamLocalQuery localQuery;
 
-		public TeamDataFactory(string dbPath, TelvovoWebApiClient apiClient, ILoggerFacade logger,
+		public TeamDataFactory(string dbPath, YummyWebApiClient apiClient, ILoggerFacade logger,
 			TimeSpan timeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, TimeSpan keepInMemoryWindow, string thingTitle = "Teams")
 		{
 			this.dbPath = dbPath;

@@ -2,14 +2,13 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.ComponentModel.DataAnnotations;
-using Telvovo.Events;
-using Telvovo.Types;
-using Telvovo.Picking;
-using Telvovo.Sync;
-using Telvovo.Serialisation;
+using Yummy.Types;
+using Yummy.Picking;
+using Yummy.Sync;
+using Yummy.Serialisation;
 using GalviVan.DataStore;
 using GalviVan.Sync;
-using Telvovo.Logging;
+using Yummy.Logging;
 
 namespace GalviVan.Picking
 {
@@ -20,7 +19,7 @@ namespace GalviVan.Picking
 	public class TeamPickDataFactory
 	{
 		private readonly string dbPath;
-		private readonly TelvovoWebApiClient apiClient;
+		private readonly YummyWebApiClient apiClient;
 		private readonly ILoggerFacade logger;
 		private readonly TimeSpan timeOffline;
 		private readonly TimeSpan refreshPeriod;
@@ -29,7 +28,7 @@ namespace GalviVan.Picking
 		private readonly string thingTitle;
 		private TeamPickLocalQuery localQuery;
 
-		public TeamPickDataFactory(string dbPath, TelvovoWebApiClient apiClient, ILoggerFacade logger,
+		public TeamPickDataFactory(string dbPath, YummyWebApiClient apiClient, ILoggerFacade logger,
 			TimeSpan timeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, TimeSpan keepInMemoryWindow, string thingTitle = "Team pick")
 		{
 			this.dbPath = dbPath;

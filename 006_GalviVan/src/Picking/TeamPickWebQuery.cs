@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telvovo;
-using Telvovo.Types;
-using Telvovo.Picking;
-using Telvovo.Sync;
-using Telvovo.Serialisation;
+using Yummy;
+using Yummy.Types;
+using Yummy.Picking;
+using Yummy.Sync;
+using Yummy.Serialisation;
 using GalviVan.DataStore;
-using Telvovo.Logging;
+using Yummy.Logging;
 
 namespace GalviVan.Picking
 {
@@ -18,10 +18,10 @@ namespace GalviVan.Picking
 	public class TeamPickWebQuery : ISequenceQuery<TeamPick>, ITimeframeQuery<TeamPick>
 	{
 		private const string pickingPath = "picking";
-		private readonly TelvovoWebApiClient webapi;
+		private readonly YummyWebApiClient webapi;
 		private readonly ILoggerFacade logger;
 
-		public TeamPickWebQuery(TelvovoWebApiClient apiClient, ILoggerFacade logger)
+		public TeamPickWebQuery(YummyWebApiClient apiClient, ILoggerFacade logger)
 		{
 			webapi = apiClient;
 			this.logger = logger;

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telvovo;
-using Telvovo.Types;
-using Telvovo.Picking;
-using Telvovo.Sync;
-using Telvovo.Serialisation;
-using Telvovo.Logging;
+using Yummy;
+using Yummy.Types;
+using Yummy.Picking;
+using Yummy.Sync;
+using Yummy.Serialisation;
+using Yummy.Logging;
 
 namespace GalviVan.Picking
 {
@@ -16,10 +16,10 @@ namespace GalviVan.Picking
 	public class TeamWebQuery : ITimeframeQuery<Team>
 	{
 		private const string pickingPath = "picking";
-		private readonly TelvovoWebApiClient webapi;
+		private readonly YummyWebApiClient webapi;
 		private readonly ILoggerFacade logger;
 
-		public TeamWebQuery(TelvovoWebApiClient apiClient, ILoggerFacade logger)
+		public TeamWebQuery(YummyWebApiClient apiClient, ILoggerFacade logger)
 		{
 			webapi = apiClient;
 			this.logger = logger;

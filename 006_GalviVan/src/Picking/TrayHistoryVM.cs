@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
-using Telvovo.Picking;
-using Telvovo.Types;
+using Yummy.Picking;
+using Yummy.Types;
 using System.Collections.Generic;
-using Telvovo.Agronomy;
-using Telvovo.Employees;
-using Telvovo.List;
+using Yummy.Agronomy;
+using Yummy.Employees;
+using Yummy.List;
 
 namespace GalviVan.Picking
 {
@@ -15,7 +15,7 @@ namespace GalviVan.Picking
 	/// </summary>
 	public class TrayHistoryVM : BindableBase
 	{
-		public TrayHistoryVM(TrayHistory tray, IEnumerable<Block> blocks, IEnumerable<Location> locations, IEnumerable<Telvovo.Picking.TrayDefinition> definitions, IEnumerable<Cultivar> cultivars, IEnumerable<EmployeeSummary> employees)
+		public TrayHistoryVM(TrayHistory tray, IEnumerable<Block> blocks, IEnumerable<Location> locations, IEnumerable<Yummy.Picking.TrayDefinition> definitions, IEnumerable<Cultivar> cultivars, IEnumerable<EmployeeSummary> employees)
 		{
 			this.EmployeeId = tray.EmployeeId;
 			// An employee missing from the list shows as "Unknown", but the id is still shown in
@@ -32,7 +32,7 @@ namespace GalviVan.Picking
 				{
 					// The definition depends on both the tray number and the cultivar's division
 					// code. The result is used without a null check.
-					Telvovo.Picking.TrayDefinition definition = Telvovo.Picking.TrayDefinition.GetDefinition(tray.TrayNumber, cultivar.DivisionCode, definitions);
+					Yummy.Picking.TrayDefinition definition = Yummy.Picking.TrayDefinition.GetDefinition(tray.TrayNumber, cultivar.DivisionCode, definitions);
 					this.FruitType = definition.PayslipDesc;
 				}
 				else

@@ -13,7 +13,7 @@ using Yummy.Central;
 using Yummy.Logging;
 using Message = Microsoft.Azure.ServiceBus.Message;
 using System.Text.RegularExpressions;
-using GalviVan.QAPictures.DTO;
+using selvalia.PickTrays;
 
 namespace GalviVan.QAPictures
 {

@@ -159,7 +159,7 @@ public class SaleLocalQuery : SeriousLocalQuery<Sale, int>,
 
         // It is written to the data store before the memory store, so a failed insert leaves
         // memory untouched.
-        await dstore.InsertManyAsync(sale);
+        await dstore.InsertManyAsync([sale]);
         mstore.AddOrUpdate(sale);
     }
 

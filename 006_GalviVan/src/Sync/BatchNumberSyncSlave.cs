@@ -1,8 +1,8 @@
 using System;
-using Telvovo.Logging;
+using Yummy.Logging;
 using GalviVan.DataStore;
-using Telvovo.Sync;
-using Telvovo.Packing;
+using Yummy.Sync;
+using Yummy.Packing;
 
 namespace GalviVan.Sync
 {
@@ -11,5 +11,8 @@ namespace GalviVan.Sync
     /// </summary>
     public class BatchNumberSyncSlave : SequenceSyncSlave<BatchNumber, Guid>
     {
+        public BatchNumberSyncSlave(ISeriousDatastore<BatchNumber> store, ISeriousMemoryStore<BatchNumber, Guid> memstore, YummyWebApiClient webApiClient, ISequenceQuery<BatchNumber> query, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan? keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, a => a.Id.Value, a => a.StartTime, title)
+        {
+        }
     }
 }

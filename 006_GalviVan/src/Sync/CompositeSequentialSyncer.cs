@@ -42,7 +42,7 @@ namespace GalviVan.Sync
 
         public IObservable<SyncerStatus> SyncStatusChanged => statusChangedSubject.AsObservable();
 
-        public IObservable<(ISyncSlave sender, SyncerStatus, string message)> SyncStatusChangedDetailed => syncStatusChangedDetailedSubject.AsObservable();
+        public IObservable<(ISyncSlave, SyncerStatus, string)> SyncStatusChangedDetailed => syncStatusChangedDetailedSubject.AsObservable();
 
         public IObservable<Type> DataChanged => dataChangedSubject.AsObservable();
 

@@ -27,7 +27,7 @@ namespace GalviVan.Sync
         private SyncerStatus syncroStatus = SyncerStatus.Error;
         public IObservable<SyncerStatus> SyncStatusChanged => statusChangedSubject.AsObservable();
 
-        public IObservable<(ISyncSlave sender, SyncerStatus, string message)> SyncStatusChangedDetailed => syncStatusChangedDetailedSubject.AsObservable();
+        public IObservable<(ISyncSlave, SyncerStatus, string)> SyncStatusChangedDetailed => syncStatusChangedDetailedSubject.AsObservable();
 
         public IObservable<Type> DataChanged => dataChangedSubject.AsObservable();
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Telvovo.Sync;
+using Yummy.Sync;
 
 namespace GalviVan.Sync;
 

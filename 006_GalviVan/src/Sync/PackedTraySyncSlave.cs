@@ -1,8 +1,8 @@
 using System;
-using Telvovo.Logging;
+using Yummy.Logging;
 using GalviVan.DataStore;
-using Telvovo.Packing;
-using Telvovo.Sync;
+using Yummy.Packing;
+using Yummy.Sync;
 
 namespace GalviVan.Sync
 {
@@ -11,5 +11,8 @@ namespace GalviVan.Sync
     /// </summary>
     public class PackedTraySyncSlave : SequenceSyncSlave<PackedTray, Guid>
     {
+        public PackedTraySyncSlave(ISeriousDatastore<PackedTray> store, ISeriousMemoryStore<PackedTray, Guid> memstore, YummyWebApiClient webApiClient, ISequenceQuery<PackedTray> query, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan? keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, a => a.SequenceId.Value, a => a.PackedAt, title)
+        {
+        }
     }
 }

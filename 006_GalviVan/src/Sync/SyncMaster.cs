@@ -18,7 +18,7 @@ namespace GalviVan.Sync
         public IEnumerable<ISyncSlave> Syncers => syncers;
 
         public IObservable<SyncerStatus> SyncStatusChanged => syncStatusChangedSubject.AsObservable();
-        public IObservable<(ISyncSlave slave, SyncerStatus status, string message)> SyncStatusChangedDetailed => syncStatusChangedDetailedSubject.AsObservable();
+        public IObservable<(ISyncSlave, SyncerStatus, string)> SyncStatusChangedDetailed => syncStatusChangedDetailedSubject.AsObservable();
         public IObservable<Type> DataChanged => dataChangedSubject.AsObservable();
 
         public SyncerStatus SyncStatus => getStatus();

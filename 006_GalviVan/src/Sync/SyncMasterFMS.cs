@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Nito.AsyncEx;
 using GalviVan.App;
-using GalviVan.Data;
 using Yummy.Sync;
 using Yummy.Types;
 
@@ -45,7 +44,7 @@ namespace GalviVan.Sync
         /// Gets an observable which emits when one of the internal syncers has a status changed event. 
         /// Returns a (syncer * status * message) tuple.
         /// </summary>
-        public IObservable<(ISyncSlave syncer, SyncerStatus status, string message)> SyncStatusChangedDetailed => syncStatusChangedDetailedSubject.AsObservable();
+        public IObservable<(ISyncSlave, SyncerStatus, string)> SyncStatusChangedDetailed => syncStatusChangedDetailedSubject.AsObservable();
         /// <summary>
         /// Gets an observable which emits when data has been changed, returning the type
         /// of data changed

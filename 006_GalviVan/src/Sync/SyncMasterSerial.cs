@@ -6,7 +6,6 @@ using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using GalviVan.App;
-using GalviVan.Data;
 using Yummy.Sync;
 using Yummy.Types;
 
@@ -42,7 +41,7 @@ namespace GalviVan.Sync
         /// Gets an observable which emits when one of the internal syncers has a status changed event. 
         /// Returns a (syncer * status * message) tuple.
         /// </summary>
-        public IObservable<(ISyncSlave syncer, SyncerStatus status, string message)> SyncStatusChangedDetailed => syncStatusChangedDetailedSubject.AsObservable();
+        public IObservable<(ISyncSlave, SyncerStatus, string)> SyncStatusChangedDetailed => syncStatusChangedDetailedSubject.AsObservable();
         /// <summary>
         /// Gets an observable which emits when data has been changed, returning the type
         /// of data changed

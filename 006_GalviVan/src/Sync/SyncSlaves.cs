@@ -7,9 +7,9 @@ namespace GalviVan.Sync
     /// leader likeness id together, so two teams differing in any of the three are kept as separate
     /// entries.
     /// </summary>
-    public class TeamSyncSlave : TimeframeSyncSlave<Picking.Team, (int, DateTime, int)>
+    public class TeamSyncSlave : TimeframeSyncSlave<Yummy.Picking.Team, (int, DateTime, int)>
     {
-        public TeamSyncSlave(DataStore.ISeriousDatastore<Picking.Team> store, DataStore.ISeriousMemoryStore<Picking.Team, (int likenessId, DateTime time, int missionLeaderLikenessId)> memstore, YummyWebApiClient webApiClient, Yummy.Sync.ITimeframeQuery<Picking.Team> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, title)
+        public TeamSyncSlave(DataStore.ISeriousDatastore<Yummy.Picking.Team> store, DataStore.ISeriousMemoryStore<Yummy.Picking.Team, (int likenessId, DateTime time, int missionLeaderLikenessId)> memstore, YummyWebApiClient webApiClient, Yummy.Sync.ITimeframeQuery<Yummy.Picking.Team> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, title)
         {
         }
     }
@@ -17,9 +17,9 @@ namespace GalviVan.Sync
     /// Warnings sync over a time window and are keyed by Guid in memory; all behaviour comes from
     /// the timeframe base class.
     /// </summary>
-    public class WarningSyncSlave : TimeframeSyncSlave<Performance.Warning, Guid>
+    public class WarningSyncSlave : TimeframeSyncSlave<Yummy.Performance.Warning, Guid>
     {
-        public WarningSyncSlave(DataStore.ISeriousDatastore<Performance.Warning> store, DataStore.ISeriousMemoryStore<Performance.Warning, Guid> memstore, YummyWebApiClient webApiClient, Yummy.Sync.ITimeframeQuery<Performance.Warning> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, title)
+        public WarningSyncSlave(DataStore.ISeriousDatastore<Yummy.Performance.Warning> store, DataStore.ISeriousMemoryStore<Yummy.Performance.Warning, Guid> memstore, YummyWebApiClient webApiClient, Yummy.Sync.ITimeframeQuery<Yummy.Performance.Warning> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, title)
         {
         }
     }
@@ -27,9 +27,9 @@ namespace GalviVan.Sync
     /// Pick sequences use the regular sync path, keyed by Guid, with a keep window passed through
     /// to the base.
     /// </summary>
-    public class PickSequenceSyncSlave : RegularSyncSlave<Picking.PickSequence, Guid>
+    public class PickSequenceSyncSlave : RegularSyncSlave<Yummy.Picking.PickSequence, Guid>
     {
-        public PickSequenceSyncSlave(DataStore.IRegularDatastore<Picking.PickSequence, Guid> store, DataStore.IRegularMemoryStore<Picking.PickSequence, Guid> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IRegularQuery<Picking.PickSequence, Guid> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, title)
+        public PickSequenceSyncSlave(DataStore.IRegularDatastore<Yummy.Picking.PickSequence, Guid> store, DataStore.IRegularMemoryStore<Yummy.Picking.PickSequence, Guid> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IRegularQuery<Yummy.Picking.PickSequence, Guid> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, title)
         {
         }
     }
@@ -37,9 +37,9 @@ namespace GalviVan.Sync
     /// Pick trays use the same regular Guid-keyed sync as pick sequences; only the entity type
     /// differs.
     /// </summary>
-    public class PickTraySyncSlave : RegularSyncSlave<Picking.PickTray, Guid>
+    public class PickTraySyncSlave : RegularSyncSlave<Yummy.Picking.PickTray, Guid>
     {
-        public PickTraySyncSlave(DataStore.IRegularDatastore<Picking.PickTray, Guid> store, DataStore.IRegularMemoryStore<Picking.PickTray, Guid> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IRegularQuery<Picking.PickTray, Guid> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, title)
+        public PickTraySyncSlave(DataStore.IRegularDatastore<Yummy.Picking.PickTray, Guid> store, DataStore.IRegularMemoryStore<Yummy.Picking.PickTray, Guid> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IRegularQuery<Yummy.Picking.PickTray, Guid> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, title)
         {
         }
     }
@@ -47,9 +47,9 @@ namespace GalviVan.Sync
     /// Pick records use the regular Guid-keyed sync; the keep window bounds how long local records
     /// are held.
     /// </summary>
-    public class PickRecordSyncSlave : RegularSyncSlave<Picking.PickRecord, Guid>
+    public class PickRecordSyncSlave : RegularSyncSlave<Yummy.Picking.PickRecord, Guid>
     {
-        public PickRecordSyncSlave(DataStore.IRegularDatastore<Picking.PickRecord, Guid> store, DataStore.IRegularMemoryStore<Picking.PickRecord, Guid> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IRegularQuery<Picking.PickRecord, Guid> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, title)
+        public PickRecordSyncSlave(DataStore.IRegularDatastore<Yummy.Picking.PickRecord, Guid> store, DataStore.IRegularMemoryStore<Yummy.Picking.PickRecord, Guid> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IRegularQuery<Yummy.Picking.PickRecord, Guid> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, title)
         {
         }
     }
@@ -65,7 +65,7 @@ namespace GalviVan.Sync
                                       DataStore.PackingPunnetMemStore memstore, 
                                       YummyWebApiClient apiClient, 
                                       Packing.PunnetIssue.PunnetIssueWebQuery query, 
-                                      Logging.ILoggerFacade logger, 
+                                      Yummy.Logging.ILoggerFacade logger, 
                                       TimeSpan maxTimeOffline, 
                                       TimeSpan refreshPeriod, 
                                       TimeSpan keepWindow,
@@ -80,27 +80,27 @@ namespace GalviVan.Sync
     /// Fruit sizes are keyed by string, unlike the other lists, so the memory store must match that
     /// key type.
     /// </summary>
-    public class FruitSizeSyncSlave : BasicSyncSlave<List.FruitSize, string>
+    public class FruitSizeSyncSlave : BasicSyncSlave<Yummy.List.FruitSize, string>
     {
-        public FruitSizeSyncSlave(DataStore.FruitSizeDataStore store, DataStore.FruitSizeMemoryStore memstore, YummyWebApiClient apiClient, Lists.FruitSizeWebQuery webQuery, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, apiClient, webQuery, logger, maxTimeOffline, refreshPeriod, title)
+        public FruitSizeSyncSlave(DataStore.FruitSizeDataStore store, DataStore.FruitSizeMemoryStore memstore, YummyWebApiClient apiClient, Lists.FruitSizeWebQuery webQuery, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, apiClient, webQuery, logger, maxTimeOffline, refreshPeriod, title)
         {
         }
     }
     /// <summary>
     /// Fruit grades are a basic list sync keyed by int, with no keep window.
     /// </summary>
-    public class FruitGradeSyncSlave : BasicSyncSlave<List.FruitGrade, int>
+    public class FruitGradeSyncSlave : BasicSyncSlave<Yummy.List.FruitGrade, int>
     {
-        public FruitGradeSyncSlave(DataStore.FruitGradeDataStore store, DataStore.FruitGradeMemoryStore memstore, YummyWebApiClient apiClient, Lists.FruitGradeWebQuery webQuery, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, apiClient, webQuery, logger, maxTimeOffline, refreshPeriod, title)
+        public FruitGradeSyncSlave(DataStore.FruitGradeDataStore store, DataStore.FruitGradeMemoryStore memstore, YummyWebApiClient apiClient, Lists.FruitGradeWebQuery webQuery, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, apiClient, webQuery, logger, maxTimeOffline, refreshPeriod, title)
         {
         }
     }
     /// <summary>
     /// Punnet types are a basic list sync keyed by int.
     /// </summary>
-    public class PunnetTypeSyncSlave : BasicSyncSlave<List.PunnetType, int>
+    public class PunnetTypeSyncSlave : BasicSyncSlave<Yummy.List.PunnetType, int>
     {
-        public PunnetTypeSyncSlave(DataStore.PunnetTypeDataStore store, DataStore.PunnetTypeMemoryStore memstore, YummyWebApiClient apiClient, Lists.PunnetTypeWebQuery webQuery, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, apiClient, webQuery, logger, maxTimeOffline, refreshPeriod, title)
+        public PunnetTypeSyncSlave(DataStore.PunnetTypeDataStore store, DataStore.PunnetTypeMemoryStore memstore, YummyWebApiClient apiClient, Lists.PunnetTypeWebQuery webQuery, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, apiClient, webQuery, logger, maxTimeOffline, refreshPeriod, title)
         {
         }
     }
@@ -108,9 +108,9 @@ namespace GalviVan.Sync
     /// <summary>
     /// Hourly pay rates are a basic sync keyed by int and refreshed on their own period.
     /// </summary>
-    public class EmployeeHourlyPayRateSyncSlave : BasicSyncSlave<Employees.EmployeeHourlyPayRate, int>
+    public class EmployeeHourlyPayRateSyncSlave : BasicSyncSlave<Yummy.Employees.EmployeeHourlyPayRate, int>
     {
-        public EmployeeHourlyPayRateSyncSlave(DataStore.IBasicDatastore<Employees.EmployeeHourlyPayRate> store, DataStore.IMemoryStore<Employees.EmployeeHourlyPayRate, int> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Employees.EmployeeHourlyPayRate> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
+        public EmployeeHourlyPayRateSyncSlave(DataStore.IBasicDatastore<Yummy.Employees.EmployeeHourlyPayRate> store, DataStore.IMemoryStore<Yummy.Employees.EmployeeHourlyPayRate, int> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Yummy.Employees.EmployeeHourlyPayRate> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
         {
         }
     }
@@ -124,7 +124,7 @@ namespace GalviVan.Sync
         /// Id.Value throws if a history entry has no id, so every entry reaching the base must
         /// carry one.
         /// </summary>
-        public WorkerTagLocalHistorySyncSlave(DataStore.ISeriousDatastore<Work.WorkerTagLocalHistory> store, DataStore.ISeriousMemoryStore<Work.WorkerTagLocalHistory, Guid> memstore, YummyWebApiClient webApiClient, Yummy.Sync.ISequenceQuery<Work.WorkerTagLocalHistory> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan? keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, a => a.Id.Value, a => a.TimeAssigned, title)
+        public WorkerTagLocalHistorySyncSlave(DataStore.ISeriousDatastore<Work.WorkerTagLocalHistory> store, DataStore.ISeriousMemoryStore<Work.WorkerTagLocalHistory, Guid> memstore, YummyWebApiClient webApiClient, Yummy.Sync.ISequenceQuery<Work.WorkerTagLocalHistory> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan? keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, a => a.Id.Value, a => a.TimeAssigned, title)
         {
         }
     }
@@ -136,43 +136,43 @@ namespace GalviVan.Sync
         /// <summary>
         /// The fixed title is what the sync status screen shows for this slave.
         /// </summary>
-        public TagNumberSyncSlave(DataStore.IBasicDatastore<Yummy.Work.TagNumber> store, DataStore.IMemoryStore<Yummy.Work.TagNumber, int> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Yummy.Work.TagNumber> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, "Tag numbers")
+        public TagNumberSyncSlave(DataStore.IBasicDatastore<Yummy.Work.TagNumber> store, DataStore.IMemoryStore<Yummy.Work.TagNumber, int> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Yummy.Work.TagNumber> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, "Tag numbers")
         {
         }
     }
     /// <summary>
     /// Vehicles are a basic sync keyed by Guid.
     /// </summary>
-    public class VehiclesSyncSlave : BasicSyncSlave<Equipment.Vehicle, Guid>
+    public class VehiclesSyncSlave : BasicSyncSlave<Yummy.Equipment.Vehicle, Guid>
     {
-        public VehiclesSyncSlave(DataStore.IBasicDatastore<Equipment.Vehicle> store, DataStore.IMemoryStore<Equipment.Vehicle, Guid> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Equipment.Vehicle> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
+        public VehiclesSyncSlave(DataStore.IBasicDatastore<Yummy.Equipment.Vehicle> store, DataStore.IMemoryStore<Yummy.Equipment.Vehicle, Guid> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Yummy.Equipment.Vehicle> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
         {
         }
     }
-    public class WarningTypeSyncSlave : BasicSyncSlave<List.WarningType, int>
+    public class WarningTypeSyncSlave : BasicSyncSlave<Yummy.List.WarningType, int>
     {
-        public WarningTypeSyncSlave(DataStore.IBasicDatastore<List.WarningType> store, DataStore.IMemoryStore<List.WarningType, int> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<List.WarningType> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
+        public WarningTypeSyncSlave(DataStore.IBasicDatastore<Yummy.List.WarningType> store, DataStore.IMemoryStore<Yummy.List.WarningType, int> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Yummy.List.WarningType> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
         {
         }
     }
-    public class LocationSyncSlave : BasicSyncSlave<List.Location, int>
+    public class LocationSyncSlave : BasicSyncSlave<Yummy.List.Location, int>
     {
-        public LocationSyncSlave(DataStore.IBasicDatastore<List.Location> store, DataStore.IMemoryStore<List.Location, int> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<List.Location> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
+        public LocationSyncSlave(DataStore.IBasicDatastore<Yummy.List.Location> store, DataStore.IMemoryStore<Yummy.List.Location, int> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Yummy.List.Location> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
         {
         }
     }
-    public class TrayDefinitionSyncSlave : BasicSyncSlave<Picking.TrayDefinition, int>
+    public class TrayDefinitionSyncSlave : BasicSyncSlave<Yummy.Picking.TrayDefinition, int>
     {
-        public TrayDefinitionSyncSlave(DataStore.IBasicDatastore<Picking.TrayDefinition> store, DataStore.IMemoryStore<Picking.TrayDefinition, int> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Picking.TrayDefinition> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
+        public TrayDefinitionSyncSlave(DataStore.IBasicDatastore<Yummy.Picking.TrayDefinition> store, DataStore.IMemoryStore<Yummy.Picking.TrayDefinition, int> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Yummy.Picking.TrayDefinition> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
         {
         }
     }
     /// <summary>
     /// Fields are a basic sync keyed by int field id.
     /// </summary>
-    public class FieldsSyncSlave : BasicSyncSlave<Agronomy.Field, int>
+    public class FieldsSyncSlave : BasicSyncSlave<Yummy.Agronomy.Field, int>
     {
-        public FieldsSyncSlave(DataStore.IBasicDatastore<Agronomy.Field> store, DataStore.IMemoryStore<Agronomy.Field, int> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Agronomy.Field> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
+        public FieldsSyncSlave(DataStore.IBasicDatastore<Yummy.Agronomy.Field> store, DataStore.IMemoryStore<Yummy.Agronomy.Field, int> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Yummy.Agronomy.Field> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
         {
         }
     }
@@ -180,16 +180,16 @@ namespace GalviVan.Sync
     /// Field rows are keyed by field id and row index together, so row indexes only need to be
     /// unique within one field.
     /// </summary>
-    public class FieldRowSyncSlave : BasicSyncSlave<Agronomy.FieldRow, (int fieldId, int rowIndex)>
+    public class FieldRowSyncSlave : BasicSyncSlave<Yummy.Agronomy.FieldRow, (int fieldId, int rowIndex)>
     {
-        public FieldRowSyncSlave(DataStore.IBasicDatastore<Agronomy.FieldRow> store, DataStore.IMemoryStore<Agronomy.FieldRow, (int fieldId, int rowIndex)> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Agronomy.FieldRow> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
+        public FieldRowSyncSlave(DataStore.IBasicDatastore<Yummy.Agronomy.FieldRow> store, DataStore.IMemoryStore<Yummy.Agronomy.FieldRow, (int fieldId, int rowIndex)> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Yummy.Agronomy.FieldRow> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
         {
         }
     }
 
-    public class FieldSummarySyncSlave : BasicSyncSlave<Agronomy.FieldSummary, int>
+    public class FieldSummarySyncSlave : BasicSyncSlave<Yummy.Agronomy.FieldSummary, int>
     {
-        public FieldSummarySyncSlave(DataStore.IBasicDatastore<Agronomy.FieldSummary> store, DataStore.IMemoryStore<Agronomy.FieldSummary, int> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Agronomy.FieldSummary> query, Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
+        public FieldSummarySyncSlave(DataStore.IBasicDatastore<Yummy.Agronomy.FieldSummary> store, DataStore.IMemoryStore<Yummy.Agronomy.FieldSummary, int> memstore, YummyWebApiClient webApiClient, Yummy.Sync.IBasicSyncQuery<Yummy.Agronomy.FieldSummary> query, Yummy.Logging.ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, title)
         {
         }
     }

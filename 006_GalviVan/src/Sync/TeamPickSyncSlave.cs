@@ -1,8 +1,8 @@
 using System;
-using Telvovo.Logging;
+using Yummy.Logging;
 using GalviVan.DataStore;
-using Telvovo.Picking;
-using Telvovo.Sync;
+using Yummy.Picking;
+using Yummy.Sync;
 
 namespace GalviVan.Sync;
 
@@ -11,4 +11,7 @@ namespace GalviVan.Sync;
 /// </summary>
 public class TeamPickSyncSlave : SequenceSyncSlave<TeamPick, Guid>
 {
+    public TeamPickSyncSlave(ISeriousDatastore<TeamPick> store, ISeriousMemoryStore<TeamPick, Guid> memstore, YummyWebApiClient webApiClient, ISequenceQuery<TeamPick> query, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan? keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, a => a.TeamPickId.Value, a => a.PickedAt, title)
+    {
+    }
 }

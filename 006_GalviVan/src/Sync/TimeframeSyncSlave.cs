@@ -97,7 +97,7 @@ namespace GalviVan.Sync
         public string Title { get; }
 
         public IObservable<SyncerStatus> SyncStatusChanged => statusChangedSubject.AsObservable();
-        public IObservable<(ISyncSlave Sender, SyncerStatus Status, string Detail)> SyncStatusChangedDetailed => syncStatusChangedDetailedSubject.AsObservable();
+        public IObservable<(ISyncSlave, SyncerStatus, string)> SyncStatusChangedDetailed => syncStatusChangedDetailedSubject.AsObservable();
         public IObservable<Type> DataChanged => dataChangedSubject.AsObservable();
         public SyncerStatus SyncroStatus
         {

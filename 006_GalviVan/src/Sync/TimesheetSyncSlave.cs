@@ -1,8 +1,8 @@
 using System;
 using GalviVan.DataStore;
-using Telvovo.Logging;
-using Telvovo.Sync;
-using Telvovo.Work;
+using Yummy.Logging;
+using Yummy.Sync;
+using Yummy.Work;
 
 namespace GalviVan.Sync;
 
@@ -11,4 +11,7 @@ namespace GalviVan.Sync;
 /// </summary>
 public class TimesheetSyncSlave : SequenceSyncSlave<RawTimesheetRecord, Guid>
 {
+    public TimesheetSyncSlave(ISeriousDatastore<RawTimesheetRecord> store, ISeriousMemoryStore<RawTimesheetRecord, Guid> memstore, YummyWebApiClient webApiClient, ISequenceQuery<RawTimesheetRecord> query, ILoggerFacade logger, TimeSpan maxTimeOffline, TimeSpan refreshPeriod, TimeSpan? keepWindow, string title) : base(store, memstore, webApiClient, query, logger, maxTimeOffline, refreshPeriod, keepWindow, a => a.SequenceId.Value, a => a.Timestamp, title)
+    {
+    }
 }

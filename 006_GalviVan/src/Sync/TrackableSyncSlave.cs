@@ -71,7 +71,7 @@ namespace GalviVan.Sync
         public string Title { get; }
 
         public IObservable<SyncerStatus> SyncStatusChanged => statusChangedSubject.AsObservable();
-        public IObservable<(ISyncSlave Sender, SyncerStatus Status, string Detail)> SyncStatusChangedDetailed => statusChangedDetailedSubject.AsObservable();
+        public IObservable<(ISyncSlave, SyncerStatus, string)> SyncStatusChangedDetailed => statusChangedDetailedSubject.AsObservable();
         public IObservable<Type> DataChanged => dataChangedSubject.AsObservable();
         public SyncerStatus SyncroStatus
         {

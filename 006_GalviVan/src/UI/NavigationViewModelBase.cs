@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 namespace GalviVan.UI
 {
     /// <summary>ViewModel base class for screen viewmodels tied to views via naming convention</summary>
-    public abstract class NavigationViewModelBase : Types.BindableBase, INavigationAware
+    public abstract class NavigationViewModelBase : Yummy.Types.BindableBase, INavigationAware
     {
         /// <summary>
         /// Derived view models push screen state changes through this subject; callers see only the

@@ -4,7 +4,7 @@ using System.ComponentModel;
 namespace GalviVan.UI
 {
     /// <summary>Represents a screen in the application</summary>
-    public class Screen : Types.BindableBase, GalviVan.UI.IScreen
+    public class Screen : Yummy.Types.BindableBase, GalviVan.UI.IScreen
     {
         #region FIELDS
         readonly int order;

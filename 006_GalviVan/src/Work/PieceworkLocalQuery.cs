@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using GalviVan.Background;
 using GalviVan.DataStore;
-using GalviVan.Messages;
 using Yummy.Work;
 
 namespace GalviVan.Work;

@@ -35,7 +35,7 @@ namespace GalviVan.Work
         /// The query and the sync slave share one datastore and memory store, so synced data shows
         /// up in the query.
         /// </summary>
-        public  (SimpleLocalQuery<TagNumber,int> query, ISyncSlave syncSlave) Create()
+        public  (SimpleLocalQuery<TagNumber,int> localQuery, ISyncSlave syncer) Create()
         {
             var store= new TagNumberDatastore(dbPath, logger);
             var memStore = new TagNumberMemoryStore();

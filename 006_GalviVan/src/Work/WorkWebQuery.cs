@@ -120,6 +120,15 @@ namespace GalviVan.Work
         }
 
         /// <summary>
+        /// Raw records of the period, every filter set to its wildcard value.
+        /// </summary>
+        async Task<ResultMessage<IEnumerable<RawTimesheetRecord>>> ITimeframeQuery<RawTimesheetRecord>.GetPeriodAsync(DateTime start, DateTime end)
+        {
+            var url = $"{path}/timesheet/raw/{start:yyyy-MM-ddTHH:mm:ss}/{end:yyyy-MM-ddTHH:mm:ss}/-1/-1/";
+            return await webapi.GetResultMessageAsync<IEnumerable<RawTimesheetRecord>>(url, SerializationMethod.Protobuf);
+        }
+
+        /// <summary>
         /// The window ends at the client's current local time, and every filter is set to its
         /// wildcard value.
         /// </summary>

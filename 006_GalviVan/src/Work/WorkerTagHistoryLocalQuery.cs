@@ -23,7 +23,7 @@ namespace GalviVan.Work
         public async Task ConsumeAsync(IEnvelope<PickRecordAddedEvent> message)
         {
             var newSequences = message.TBody.Containers
-                .Where(a => a.SequenceNumber.Id.HasValue)
+                .Where(a => a.SequenceNumber.seq.HasValue)
                 .ToArray();
 
             if (newSequences.Length == 0)
@@ -31,9 +31,7 @@ namespace GalviVan.Work
                 return;
             }
 
-            // The tuples are built lazily and passed to nothing here, so no history is written
-            // from this event.
-            var newRecords = newSequences.Select(a => (a.SequenceNumber, message.TBody.PickedAt, a.EmployeeId));
+            await RecordNewSequences(newSequences.Select(a => (a.SequenceNumber.seq.Value, message.TBody.PickedAt, a.EmployeeId)));
         }
 
         /// <summary>
@@ -60,7 +58,7 @@ namespace GalviVan.Work
                     null,
                     a.employeeId,
                     a.sequenceNumber,
-                    WorkerTagDomain.Pit,
+                    WorkerTagDomain.PickerWeighIn,
                     a.assigned
                 ))
                 .ToList());

@@ -1,4 +1,3 @@
-using Yummy.WpfShell.ViewModels;
 using System.Windows.Controls;
 using System.Windows;
 

@@ -134,9 +134,9 @@ namespace Yummy.WpfShell.Controls
 
         internal void NotifyPropertyChanged2(DependencyObject d, string propertyName, DependencyPropertyChangedEventArgs e)
         {
-            // Requires ColumnFootersPresenter to be set first; the callback runs on every scroll
+            // There is no presenter until the template is applied; the callback runs on every scroll
             // offset change once the binding exists.
-            this.ColumnFootersPresenter.NotifyPropertyChanged(d, propertyName, e);
+            this.ColumnFootersPresenter?.NotifyPropertyChanged(d, propertyName, e);
         }        
 
         /// <summary>
@@ -199,6 +199,14 @@ namespace Yummy.WpfShell.Controls
             FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(DataGridWithFooter), new FrameworkPropertyMetadata(typeof(DataGridWithFooter)));
         }
 
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            // The footer row of the template (Themes/Generic.xaml); then the scroll offset is bound.
+            this.ColumnFootersPresenter = this.GetTemplateChild("DG_ColumnFootersPresenter") as DataGridColumnFootersPresenter;
+            this.GetHorizontalOffset();
+        }
+
         // internals
         //
         protected DataGridColumnFootersPresenter columnFootersPresenter;
@@ -214,7 +222,7 @@ namespace Yummy.WpfShell.Controls
 
         private void OnItemsCollectionChanged2(object sender, NotifyCollectionChangedEventArgs e)
         {
-            this.ColumnFootersPresenter.NotifyPropertyChanged("ItemsCollectionChanged");
+            this.ColumnFootersPresenter?.NotifyPropertyChanged("ItemsCollectionChanged");
         }
     }
 

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.VisualBasic;
 using GalviVan;
-using GalviVan.Calls;
 using GalviVan.UI;
-using GalviVan.UI.Controls.Pad;
 using Yummy.WpfShell.Home.Widgets;
 
 namespace Yummy.WpfShell.Home

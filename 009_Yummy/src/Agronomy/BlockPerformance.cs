@@ -1,6 +1,5 @@
 using Yummy.Agronomy;
 using Yummy.List;
-using Yummy.Model;
 using Yummy.Performance;
 using Yummy.Picking;
 

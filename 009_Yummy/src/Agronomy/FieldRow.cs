@@ -105,7 +105,7 @@ namespace Yummy.Agronomy
                 throw new ArgumentException("Expiry date can not be a date before the effective date", nameof(expiryDate));
             }
 
-            if (Length < 0) {
+            if (length < 0) {
                 throw new ArgumentException("Length can not be negative", nameof(length));
             }
 

@@ -11,7 +11,7 @@ public static class PerfWorkerPayExtention {
     /// Merges the per-pay block costs into one counter per block. Hours and cost are summed, and
     /// the count is the number of per-pay counters for that block, not the number of events.
     /// </summary>
-    public static IEnumerable<BlockCostCounter> GetAllBlockCosts(IEnumerable<PerfWorkerPay> pwps) {
+    public static IEnumerable<BlockCostCounter> GetAllBlockCosts(this IEnumerable<PerfWorkerPay> pwps) {
         return pwps.SelectMany(pp => pp.GetBlockCosts()).GroupBy(c => c.BlockId).Select(g => new BlockCostCounter(g.Key, g.Sum(a => a.Hours), g.Sum(a => a.Cost), g.Count())).ToList();
     }
     /// <summary>

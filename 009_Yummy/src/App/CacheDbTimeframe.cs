@@ -256,10 +256,10 @@ namespace Yummy.App
 
 			var nonEmptyBlocks = blocks.Where(a => a.DataKeys.Any()).ToArray();
 			var res = await store.Exists(nonEmptyBlocks.Select(a => key(a)).ToArray());
-			if (res.valid)
+			if (res.KeysFound)
 				return (true, Array.Empty<(DateTime start, DateTime end)>());
 
-			var missingDays = res.missing.Select(a =>
+			var missingDays = res.Missing.Select(a =>
 			{
 				var meta = nonEmptyBlocks.FirstOrDefault(b => key(b) == a);
 				return (meta.StartDate, meta.EndDate);
@@ -343,7 +343,7 @@ namespace Yummy.App
 		{
 			// The start is compared with the full timestamp and the end with the date only. A
 			// record at any time on the last day, such as 23:59, still belongs to the block.
-			return blocks.Select(a => (a, incoming.Where(r => TimeSelector(r) >= a.StartDate && TimeSelector(r).Date <= a.EndDate).ToArray()))
+			return blocks.Select(a => (a, incoming.Where(r => TimeSelector(r) >= a.StartDate && TimeSelector(r).Date <= a.EndDate).ToArray().AsEnumerable()))
 				.OrderBy(b => b.Item1.StartDate)
 				.ToArray();
 		}

@@ -22,7 +22,7 @@ namespace Yummy.App
             IMessageStream mediator,
             ILoggerFacade logger)
         {
-            this.s = new SettingTool(logger, mediator, dic, autoSave: false);
+            this.s = new SettingTool(logger, mediator, dic, local: false);
             // Global settings are loaded into their own object over the same dictionary rather
             // than merged into this one's metadata list.
             this.GlobalAppSettings = new GlobalAppSettings(dic, mediator, logger);

@@ -41,7 +41,7 @@ namespace Yummy.App
         {
             // Keys are the property names via nameof, so renaming a property changes its stored
             // key and orphans any value saved under the old name.
-            this.s = new SettingTool(logger, mediator, dic, autoSave: true);
+            this.s = new SettingTool(logger, mediator, dic, local: true);
             this.organisation = this.s.GetProto<Organisation>(nameof(Organisation));
             this.username = this.s.Get(nameof(Username));
             this.password = this.s.Get(nameof(Password));

@@ -18,7 +18,7 @@ namespace Yummy.App
             IMessageStream mediator,
             ILoggerFacade logger)
         {
-            this.s = new SettingTool(logger, mediator, dic, autoSave: false);
+            this.s = new SettingTool(logger, mediator, dic, local: false);
             // Global, client and field metadata are concatenated; LoadProperties fills whichever
             // listed names match properties on this object.
             SettingTool.LoadProperties(this,

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using Yummy.Utils;
 using Microsoft.Extensions.Configuration;
 using Yummy.Logging;
 using Yummy.Serialisation;
-using Yummy.Sqlite;
 using Yummy.Types;
 
 

@@ -135,6 +135,9 @@ namespace Yummy.App
             return Task.FromResult(true);
         }
 
+        // Nothing to save: the data lives only in memory.
+        public Task<bool> Save() => Task.FromResult(true);
+
         /// <summary>
         /// Always stored as value.ToString(), so getters must be able to parse that text back; a
         /// null value throws.

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Yummy.Serialisation;
-using Yummy.Utils;
 
 namespace Yummy.App
 {

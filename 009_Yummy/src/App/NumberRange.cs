@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Configuration;
 using System;
 using System.Collections.Generic;
-using Yummy.Utils;
 
 namespace Yummy.App
 {

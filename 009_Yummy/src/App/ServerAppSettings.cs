@@ -17,7 +17,7 @@ namespace Yummy.App
             IMessageStream mediator,
             ILoggerFacade logger)
         {
-            this.s = new SettingTool(logger, mediator, dic, autoSave: false);
+            this.s = new SettingTool(logger, mediator, dic, local: false);
             // Global settings share the same dictionary but are loaded into their own object.
             this.GlobalAppSettings = new GlobalAppSettings(dic, mediator, logger);
             SettingTool.LoadProperties(this, SettingInfos, this.s);

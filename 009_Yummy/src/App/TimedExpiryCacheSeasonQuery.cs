@@ -41,6 +41,7 @@ namespace Yummy.App
 
             var sourceResults = (await sourceQuery.GetSeasonAsync(season)).ToList();
             await cache.SetAsync(id, sourceResults);
+            lastRefresh = DateTime.Now;
             return sourceResults;
         }
 

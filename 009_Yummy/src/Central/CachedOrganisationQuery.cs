@@ -56,7 +56,7 @@ public class CachedOrganisationQuery:IOrganisationInfoQuery, IOrganisationQuery
     public async Task<IEnumerable<OrgSumm>> GetSummsAsync(IEnumerable<string> codes)
     {
         check();
-        return orgs.Select(a => new OrgSumm(a.Code, a.Name, a.ShortCode)).ToArray();
+        return orgs.Select(a => new OrgSumm(a.Code, a.Name, a.ShortCode, null)).ToArray();
     }
 
     public async Task<Organisation> GetAsync(string code)

@@ -28,7 +28,7 @@ namespace Yummy.Central
             DateTimeOffset? startedAt,
             DateTimeOffset? finishedAt,
             TimeSpan? timeOut,
-            SerializationMethod? serializationMethod = SerializationMethod.JSON
+            SerializationMethod? serializationMethod = Yummy.Serialisation.SerializationMethod.JSON
         )
         {
             Id = id;

@@ -14,7 +14,7 @@ public class EventRecord
     /// Id and Version stay null until storage assigns them. ServerSyncTime stays null until
     /// SetServerSyncTime is called.
     /// </summary>
-    public EventRecord(long? id, Guid eventId, Guid? aggregateId, string data, string eventType, long? version, string orgCode, string username, string stationName, DateTimeOffset eventTime, DateTimeOffset? serverSyncTime, int? stream, SerializationMethod? serializationMethod = SerializationMethod.JSON)
+    public EventRecord(long? id, Guid eventId, Guid? aggregateId, string data, string eventType, long? version, string orgCode, string username, string stationName, DateTimeOffset eventTime, DateTimeOffset? serverSyncTime, int? stream, SerializationMethod? serializationMethod = Yummy.Serialisation.SerializationMethod.JSON)
     {
         Id = id;
         EventId = eventId;

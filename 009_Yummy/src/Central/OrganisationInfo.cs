@@ -25,9 +25,9 @@ namespace Yummy.Central
             string serverUrl,
             int seasonStartMonth,
             FeatureSet features,
-            string[] permissions,
-            string payrollEmail,
-            string employeeSequence
+            string[] permissions = null,
+            string payrollEmail = null,
+            string employeeSequence = null
             )
         {
             ShortCode = shortCode;

@@ -90,7 +90,7 @@ public class CultivarIncome
 
         // Union compares Cultivar instances with their own equality. If that is reference
         // equality, the same cultivar held as two objects yields two records.
-        var cultivarsFromSales = cultivarSales.Select(a => a.Cultivar);
+        var cultivarsFromSales = cultivarSales.Select(a => a.cultivar);
         var cultivarsFromProduction = pickedCultivars.Select(a => a.Cultivar);
 
         // Collate all cultivars so we capture both sales and produced only cultivars
@@ -106,7 +106,7 @@ public class CultivarIncome
             var prodfind = pickedCultivars.FirstOrDefault(a => a.Cultivar.CultivarGuid == cult.CultivarGuid);
 
             // Get the sales for this cultivar, returns default values if not found
-            var salesFind = cultivarSales.FirstOrDefault(a => a.Cultivar.CultivarGuid == cult.CultivarGuid);
+            var salesFind = cultivarSales.FirstOrDefault(a => a.cultivar.CultivarGuid == cult.CultivarGuid);
 
             var weight = prodfind is null ? 0 : prodfind.PickedWeight;
             // If no sale is found, FirstOrDefault returns the default tuple, so sales and sold

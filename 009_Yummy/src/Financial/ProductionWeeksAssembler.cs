@@ -324,7 +324,7 @@ public class ProductionWeeksAssembler {
 				delivery,
 				sundry,
 				psales,
-				payrollWage.Sum(a => -a.CostCentres.Rent));
+				payrollWage.Sum(a => -((IPayCosts)a.CostCentres).Rent));
 			result.Add(alfa);
 
 			// advance

@@ -126,13 +126,13 @@ public class SalesTotalsWeek
             // Estimate applies the priced average to all trays, unpriced included. For example,
             // gross 500 over 100 priced trays gives 5 per tray; with 20 unpriced trays the
             // estimate is 5 × 120 = 600.
-            decimal sales = priceTrayAvg * packedData.Sum(a => a.TrayCount);
+            decimal estimatedSales = priceTrayAvg * packedData.Sum(a => a.TrayCount);
             decimal paidToDate = packedData.Sum(a => a.AmountPaid);
             decimal charges = packedData.Sum(a => a.Charges.Sum(ch => ch.Amount));
             decimal freight = packedData.Sum(a => a.Freight);
             decimal royalties = packedData.Sum(a => a.Royalties);
             
-            SalesTotalsWeek result = new SalesTotalsWeek(g.Week.Date, kgs, pallets, priceTrays, unpricedTrays, priceTrayAvg, gross, sales, paidToDate, charges, freight, royalties);
+            SalesTotalsWeek result = new SalesTotalsWeek(g.Week.Date, kgs, pallets, priceTrays, unpricedTrays, priceTrayAvg, gross, estimatedSales, paidToDate, charges, freight, royalties);
             
             results.Add(result);
         }

@@ -42,5 +42,11 @@ public enum BarcodeType
     /// </summary>
     WorkerId = 29, //printed on the employee tags now we used to print the employee guid. This means we can use those existing employee tags
     PickerNumber = 30,
-    TagNumber = 31
+    TagNumber = 31,
+    // Plain symbologies, for codes printed without a content prefix (cards, tag sheets).
+    CODE128B = 32,
+    Code128B = CODE128B,
+    Code128 = CODE128B,
+    QRcode = 33,
+    DUPLICATION = 34
 }

@@ -1,5 +1,4 @@
 using ProtoBuf;
-using Yummy.Finance;
 using Yummy.Types;
 
 namespace Yummy.List

@@ -40,6 +40,8 @@ public class ClaimCentralPalletNumbersForClientAppCommand : IYummyCommand
 
     private readonly string stationName;
     private readonly string username;
+    public string StationName => stationName;
+    public string Username => username;
     /// <summary>
     /// Passed to the claimed event as its limit; no range check is made here, so zero or negative
     /// values pass through unchanged.

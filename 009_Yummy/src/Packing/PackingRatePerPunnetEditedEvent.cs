@@ -14,10 +14,10 @@ public class PackingRatePerPunnetEditedEvent : IYummyEvent
     /// <summary>
     /// The eventStream argument is ignored; the stream is always 90.
     /// </summary>
-    public PackingRatePerPunnetEditedEvent(Guid id, PunnetPayRate payRate, int eventStream = 90)
+    public PackingRatePerPunnetEditedEvent(Guid id, PunnetPayRate rate, int eventStream = 90)
     {
         this.id = id;
-        this.rate = payRate;
+        this.rate = rate;
         this.EventStream = 90;
     }
 

@@ -116,7 +116,9 @@ namespace Yummy.Packing
 				seqsize = 2;
 				// Sequence is non-null here because the constructor rejects an employee without a
 				// sequence.
-				if (!validateLength(b.Sequence.Value, seqsize)) {
+				// A two-digit type always takes the three-digit sequence, so its label is 10 long
+				// and ParseLabel can tell it from the one-digit type's 9.
+				if (!validateLength(b.Sequence.Value, seqsize) || punsize == 2) {
 					seqsize++;
 				}
 				empsize = 3;
@@ -146,8 +148,7 @@ namespace Yummy.Packing
 
 			// Length 10 is a two-digit type with a three-digit sequence and employee. Length 9 is
 			// a one-digit type with the same widths, and length 8 is a one-digit type with a
-			// two-digit sequence. A two-digit type with a two-digit sequence would also give 9, so
-			// it would be read with the length-9 layout.
+			// two-digit sequence.
 			if (label.Length == 10) {
 				p = Yummy.Hardware.Base62.Int32TryParseBase62(label.Substring(0, 2), out punTypeId);
 				q = Yummy.Hardware.Base62.Int32TryParseBase62(label.Substring(2, 2), out qty);

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Serialization;
-using Yummy.Sessions;
 using Newtonsoft.Json;
-using Yummy.Factories;
 
 namespace Yummy.Payroll;
 

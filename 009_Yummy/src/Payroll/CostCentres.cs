@@ -68,16 +68,16 @@ namespace Yummy.Payroll
                                             c.ActivityName,
                                             c.CostTypeId,
                                             c.CostTypeName,
-                                            WageCost: c.Cost,
+                                            GrossCost: c.Cost,
                                             HoursWorked: c.HoursWorked,
-                                            SuperGuarantee: super,
-                                            CostOfCommission: commission,
+                                            Super: super,
+                                            Commission: commission,
                                             Workcover: workcover,
                                             PayrollTax: payrollTax,
-                                            TotalCost: c.Cost + super + commission + workcover + payrollTax,
-                                            CostNettOfGst: c.Cost + super + commission + workcover + payrollTax,
-                                            GstPortion: gst,
-                                            TotalCostIncGst: c.Cost + super + commission + workcover + payrollTax + gst
+                                            Subtotal: c.Cost + super + commission + workcover + payrollTax,
+                                            Cost: c.Cost + super + commission + workcover + payrollTax,
+                                            GstAmount: gst,
+                                            Total: c.Cost + super + commission + workcover + payrollTax + gst
                                             );
                         }
                         else if (c.CostTypeId <= 121)
@@ -103,16 +103,16 @@ namespace Yummy.Payroll
                                             c.ActivityName,
                                             c.CostTypeId,
                                             c.CostTypeName,
-                                            WageCost: c.Cost,
+                                            GrossCost: c.Cost,
                                             HoursWorked: c.HoursWorked,
-                                            SuperGuarantee: -c.Cost,
-                                            CostOfCommission: 0,
+                                            Super: -c.Cost,
+                                            Commission: 0,
                                             Workcover: workcover,
                                             PayrollTax: payrollTax,
-                                            TotalCost: c.Cost + super + commission + workcover + payrollTax,
-                                            CostNettOfGst: c.Cost + super + commission + workcover + payrollTax,
-                                            GstPortion: gst,
-                                            TotalCostIncGst: c.Cost + super + commission + workcover + payrollTax + gst
+                                            Subtotal: c.Cost + super + commission + workcover + payrollTax,
+                                            Cost: c.Cost + super + commission + workcover + payrollTax,
+                                            GstAmount: gst,
+                                            Total: c.Cost + super + commission + workcover + payrollTax + gst
                                             );
                         }
                         else
@@ -140,16 +140,16 @@ namespace Yummy.Payroll
                                             c.ActivityName,
                                             c.CostTypeId,
                                             c.CostTypeName,
-                                            WageCost: c.Cost,
+                                            GrossCost: c.Cost,
                                             HoursWorked: c.HoursWorked,
-                                            SuperGuarantee: 0,
-                                            CostOfCommission: commission,
+                                            Super: 0,
+                                            Commission: commission,
                                             Workcover: workcover,
                                             PayrollTax: payrollTax,
-                                            TotalCost: c.Cost + super + commission + workcover + payrollTax,
-                                            CostNettOfGst: c.Cost + super + commission + workcover + payrollTax,
-                                            GstPortion: gst,
-                                            TotalCostIncGst: c.Cost + super + commission + workcover + payrollTax + gst
+                                            Subtotal: c.Cost + super + commission + workcover + payrollTax,
+                                            Cost: c.Cost + super + commission + workcover + payrollTax,
+                                            GstAmount: gst,
+                                            Total: c.Cost + super + commission + workcover + payrollTax + gst
                                             );
                         }
                     });

@@ -1,4 +1,3 @@
-using Processors;
 using System.Reactive;
 using System.Runtime.Intrinsics.Arm;
 

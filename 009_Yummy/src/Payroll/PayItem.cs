@@ -4,14 +4,7 @@ using System.Linq;
 using Microsoft.Extensions.Configuration;
 
 using Yummy.Financial;
-using Yummy.IOHelper;
-using Yummy.Rdbms;
-using Yummy.ToolKitUI;
-using Yummy.Toolset;
 using Yummy.Work;
-using Contractor = Yummy.Work.Contractor;
-using static Yummy.Program;
-using Yummy.Presets;
 using System.Net.Mail;
 
 namespace Yummy.Payroll

@@ -123,11 +123,11 @@ public record PayItemFlat(
 
         // A missing location becomes 0, and ActivityId is dropped from the output.
         return costs.Select(pi => new BasicCost(
-            Description: pi.ActivityName,
+            Label: pi.ActivityName,
             CostTypeId: pi.CostTypeId,
             LocationId: pi.LocationId ?? 0,
             DivisionCode: pi.DivisionCode,
-            Amount: pi.Cost    
+            Cost: pi.Cost    
         ));
     }
 }

@@ -1,11 +1,8 @@
 using ProtoBuf;
 using System;
 using System.Collections.Generic;
-using Yummy.Codes;
 using Yummy.Financial;
 using Yummy.Types;
-using Yummy.Text;
-using Yummy.Linq;
 using System.Linq;
 
 namespace Yummy.Payroll;

@@ -3,8 +3,7 @@ using Yummy.Types;
 namespace Yummy.Payroll;
 
 /// <summary>
-/// Unlike the other events, this one keeps its values in readonly fields, and processId has no
-/// public getter.
+/// Unlike the other events, this one keeps its values in readonly fields.
 /// </summary>
 public class PayrollProcessedEvent(Guid id, Guid processId, DateTime payPeriodStart, DateTimeOffset processStart, DateTimeOffset processEnd) : IYummyEvent
 {
@@ -22,6 +21,8 @@ public class PayrollProcessedEvent(Guid id, Guid processId, DateTime payPeriodSt
 	public int EventStream => 90;
 
 	public Guid Id => id;
+
+	public Guid ProcessId => processId;
 
 	public DateTime PayPeriodStart => payPeriodStart;
 

@@ -287,6 +287,35 @@ namespace Yummy.Payroll
         /// MaxPayId (999) is the largest defined value; every other member is below it.
         /// </summary>
         MaxPayId = 999,
+
+        #region Names the pay totals (IPayCosts) use
+        AllowanceTaxLinked = MinimumNonOTE,
+        AllowanceFirst = AllowanceCar,
+        AllowanceLast = AllowanceMax,
+        DeductionFirst = Deduction,
+        DeductionLast = DeductionUserMax,
+        FirstStructural = Bond,
+        LastStructural = Misc,
+        OvertimeHalf = OvertimeWage,
+        OvertimeDouble = OvertimeWage,
+        // STP paid leave types: O (leave taken), C (cash out), W, U, P, A
+        AnnualLeaveAccrued = AnnualLeave,
+        PersonalLeaveAccrued = PersonalLeave,
+        AnnualLeaveTaken = AnnualLeaveCashout,
+        PersonalLeaveTaken = PersonalLeaveCashout,
+        LongServiceLeaveTaken = PaidLeaveWorkerComp,
+        UnpaidLeaveTaken = PaidLeaveUnused,
+        ParentalLeaveTaken = PaidLeaveParental,
+        ParentalLeavePartialTaken = PaidLeaveAncillary,
+        SuperPayable = SuperOld,
+        PAYGWitholding = Tax,
+        ChildSupport = ChildSupportOld,
+        // Cost types of the business cost reports (chart of accounts codes)
+        GST = 1010,
+        Commission = 1051,
+        Workcover = 1052,
+        PayrollTax = 1053,
+        #endregion
     }
     #endregion
 }

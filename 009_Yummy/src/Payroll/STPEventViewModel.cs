@@ -5,7 +5,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Yummy.Contractors;
 using Yummy.Central;
-using Yummy.Contracts;
 using Yummy.Logging;
 using Yummy.Payroll.Stp;
 

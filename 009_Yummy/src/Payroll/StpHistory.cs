@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Yummy.Backend;
 using Yummy.Contractors;
 using Yummy.Payroll.Stp;
 using Yummy.Serialisation;

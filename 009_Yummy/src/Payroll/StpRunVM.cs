@@ -1,4 +1,3 @@
-using Yummy.Backend;
 using Yummy.Types;
 
 namespace Yummy.Payroll

@@ -19,6 +19,26 @@ public record LightSession(int? SessionId, string SessionTitle, DateTime WorkDat
   /// </summary>
   [JsonIgnore] public string SessionDescription => SessionTitle != null ? SessionTitle + " " + ActivityName : ActivityName ?? "";
 
+  /// <summary>
+  /// A light session carries no unit stats.
+  /// </summary>
+  public ISessionStatsUnit[] GetUnits() => [];
+
+  public DateTimeOffset StartTime { get; private set; } = StartTime;
+  public DateTimeOffset? FinishTime { get; private set; } = FinishTime;
+  private double lunchHours;
+  public double GetLunch() => lunchHours;
+  public void SetLunch(double lunchHours) => this.lunchHours = lunchHours;
+
+  /// <summary>
+  /// Start, finish and lunch from the event, as WorkSession.Apply does.
+  /// </summary>
+  public void Apply(Yummy.Work.SessionTimeSetEvent msg) {
+    if (msg.StartTime.HasValue) StartTime = new DateTimeOffset(msg.StartTime.Value, StartTime.Offset);
+    if (msg.FinishTime.HasValue) FinishTime = new DateTimeOffset(msg.FinishTime.Value, StartTime.Offset);
+    if (msg.LunchTime.HasValue) lunchHours = msg.LunchTime.Value;
+  }
+
   public WorkSessionVars GetVars () =>
     new (SessionId, SessionTitle, WorkDate, DivisionCode, LocationId, ActivityId, Table);
 
@@ -33,17 +53,17 @@ public record LightSession(int? SessionId, string SessionTitle, DateTime WorkDat
         a.UnitId, a.UnitName, a.PayBy, b.PayById, b.Name
       } into g
       select new { 
-        g.Key.UnitId, g.Key.UnitName, g.Key.PayBy, g.Key.PayById, g.Key.Name, Price = g.Sum(a => a.Variant.Quantity)
+        g.Key.UnitId, g.Key.UnitName, g.Key.PayBy, g.Key.PayById, g.Key.Name, Price = g.Sum(a => a.Variant.Quantity), g.First().Unit.Rate
       } into sums
       group sums by new { sums.UnitId, sums.UnitName, sums.PayBy } into g
       select new Performance.WorkSessionUnit(g.Key.UnitId, g.Key.UnitName,
-        PayVariant: g.Select(a => new PayVariantQuantity(
+        payVariants: g.Select(a => new PayVariantQuantity(
           a.PayById, a.Name, a.Price
-        )).ToArray(), PayBy: g.Key.PayBy.GetValueOrDefault());
+        )).ToArray(), payBy: g.Key.PayBy.GetValueOrDefault(), rate: g.First().Rate);
 
     return new WorkSession(SessionId, SessionTitle, WorkDate, DivisionCode, DivisionName, LocationId, 
       LocationName, ActivityId, ActivityName, ContractorId, ContractorName,
-      Units: [.. units], WorkerCount, StartTime, FinishTime, IsOngoing, Table
+      unitStats: [.. units], WorkerCount, StartTime, FinishTime, IsOngoing, Table
     );
   }
 

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Yummy.Containers.Field;
-using Yummy.Containers.Cold;
-using Yummy.Containers.Packing;
-using Yummy.Containers.Transport;
 
 
 namespace Yummy.Picking
@@ -276,31 +272,31 @@ namespace Yummy.Picking
            
 
             var rec = new CageOrbit(
-               cageNumber: CageNumber,
-               cageTypeName: first.CageTypeName,
-               containerName: first.ContainerName,
-               trayContainerName: first.TrayContainerName,
-               fillCount: weighScan?.FillCount ?? first.FillCount,
-               fillCapacity: first.FillCapacity,
-               divisionCode: first.DivisionCode,
-               divisionName: first.DivisionName,
-               cageWeight: first.CageWeight,
-               fruitWeight: first.FruitWeight,
-               emptyTrayWeight: weighScan?.EmptyTrayWeight ?? 0,
-               grossWeight: weighScan?.GrossWeight,
-               netWeight: weighScan?.GetNetWeight(),
-               fieldScannedInAt: firstScan?.ScannedAt,
-               fieldScannedOutAt: lastScan?.ScannedAt,
-               fieldLocationName: firstScan?.LocationName,
-               fieldStationName: firstScan?.StationName,
+               CageNumber: CageNumber,
+               CageTypeName: first.CageTypeName,
+               ContainerName: first.ContainerName,
+               TrayContainerName: first.TrayContainerName,
+               FillCount: weighScan?.FillCount ?? first.FillCount,
+               FillCapacity: first.FillCapacity,
+               DivisionCode: first.DivisionCode,
+               DivisionName: first.DivisionName,
+               CageWeight: first.CageWeight,
+               FruitWeight: first.FruitWeight,
+               EmptyTrayWeight: weighScan?.EmptyTrayWeight ?? 0,
+               GrossWeight: weighScan?.GrossWeight,
+               NetWeight: weighScan?.GetNetWeight(),
+               FillTimeStart: firstScan?.ScannedAt,
+               FillTimeEnd: lastScan?.ScannedAt,
+               FillLocation: firstScan?.LocationName,
+               FillStation: firstScan?.StationName,
              
-               truckScannedAt: truckScan?.ScannedAt,
-               coldScannedAt: weighScan?.ScannedAt,
-               coldLocationName: weighScan?.LocationName,
-               coldStationName: weighScan?.StationName,
-               transportScannedAt: coldScan?.ScannedAt,
-               packScannedAt: packScan?.ScannedAt,
-               scans: scans);
+               LoadedTime: truckScan?.ScannedAt,
+               WeighedTime: weighScan?.ScannedAt,
+               WeighLocation: weighScan?.LocationName,
+               WeighStation: weighScan?.StationName,
+               StoredTime: coldScan?.ScannedAt,
+               PackTime: packScan?.ScannedAt,
+               Scans: scans);
 
             return rec;
         }

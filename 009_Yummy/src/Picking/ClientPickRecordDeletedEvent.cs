@@ -6,6 +6,7 @@ namespace Yummy.Picking
     [ProtoContract]
     public class ClientPickRecordDeletedEvent : IYummyEvent, IStayLocal
     {
+        private ClientPickRecordDeletedEvent() { }
         public ClientPickRecordDeletedEvent(Guid id, Guid pickRecordGuid)
         {
             Id = id;

@@ -117,7 +117,7 @@ namespace Yummy.Picking {
     /// name. Renaming, adding or removing a public property shifts the field numbers and breaks
     /// reading data that is already stored.
     /// </summary>
-    [ProtoContract(ImplicitFields = ImplicitFields.PublicOnly)]
+    [ProtoContract(ImplicitFields = ImplicitFields.AllPublic)]
     public class DailyPickingStatsOld {
         private DailyPickingStatsOld() {}
 

@@ -348,9 +348,10 @@ namespace Yummy.Picking
                             getUnit(a.UnitName).OuterContainerName,
                             a.Events.Sum(f=>(decimal?)f.InnerCount)??0,
                             getUnit(a.UnitName).InnerContainerName,
-                            a.Events.First().IsRubbish
+                            a.Events.First().IsRubbish,
+                            null
                         )
-                        ).ToArray()
+                        ).Select(u => { u.SetCost(getUnit(u.UnitName).Rate * u.PayableQty); return u; }).ToArray()
                     )
                 );
 

@@ -20,6 +20,7 @@ namespace Yummy.Picking
         [ProtoIgnore]
         public int EventStream => 40;
 
+        private PickRecordContainerTypeUpdatedEvent() { }
         public PickRecordContainerTypeUpdatedEvent(Guid id, Guid pickRecordGuid, int unitId)
         {
             Id = id;

@@ -20,6 +20,7 @@ namespace Yummy.Picking
         [ProtoIgnore]
         public int EventStream => 40;
 
+        private PickRecordEmployeeUpdatedEvent() { }
         public PickRecordEmployeeUpdatedEvent(Guid id, Guid pickRecordGuid, int employeeId)
         {
             Id = id;

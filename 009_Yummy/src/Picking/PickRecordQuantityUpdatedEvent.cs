@@ -16,6 +16,8 @@ namespace Yummy.Picking
         [ProtoIgnore]
         public int EventStream => 40;
 
+        private PickRecordQuantityUpdatedEvent() { }
+
         /// <summary>
         /// Denominator is stored as given; nothing here rejects zero or negative values, so readers
         /// dividing by it must check.

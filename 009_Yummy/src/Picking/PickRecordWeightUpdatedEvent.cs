@@ -17,6 +17,8 @@ namespace Yummy.Picking
         [ProtoIgnore]
         public int EventStream => 40;
 
+        private PickRecordWeightUpdatedEvent() { }
+
         /// <summary>
         /// Net and empty weights are replaced together, so both must be supplied even if only one
         /// changed.

@@ -194,7 +194,7 @@ public class ScannedPickBox
 
             foreach (var t in trays)
             {
-                var tDef = TrayDefinition.FromTrayNumber(t.TrayNumber, trayDefs);
+                var tDef = TrayDefinition.FromTrayNumber(t.TrayNumber, trayDefs, divisionCode);
                 // Each tray is scaled from its definition's fruit weight times its fill factor,
                 // not from its current net; a tray number with no definition gets 0.
                 t.SetNet((float)((float)(tDef?.FruitWeight ?? 0) * t.GetFillFactor() * netConversionFactor));

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Yummy.Contractors;
 using Yummy.Central;
-using Yummy.WebDto;
 using Yummy.List;
 using Yummy.Packing;
 using Yummy.Types;

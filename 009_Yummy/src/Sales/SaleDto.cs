@@ -5,6 +5,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Yummy.Packing;
+using Yummy.List;
 
 namespace Yummy.Sales
 {

@@ -216,15 +216,15 @@ namespace Yummy.Sales
                 t.Size,
                 t.TrayPrice // this can be null
             }).Select(g => new TrayPricing(
-                id: Guid.NewGuid(),
-                punnetType: g.Key.PunnetTypeId,
-                punnetTypeDescription: punnetTypes.Where(a => a.PunnetTypeId == g.Key.PunnetTypeId).Select(a => a.Description).FirstOrDefault(),
-                cultivar: g.Key.CultivarId,
-                cultivarDescription: cultivars.Where(a => a.CultivarGuid == g.Key.CultivarId).Select(a => a.Description).FirstOrDefault(),
+                guid: Guid.NewGuid(),
+                punnetTypeId: g.Key.PunnetTypeId,
+                trayType: punnetTypes.Where(a => a.PunnetTypeId == g.Key.PunnetTypeId).Select(a => a.Description).FirstOrDefault(),
+                cultivarId: g.Key.CultivarId,
+                cultivar: cultivars.Where(a => a.CultivarGuid == g.Key.CultivarId).Select(a => a.Description).FirstOrDefault(),
                 size: g.Key.Size,
                 grade: g.Key.Grade,
                 trayPrice: g.Key.TrayPrice,
-                trayIds: g.ToArray()
+                palletTrays: g.ToArray()
             )).OrderBy(a => a.TrayType).ThenBy(b => b.Cultivar).ThenBy(c => c.Grade).ThenBy(d => d.Size).ThenBy(e => e.TrayPrice.GetValueOrDefault()).ToArray(); ;
         }
 

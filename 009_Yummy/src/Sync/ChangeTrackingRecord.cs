@@ -9,6 +9,8 @@ namespace Yummy.Sync
     [ProtoContract(ImplicitFields = ImplicitFields.AllPublic)]
     public class ChangeTrackingRecord<T>
     {
+        public const char InsertOperation = 'I', UpdateOperation = 'U', DeleteOperation = 'D';
+
         private T value;
         private char operation;
         private long currentVersion;

@@ -13,6 +13,12 @@ namespace Yummy.Sync
     public enum SyncerStatus
     {
         UpToDate = 0, NeedToSync = 1, Syncing = 2, MustSync = 3, Unauthorized = 4, 
+        // Names the syncers use for the same states.
+        Success = UpToDate, Synced = UpToDate, OK = UpToDate, Idle = UpToDate, Connected = UpToDate,
+        OutOfDate = NeedToSync, ReadyToSync = NeedToSync, NotInitialized = NeedToSync, Unknown = NeedToSync, Offline = NeedToSync,
+        Downloading = Syncing, Refreshing = Syncing, Processing = Syncing, SlaveBusy = Syncing, Initializing = Syncing,
+        Crisis = MustSync, Error = MustSync, NotGood = MustSync, Warning = MustSync,
+        NotConnected = Unauthorized,
     }
 
     public interface ISyncMaster: IDisposable

@@ -21,9 +21,9 @@ public class Envelope<T> : IEnvelope<T> where T:IMessage
     this.time = time;
   }
 
-  public static Envelope<T> Create(T body, string orgCode, string? user, string stationName, Guid? aggregateId)
-    => new Envelope<T>(body, CreateDefaultBodyTypeFor(body!.GetType()),
-      orgCode, user, stationName, aggregateId, DateTimeOffset.Now);
+  public static Envelope<T> Create(T message, string orgCode, string username, string stationName, Guid? uuid = null)
+    => new Envelope<T>(message, CreateDefaultBodyTypeFor(message!.GetType()),
+      orgCode, username, stationName, uuid, DateTimeOffset.Now);
 
   public static Envelope<T> Create(T body, IEnvelope old)
     => new Envelope<T>(body, CreateDefaultBodyTypeFor(body!.GetType()),

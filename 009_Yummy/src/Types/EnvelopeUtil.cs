@@ -13,7 +13,7 @@ namespace Yummy.Types;
 /// record's type name against every IMessage type found in loaded assemblies whose name starts with
 /// "Yummy".
 /// </summary>
-public class EnvelopeUtil
+public static class EnvelopeUtil
 {
     private static ProtobufSerializer protobufSerializer = new();
 
@@ -104,7 +104,7 @@ public class EnvelopeUtil
     /// Decodes with the record's own method and re-encodes with targetMethod. An unknown type name
     /// throws.
     /// </summary>
-    public static CommandRecord ReEncode(CommandRecord record, SerializationMethod targetMethod)
+    public static CommandRecord ReEncode(this CommandRecord record, SerializationMethod targetMethod)
     {
         var msgtype =
             IYummyCommandTypes.FirstOrDefault(a => a.Name.ToLower() == record.CommandType.ToLower());
@@ -171,7 +171,7 @@ public class EnvelopeUtil
             .Invoke(null, new object[] { record });
     }
 
-    public static EventRecord ReEncode(EventRecord record, SerializationMethod targetMethod)
+    public static EventRecord ReEncode(this EventRecord record, SerializationMethod targetMethod)
     {
         var msgtype =
             IYummyEventTypes.FirstOrDefault(a => a.Name.ToLower() == record.EventType.ToLower());

@@ -1,4 +1,3 @@
-using Yummy.Validation;
 
 namespace Yummy.Types;
 

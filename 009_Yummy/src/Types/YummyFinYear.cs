@@ -1,5 +1,4 @@
 using System;
-using Yummy.Validation;
 
 namespace Yummy.Types
 {

@@ -39,7 +39,7 @@ namespace Yummy.Types
         public static bool TryParse(string candidate, out YummyLunch lunch)
         {
             lunch = null;
-            if (!TryParse(candidate, out var value))
+            if (!TryParse(candidate, out float value))
             {
                 return false;
             }

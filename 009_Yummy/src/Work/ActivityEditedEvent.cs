@@ -16,9 +16,11 @@ namespace Yummy.Work
 
         public Guid Id { get => id; }
         /// <summary>
-        /// Returns the old activity. The new activity is held only in the private field.
+        /// Returns the new activity.
         /// </summary>
-        public TimesheetActivity Activity { get => oldActivity; }
+        public TimesheetActivity Activity { get => newActivity; }
+        public TimesheetActivity OldActivity { get => oldActivity; }
+        public TimesheetActivity NewActivity { get => newActivity; }
 
         public ActivityEditedEvent(Guid id, TimesheetActivity oldActivity, TimesheetActivity newActivity, int eventStream = (int)EventStreams.Admin)
         {

@@ -41,7 +41,9 @@ namespace Yummy.Work
 				this.EditedBy,
 				this.EditReason,
 				this.Deleted,
-				this.Station);
+				this.Station,
+				null,
+				null);
 		}
 
 		public static TimesheetRecordDto FromReal(TimesheetRecord tr)

@@ -1,7 +1,5 @@
 using System;
 using Microsoft.Extensions.Logging;
-using Yummy.Management;
-using Yummy.Mediate;
 using Yummy.Types;
 
 namespace Yummy.Worker;

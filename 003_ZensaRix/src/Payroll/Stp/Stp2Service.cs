@@ -5,13 +5,13 @@ using System.Threading.Tasks;
 
 using Newtonsoft.Json;
 
-using Telvovo.App;
-using Telvovo.Central;
-using Telvovo.Contractors;
-using Telvovo.Employees;
-using Telvovo.Payroll;
-using Telvovo.Payroll.Stp;
-using Telvovo.Types;
+using Yummy.App;
+using Yummy.Central;
+using Yummy.Contractors;
+using Yummy.Employees;
+using Yummy.Payroll;
+using Yummy.Payroll.Stp;
+using Yummy.Types;
 
 namespace ZensaRix.Payroll.Stp
 {
@@ -513,12 +513,12 @@ namespace ZensaRix.Payroll.Stp
             // and the payload is not v1.
             if (ok)
             {
-                Telvovo.Payroll.Stp.Stp2EventPayer payEvent = ipayevent as Telvovo.Payroll.Stp.Stp2EventPayer;
+                Yummy.Payroll.Stp.Stp2EventPayer payEvent = ipayevent as Yummy.Payroll.Stp.Stp2EventPayer;
                 if (payEvent != null)
                 {
                     string acceptedBy = signIn.Result;
                     ipayevent.DeclarationAcceptedBy = acceptedBy;
-                    var payEvents = new List<Telvovo.Payroll.Stp.Stp2EventPayer>();
+                    var payEvents = new List<Yummy.Payroll.Stp.Stp2EventPayer>();
                     payEvents.Add(payEvent);
 
                     (ok, result, _) = await stpSender.SingleTouchSendMessage(payEvents);

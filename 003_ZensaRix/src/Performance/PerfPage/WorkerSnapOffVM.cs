@@ -5,12 +5,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Telvovo.App;
-using Telvovo.Employees;
-using Telvovo.List;
-using Telvovo.Performance;
-using Telvovo.Types;
-using Telvovo.Work;
+using Yummy.App;
+using Yummy.Employees;
+using Yummy.List;
+using Yummy.Performance;
+using Yummy.Types;
+using Yummy.Work;
 using ZensaRix.Shared;
 
 namespace ZensaRix.Performance.PerfPage;
@@ -645,7 +645,7 @@ public class WorkerSnapOffVM : BindableBase, IWorkerAction, ISessionAction
 
     private bool parseLunch(string lunchstr, out float lunch)
     {
-        return TelvovoLunch.TryParse(lunchstr, out lunch);
+        return YummyLunch.TryParse(lunchstr, out lunch);
     }
 
     private string toTimeStr(DateTime time)

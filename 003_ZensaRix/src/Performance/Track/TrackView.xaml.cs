@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using GalviVan;
 using GalviVan.Services;
-using YummyCore.Protocol;
+using Yummy.Protocol;
 using static System.Reactive.Disposables.Disposable;
 using static System.Reactive.Linq.Observable;
 using static ZensaRix.Style;

@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Reactive.Linq;
 using Prism.Commands;
 using Prism.Mvvm;
-using Telvovo.Work;
+using Yummy.Work;
 using System.Collections.ObjectModel;
-using Telvovo.Employees;
+using Yummy.Employees;
 using System.Windows.Data;
-using Telvovo.List;
+using Yummy.List;
 using System.Reactive.Subjects;
-using Telvovo.Types;
+using Yummy.Types;
 using System.Linq;
-using Telvovo.App;
+using Yummy.App;
 
 namespace ZensaRix.Work.Hosts
 {

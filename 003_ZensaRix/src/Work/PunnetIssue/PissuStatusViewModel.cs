@@ -7,15 +7,15 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using GalviVan.UI;
-using Telvovo.Contractors;
-using Telvovo.Employees;
-using Telvovo.List;
-using Telvovo.Packing.PunnetIssue;
-using Telvovo.Types;
+using Yummy.Contractors;
+using Yummy.Employees;
+using Yummy.List;
+using Yummy.Packing.PunnetIssue;
+using Yummy.Types;
 using System.Windows.Data;
 using System.Reactive.Subjects;
-using Telvovo.App;
-using Telvovo.Payroll;
+using Yummy.App;
+using Yummy.Payroll;
 
 namespace ZensaRix.Work.PunnetIssue
 {
@@ -62,7 +62,7 @@ namespace ZensaRix.Work.PunnetIssue
             OverwriteExistingOpenings = false;
         }
 
-        public TelvovoWeek WorkWeek { get; private set; }
+        public YummyWeek WorkWeek { get; private set; }
 
         public ObservableCollection<EmployeePunnetIssueWeek> PissuData { get; private set; }
 
@@ -176,7 +176,7 @@ namespace ZensaRix.Work.PunnetIssue
 
             // Totals cover the whole season holding the week, bounded by the organisation's season
             // start month.
-            var season = TelvovoSeason.FromDate(WorkWeek.Date, farmApp.Org.SeasonStartMonth);
+            var season = YummySeason.FromDate(WorkWeek.Date, farmApp.Org.SeasonStartMonth);
 
             var name = $"Punnet Issue Totals {season}.csv";
 
@@ -220,7 +220,7 @@ namespace ZensaRix.Work.PunnetIssue
         /// then raise() runs. Packed-vs-sold rows arrive later because loadOtherData is not
         /// awaited.
         /// </summary>
-        public void Load(TelvovoWeek week,
+        public void Load(YummyWeek week,
             PunnetIssuePayRunConfig config,
             PayRunState payRunState,
             IEnumerable<EmployeePunnetIssueWeek> pissu,
@@ -258,7 +258,7 @@ namespace ZensaRix.Work.PunnetIssue
 
         async Task loadOtherData()
         {
-            var week = TelvovoWeek.FromDate(WorkWeek.Date);
+            var week = YummyWeek.FromDate(WorkWeek.Date);
 
             // Rows from the previous week are cleared before the query, so they never show against
             // the new week.

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using GalviVan.DataStore;
-using Telvovo.Packing.PunnetIssue;
-using Telvovo.Payroll;
-using Telvovo.Performance;
-using Telvovo.Types;
+using Yummy.Packing.PunnetIssue;
+using Yummy.Payroll;
+using Yummy.Performance;
+using Yummy.Types;
 
 namespace GalviVan.Packing.PunnetIssue
 {
@@ -43,7 +43,7 @@ namespace GalviVan.Packing.PunnetIssue
         /// <summary>
         /// Ensures the memstore is loaded before comparing against the local window.
         /// </summary>
-        public async Task<IEnumerable<PackingPunnet>> GetClosingsAsync(TelvovoWeek week)
+        public async Task<IEnumerable<PackingPunnet>> GetClosingsAsync(YummyWeek week)
         {
             await initMemstore();
             // Local data is used only when the window starts strictly before the week; a week
@@ -68,7 +68,7 @@ namespace GalviVan.Packing.PunnetIssue
             return fullDatastore.GetLatestQuantityAsync(punnetTypeId);
         }
 
-        public Task<IEnumerable<dynamic>> GetPackedVsSoldAsync(TelvovoWeek week)
+        public Task<IEnumerable<dynamic>> GetPackedVsSoldAsync(YummyWeek week)
         {
             return webQuery.GetPackedVsSoldAsync(week);
         }
@@ -78,7 +78,7 @@ namespace GalviVan.Packing.PunnetIssue
             return webQuery.GetPackerTotalsAsync(start, end);
         }
 
-        public async Task<IEnumerable<PackingPunnet>> GetPackingPunnetsAsync(TelvovoWeek week)
+        public async Task<IEnumerable<PackingPunnet>> GetPackingPunnetsAsync(YummyWeek week)
         {
 
             // Same window rule as GetClosingsAsync, but this path skips initMemstore.
@@ -93,7 +93,7 @@ namespace GalviVan.Packing.PunnetIssue
             }
         }
 
-        public Task<PayRunState> GetPayRunStateAsync(TelvovoWeek week)
+        public Task<PayRunState> GetPayRunStateAsync(YummyWeek week)
         {
             return webQuery.GetPayRunStateAsync(week);
         }

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
-using Telvovo.Packing.PunnetIssue;
-using Telvovo.Payroll;
-using Telvovo.Performance;
-using Telvovo.Serialisation;
-using Telvovo.Sync;
-using Telvovo.Types;
+using Yummy.Packing.PunnetIssue;
+using Yummy.Payroll;
+using Yummy.Performance;
+using Yummy.Serialisation;
+using Yummy.Sync;
+using Yummy.Types;
 
 namespace GalviVan.Packing.PunnetIssue;
 
@@ -19,9 +19,9 @@ public class PunnetIssueWebQuery : IPunnetIssueQuery, IRegularQuery<PackingPunne
 {
     private const string path = "punnetissue";
 
-    private readonly TelvovoWebApiClient webapi;
+    private readonly YummyWebApiClient webapi;
 
-    public PunnetIssueWebQuery(TelvovoWebApiClient api) { webapi = api; }
+    public PunnetIssueWebQuery(YummyWebApiClient api) { webapi = api; }
     public async Task<ResultMessage<IEnumerable<PackingPunnet>>> GetPackingPunnetsAsync(WorkSessionVars sessionVars)
     {
         return await webapi.PostAsync<WorkSessionVars, IEnumerable<PackingPunnet>>($"{path}/packingpunnetsession", sessionVars);
@@ -32,17 +32,17 @@ public class PunnetIssueWebQuery : IPunnetIssueQuery, IRegularQuery<PackingPunne
         return webapi.PostAsync<WorkSessionVars, IEnumerable<PackingPunnet>>($"{path}/sessionpreviousclosings", sessionVars);
     }
     /// <summary>
-    /// Any failed or unsuccessful reply is read as NotExported rather than raised as an error.
+    /// Any failed or unsuccessful reply is read as NotApplicable rather than raised as an error.
     /// </summary>
-    public async Task<PayRunState> GetPayRunStateAsync(TelvovoWeek week) =>
+    public async Task<PayRunState> GetPayRunStateAsync(YummyWeek week) =>
         (await this.webapi.GetResultMessageAsync<PayRunState>($"{path}/payrunstate/{week.Date.ToString("yyyy-MM-dd")}")) is { Success: true, Result: var p}
             ? p
-            : PayRunState.NotExported;
+            : PayRunState.NotApplicable;
 
     /// <summary>
     /// Rows come back untyped as ExpandoObject; a failure gives an empty array.
     /// </summary>
-    public async Task<IEnumerable<object>> GetPackedVsSoldAsync(TelvovoWeek week) =>
+    public async Task<IEnumerable<object>> GetPackedVsSoldAsync(YummyWeek week) =>
         (await this.webapi.GetResultMessageAsync<IEnumerable<ExpandoObject>>($"{path}/comparetosold/{week.Date:yyyy-MM-dd}")) is { Success: true, Result: var r}
             ? r.ToArray()
             : [];
@@ -55,7 +55,7 @@ public class PunnetIssueWebQuery : IPunnetIssueQuery, IRegularQuery<PackingPunne
             ? r.ToArray()
             : [];
 
-    public async Task<IEnumerable<PackingPunnet>> GetPackingPunnetsAsync(TelvovoWeek week)
+    public async Task<IEnumerable<PackingPunnet>> GetPackingPunnetsAsync(YummyWeek week)
     => (await webapi.GetExpectResultMessageAsync<IEnumerable<PackingPunnet>>($"{path}/packingpunnetweek/{week.Date.ToString("yyyy-MM-dd")}")) 
         is  {SuccessWithValue : true, Result : var res}
             ? res.ToArray()
@@ -64,13 +64,13 @@ public class PunnetIssueWebQuery : IPunnetIssueQuery, IRegularQuery<PackingPunne
     /// <summary>
     /// Returns the server's sequence as is, unlike the week query, which copies it into an array.
     /// </summary>
-    public async Task<IEnumerable<PackingPunnet>> GetOpeningsAsync(TelvovoWeek week)
+    public async Task<IEnumerable<PackingPunnet>> GetOpeningsAsync(YummyWeek week)
     => (await webapi.GetResultMessageAsync<IEnumerable<PackingPunnet>>("punnetissue/openings/" + week.Date.ToString("yyyy-MM-dd")))
         is { SuccessWithValue: true, Result: var res }
             ? res
             : [];
 
-    public async Task<IEnumerable<PackingPunnet>> GetClosingsAsync(TelvovoWeek week)
+    public async Task<IEnumerable<PackingPunnet>> GetClosingsAsync(YummyWeek week)
      => (await webapi.GetResultMessageAsync<IEnumerable<PackingPunnet>>("punnetissue/closings/" + week.Date.ToString("yyyy-MM-dd")))
         is { SuccessWithValue: true, Result: var res }
             ? res

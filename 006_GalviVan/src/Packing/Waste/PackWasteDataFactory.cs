@@ -1,10 +1,10 @@
 using System;
 using GalviVan.DataStore;
 using GalviVan.Sync;
-using Telvovo.Logging;
-using Telvovo.Packing.Waste;
-using Telvovo.Sync;
-using Telvovo.Types;
+using Yummy.Logging;
+using Yummy.Packing.Waste;
+using Yummy.Sync;
+using Yummy.Types;
 
 namespace GalviVan.Packing.Waste
 {
@@ -15,7 +15,7 @@ namespace GalviVan.Packing.Waste
     public class PackWasteDataFactory
     {
         private readonly string dbPath;
-        private readonly TelvovoWebApiClient apiClient;
+        private readonly YummyWebApiClient apiClient;
         private readonly ILoggerFacade logger;
         private readonly TimeSpan maxTimeOffline;
         private readonly TimeSpan refreshPeriod;
@@ -24,7 +24,7 @@ namespace GalviVan.Packing.Waste
         private readonly string thingTitle;
         private PackWasteLocalQuery localQuery;
         public PackWasteDataFactory(string dbPath,
-            TelvovoWebApiClient apiClient,
+            YummyWebApiClient apiClient,
             ILoggerFacade logger,
             TimeSpan maxTimeOffline,
             TimeSpan refreshPeriod,

@@ -1,8 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using GalviVan.DataStore;
-using Telvovo.Packing.Waste;
-using Telvovo.Types;
+using Yummy.Packing.Waste;
+using Yummy.Types;
 
 namespace GalviVan.Packing.Waste
 {

@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 using Yummy.Agronomy;
 using Yummy.List;
 
-namespace Yummy.Farming.Production
+namespace Yummy.Agronomy
 {
     /// <summary>
     /// Represents the production from a cultivar on a single day over all the fields

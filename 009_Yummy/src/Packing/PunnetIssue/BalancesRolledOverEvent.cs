@@ -1,6 +1,5 @@
 using System;
 using System.Reactive.Linq;
-using Yummy.Generic;
 using Yummy.Packing;
 using Yummy.Types;
 

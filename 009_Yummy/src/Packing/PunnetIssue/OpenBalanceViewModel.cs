@@ -4,11 +4,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using Yummy.Generic;
 using Yummy.List;
-using Yummy.Packing.PunnetIssue.Management;
 using Yummy.Types;
-using Envelope = Yummy.Network.Comms.Envelope;
 
 namespace Yummy.Packing.PunnetIssue
 {

@@ -128,7 +128,7 @@ namespace Yummy.Packing.PunnetIssue
             var openedAt = new DateTimeOffset(WorkDate.AddHours(1));
 
             var ev = new PunnetBalanceOpenedEvent(Guid.NewGuid(), EmployeeId, openedAt, vm.PunnetTypeId, count, locationId);
-            var env = ev.Envelop(currentOrg, currentUser, currentStation);
+            var env = (Types.IEnvelope<Types.IYummyEvent>)ev.Envelop(currentOrg, currentUser, currentStation);
             vm.Apply(PackingPunnet.From(env));
             updatePacked();
             
@@ -163,7 +163,7 @@ namespace Yummy.Packing.PunnetIssue
             }
 
             var ev = new PunnetsIssuedEvent(Guid.NewGuid(), EmployeeId, issuedAt, vm.PunnetTypeId, diff, locationId, null);
-            var env = ev.Envelop(currentOrg, currentUser, currentStation);
+            var env = (Types.IEnvelope<Types.IYummyEvent>)ev.Envelop(currentOrg, currentUser, currentStation);
 
             vm.Apply(PackingPunnet.From(env));
 
@@ -182,7 +182,7 @@ namespace Yummy.Packing.PunnetIssue
             var closedAt = new DateTimeOffset(WorkDate.AddHours(23));
 
             var ev = new PunnetBalanceClosedEvent(Guid.NewGuid(), EmployeeId, closedAt, vm.PunnetTypeId, count, locationId);
-            var env = ev.Envelop(currentOrg, currentUser, currentStation);
+            var env = (Types.IEnvelope<Types.IYummyEvent>)ev.Envelop(currentOrg, currentUser, currentStation);
             vm.Apply(PackingPunnet.From(env));
             updatePacked();
 
@@ -216,7 +216,7 @@ namespace Yummy.Packing.PunnetIssue
                 // do this as its a check on count equal open balances
                 var closedAt = new DateTimeOffset(WorkDate.AddHours(23));
                 var ev = new PunnetBalanceClosedEvent(Guid.NewGuid(), EmployeeId, closedAt, closeVM.PunnetTypeId, openVM.Count, locationId);
-                var env = ev.Envelop(currentOrg, currentUser, currentStation);
+                var env = (Types.IEnvelope<Types.IYummyEvent>)ev.Envelop(currentOrg, currentUser, currentStation);
                 closeVM.Apply(PackingPunnet.From(env));
 
                 changedSubject.OnNext(env);
@@ -262,14 +262,14 @@ namespace Yummy.Packing.PunnetIssue
                     int quantity = -(closeVM.Count);
                     var issuedAt = new DateTimeOffset(WorkDate.AddHours(12));
                     var ev = new PunnetsIssuedEvent(Guid.NewGuid(), EmployeeId, issuedAt, closeVM.PunnetTypeId, quantity, locationId, null);
-                    var env = ev.Envelop(currentOrg, currentUser, currentStation);
+                    var env = (Types.IEnvelope<Types.IYummyEvent>)ev.Envelop(currentOrg, currentUser, currentStation);
                     issueVM.Apply(PackingPunnet.From(env));
 
                     changedSubject.OnNext(env);
 
                     var closedAt = new DateTimeOffset(WorkDate.AddHours(23));
                     var cev = new PunnetBalanceClosedEvent(Guid.NewGuid(), EmployeeId, closedAt, closeVM.PunnetTypeId, 0, locationId);
-                    var cenv = cev.Envelop(currentOrg, currentUser, currentStation);
+                    var cenv = (Types.IEnvelope<Types.IYummyEvent>)cev.Envelop(currentOrg, currentUser, currentStation);
                     closeVM.Apply(PackingPunnet.From(cenv));
 
                     changedSubject.OnNext(cenv);
@@ -296,7 +296,7 @@ namespace Yummy.Packing.PunnetIssue
 
                     var issuedAt = new DateTimeOffset(WorkDate.AddHours(12));
                     var ev = new PunnetsIssuedEvent(Guid.NewGuid(), EmployeeId, issuedAt, openVM.PunnetTypeId, quantity, locationId, null);
-                    var env = ev.Envelop(currentOrg, currentUser, currentStation);
+                    var env = (Types.IEnvelope<Types.IYummyEvent>)ev.Envelop(currentOrg, currentUser, currentStation);
                     issueVM.Apply(PackingPunnet.From(env));
 
                     changedSubject.OnNext(env);

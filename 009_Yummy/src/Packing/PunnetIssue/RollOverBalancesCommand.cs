@@ -1,5 +1,4 @@
 using System;
-using Yummy.Generic;
 using Yummy.Types;
 
 namespace Yummy.Packing.PunnetIssue

@@ -10,11 +10,7 @@ public class UploadQAPictureOperation : IYummyOperation
         this.Filepath = filepath;
     }
 
-    /// <summary>
-    /// Returns a new Guid on every read, so two reads of Id never match; store it if it must stay
-    /// stable.
-    /// </summary>
-    public Guid Id => Guid.NewGuid();
+    public Guid Id { get; } = Guid.NewGuid();
     public string Filepath { get; }
 
     public IEnvelope Envelop(string orgCode, string username, string stationName)

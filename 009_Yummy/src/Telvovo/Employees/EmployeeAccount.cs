@@ -1,8 +1,8 @@
 using System.Collections.Concurrent;
 using Newtonsoft.Json;
-using Telvovo.Payroll;
+using Yummy.Payroll;
 
-namespace Telvovo.Employees;
+namespace Yummy.Employees;
 
 /// <summary>
 /// Balance account for one employee and pay item type; Transactions holds the entries that make up

@@ -1,4 +1,4 @@
-namespace Telvovo.Employees;
+namespace Yummy.Employees;
 /// <summary>
 /// Value equality decides which transactions are already allocated.
 /// </summary>

@@ -1,6 +1,6 @@
 using Microsoft.Extensions.Logging;
 
-namespace Telvovo.Logging
+namespace Yummy.Logging
 {
 
     /// <summary>

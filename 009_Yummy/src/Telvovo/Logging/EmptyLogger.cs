@@ -1,4 +1,4 @@
-namespace Telvovo.Logging
+namespace Yummy.Logging
 {
     /// <summary>
     /// Every member ignores its input and returns at once. It can stand in wherever an

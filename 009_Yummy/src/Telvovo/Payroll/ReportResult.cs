@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks.Sources;
 
-namespace Telvovo.Payroll
+namespace Yummy.Payroll
 {
     /// <summary>
     /// Track the resulting report.

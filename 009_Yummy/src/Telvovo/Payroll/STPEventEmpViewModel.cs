@@ -1,8 +1,8 @@
-using Telvovo.Contractors;
-using Telvovo.Employees;
-using Telvovo.Payroll.Stp;
+using Yummy.Contractors;
+using Yummy.Employees;
+using Yummy.Payroll.Stp;
 
-namespace Telvovo.Payroll;
+namespace Yummy.Payroll;
 
 public class STPEventEmpViewModel : IStpPayeeEvent
 {
@@ -182,38 +182,38 @@ public class STPEventEmpViewModel : IStpPayeeEvent
 
         public static void FixMissingATOInfo(STPEventEmpViewModel e, Contractor employer)
         {
-            if (!Employee.ValidateTFN(e.PayeeTFN).valid)
+            if (!Employee.ValidateTFN(e.PayeeTFN).IsValid)
             {
                 // A fixed nine-digit TFN stands in when the payee's is missing or fails
                 // validation, so the event still carries a value in the required form.
                 e.PayeeTFN = "111111111";
             }
 
-            if (!Employee.ValidatePostcode(e.PayeePostcode, e.PayeeCountry).valid)
+            if (!Employee.ValidatePostcode(e.PayeePostcode, e.PayeeCountry).IsValid)
             {
                 // A null business postcode leaves PayeePostcode null, so the postcode can still
                 // fail validation after this call.
                 e.PayeePostcode = employer.BusinessPostcode?.ToString();
             }
 
-            if (!Employee.ValidateDoB(e.PayeeDateOfBirth).valid)
+            if (!Employee.ValidateDoB(e.PayeeDateOfBirth).IsValid)
             {
                 e.PayeeDateOfBirth = new DateTime(2000, 1, 1);
             }
 
-            if (!Employee.ValidateAddress(e.PayeeAddressLine1).valid)
+            if (!Employee.ValidateAddress(e.PayeeAddressLine1).IsValid)
             {
                 e.PayeeAddressLine1 = employer.BusinessStreet;
             }
 
-            if (!Employee.ValidateState(e.PayeeState).valid)
+            if (!Employee.ValidateState(e.PayeeState).IsValid)
             {
                 // Only the state part of the parse result is taken; whether the employer's state
                 // parsed is not checked here.
                 e.PayeeState = Employee.ParseState(employer.BusinessState).state;
             }
 
-            if (!Employee.ValidateSuburb(e.PayeeSuburb).valid)
+            if (!Employee.ValidateSuburb(e.PayeeSuburb).IsValid)
             {
                 e.PayeeSuburb = employer.BusinessCity;
             }

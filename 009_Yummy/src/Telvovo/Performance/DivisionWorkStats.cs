@@ -1,4 +1,4 @@
-namespace Telvovo.Performance;
+namespace Yummy.Performance;
 
 public record DivisionWorkStats(
 	string DivisionCode,

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-namespace Telvovo.Picking; 
+namespace Yummy.Picking; 
 
 public record CageScanPacket (DateTime StartTime, DateTime EndTime,
                                     IEnumerable<CageScanDisplay> CageScans,

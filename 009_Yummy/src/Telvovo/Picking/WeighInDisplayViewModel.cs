@@ -1,14 +1,14 @@
-namespace Telvovo.Picking
+namespace Yummy.Picking
 {
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
-    using Telvovo.Agronomy;
-    using Telvovo.Employees;
-    using Telvovo.List;
-    using Telvovo.Picking;
-    using Telvovo.Types;
+    using Yummy.Agronomy;
+    using Yummy.Employees;
+    using Yummy.List;
+    using Yummy.Picking;
+    using Yummy.Types;
 
     /// <summary>
     /// A consistent data transfer object for showing a weigh-in pick.
@@ -480,7 +480,7 @@ namespace Telvovo.Picking
 
             // Only blocks in effect on the day of the weigh-in are considered, so a field number
             // can map to a different block on another date.
-            var itemsEffectiveAt = TelvovoEffectiveDateUtil.FindItemsEffectiveOnDate(blocks, time.Date, a => a.EffectiveDate, a => a.FieldNumber, a => a.ExpiryDate);
+            var itemsEffectiveAt = YummyEffectiveDateUtil.FindItemsEffectiveOnDate(blocks, time.Date, a => a.EffectiveDate, a => a.FieldNumber, a => a.ExpiryDate);
             var fieldNumber = fields[0];
             var block = itemsEffectiveAt.FirstOrDefault(a => a.FieldNumber == fieldNumber);
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Yummy.Collections;
 using Yummy.Types;
 
 namespace Yummy.Work.Timesheet

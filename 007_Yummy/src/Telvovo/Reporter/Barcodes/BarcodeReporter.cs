@@ -1,8 +1,8 @@
 using System.Dynamic;
-using Telvovo.Hardware;
-using Telvovo.Logging;
+using Yummy.Hardware;
+using Yummy.Logging;
 
-namespace Telvovo.Reporter.Barcodes;
+namespace Yummy.Reporter.Barcodes;
 
 /// <summary>
 /// Turns lists of barcode view models into PDF label sheets. Each public method picks a fixed
@@ -23,7 +23,7 @@ public class BarcodeReporter
     
     protected string outfolder;
     protected readonly Dorrafen.Report.IReportingService reportingService;
-    protected readonly Telvovo.Logging.ILoggerFacade logger;
+    protected readonly Yummy.Logging.ILoggerFacade logger;
 
     public BarcodeReporter(string outputFolder, Dorrafen.Report.IReportingService reportingService, ILoggerFacade logger) {
         outfolder = outputFolder;
@@ -352,37 +352,37 @@ public class BarcodeReporter
         var reportType = new Dorrafen.Report.Ibex.IbexFoReportType();
         var reportInfo_sheet3x10 = new Dorrafen.Report.ReportInfo(REPORTNAME_BarcodeSheet3x10PDF, reportType.Name, "PassThrough")
         {
-            TemplateFileName = "Telvovo.Reporter.Barcodes.barcode_sheet_3x10.fo"
+            TemplateFileName = "Yummy.Reporter.Barcodes.barcode_sheet_3x10.fo"
         };
         var reportInfo_sheet2x5 = new Dorrafen.Report.ReportInfo(REPORTNAME_BarcodeSheet2x5PDF, reportType.Name, "PassThrough")
         {
-            TemplateFileName = "Telvovo.Reporter.Barcodes.barcode_sheet_2x5.fo"
+            TemplateFileName = "Yummy.Reporter.Barcodes.barcode_sheet_2x5.fo"
         };
         var rinfo_sheet3x10Offset = new Dorrafen.Report.ReportInfo(REPORTNAME_BarcodeSheet3x10OffsetPDF, reportType.Name, "PassThrough")
         {
-            TemplateFileName = "Telvovo.Reporter.Barcodes.barcode_sheet_3x10offset.fo"
+            TemplateFileName = "Yummy.Reporter.Barcodes.barcode_sheet_3x10offset.fo"
         };
         var rinfo_captionedSheet3x10Offset = new Dorrafen.Report.ReportInfo(REPORTNAME_BarcodeCaptionedSheet3x10OffsetPDF, reportType.Name, "PassThrough")
         {
-            TemplateFileName = "Telvovo.Reporter.Barcodes.barcode_caption_sheet_3x10offset.fo"
+            TemplateFileName = "Yummy.Reporter.Barcodes.barcode_caption_sheet_3x10offset.fo"
         };
         // This report is registered, but no method in this class requests it by name.
         var rinfo_captionedSheet3x10OffsetFlip = new Dorrafen.Report.ReportInfo(REPORTNAME_BarcodeCaptionedSheet3x10OffsetFlipPDF, reportType.Name, "PassThrough")
         {
-            TemplateFileName = "Telvovo.Reporter.Barcodes.barcode_caption_sheet_3x10offset_flip.fo"
+            TemplateFileName = "Yummy.Reporter.Barcodes.barcode_caption_sheet_3x10offset_flip.fo"
         };
         var reportInfo_sheet1x10 = new Dorrafen.Report.ReportInfo(REPORTNAME_BarcodeSheet1x10PDF, reportType.Name, "PassThrough")
         {
-            TemplateFileName = "Telvovo.Reporter.Barcodes.barcode_sheet_1x10.fo"
+            TemplateFileName = "Yummy.Reporter.Barcodes.barcode_sheet_1x10.fo"
         };
         // The two captioned sheets are registered through the builder's NoScript path, while the
         // others pass "PassThrough" to the constructor directly. Either way, every Generate method
         // passes checkScript: true.
         var reportInfo_captionedSheet1x10 = new Dorrafen.Report.ReportInfo.Builder()
-            .NoScript(REPORTNAME_BarcodeCaptionedSheet1x10PDF, reportType, "Telvovo.Reporter.Barcodes.barcode_caption_sheet_1x10.fo")
+            .NoScript(REPORTNAME_BarcodeCaptionedSheet1x10PDF, reportType, "Yummy.Reporter.Barcodes.barcode_caption_sheet_1x10.fo")
             .Build();
         var reportInfo_captionedSheet2x5 = new Dorrafen.Report.ReportInfo.Builder()
-            .NoScript(REPORTNAME_BarcodeCaptionedSheet2x5PDF, reportType, "Telvovo.Reporter.Barcodes.barcode_caption_sheet_2x5.fo")
+            .NoScript(REPORTNAME_BarcodeCaptionedSheet2x5PDF, reportType, "Yummy.Reporter.Barcodes.barcode_caption_sheet_2x5.fo")
             .Build();
         
         return (                        

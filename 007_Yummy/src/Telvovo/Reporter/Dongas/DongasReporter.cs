@@ -2,9 +2,9 @@ using System.Dynamic;
 using Dorrafen.Report;
 using Dorrafen.Report.Ibex;
 using Dorrafen.Report.ReportTypes;
-using Telvovo.Employees;
+using Yummy.Employees;
 
-namespace Telvovo.Reporter.Dongas
+namespace Yummy.Reporter.Dongas
 {
     public class DongasReporter
     {
@@ -16,9 +16,9 @@ namespace Telvovo.Reporter.Dongas
         public const string REPORTNAME_DongasAuditPDF = "DongasAuditPDF";
         protected string outfolder;
         protected readonly IReportingService reportingService;
-        protected readonly Telvovo.Logging.ILoggerFacade logger;
+        protected readonly Yummy.Logging.ILoggerFacade logger;
         
-        public DongasReporter(string outputFolder, IReportingService reportingService, Telvovo.Logging.ILoggerFacade logger)
+        public DongasReporter(string outputFolder, IReportingService reportingService, Yummy.Logging.ILoggerFacade logger)
         {
             outfolder = outputFolder;
             this.reportingService = reportingService;
@@ -41,7 +41,7 @@ namespace Telvovo.Reporter.Dongas
         /// Builds the reporting service with the embedded templates before the reporter can be
         /// used.
         /// </summary>
-        public static async Task<DongasReporter> Create(string outputFolder, Telvovo.Logging.ILoggerFacade logger)
+        public static async Task<DongasReporter> Create(string outputFolder, Yummy.Logging.ILoggerFacade logger)
         {
             var rs = await CreateService(new XmlReportType());
             return new DongasReporter(outputFolder, rs, logger);
@@ -101,8 +101,8 @@ namespace Telvovo.Reporter.Dongas
             
             // TemplateFileName is an embedded resource name made of namespace, folder and file
             // name. Moving or renaming the .fo file changes it and the template lookup fails.
-            var reportInfo_overview = new ReportInfo(REPORTNAME_DongasOverviewPDF, reportType.Name, "PassThrough") {TemplateFileName = "Telvovo.Reporter.Dongas.dongasoverview.fo"};
-            var reportInfo_audit = new ReportInfo(REPORTNAME_DongasAuditPDF, reportType.Name, "PassThrough") {TemplateFileName = "Telvovo.Reporter.Dongas.dongasaudit.fo"};
+            var reportInfo_overview = new ReportInfo(REPORTNAME_DongasOverviewPDF, reportType.Name, "PassThrough") {TemplateFileName = "Yummy.Reporter.Dongas.dongasoverview.fo"};
+            var reportInfo_audit = new ReportInfo(REPORTNAME_DongasAuditPDF, reportType.Name, "PassThrough") {TemplateFileName = "Yummy.Reporter.Dongas.dongasaudit.fo"};
 
             return new (ReportInfo, IReportType)[]
             {

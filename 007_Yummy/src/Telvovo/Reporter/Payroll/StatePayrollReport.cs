@@ -5,10 +5,10 @@ using System.Dynamic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Telvovo.Business;
-using Telvovo.Types;
+using Yummy.Business;
+using Yummy.Types;
 
-namespace Telvovo.Reporter.Payroll
+namespace Yummy.Reporter.Payroll
 {
     public class StatePayrollReport : ITalredexEmployerPayslipsReport, ITalredexReport
     {
@@ -18,11 +18,11 @@ namespace Telvovo.Reporter.Payroll
         {
             var xmlreport = new ReportInfo.Builder()
                 .CsXml(REPORTNAME_StatePayrollReportWpf)
-                .TemplateFileName("Telvovo.Reporter.Payroll.Employer.state_payroll.xml")
+                .TemplateFileName("Yummy.Reporter.Payroll.Employer.state_payroll.xml")
                 .Build();
             var csvreport = new ReportInfo.Builder()
                 .CsCsv(REPORTNAME_StatePayrollReportCsv)
-                .TemplateFileName("Telvovo.Reporter.Payroll.Employer.state_payroll.csv")
+                .TemplateFileName("Yummy.Reporter.Payroll.Employer.state_payroll.csv")
                 .Build();
             return [xmlreport, csvreport];
         }
@@ -65,7 +65,7 @@ namespace Telvovo.Reporter.Payroll
             var pe = (DateTime)data["endDate"];
             var employer = (Contractors.Contractor)data["employer"];
             var org = (Central.Organisation)data["org"];
-            var rslips = (IEnumerable<Telvovo.Payroll.PayslipDisplayViewModel>)data["payslips"];
+            var rslips = (IEnumerable<Yummy.Payroll.PayslipDisplayViewModel>)data["payslips"];
             var superRate = (decimal)data["superRate"];
             var gstRate = (decimal)data["gstRate"];
 
@@ -75,7 +75,7 @@ namespace Telvovo.Reporter.Payroll
 
             // One report comes back per contractor and period; rows are added report by report, so
             // the sort order holds only within a report.
-            IEnumerable<Telvovo.Payroll.IBusinessPayrollReport> reports = Telvovo.Payroll.IBusinessPayrollReport.BuildReports([employer], rslips, gstRate, superRate);
+            IEnumerable<Yummy.Payroll.IBusinessPayrollReport> reports = Yummy.Payroll.IBusinessPayrollReport.BuildReports([employer], rslips, gstRate, superRate);
             List<dynamic> rows = [];
             foreach (var r in reports)
             {
@@ -131,8 +131,8 @@ namespace Telvovo.Reporter.Payroll
             dynamic totals = new ExpandoObject();
             // Totals come from the pay costs of each report rather than from summing rows, so they
             // include amounts whatever their allocation.
-            totals.Gross = reports.Sum(a => ((Telvovo.Payroll.IPayCosts)a.CostCentres).GrossPay);
-            totals.Super = reports.Sum(a => ((Telvovo.Payroll.IPayCosts)a.CostCentres).SuperPayable);
+            totals.Gross = reports.Sum(a => ((Yummy.Payroll.IPayCosts)a.CostCentres).GrossPay);
+            totals.Super = reports.Sum(a => ((Yummy.Payroll.IPayCosts)a.CostCentres).SuperPayable);
             // Distinct across all payslips, so a worker paid in several periods or locations
             // counts once here, and the row counts need not add up to this total.
             totals.WorkerCount = rslips.Select(s => s.EmployeeId).Distinct().Count();

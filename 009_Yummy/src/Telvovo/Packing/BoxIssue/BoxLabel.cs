@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Telvovo.Hardware;
-using Telvovo.List;
+using Yummy.Hardware;
+using Yummy.List;
 
-namespace Telvovo.Packing.BoxIssue
+namespace Yummy.Packing.BoxIssue
 {
     /// <summary>
     /// Label data for one packed box. Sequence is optional.
@@ -47,12 +47,12 @@ namespace Telvovo.Packing.BoxIssue
                 throw new OverflowException($"MakeABoxLabel: EmployeeId ({Qty}) too large to fit into barcode format!");
             if (Sequence != null && Sequence.Value>=39304)
                 throw new OverflowException($"MakeABoxLabel: SequenceNo ({Sequence}) too large to fit into barcode format!");
-            var punnetPart = Base36.ToStringWithBase(PunnetTypeId).Replace('O', 'Z');
+            var punnetPart = Base36.ToStringWithBase(PunnetTypeId, 34, 1).Replace('O', 'Z');
             punnetPart = punnetPart.PadLeft(2, '1');
-            var qtyPart = Base36.ToStringWithBase(Qty).Replace('O', 'Z');
+            var qtyPart = Base36.ToStringWithBase(Qty, 34, 1).Replace('O', 'Z');
             qtyPart = qtyPart.PadLeft(2, '1');
             var seqPart = Sequence == null ? string.Empty
-                : Base36.ToStringWithBase(Sequence.Value).Replace('O', 'Z').PadLeft(3, '1');
+                : Base36.ToStringWithBase(Sequence.Value, 34, 1).Replace('O', 'Z').PadLeft(3, '1');
             return new Scancode(BarcodeType.PunnetBox, punnetPart + qtyPart + seqPart);
         }
     }

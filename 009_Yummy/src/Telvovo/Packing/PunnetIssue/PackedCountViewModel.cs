@@ -1,6 +1,6 @@
-using Telvovo.Types;
+using Yummy.Types;
 
-namespace Telvovo.Packing.PunnetIssue
+namespace Yummy.Packing.PunnetIssue
 {
     /// <summary>
     /// Packed count for one punnet type. Count changes only through UpdateCount, and the

@@ -1,8 +1,8 @@
-using Telvovo.Employees;
-using Telvovo.List;
-using Telvovo.Types;
+using Yummy.Employees;
+using Yummy.List;
+using Yummy.Types;
 
-namespace Telvovo.Packing.PunnetIssue
+namespace Yummy.Packing.PunnetIssue
 {
     /// <summary>
     /// Works out which punnet types, packers and days one week's events cover.
@@ -65,7 +65,7 @@ namespace Telvovo.Packing.PunnetIssue
             return issues.ToArray();
         }
 
-        public static PunnetIssuePayRunConfig ScanForConfig(TelvovoWeek week, IEnumerable<EmployeeSummary> allEmployees, IEnumerable<PunnetType> allPunnetTypes, IEnumerable<PackingPunnet> weekEvents)
+        public static PunnetIssuePayRunConfig ScanForConfig(YummyWeek week, IEnumerable<EmployeeSummary> allEmployees, IEnumerable<PunnetType> allPunnetTypes, IEnumerable<PackingPunnet> weekEvents)
         {
             // Carried-over types are not included here, only types with events this week.
             var punsked = FindActivePunnetTypes(allPunnetTypes, weekEvents);

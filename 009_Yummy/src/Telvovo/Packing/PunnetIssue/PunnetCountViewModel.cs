@@ -1,10 +1,10 @@
 using System.Collections.ObjectModel;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using Telvovo.List;
-using Telvovo.Types;
+using Yummy.List;
+using Yummy.Types;
 
-namespace Telvovo.Packing.PunnetIssue
+namespace Yummy.Packing.PunnetIssue
 {
     /// <summary>
     /// Count for one punnet type, worked out from its events held newest first. A manual Override

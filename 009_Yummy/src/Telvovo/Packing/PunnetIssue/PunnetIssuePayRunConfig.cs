@@ -1,7 +1,7 @@
-using Telvovo.Employees;
-using Telvovo.List;
+using Yummy.Employees;
+using Yummy.List;
 
-namespace Telvovo.Packing.PunnetIssue
+namespace Yummy.Packing.PunnetIssue
 {
     /// <summary>
     /// What one pay run covers: the week start, punnet types, packers and issue days. Arrays are

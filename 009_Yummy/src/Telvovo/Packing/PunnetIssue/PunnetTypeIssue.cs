@@ -1,6 +1,6 @@
-using Telvovo.List;
+using Yummy.List;
 
-namespace Telvovo.Packing.PunnetIssue
+namespace Yummy.Packing.PunnetIssue
 {
     /// <summary>
     /// Pairs an issued punnet type with its replacement, which may be null.

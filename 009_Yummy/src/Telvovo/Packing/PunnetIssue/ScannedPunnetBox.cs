@@ -1,4 +1,4 @@
-namespace Telvovo.Packing.PunnetIssue
+namespace Yummy.Packing.PunnetIssue
 {
     /// <summary>
     /// One scanned box: packer, sequence number, scan time, quantity and punnet type, fixed at

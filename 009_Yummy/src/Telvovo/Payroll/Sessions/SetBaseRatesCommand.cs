@@ -1,7 +1,7 @@
 using System;
-using Telvovo.Types;
+using Yummy.Types;
 
-namespace Telvovo.Payroll.Sessions;
+namespace Yummy.Payroll.Sessions;
 
 /// <summary>
 /// Command to set approved base rates for a specific activity
@@ -16,7 +16,7 @@ public record SetBaseRatesCommand(
     string ApprovedBy,
     DateTimeOffset ApprovedAt,
     string? Notes
-) : ITelvovoCommand
+) : IYummyCommand
 {
     public BaseRatesSetEvent Accept()
     {

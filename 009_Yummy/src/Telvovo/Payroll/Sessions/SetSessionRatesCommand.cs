@@ -1,7 +1,7 @@
 using System;
-using Telvovo.Types;
+using Yummy.Types;
 
-namespace Telvovo.Payroll.Sessions;
+namespace Yummy.Payroll.Sessions;
 
 /// <summary>
 /// Command to set approved rates for a specific session
@@ -13,7 +13,7 @@ public record SetSessionRatesCommand(
     string ApprovedBy,
     DateTimeOffset ApprovedAt,
     string? Notes
-) : ITelvovoCommand
+) : IYummyCommand
 {
     public SessionRatesSetEvent Accept()
     {

@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 
-namespace Telvovo.Picking.Crunch;
+namespace Yummy.Picking.Crunch;
 
 public record BlockSessionPerfStats (int BlockId, int FieldNumber, string BlockName, int PlantCount,
     string CultivarName, string? Nursery, string? BlockGroup, string OrgCode, int SessionId, 
@@ -13,8 +13,8 @@ public record BlockSessionPerfStats (int BlockId, int FieldNumber, string BlockN
     [JsonIgnore] 
     public decimal GoodKgsPerHour => HoursWorked == 0 ? 0 : (KgsPicked - RubbishKgs) / HoursWorked;
     
-    public static IEnumerable<BlockSessionPerfStats> CreateFrom(string orgCode, PickSession session, IEnumerable<PickEventPerformance> pickEvents, IEnumerable<Telvovo.Agronomy.Block> blocks, 
-        IEnumerable<Telvovo.List.Cultivar> cultivars, IEnumerable<Telvovo.List.RunnerGrower> growers, DateTimeOffset readTime)
+    public static IEnumerable<BlockSessionPerfStats> CreateFrom(string orgCode, PickSession session, IEnumerable<PickEventPerformance> pickEvents, IEnumerable<Yummy.Agronomy.Block> blocks, 
+        IEnumerable<Yummy.List.Cultivar> cultivars, IEnumerable<Yummy.List.RunnerGrower> growers, DateTimeOffset readTime)
     {
         return pickEvents
             .GroupBy(p => p.BlockId)

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Telvovo.Contractors;
-using Telvovo.Performance;
+using Yummy.Contractors;
+using Yummy.Performance;
 
-namespace Telvovo.Picking.Crunch
+namespace Yummy.Picking.Crunch
 {
     /// <summary>
     /// Each array from EmployeeIds to Pay is indexed by picker, so entry i in every array belongs

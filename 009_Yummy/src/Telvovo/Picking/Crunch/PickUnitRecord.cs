@@ -1,4 +1,4 @@
-namespace Telvovo.Picking.Crunch;
+namespace Yummy.Picking.Crunch;
 
 /// <summary>
 /// A picked unit with its weight, waste weight and counts of outer and inner containers. The counts

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Telvovo.Picking.Crunch;
+namespace Yummy.Picking.Crunch;
 
 public record StationSessionPerfStats
 {

@@ -1,6 +1,6 @@
 using System;
 
-namespace GalviVan.Performance;
+namespace Yummy.Types;
 
 /// <summary>
 /// Message carrying a unique id.

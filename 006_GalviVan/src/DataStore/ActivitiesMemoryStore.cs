@@ -1,0 +1,11 @@
+using Yummy.Work;
+
+namespace GalviVan.DataStore;
+
+/// <summary>
+/// Timesheet activities keyed by Id.
+/// </summary>
+public class ActivitiesMemoryStore : BasicMemStore<TimesheetActivityDto, int>
+{
+    public ActivitiesMemoryStore() : base(a => a.Id) { }
+}

@@ -1,0 +1,11 @@
+namespace Yummy.App.Cache;
+
+/// <summary>
+/// A cache holding the whole list of one kind of record.
+/// </summary>
+public interface IBasicCache<T>
+{
+    Task ClearAllAsync();
+    Task<IEnumerable<T>> GetAllAsync();
+    Task MergeAsync(IEnumerable<T> records);
+}

@@ -1,0 +1,8 @@
+namespace Yummy.Types;
+
+/// <summary>
+/// A local-only command: handled on this station and never posted to the server.
+/// </summary>
+public interface IYummyOperation : IYummyCommand
+{
+}

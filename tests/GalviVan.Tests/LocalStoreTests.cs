@@ -1,0 +1,186 @@
+using GalviVan.DataStore;
+using GalviVan.EventStore;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Yummy.Agronomy;
+using Yummy.Employees;
+using Yummy.List;
+using Yummy.Logging;
+using Yummy.Packing.PunnetIssue;
+using Yummy.Picking;
+using Yummy.Sync;
+using Yummy.Types;
+
+namespace GalviVan.Tests;
+
+/// <summary>
+/// The client's local SQLite store, on files in a temp folder, made the way the farm app makes it.
+/// </summary>
+public class LocalStoreTests : IDisposable
+{
+    private readonly string folder = Directory.CreateTempSubdirectory("galvivan").FullName;
+    private readonly string dbPath;
+    private readonly ILoggerFacade logger = new EmptyLogger();
+
+    public LocalStoreTests() => dbPath = Path.Combine(folder, "farm.db");
+
+    public void Dispose()
+    {
+        SqliteConnection.ClearAllPools();
+        Directory.Delete(folder, true);
+    }
+
+    /// <summary>
+    /// The steps of FarmAppService.EnsureFarmDBCreatedAsync.
+    /// </summary>
+    private async Task ensureFarmDbCreatedAsync()
+    {
+        using var db = new ClientDataStoreContext(dbPath);
+        if (db.DatabaseExists() && !await db.IsCreatedWithMigrations())
+            db.WipeTheDatabase();
+        await db.Database.MigrateAsync();
+    }
+
+    [Fact]
+    public async Task NewDatabase_IsMigratedFromNothing_AndHoldsEveryTableTheStoresUse()
+    {
+        await ensureFarmDbCreatedAsync();
+
+        using var db = new ClientDataStoreContext(dbPath);
+        Assert.True(await db.IsCreatedWithMigrations());
+        Assert.Empty(await db.Database.GetPendingMigrationsAsync());
+        foreach (var entity in db.Model.GetEntityTypes())
+        {
+            var columns = string.Join(",", entity.GetProperties().Select(a => "[" + a.GetColumnName() + "]"));
+            await db.Database.ExecuteSqlRawAsync($"SELECT {columns} FROM [{entity.GetTableName()}] LIMIT 0");
+        }
+    }
+
+    [Fact]
+    public async Task DatabaseNotMadeByMigrations_IsWipedAndRebuilt()
+    {
+        using (var conn = new SqliteConnection("Filename=" + dbPath))
+        {
+            conn.Open();
+            using var cmd = conn.CreateCommand();
+            cmd.CommandText = "CREATE TABLE Cultivar (Junk TEXT)";
+            cmd.ExecuteNonQuery();
+        }
+
+        await ensureFarmDbCreatedAsync();
+
+        var store = new CultivarDataStore(dbPath, logger);
+        Assert.True(await store.InsertManyAsync([new Cultivar(Guid.NewGuid(), 1, "Albion", null, "STRAW", null)]));
+    }
+
+    [Fact]
+    public async Task ListStore_SavesReadsBackAndKeepsItsSyncTime()
+    {
+        await ensureFarmDbCreatedAsync();
+        var store = new CultivarDataStore(dbPath, logger);
+        var albion = new Cultivar(Guid.NewGuid(), 1, "Albion", "early", "STRAW", "ALB");
+
+        Assert.True(await store.InsertManyAsync([albion, new Cultivar(Guid.NewGuid(), 2, "Monterey", null, "STRAW", null)]));
+        var synced = new DateTimeOffset(2024, 3, 1, 8, 0, 0, TimeSpan.FromHours(10));
+        await store.SetSyncTimeAsync(synced);
+
+        var all = (await store.GetAllAsync()).ToList();
+        Assert.Equal(2, all.Count);
+        Assert.Contains(all, a => a.CultivarGuid == albion.CultivarGuid && a.Notes == "early" && a.FreshProduceCode == "ALB");
+        Assert.Equal(synced, await store.GetSyncTimeAsync());
+        Assert.True((await store.ClearSyncInfo()).Success);
+        Assert.Null(await store.GetSyncTimeAsync());
+    }
+
+    private static PickRecord pick(DateTimeOffset at, int blockId, string station = "Shed1")
+        => new(null, Guid.NewGuid(), 7, at, 1, 1, 1, 2.5f, 0.3f, 1, blockId, null, null, station, null, null);
+
+    [Fact]
+    public async Task WindowedStore_MergesQueriesByPeriodAndLocation_AppliesEvents_AndDropsOld()
+    {
+        await ensureFarmDbCreatedAsync();
+        var now = DateTimeOffset.Now;
+        var blocks = new BlockDatastore(dbPath, logger, TimeSpan.FromDays(30));
+        Assert.True(await blocks.MergeAsync([new Block(5, 12, "North", now.Date.AddYears(-1), null, 3, Guid.NewGuid(), null, null, null, null)]));
+        var store = new PickRecordDatastore(dbPath, logger, TimeSpan.FromDays(30));
+        var today = pick(now, 5);
+        var old = pick(now.AddDays(-60), 5);
+        var elsewhere = pick(now, 99, "Shed2");
+
+        Assert.True(await store.MergeAsync([today, old, elsewhere]));
+        Assert.True(await store.MergeAsync([today with { NetWeight = 3f }]));
+        await store.ConsumeAsync(Envelope<PickRecordEmployeeUpdatedEvent>.Create(new PickRecordEmployeeUpdatedEvent(Guid.NewGuid(), today.PickRecordGuid, 8), "ORG", "user", "Shed1"));
+
+        var period = (await store.GetPeriodAsync(now.AddDays(-1), now.AddDays(1))).ToList();
+        Assert.Equal(2, period.Count);
+        var updated = Assert.Single(await store.GetPickingDataByLocation(now.Date, now.Date.AddDays(1), [3]));
+        Assert.Equal((3f, 8), (updated.NetWeight, updated.EmployeeId));
+        Assert.Equal([3], await store.GetPickingLocationsForStation(now.Date, now.Date.AddDays(1), "Shed1"));
+        Assert.Equal(old.PickedAt.DateTime, await store.GetBeginning());
+
+        Assert.True(await store.ClearOldAsync());
+        Assert.True(await store.DeleteAsync([elsewhere.PickRecordGuid]));
+        Assert.Equal(today.PickRecordGuid, Assert.Single(await store.GetAllAsync()).PickRecordGuid);
+        Assert.Single(await blocks.GetSinceAsync(now.AddDays(-1)));
+    }
+
+    [Fact]
+    public async Task ChangeTrackingStore_AppliesInsertsUpdatesAndDeletes_AndKeepsItsVersion()
+    {
+        await ensureFarmDbCreatedAsync();
+        var store = new EmployeeHourlyPayRateDatastore(dbPath, logger);
+
+        Assert.True(await store.MergeAsync([
+            new ChangeTrackingRecord<EmployeeHourlyPayRate>(new EmployeeHourlyPayRate(1, 25), 'I', 1),
+            new ChangeTrackingRecord<EmployeeHourlyPayRate>(new EmployeeHourlyPayRate(2, 26), 'I', 1),
+            new ChangeTrackingRecord<EmployeeHourlyPayRate>(new EmployeeHourlyPayRate(1, 27.5), 'U', 2),
+            new ChangeTrackingRecord<EmployeeHourlyPayRate>(new EmployeeHourlyPayRate(2, 0), 'D', 3)]));
+        await store.SetSyncVersionAsync(DateTimeOffset.Now, 3);
+
+        Assert.Equal(new EmployeeHourlyPayRate(1, 27.5), Assert.Single(await store.GetAllAsync()));
+        Assert.Equal(3, await store.GetSyncVersionAsync());
+    }
+
+    [Fact]
+    public async Task TeamStore_SavesTeamsAsMembersAndAssemblesThemBack()
+    {
+        await ensureFarmDbCreatedAsync();
+        var store = new TeamDataStore(dbPath, logger, TimeSpan.FromDays(30));
+        var day = DateTime.Today;
+
+        Assert.True(await store.InsertManyAsync([new Team(1, day, 3, [10, 11]), new Team(2, day.AddDays(-90), 3, [12])]));
+
+        var team = Assert.Single(await store.GetPeriodAsync(day, day.AddDays(1)));
+        Assert.Equal([10, 11], team.Employees.Order());
+        Assert.Equal(2, (await store.GetAllAsync()).Count());
+    }
+
+    [Fact]
+    public async Task RecordStore_KeepsThingsAsJsonByTypeAndKey()
+    {
+        await ensureFarmDbCreatedAsync();
+        var store = new SqliteDataStore(dbPath, logger);
+        var first = new Division("STRAW", "Strawberries", true, false, "CC1");
+
+        await store.InsertAsync(first, 1);
+        await store.MergeAsync([new Division("STRAW", "Strawberry", true, false, "CC1"), new Division("RASP", "Raspberries", false, false, "CC2")], a => a.DivisionCode == "STRAW" ? 1 : 2);
+
+        Assert.Equal("Strawberry", (await store.GetAsync<Division>(1)).Name);
+        Assert.Equal(2, (await store.GetRecordsAsync<Division>()).Count());
+    }
+
+    [Fact]
+    public async Task EventStore_SavesEvents_ButNotThoseThatStayLocal()
+    {
+        var store = new SqliteEventStore(folder, logger);
+        var removed = new PackerRemovedEvent(Guid.NewGuid(), 7, 3, DateTime.Today);
+
+        await store.ConsumeAsync(Envelope<PackerRemovedEvent>.Create(removed, "ORG", "user", "Shed1"));
+        await store.ConsumeAsync(Envelope<FruitSizeAddedEvent>.Create(new FruitSizeAddedEvent(Guid.NewGuid(), "L", "Large"), "ORG", "user", "Shed1"));
+
+        var saved = Assert.Single(await store.GetUnsynchronisedEvents());
+        Assert.Equal(removed.Id, saved.EventId);
+        await store.MarkAsSynchronised(saved.EventId);
+        Assert.Empty(await store.GetUnsynchronisedEvents());
+    }
+}
