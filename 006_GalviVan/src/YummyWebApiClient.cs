@@ -31,6 +31,8 @@ public class YummyWebApiClient
     private Subject<ApiStateMessage> stateSubject=new();
     private const int DefaultGetTimeout = 30; // seconds
     private const int DefaultPostTimeout = 10; // seconds
+    // Tuple results (such as a command's status) travel as fields.
+    private static readonly System.Text.Json.JsonSerializerOptions StjOptions = new(System.Text.Json.JsonSerializerDefaults.Web) { IncludeFields = true };
 
     public YummyWebApiClient(Uri baseAddress, ILoggerFacade logger, IMessageStream messageStream, UserTokenService tokenService )
     {
@@ -281,7 +283,7 @@ public class YummyWebApiClient
 
                     // This reads with System.Text.Json, not the Newtonsoft settings used
                     // elsewhere, so type name handling and converters may differ.
-                    var content = await response.Content.ReadFromJsonAsync<ResultMessage<T>>();
+                    var content = await response.Content.ReadFromJsonAsync<ResultMessage<T>>(StjOptions);
                     var timeToDeserialise=DateTime.Now;
                     var getContentTime=timeToGetContent-startTime;
                     var deserTime = timeToDeserialise - timeToGetContent;

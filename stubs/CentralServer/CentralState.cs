@@ -155,32 +155,38 @@ public sealed class CentralState
     }
 
     /// <summary>
-    /// An event that carries list items (as a member or a member collection) adds or replaces them;
-    /// a "Deleted" event of a list's item type removes the item whose key it names.
+    /// An event that carries list items (as a member or a member collection) adds or replaces them,
+    /// or removes them when it is a "Deleted" event; a "Deleted" event of a list's item type that
+    /// names only the key removes the item with that key.
     /// </summary>
     void Apply(IMessage evt)
     {
         var name = evt.GetType().Name;
+        var deleting = name.Contains("Delete");
         foreach (var p in evt.GetType().GetProperties())
         {
             var value = p.GetValue(evt);
+            if (value == null)
+                continue;
+            var element = p.PropertyType.IsArray ? p.PropertyType.GetElementType()
+                : p.PropertyType.IsGenericType ? p.PropertyType.GetGenericArguments()[0] : null;
             foreach (var list in Lists.Values)
             {
-                if (value != null && list.ItemType.IsInstanceOfType(value))
-                    list.Upsert(value, ++version);
-                else if (value is IEnumerable many && value is not string && p.PropertyType.IsGenericType
-                         && list.ItemType.IsAssignableFrom(p.PropertyType.GetGenericArguments()[0]))
-                    foreach (var item in many)
+                var items = list.ItemType.IsInstanceOfType(value) ? new List<object> { value }
+                    : value is IEnumerable many && value is not string && element != null && list.ItemType.IsAssignableFrom(element) ? many.Cast<object>().ToList()
+                    : new List<object>();
+                foreach (var item in items)
+                    if (deleting)
+                        list.Delete(list.KeyOf(item), ++version);
+                    else
                         list.Upsert(item, ++version);
-                else if (value != null && name.Contains("Delete") && name.Contains(list.ItemType.Name)
-                         && (p.Name == list.KeyName || p.Name == list.ItemType.Name + list.KeyName) && p.Name != "Id")
+                if (items.Count == 0 && deleting && name.Contains(list.ItemType.Name) && p.Name != "Id"
+                    && (p.Name == list.KeyName || p.Name == list.ItemType.Name + list.KeyName))
                     list.Delete(value, ++version);
             }
         }
     }
     #endregion
-
-    public long Version { get { lock (gate) return version; } }
 
     /// <summary>Every time the lists change, a new version; the change times are server times.</summary>
     public sealed class ListStore(Type itemType, string keyName, string? seqName)
@@ -194,9 +200,11 @@ public sealed class CentralState
         public Type ItemType => itemType;
         public string KeyName => keyName;
 
+        public object KeyOf(object item) => key.GetValue(item)!;
+
         public void Upsert(object item, long version)
         {
-            lock (entries) entries[key.GetValue(item)!] = new Entry(item, version, DateTimeOffset.Now, false);
+            lock (entries) entries[KeyOf(item)] = new Entry(item, version, DateTimeOffset.Now, false);
         }
 
         public void Delete(object id, long version)

@@ -49,7 +49,7 @@ static class Routes
         var farm = app.MapGroup("/api/{org}").AddEndpointFilter(Guard(s));
         farm.MapGet("/app/serverTime", () => Wire.Ns(DateTimeOffset.Now));
         farm.MapGet("/app/settings/{asOf}/{domains}", (string asOf, string domains) => Wire.NsRm(
-            domains.Split(',').Select(d => Enum.GetName(Wire.DomainType, int.Parse(d))!)
+            domains.Split(',').Select(d => ((ApplicationDomain)int.Parse(d)).ToString())
                 .SelectMany(d => s.Settings.GetValueOrDefault(d) ?? new()).ToDictionary()));
         farm.MapGet("/app/globalAppSettings", () => Wire.NsRm(s.Settings.GetValueOrDefault("Global")));
         farm.MapGet("/app/fmsAppSettings", () => Wire.NsRm(s.Settings.GetValueOrDefault("FMS")));
@@ -135,8 +135,6 @@ static class Wire
         ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy(false, true) },
         Converters = Utils.JsonSettings.Converters,
     };
-
-    public static readonly Type DomainType = typeof(Organisation).Assembly.GetTypes().Single(t => t.Name == "ApplicationDomain");
 
     public static IResult Ns(object? value) => Results.Text(JsonConvert.SerializeObject(value, NsSettings), "application/json", Encoding.UTF8);
 

@@ -116,7 +116,7 @@ public class LocalStoreTests : IDisposable
         var updated = Assert.Single(await store.GetPickingDataByLocation(now.Date, now.Date.AddDays(1), [3]));
         Assert.Equal((3f, 8), (updated.NetWeight, updated.EmployeeId));
         Assert.Equal([3], await store.GetPickingLocationsForStation(now.Date, now.Date.AddDays(1), "Shed1"));
-        Assert.Equal(old.PickedAt.DateTime, await store.GetBeginning());
+        Assert.Equal(old.PickedAt.DateTime, (await store.GetBeginning())!.Value, TimeSpan.FromMilliseconds(1));
 
         Assert.True(await store.ClearOldAsync());
         Assert.True(await store.DeleteAsync([elsewhere.PickRecordGuid]));

@@ -6,7 +6,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Sqlite;
 using Yummy.Logging;
 using Microsoft.EntityFrameworkCore.Storage;
-using Yummy.Ag;
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using Yummy.Types;
@@ -295,7 +294,7 @@ public class BlockCellDatastore(string fullPath, ILoggerFacade logger, TimeSpan 
             using var db = new ClientDataStoreContext(fullPath);
             // Only the calendar date of each bound's own clock time is passed, so times of day and
             // offsets play no part in the comparison.
-            return await db.BlockCell.AsNoTracking().FromSqlRaw(cellSQL, start.DateTime.Date, end.DateTime.Date).ToArrayAsync();
+            return await db.BlockCell.FromSqlRaw(cellSQL, start.DateTime.Date, end.DateTime.Date).AsNoTracking().ToArrayAsync();
         }
     }
 
@@ -332,7 +331,7 @@ public class BlockCellDatastore(string fullPath, ILoggerFacade logger, TimeSpan 
             using var db = new ClientDataStoreContext(fullPath);
             // Like GetPeriodAsync, the bound is cut to the date part of the offset's local clock
             // time.
-            return await db.BlockCell.AsNoTracking().FromSqlRaw(cellSQL, since.DateTime.Date).ToArrayAsync();
+            return await db.BlockCell.FromSqlRaw(cellSQL, since.DateTime.Date).AsNoTracking().ToArrayAsync();
         }
     }
 

@@ -63,6 +63,7 @@ namespace GalviVan.DataStore
             records.HasIndex(a => a.RecordType);
             builder.Entity<SqliteRecordSync>().ToTable("Sync");
             var employee = builder.Entity<SqliteEmployee>().ToTable("Employee");
+            employee.HasKey(a => a.EmployeeId);
             employee.HasIndex(a => a.EmployeeId);
             employee.HasIndex(a => a.IsActive);
             builder.Entity<SqliteWeatherRecord>().ToTable("WeatherRecord").HasKey(a => new { a.StationId, a.Timestamp });
@@ -135,6 +136,13 @@ namespace GalviVan.DataStore
                     if (property.ClrType == typeof(DateTimeOffset))
                         property.SetValueConverter(new DateTimeOffsetToBinaryConverter());
                 }
+            }
+
+            // Text columns take nulls unless they are keys, as they always have in this database.
+            foreach (var property in builder.Model.GetEntityTypes().SelectMany(a => a.GetProperties()))
+            {
+                if (property.ClrType == typeof(string) && !property.IsKey())
+                    property.IsNullable = true;
             }
         }
 

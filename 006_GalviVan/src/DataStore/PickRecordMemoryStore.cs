@@ -32,7 +32,7 @@ namespace GalviVan.DataStore
         /// <param name="locationIds"></param>
         /// <param name="blocks"></param>
         /// <returns></returns>
-        public IEnumerable<PickRecord> GetPickingDataByLocation(DateTime startDate, DateTime endDate, IEnumerable<int> locationIds, IEnumerable<Agronomy.Block> blocks)
+        public IEnumerable<PickRecord> GetPickingDataByLocation(DateTime startDate, DateTime endDate, IEnumerable<int> locationIds, IEnumerable<Yummy.Agronomy.Block> blocks)
         {
             // Location filter is applied through blocks, so a pick whose block is not in blocks
             // never matches.
@@ -47,7 +47,7 @@ namespace GalviVan.DataStore
             return retData;
         }
 
-        public IEnumerable<int> GetPickingLocationsForStation(DateTime startDate, DateTime endDate, string stationName, IEnumerable<Agronomy.Block> blocks)
+        public IEnumerable<int> GetPickingLocationsForStation(DateTime startDate, DateTime endDate, string stationName, IEnumerable<Yummy.Agronomy.Block> blocks)
         {
             // The same half-open day range as GetPickingDataByLocation, filtered by station name.
             var pickData = allthings.Where(a =>

@@ -3,6 +3,7 @@ using Nito.AsyncEx;
 using GalviVan.DataStore;
 using Yummy.List;
 using Yummy.Logging;
+using Yummy.Types;
 
 namespace GalviVan.DataStore;
 

@@ -25,12 +25,12 @@ public class SaleDataStore : IRegularDatastore<Sale, int>
         // Records are bucketed by SaleDate, addressed by GrowerSaleId, and can also be looked up
         // by the text form of SaleGuid.
         cache = new(
-            fileCache: new FileCacheStore(cacheFolder, new Yummy.Serialisation.ProtobufSerializer() ),
-            getEndTimestampFor: si => si.SaleDate,
-            getPKFor: si => si.GrowerSaleId,
+            new FileCacheStore(cacheFolder, new Yummy.Serialisation.ProtobufSerializer() ),
+            si => si.SaleDate,
+            si => si.GrowerSaleId,
             null,
             "",
-            getKeyFor: si => si.SaleGuid.ToString()
+            si => si.SaleGuid.ToString()
             );
     }
     private readonly CacheDbTimeframe<SaleProto, int> cache;

@@ -21,7 +21,7 @@ namespace GalviVan.DataStore
         {
             // Serialised with the shared JsonSettings so that Rehydrate, which uses the same
             // settings, reads back the same shape.
-            var val = Newtonsoft.Json.JsonConvert.SerializeObject(p, Serialisation.Utils.JsonSettings);
+            var val = Newtonsoft.Json.JsonConvert.SerializeObject(p, Yummy.Serialisation.Utils.JsonSettings);
             return new SqliteLocalRecord { RecordGuid = p.PalletGuid, RecordId = p.CentralNumber, RecordType = p.GetType().FullName, Data = val };
         }
 
@@ -39,7 +39,7 @@ namespace GalviVan.DataStore
 
             foreach (var o in os)
             {
-                var val = Newtonsoft.Json.JsonConvert.SerializeObject(o, Serialisation.Utils.JsonSettings);
+                var val = Newtonsoft.Json.JsonConvert.SerializeObject(o, Yummy.Serialisation.Utils.JsonSettings);
                 var rec = new SqliteLocalRecord { RecordGuid = guidSelector(o), RecordId = null, RecordType = typeof(T).FullName, Data = val };
                 result.Add(rec);
             }
@@ -57,7 +57,7 @@ namespace GalviVan.DataStore
 
             foreach (var o in os)
             {
-                var val = Newtonsoft.Json.JsonConvert.SerializeObject(o, Serialisation.Utils.JsonSettings);
+                var val = Newtonsoft.Json.JsonConvert.SerializeObject(o, Yummy.Serialisation.Utils.JsonSettings);
                 var rec = new SqliteLocalRecord { RecordGuid = null, RecordId = idSelector(o), RecordType = typeof(T).FullName, Data = val };
                 result.Add(rec);
             }
@@ -75,7 +75,7 @@ namespace GalviVan.DataStore
 
             foreach (var o in os)
             {
-                var val = Newtonsoft.Json.JsonConvert.SerializeObject(o, Serialisation.Utils.JsonSettings);
+                var val = Newtonsoft.Json.JsonConvert.SerializeObject(o, Yummy.Serialisation.Utils.JsonSettings);
                 var rec = new SqliteLocalRecord { RecordGuid = guidSelector(o), RecordId = intSelector(o), RecordType = typeof(T).FullName, Data = val };
                 result.Add(rec);
             }
@@ -90,7 +90,7 @@ namespace GalviVan.DataStore
         /// </summary>
         public static SqliteLocalRecord From<T>(T o)
         {
-            var val = Newtonsoft.Json.JsonConvert.SerializeObject(o, Serialisation.Utils.JsonSettings);
+            var val = Newtonsoft.Json.JsonConvert.SerializeObject(o, Yummy.Serialisation.Utils.JsonSettings);
             return new SqliteLocalRecord { RecordGuid = null, RecordId = null, RecordType = o.GetType().FullName, Data = val };
         }
         public static SqliteLocalRecord From<T>(T o, Guid primaryKey)
@@ -98,7 +98,7 @@ namespace GalviVan.DataStore
             var gKey = new Guid?(primaryKey);
             int? key = null;
 
-            var val = Newtonsoft.Json.JsonConvert.SerializeObject(o, Serialisation.Utils.JsonSettings);
+            var val = Newtonsoft.Json.JsonConvert.SerializeObject(o, Yummy.Serialisation.Utils.JsonSettings);
             return new SqliteLocalRecord { RecordGuid = gKey, RecordId = key, RecordType = o.GetType().FullName, Data = val };
         }
         public static SqliteLocalRecord From<T>(T o, int primaryKey)
@@ -106,7 +106,7 @@ namespace GalviVan.DataStore
             Guid? gKey = null;
             var key = new int?(primaryKey);
 
-            var val = Newtonsoft.Json.JsonConvert.SerializeObject(o, Serialisation.Utils.JsonSettings);
+            var val = Newtonsoft.Json.JsonConvert.SerializeObject(o, Yummy.Serialisation.Utils.JsonSettings);
             return new SqliteLocalRecord { RecordGuid = gKey, RecordId = key, RecordType = o.GetType().FullName, Data = val };
         }
 
@@ -118,7 +118,7 @@ namespace GalviVan.DataStore
             Guid? gKey = pkGuid;
             int? key = pkInt;
 
-            var val = Newtonsoft.Json.JsonConvert.SerializeObject(o, Serialisation.Utils.JsonSettings);
+            var val = Newtonsoft.Json.JsonConvert.SerializeObject(o, Yummy.Serialisation.Utils.JsonSettings);
             return new SqliteLocalRecord { RecordGuid = gKey, RecordId = key, RecordType = o.GetType().FullName, Data = val };
         }
 
@@ -129,7 +129,7 @@ namespace GalviVan.DataStore
         /// </summary>
         public static T Rehydrate<T>(SqliteLocalRecord record)
         {
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(record.Data, Serialisation.Utils.JsonSettings);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(record.Data, Yummy.Serialisation.Utils.JsonSettings);
         }
     }
 }

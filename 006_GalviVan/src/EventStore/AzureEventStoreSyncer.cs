@@ -266,9 +266,9 @@ public class AzureEventStoreSyncer : IEventSyncer, IAsyncMessageConsumer<IYummyE
         }
         try
         {
-            var markrec = new Equipment.MarkStationAsSyncedCommand(Guid.NewGuid(), eventCount, this.appVersion,
+            var markrec = new Yummy.Equipment.MarkStationAsSyncedCommand(Guid.NewGuid(), eventCount, this.appVersion,
                 DateTime.Now).Envelop(orgCode, username, stationName); //handled in the centre
-            var r = CommandRecord.FromEnvelope(markrec, Serialisation.SerializationMethod.ProtoBufferBinary);
+            var r = CommandRecord.FromEnvelope(markrec, Yummy.Serialisation.SerializationMethod.ProtoBufferBinary);
             //send directly to Azure
             var t = DateTime.Now;
             // Sent straight to the bus as a command and not stored locally; the send result is not
@@ -294,7 +294,7 @@ public class AzureEventStoreSyncer : IEventSyncer, IAsyncMessageConsumer<IYummyE
         };
         // NoRetry: a failed send comes straight back as a failed ResultMessage and the caller
         // retries on its next pass.
-        var newclient = new AzureServiceBusClient(Serialisation.Utils.GetSerializer(Serialisation.SerializationMethod.ProtoBufferBinary), new Microsoft.Azure.ServiceBus.Core.MessageSender(sbuilder, Microsoft.Azure.ServiceBus.RetryPolicy.NoRetry), logger);
+        var newclient = new AzureServiceBusClient(Yummy.Serialisation.Utils.GetSerializer(Yummy.Serialisation.SerializationMethod.ProtoBufferBinary), new Microsoft.Azure.ServiceBus.Core.MessageSender(sbuilder, Microsoft.Azure.ServiceBus.RetryPolicy.NoRetry), logger);
 
         // Running is taken to mean both token sources exist; a stopped syncer keeps its sources,
         // so this is still true after Stop.

@@ -1,3 +1,5 @@
+// Written before nullable reference types: its text columns take nulls, as the event store's migrations made them.
+#nullable disable
 using System;
 using Yummy.Central;
 using Yummy.Serialisation;

@@ -65,12 +65,12 @@ public class SettingTool
         {
             if (local)
             {
-                var ev = new LocalSettingsSavedEvent(Guid.NewGuid(), unsaved);
+                var ev = new LocalSettingsSavedEvent(Guid.NewGuid(), unsaved.ToList());
                 await mediator.SendAsync(ev);
             }
             else
             {
-                var ev = new SettingsSavedEvent(Guid.NewGuid(), unsaved, DateTime.Today);
+                var ev = new SettingsSavedEvent(Guid.NewGuid(), unsaved.ToList(), DateTime.Today);
                 await mediator.SendAsync(ev);
             }
 

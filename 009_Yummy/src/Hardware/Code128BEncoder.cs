@@ -19,7 +19,7 @@ public class Code128BEncoder : IBarcode1DEncoder
         foreach (var c in barcode.Value)
             if (c < 32 || c > 126)
                 throw new ArgumentException($"'{c}' is not in Code 128 set B", nameof(barcode));
-        return barcode.Value;
+        return barcode.Value.Replace(' ', Symbol(0));
     }
 
     /// <summary>
@@ -29,10 +29,10 @@ public class Code128BEncoder : IBarcode1DEncoder
     {
         var data = Encode(barcode);
         var sum = StartB;
-        for (var i = 0; i < data.Length; i++)
-            sum += (i + 1) * (data[i] - 32);
+        for (var i = 0; i < barcode.Value.Length; i++)
+            sum += (i + 1) * (barcode.Value[i] - 32);
         return $"{Symbol(StartB)}{data}{Symbol(sum % 103)}{Symbol(Stop)}";
     }
 
-    private static char Symbol(int value) => (char)(value < 95 ? value + 32 : value + 100);
+    private static char Symbol(int value) => (char)(value == 0 ? 0xC2 : value < 95 ? value + 32 : value + 100);
 }

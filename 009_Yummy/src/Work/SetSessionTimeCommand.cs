@@ -6,9 +6,9 @@ using Types;
 public record SetSessionTimeCommand(
     Guid Id,
     int SessionId,
-    DateTime? StartTime,
-    DateTime? FinishTime,
-    float? LunchTime
+    DateTime? StartTime = null,
+    DateTime? FinishTime = null,
+    float? LunchTime = null
 ): IYummyCommand
 {
     public IEnvelope Envelop(string orgCode, string username, string stationName) =>

@@ -1,0 +1,59 @@
+using Yummy.Packing;
+
+namespace Yummy.Tests;
+
+public class PackingTests
+{
+    [Fact]
+    public void PunnetBoxTag_label_round_trips()
+    {
+        var label = PunnetBoxTag.MakePunnetBoxTag(new PunnetBoxTag(5, 12, 100, 1234));
+
+        var box = PunnetBoxTag.ParseLabel(label.Value);
+
+        Assert.Equal(8, label.Value.Length);
+        Assert.Equal((5, 12, (int?)100, (int?)1234), (box.PunnetTypeId, box.Qty, box.Sequence, box.EmployeeId));
+    }
+
+    [Theory]
+    [InlineData(70, 12, 100, 1234, 10)] // two-digit type with a short sequence: must not be read as the 9 layout
+    [InlineData(3, 10, 5000, 7, 9)]
+    [InlineData(70, 12, 3, null, 7)]
+    public void PunnetBoxTag_each_layout_parses_back(int type, int qty, int seq, int? emp, int length)
+    {
+        var label = new PunnetBoxTag(type, qty, seq, emp).GetBarcode().Value;
+
+        var box = PunnetBoxTag.ParseLabel(label);
+
+        Assert.Equal(length, label.Length);
+        Assert.Equal((type, qty, (int?)seq, emp), (box.PunnetTypeId, box.Qty, box.Sequence, box.EmployeeId));
+    }
+
+    [Fact]
+    public void PunnetBoxTag_rejects_bad_input()
+    {
+        Assert.Throws<ArgumentOutOfRangeException>(() => new PunnetBoxTag(1, 1, null, 5));
+        Assert.Throws<ArgumentOutOfRangeException>(() => PunnetBoxTag.ParseLabel("123456"));
+        Assert.Throws<OverflowException>(() => PunnetBoxTag.MakePunnetBoxTag(new PunnetBoxTag(1, 3844, 1, 1)));
+    }
+
+    [Fact]
+    public void TrayLabel_round_trips_and_prints_Z_for_O()
+    {
+        var label = TrayLabelViewModel.MakeAPackTrayLabel34(23, 45, 6789).Value;
+
+        var parsed = TrayLabelViewModel.ParseLabel(label);
+
+        Assert.Equal(8, label.Length);
+        Assert.StartsWith("11Z", label);
+        Assert.Equal((true, 23, 45, 6789), parsed);
+    }
+
+    [Fact]
+    public void TrayLabel_rejects_bad_input()
+    {
+        Assert.False(TrayLabelViewModel.ParseLabel("11O11111").validParse);
+        Assert.False(TrayLabelViewModel.ParseLabel("1111111").validParse);
+        Assert.Throws<OverflowException>(() => TrayLabelViewModel.MakeAPackTrayLabel34(39304, 1, 1));
+    }
+}

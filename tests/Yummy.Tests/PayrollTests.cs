@@ -1,0 +1,58 @@
+using Yummy.Payroll;
+
+namespace Yummy.Tests;
+
+public class PayrollTests
+{
+    static PayslipItem Item(PayslipItemTypes type, decimal amount) =>
+        new(0, 1, (int)type, null, null, null, null, amount, null);
+
+    static Payslip Slip(params PayslipItem[] items) =>
+        new(1, DateTime.Today, 7, 1, null, false, DateTime.Today.AddDays(-7), DateTime.Today, DateTime.Today,
+            null, null, null, null, null, null, null, items);
+
+    [Fact]
+    public void Payslip_totals_add_up_its_items()
+    {
+        var slip = Slip(
+            Item(PayslipItemTypes.HourlyWage, 1000m),
+            Item(PayslipItemTypes.AllowanceCar, 50m),
+            Item(PayslipItemTypes.Tax, -200m),
+            Item(PayslipItemTypes.SuperGuarantee, 115m),
+            Item(PayslipItemTypes.Rent, -80m),
+            Item(PayslipItemTypes.Deduction, -20m));
+        IPayCosts costs = slip;
+
+        Assert.Equal(1050m, slip.GrossPayAmount);
+        Assert.Equal(-200m, slip.TaxAmount);
+        Assert.Equal(115m, slip.SuperPayableAmount);
+        Assert.Equal(750m, slip.NetPayAmount);
+        Assert.Equal(1000m, costs.GrossOTE);
+        Assert.Equal(50m, costs.Allowances);
+        Assert.Equal(-20m, costs.Deductions);
+        Assert.Equal(-100m, costs.DeductionsAll);
+    }
+
+    [Fact]
+    public void Salary_sacrifice_counts_in_gross_but_not_in_super_payable()
+    {
+        IPayCosts costs = Slip(
+            Item(PayslipItemTypes.HourlyWage, 1000m),
+            Item(PayslipItemTypes.SuperGuarantee, 100m),
+            Item(PayslipItemTypes.SuperSalarySacrifice, 40m),
+            Item(PayslipItemTypes.SuperEmployerContribution, 10m));
+
+        Assert.Equal(1040m, costs.GrossPay);
+        Assert.Equal(70m, costs.SuperPayable);
+        Assert.Equal(1040m, costs.NetPay);
+    }
+
+    [Fact]
+    public void Empty_payslip_totals_are_zero()
+    {
+        var slip = Slip(null!);
+
+        Assert.Equal(0m, slip.GrossPayAmount);
+        Assert.Equal(0m, slip.NetPayAmount);
+    }
+}

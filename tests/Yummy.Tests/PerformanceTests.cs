@@ -1,0 +1,36 @@
+using Yummy.Performance;
+using Yummy.Work;
+
+namespace Yummy.Tests;
+
+public class PerformanceTests
+{
+    static readonly DateTime Day = new(2024, 3, 5);
+
+    // 08:00 to 16:30 with half an hour lunch: 8 hours worked at 25/h = 200 if paid hourly.
+    static PerfWorker Picker(decimal kgs, bool canPieceWork = true, bool clocked = true) =>
+        new(7, "Pat", 1, null, "Farm",
+            [new PerfWorkerUnit(1, "Tray", [new PayVariantQuantity(PayBy.KgsPicked, "kg", kgs)], 2m, PayBy.KgsPicked)],
+            [],
+            clocked ? [new WorkerTime(7, 10, Day.AddHours(8), true, Day.AddHours(16.5), true, 0.5m, 1, "STRW", 1, true)] : [],
+            25m, null, 100, canPieceWork, true);
+
+    [Fact]
+    public void Award_pays_the_hourly_floor_when_piece_pay_is_lower()
+    {
+        var award = new HortAward2022();
+
+        Assert.Equal((true, 200m), HortAward2022.ApplyMinimumFloor(Picker(50m)));
+        Assert.Equal(200m, award.CalculatePay(Picker(50m)));
+        Assert.Equal((false, 300m), HortAward2022.ApplyMinimumFloor(Picker(150m)));
+    }
+
+    [Fact]
+    public void Award_floor_edge_cases()
+    {
+        // a tie takes the floor; no piece work means hourly; no hours means piece pay as is
+        Assert.Equal((true, 200m), HortAward2022.ApplyMinimumFloor(Picker(100m)));
+        Assert.Equal((false, 200m), HortAward2022.ApplyMinimumFloor(Picker(500m, canPieceWork: false)));
+        Assert.Equal((false, 100m), HortAward2022.ApplyMinimumFloor(Picker(50m, clocked: false)));
+    }
+}

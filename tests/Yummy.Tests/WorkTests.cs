@@ -1,0 +1,56 @@
+using Yummy.Employees;
+using Yummy.List;
+using Yummy.Work;
+
+namespace Yummy.Tests;
+
+public class WorkTests
+{
+    const int Picking = 10, ClockOff = 99;
+    static readonly DateTime Day = new(2024, 3, 5);
+    static readonly TimesheetActivity[] Activities =
+    [
+        new(Picking, "", "Picking", 1, "STRW", "", false, false, "Field", false, "org"),
+        new(ClockOff, "CLOCKOFF", "Clock off", 2, "STRW", "", false, false, "Field", false, "org"),
+    ];
+
+    static RawTimesheetRecord Clock(int employeeId, double hour, int activityId, double? lunch = null) =>
+        new(null, Guid.NewGuid(), employeeId, Day.AddHours(hour), "shed", activityId, lunch, false, null);
+
+    static TimesheetRecordSummary[] Consolidate(params RawTimesheetRecord[] clocks) =>
+        RawTimesheetRecord.Consolidate(clocks, Array.Empty<EmployeeSummary>(), Activities, Array.Empty<Location>()).ToArray();
+
+    [Fact]
+    public void Clock_ons_pair_with_the_next_clock_off()
+    {
+        var recs = Consolidate(
+            Clock(1, 13, Picking), Clock(1, 17, ClockOff),
+            Clock(1, 8, Picking), Clock(1, 12, ClockOff, lunch: 0.5));
+
+        Assert.Equal(2, recs.Length);
+        Assert.Equal((Day.AddHours(8), Day.AddHours(12)), (recs[0].ClockOn!.Value, recs[0].ClockOff!.Value));
+        Assert.Equal(30.0, recs[0].LunchTime);
+        Assert.Equal((Day.AddHours(13), Day.AddHours(17)), (recs[1].ClockOn!.Value, recs[1].ClockOff!.Value));
+        Assert.Equal(Picking, recs[0].Activity.Id);
+    }
+
+    [Fact]
+    public void Unpaired_clocks_stay_open()
+    {
+        // a later clock-on owns the clock-off; a clock-off before any clock-on has no start
+        var recs = Consolidate(Clock(1, 6, ClockOff), Clock(1, 8, Picking), Clock(1, 9, Picking), Clock(1, 10, ClockOff));
+
+        Assert.Equal(3, recs.Length);
+        Assert.Null(recs[0].ClockOff);
+        Assert.Equal(Day.AddHours(10), recs[1].ClockOff);
+        Assert.Null(recs.Last().ClockOn);
+        Assert.Equal(Day.AddHours(6), recs.Last().ClockOff);
+    }
+
+    [Fact]
+    public void Consolidate_needs_a_clock_off_activity()
+    {
+        Assert.Throws<InvalidOperationException>(() =>
+            RawTimesheetRecord.Consolidate([Clock(1, 8, Picking)], [], [Activities[0]], []).ToArray());
+    }
+}
