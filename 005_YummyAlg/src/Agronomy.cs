@@ -5,7 +5,6 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using YummySeason = Yummy.Types.YummySeason;
 using YummyWeek = Yummy.Types.YummyWeek;
-using YummyUnit = Yummy.Types.YummyUnit;
 using Field = Yummy.Agronomy.Field;
 using FieldProductionDay = Yummy.Agronomy.FieldProductionDay;
 using FieldProductionWeek = Yummy.Agronomy.FieldProductionWeek;
@@ -27,21 +26,18 @@ public static class Agronomy
 
     public static IEnumerable<FieldProductionWeek> FieldProductionDaysToWeeks(IEnumerable<FieldProductionDay> prodDays, YummySeason season)
     {
-        // Area and unit come from the first record of each week and field; if days disagree, later
-        // values are dropped. Yield and Km are summed.
+        // Weight and rubbish are summed per week of the season and field.
         return prodDays
             .GroupBy(d => Tuple.Create(WeekOfSeasonDay(season, d.Day), d.FieldNumber))
             .Select(g => new FieldProductionWeek(
-                g.Key.Item2,
                 g.Key.Item1,
-                YummyUnit.NewHa(g.First().AreaHa),
-                g.First().Unit,
-                g.Sum(x => x.Yield),
-                g.Sum(x => x.Km)));
+                g.Key.Item2,
+                g.Sum(x => x.Weight),
+                g.Sum(x => x.RubbishWeight)));
     }
 
     /// <summary>
-    /// Fields with no record on a day appear with None, so every row has one cell per field.
+    /// Fields with no record on a day get 0, so every row has one cell per field.
     /// </summary>
     public static IEnumerable<FieldProductionDayMatrix> FieldProductionDaysToMatrix(IEnumerable<FieldProductionDay> prodDays, Field[] fields)
     {
@@ -49,8 +45,9 @@ public static class Agronomy
             .GroupBy(x => x.Day)
             .Select(g => new FieldProductionDayMatrix(
                 g.Key,
-                g.First().Date,
-                fields.Select(f => Tuple.Create(f, SeqModule.TryFind(FuncConvert.FromFunc<FieldProductionDay, bool>(x => x.FieldNumber == f.FieldNumber), g))).ToArray()));
+                fields,
+                fields.Select(f => g.Where(x => x.FieldNumber == f.FieldNumber).Sum(x => x.PackableWeight)).ToArray(),
+                fields.Select(f => g.Where(x => x.FieldNumber == f.FieldNumber).Sum(x => x.RubbishWeight)).ToArray()));
     }
 
     public static IEnumerable<FieldProductionWeekMatrix> FieldProductionWeeksToMatrix(IEnumerable<FieldProductionWeek> prodWeeks, Field[] fields)
@@ -59,7 +56,9 @@ public static class Agronomy
             .GroupBy(x => x.Week)
             .Select(g => new FieldProductionWeekMatrix(
                 g.Key,
-                fields.Select(f => Tuple.Create(f, SeqModule.TryFind(FuncConvert.FromFunc<FieldProductionWeek, bool>(x => x.FieldNumber == f.FieldNumber), g))).ToArray()));
+                fields,
+                fields.Select(f => g.Where(x => x.FieldNumber == f.FieldNumber).Sum(x => x.PackableWeight)).ToArray(),
+                fields.Select(f => g.Where(x => x.FieldNumber == f.FieldNumber).Sum(x => x.RubbishWeight)).ToArray()));
     }
 
     public static IEnumerable<PickedFieldsDay> FieldProductionDaysToGrid(IEnumerable<FieldProductionDay> prodDays, Field[] fields, YummySeason season)
@@ -67,32 +66,38 @@ public static class Agronomy
         return prodDays
             .GroupBy(x => x.Day)
             .Select(g => new PickedFieldsDay(
-                g.First().Date,
+                season.SeasonStartDate.AddDays(g.Key),
                 fields.Select(f =>
                 {
-                    // A field with no record that day still gets a row with 0.0 kg, so every day
+                    // A field with no record that day still gets an entry with 0 kg, so every day
                     // has one entry per field in fields order.
-                    var found = g.FirstOrDefault(x => x.FieldNumber == f.FieldNumber);
-                    return found != null
-                        ? new PickedField(f.FieldNumber, f.NumPlants.Value, found.Yield)
-                        : new PickedField(f.FieldNumber, f.NumPlants.Value, 0.0);
+                    var found = g.Where(x => x.FieldNumber == f.FieldNumber);
+                    return new PickedField(f, found.Sum(x => x.Weight), found.Sum(x => x.RubbishWeight));
                 }).ToArray()))
             .GroupBy(x => YummyWeek.FromDate(x.WorkDate))
             .Select(wg =>
             {
                 var pdays = wg.AsEnumerable();
-                // The first day's field list sets the week's order and plants; each later day is
-                // indexed by the same position i, which lines up only because every day was built
-                // from the same fields array.
+                // Each day is indexed by the same position i, which lines up because every day was
+                // built from the same fields array.
                 var data = pdays.First().PickFields;
                 var weekFields = data
-                    .Select((f, i) => pdays.Aggregate(
-                        new PickedField(f.FieldNumber, f.Plants, 0.0),
-                        (s, n) => new PickedField(s.FieldNumber, s.Plants, s.NettoKg + n.PickFields[i].NettoKg)))
+                    .Select((f, i) => new PickedField(f.Field, pdays.Sum(n => n.PickFields[i].PickedWeight), pdays.Sum(n => n.PickFields[i].RubbishWeight)))
                     .ToArray();
-                // The week row is dated by the week key's Date, not by the first picking day, so
-                // every week row gets the same date whichever days had records.
+                // The week row is dated by the week key's Date, not by the first picking day.
                 return new PickedFieldsDay(wg.Key.Date, weekFields);
             });
+    }
+
+    /// <summary>
+    /// Fields with no plant count get the average count of the fields that have one.
+    /// </summary>
+    public static IEnumerable<Field> FillMissingPlantsWithAverage(IEnumerable<Field> fields)
+    {
+        var counted = fields.Where(f => f.NumPlants.HasValue).ToArray();
+        if (counted.Length == 0) return fields;
+        var average = (int)Math.Round(counted.Average(f => (double)f.NumPlants!.Value));
+        return fields.Select(f => f.NumPlants.HasValue ? f
+            : new Field(f.FieldYear, f.FieldNumber, f.CultivarId, f.PlantedAt, average, f.GrowerId, f.Location, f.Name)).ToArray();
     }
 }

@@ -87,6 +87,25 @@ namespace Yummy.Alg
             return SeqModule.Find<TimesheetActivity>(new ActivityHasId(id), activities).Description;
         }
 
+        /// <summary>
+        /// Inclusive range test: lo &lt;= x &lt;= hi.
+        /// </summary>
+        public static bool op_GreaterEqualsLess(int x, int lo, int hi)
+        {
+            return x >= lo && x <= hi;
+        }
+
+        /// <summary>
+        /// Sorts a piecework item into the first wage area its description names, or into "Other
+        /// Piecemeal" when it names none.
+        /// </summary>
+        [CompilationArgumentCounts(new int[] { 1, 1 })]
+        public static DiscriminatedPayslipItem processPiecemealItem(string[] wageAreas, PayslipItemPlus item)
+        {
+            FSharpOption<string> area = ArrayModule.TryFind<string>(new ItemStringPredicate(item), wageAreas);
+            return new DiscriminatedPayslipItem(area != null ? area.Value : "Other Piecemeal", item);
+        }
+
         [Serializable]
         internal sealed class NotInFunc<T> : FSharpFunc<T[], bool>
         {
@@ -96,6 +115,11 @@ namespace Yummy.Alg
             internal NotInFunc(T value)
             {
                 this.value = value;
+            }
+
+            public override bool Invoke(T[] array)
+            {
+                return !ArrayContains(value, array);
             }
         }
 
@@ -304,6 +328,11 @@ namespace Yummy.Alg
             {
                 this.id = id;
             }
+
+            public override bool Invoke(TimesheetActivity activity)
+            {
+                return activity.Id == id;
+            }
         }
 
         [Serializable]
@@ -315,6 +344,14 @@ namespace Yummy.Alg
             internal ItemStringPredicate(PayslipItemPlus item)
             {
                 this.item = item;
+            }
+
+            /// <summary>
+            /// True when the item's description starts with the given cost area name.
+            /// </summary>
+            public override bool Invoke(string area)
+            {
+                return item.Description != null && item.Description.StartsWith(area, StringComparison.Ordinal);
             }
         }
 

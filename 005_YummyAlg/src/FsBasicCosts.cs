@@ -433,6 +433,14 @@ public static partial class FsBasicCosts
         {
             this.fun1 = fun1;
         }
+
+        /// <summary>
+        /// Adds two groups cost by cost, by position; the label comes from the first group.
+        /// </summary>
+        public override BasicCostGroup Invoke(BasicCostGroup a, BasicCostGroup b)
+        {
+            return new BasicCostGroup(a.Label, ArrayModule.Map2(fun1, a.Costs, b.Costs));
+        }
     }
 
     [Serializable]
@@ -458,6 +466,11 @@ public static partial class FsBasicCosts
         [DebuggerNonUserCode]
         internal ExpenseCostOfGroup()
         {
+        }
+
+        public override ExpenseCost Invoke(Tuple<string, FSharpList<LocationCost>> g)
+        {
+            return new ExpenseCost(g.Item1, SeqModule.SumBy<LocationCost, decimal>(FuncConvert.FromFunc((LocationCost x) => x.Cost), g.Item2));
         }
 
         internal static readonly ExpenseCostOfGroup Instance = new ExpenseCostOfGroup();

@@ -29,6 +29,35 @@ namespace Yummy.Alg
         }
 
         /// <summary>
+        /// Spreads subTotal over the cost lines in proportion to each line's cost. A zero sum gives
+        /// an empty list.
+        /// </summary>
+        public static FSharpList<LocationCost> SplitTotal(FSharpList<LocationCost> costs, decimal subTotal)
+        {
+            decimal sum = costs.Sum(x => x.Cost);
+            if (sum == 0m) return FSharpList<LocationCost>.Empty;
+            return ListModule.Map(FuncConvert.FromFunc((LocationCost l) => new LocationCost(l.Expense, l.LocationId, subTotal * l.Cost / sum)), costs);
+        }
+
+        /// <summary>
+        /// The expense named at the location, else the list's first expense (one list holds one
+        /// expense).
+        /// </summary>
+        internal static string findLocExpense(int locId, FSharpList<LocationCost> locCosts)
+        {
+            LocationCost found = locCosts.FirstOrDefault(x => x.LocationId == locId) ?? locCosts.Head;
+            return found.Expense;
+        }
+
+        /// <summary>
+        /// The summed cost at the location; 0 where it has none.
+        /// </summary>
+        internal static decimal findLocCost(int locId, FSharpList<LocationCost> locCosts)
+        {
+            return locCosts.Where(x => x.LocationId == locId).Sum(x => x.Cost);
+        }
+
+        /// <summary>
         /// Fills an array of location costs based on the list of locations.
         /// </summary>
         /// <param name="locCosts">Cost of each location.</param>
@@ -97,7 +126,7 @@ namespace Yummy.Alg
         public static FSharpList<ExpenseCost> ReduceToExpenseCosts(FSharpList<LocationCost> locCosts)
         {
             Func<LocationCost, string> expense = (LocationCost x) => x.Expense;
-            Func<Tuple<string, FSharpList<LocationCost>>, ExpenseCost> cost = g => ExpenseCost.Cost(g.Item2);
+            Func<Tuple<string, FSharpList<LocationCost>>, ExpenseCost> cost = g => new ExpenseCost(g.Item1, g.Item2.Sum(x => x.Cost));
             return ListModule.Map(FuncConvert.FromFunc(cost), ListModule.GroupBy(FuncConvert.FromFunc(expense), locCosts));
         }
     }

@@ -73,6 +73,22 @@ public static partial class PayrollContractorFunctions
         return FsPayrollCosts.MapToPayrollCosts(gsCmWcLCs, ListModule.ToArray(ListModule.Sort(ListModule.Distinct(ListModule.Map((FSharpFunc<LocationCost, int>)PayrollContractorFunctions.LocationIdOfCost.Instance, gsCmWcLCs)))));
     }
     /// <summary>
+    /// The contractor's bill for the week, worked out from the weekly costs as
+    /// ContractorPayrollReport.FromPayslips does from payslips.
+    /// </summary>
+    internal static ContractorPayrollReport MapToContractorReport(PayrollContractorWeeklyCost cost, Contractor contractor)
+    {
+        decimal gross = cost.GetGross();
+        decimal super = cost.GetSuper();
+        decimal commission = contractor.Commission * gross;
+        decimal workCover = contractor.WorkCover * (gross + super);
+        decimal rent = cost.GetRent();
+        decimal subTotal = gross + super + commission + workCover;
+        decimal total = subTotal + rent + subTotal * cost.GSTRate;
+        return new ContractorPayrollReport(cost.Week.Date, contractor.Id, contractor.BusinessName, contractor.Commission, contractor.WorkCover, cost.GSTRate, gross, super, commission, workCover, 0m, rent, total);
+    }
+
+    /// <summary>
     /// SeqModule.Find throws KeyNotFoundException when no contractor has the id, so every weekly
     /// cost must refer to a contractor in the list.
     /// </summary>
@@ -112,6 +128,11 @@ public static partial class PayrollContractorFunctions
         {
             this.x0 = x0;
         }
+
+        public override bool Invoke(T[] array)
+        {
+            return ArrayContains(x0, array);
+        }
     }
 
     [Serializable]
@@ -142,14 +163,14 @@ public static partial class PayrollContractorFunctions
         }
 
         /// <summary>
-        /// Returns true when the expense is listed in NonGrossCosts. Used as a keep filter, so only
-        /// those expenses survive.
+        /// Returns true when the expense is not listed in NonGrossCosts, so used as a keep filter
+        /// only gross costs survive.
         /// </summary>
         public override bool Invoke(LocationCost x)
         {
             string expense = x.Expense;
             string[] array = PayrollCostConstants.NonGrossCosts;
-            return PayrollContractorFunctions.IsIn(expense).Invoke(array);
+            return !PayrollContractorFunctions.IsIn(expense).Invoke(array);
         }
 
         internal static readonly NonGrossCost Instance = new NonGrossCost();
@@ -180,6 +201,11 @@ public static partial class PayrollContractorFunctions
         internal ContractorHasId(int id)
         {
             this.id = id;
+        }
+
+        public override bool Invoke(Contractor c)
+        {
+            return c.Id == id;
         }
     }
 
@@ -238,6 +264,14 @@ public static partial class PayrollContractorFunctions
         [DebuggerNonUserCode]
         internal CombineGroupedCosts()
         {
+        }
+
+        /// <summary>
+        /// One cost line per (expense, location) group, holding the group's summed cost.
+        /// </summary>
+        public override LocationCost Invoke(Tuple<Tuple<string, int>, FSharpList<LocationCost>> g)
+        {
+            return new LocationCost(g.Item1.Item1, g.Item1.Item2, SeqModule.SumBy<LocationCost, decimal>(FuncConvert.FromFunc((LocationCost x) => x.Cost), g.Item2));
         }
 
         internal static readonly CombineGroupedCosts Instance = new CombineGroupedCosts();

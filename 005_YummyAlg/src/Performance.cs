@@ -12,7 +12,18 @@ namespace Yummy.Alg
             PunnetType found = punnets.FirstOrDefault(x => x.PunnetTypeId == punnetTypeId);
             // When no punnet type matches the id, a placeholder with id -1 and weight 0 comes back
             // instead of null, so callers can read fields without a null check.
-            return found ?? new PunnetType(-1, "Unknown Tray", "", 0, 0, false, 0, new decimal?(0.0M), "", "", new bool?(false), string.Empty, string.Empty, string.Empty);
+            return found ?? new PunnetType(-1, "Unknown Tray", "Unknown", 0, 0, false, 0, new decimal?(0.0M), "", "", new bool?(false), string.Empty, string.Empty, string.Empty);
+        }
+
+        /// <summary>
+        /// The employee's packed trays counted per punnet type.
+        /// </summary>
+        internal static PackedTrayCount[] calculatePunnets(PunnetType[] punnets, IEnumerable<TrayPackerDetail> details, int employeeId)
+        {
+            return details.Where(d => d.EmployeeId == employeeId)
+                          .GroupBy(d => d.PunnetTypeId)
+                          .Select(g => new PackedTrayCount(LookupPunnet(punnets, g.Key), g.Sum(d => d.Trays)))
+                          .ToArray();
         }
 
         private static double TotalKgs(PerfTrayPacker x)

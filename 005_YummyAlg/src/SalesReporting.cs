@@ -37,15 +37,18 @@ namespace Yummy.Alg
         public static IEnumerable<PunnetSaleWeek> PunnetSaleDaysToWeeks(IEnumerable<PunnetSaleDay> saleDays, YummySeason season)
         {
             return saleDays
-                .GroupBy(x => Tuple.Create(calculateWeekGen(season, x.WeekNo), x.PunnetTypeId))
-                .Select(x => new PunnetSaleWeek(x.Key, x));
+                .GroupBy(x => Tuple.Create(calculateWeekGen(season, x.Day), x.PunnetTypeId))
+                .Select(x => new PunnetSaleWeek(x.Key.Item1, x.Key.Item2, x.Sum(d => d.TraysSold), x.Sum(d => d.UnpricedTrays), x.Sum(d => d.Sales)));
         }
 
         public static IEnumerable<PunnetSaleWeekMatrix> PunnetSaleWeeksToMatrix(IEnumerable<PunnetSaleWeek> saleWeeks, PunnetType[] punnetTypes)
         {
             return saleWeeks
                 .GroupBy(x => x.Week)
-                .Select(x => new PunnetSaleWeekMatrix(punnetTypes, Tuple.Create(x.Key, (IEnumerable<PunnetSaleWeek>)x)));
+                .Select(x => new PunnetSaleWeekMatrix(x.Key, punnetTypes,
+                    punnetTypes.Select(p => x.Where(w => w.PunnetTypeId == p.PunnetTypeId).Sum(w => w.TraysSold)).ToArray(),
+                    punnetTypes.Select(p => x.Where(w => w.PunnetTypeId == p.PunnetTypeId).Sum(w => w.UnpricedTrays)).ToArray(),
+                    punnetTypes.Select(p => x.Where(w => w.PunnetTypeId == p.PunnetTypeId).Sum(w => w.Sales)).ToArray()));
         }
 
         public static decimal CalculateStandardTrays(PunnetSaleWeekMatrix pswm, int standardPunnetCount, int standardPunnetGrams)
@@ -168,6 +171,30 @@ namespace Yummy.Alg
             }
 
             return weeks.Select(calculate).ToArray();
+        }
+
+        /// <summary>
+        /// A charge that is neither an investor payment (type 1) nor a commission (type 2).
+        /// </summary>
+        public static bool IsOtherCharge(SaleCharge charge)
+        {
+            return charge.ChargeTypeId != 1 && charge.ChargeTypeId != 2;
+        }
+
+        /// <summary>
+        /// The punnet types that have at least one sale day, in the order of punnetTypes.
+        /// </summary>
+        public static PunnetType[] UsedPunnetTypes(IEnumerable<PunnetSaleDay> saleDays, IEnumerable<PunnetType> punnetTypes)
+        {
+            return punnetTypes.Where(p => saleDays.Any(d => d.PunnetTypeId == p.PunnetTypeId)).ToArray();
+        }
+
+        /// <summary>
+        /// Face-value kilograms of the trays, by each tray's punnet type.
+        /// </summary>
+        public static double CalculateKgs(IEnumerable<PalletTray> trays, IEnumerable<PunnetType> punnetTypes)
+        {
+            return trays.Sum(t => t.CalculateWeightFaceValueKgs(punnetTypes));
         }
     }
 }

@@ -55,6 +55,10 @@ static class Routes
         farm.MapGet("/app/fmsAppSettings", () => Wire.NsRm(s.Settings.GetValueOrDefault("FMS")));
         farm.MapPost("/app/command", (HttpRequest req) => Command(s, req));
         farm.MapPost("/app/commandQueue", (HttpRequest req) => Command(s, req));
+        // (Success, Processed, Message) of a posted command, as the tuple's fields.
+        farm.MapGet("/app/commandstatus/{guid}", (Guid guid) => s.Commands.TryGetValue(guid, out var c)
+            ? Wire.Stj(new { item1 = !c.Failed, item2 = c.Handled, item3 = c.StatusMessage })
+            : Wire.Fail(true, "no such command"));
         farm.MapPost("/event", async (HttpRequest req) =>
         {
             try

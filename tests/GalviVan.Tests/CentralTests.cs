@@ -75,12 +75,12 @@ public class CentralTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Command_TheServerRejects_FailsTheSend()
+    public async Task Operation_SentThroughMediator_StaysOnTheClient()
     {
-        // Accept of a punnet type whose description breaks its rules throws on the server side.
-        var sent = await mediator.SendAsync(new RenameRegionCommand(Guid.NewGuid(), "", ""));
+        var sent = await mediator.SendAsync(new BatchNumberGotIdOperation(Guid.NewGuid(), Guid.NewGuid(), 5));
 
-        Assert.False(sent.Success);
+        Assert.True(sent.Success, sent.Message);
+        Assert.Empty(server.State.Commands);
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using Microsoft.EntityFrameworkCore;
 using Yummy.Agronomy;
 using Yummy.Employees;
 using Yummy.List;
+using Yummy.Packing;
 using Yummy.Logging;
 using Yummy.Packing.PunnetIssue;
 using Yummy.Picking;
@@ -125,6 +126,24 @@ public class LocalStoreTests : IDisposable
     }
 
     [Fact]
+    public async Task PickedTrays_ReachTheTrayStoreThroughTheLocalQuery()
+    {
+        await ensureFarmDbCreatedAsync();
+        var store = new PickTrayDatastore(dbPath, logger, TimeSpan.FromDays(30));
+        var query = new GalviVan.Picking.PickTrayLocalQuery(store, new PickTrayMemoryStore(TimeSpan.FromDays(2)));
+        var container = new ScannedPickRecord(Guid.NewGuid(), 7, (1, Guid.NewGuid()), 100, 1, 1, 4f, 1f, 5, null, null, 2, [],
+            [(101, Guid.NewGuid()), (102, Guid.NewGuid())]);
+        var picked = new PickRecordAddedEvent(Guid.NewGuid(), DateTimeOffset.Now, null, [container], "Shed1", null, null);
+
+        await query.ConsumeAsync(Envelope<PickRecordAddedEvent>.Create(picked, "ORG", "user", "Shed1"));
+
+        var trays = (await store.GetAllAsync()).OrderBy(a => a.TrayNumber).ToList();
+        Assert.Equal([101, 102], trays.Select(a => a.TrayNumber));
+        Assert.All(trays, a => Assert.Equal((container.PickRecordGuid, 0.5f), (a.PickRecordGuid, a.EmptyWeight)));
+        Assert.Equal(2, (await query.GetSinceAsync(DateTimeOffset.Now.AddHours(-1))).Count());
+    }
+
+    [Fact]
     public async Task ChangeTrackingStore_AppliesInsertsUpdatesAndDeletes_AndKeepsItsVersion()
     {
         await ensureFarmDbCreatedAsync();
@@ -167,6 +186,24 @@ public class LocalStoreTests : IDisposable
 
         Assert.Equal("Strawberry", (await store.GetAsync<Division>(1)).Name);
         Assert.Equal(2, (await store.GetRecordsAsync<Division>()).Count());
+    }
+
+    private static Pallet pallet(DateTimeOffset packedAt)
+        => new(null, null, Guid.NewGuid(), packedAt, "Shed1", "user", null, null, "GRO", packedAt.Date, null, null, null, "", []);
+
+    [Fact]
+    public async Task FileCacheStore_KeepsPalletsByDay_AndReadsThemAllBack()
+    {
+        await ensureFarmDbCreatedAsync();
+        var store = new PalletDataStore(dbPath, Path.Combine(folder, "ORG"), logger, TimeSpan.FromDays(30));
+        var yesterday = pallet(DateTimeOffset.Now.AddDays(-1));
+        var today = pallet(DateTimeOffset.Now.AddMinutes(-5));
+
+        Assert.True(await store.InsertManyAsync([yesterday, today]));
+        Assert.Equal(2, (await store.GetAllAsync()).Count());
+        Assert.True(await store.RemoveAsync(yesterday));
+
+        Assert.Equal(today.PalletGuid, Assert.Single(await store.GetAllAsync()).PalletGuid);
     }
 
     [Fact]

@@ -10,7 +10,6 @@ using Yummy.List;
 using Yummy.Types;
 using Yummy.Work;
 using ZensaRix.Work;
-using ZensaRix.Resources;
 using ZensaRix.App;
 using System.Reactive.Subjects;
 using System.Reactive.Linq;

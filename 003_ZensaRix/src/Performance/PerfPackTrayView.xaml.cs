@@ -1,8 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using GalviVan.Common;
-using Dorrafen.Report.Excel;
-using Yummy.CommonWindow;
 using Dorrafen.Report;
 
 namespace ZensaRix.Performance

@@ -1,9 +1,6 @@
 using Dorrafen;
 using Dorrafen.Report.Fillers;
-using Dorrafen.Report.Ibex.Fillers;
 using Dorrafen.Report.OfficeOpenXml.Fillers;
-using Dorrafen.Report.SqlServer;
-using Dorrafen.Report.Strings;
 using Dorrafen.Report.Wpf;
 using System;
 using System.Collections.Generic;
@@ -13,7 +10,6 @@ using System.Threading.Tasks;
 using Yummy;
 using Yummy.Agronomy;
 using Yummy.Contractors;
-using Yummy.Elements;
 using Yummy.Employees;
 using Yummy.List;
 using Yummy.Performance;

@@ -15,7 +15,6 @@ using Yummy.Types;
 using Yummy.Reporter;
 using Yummy.App;
 using System.IO;
-using ZensaRix.Common;
 using ZensaRix.CommonViews;
 
 namespace ZensaRix.Sales;

@@ -7,8 +7,6 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Data;
-using GalviVan.Alerts;
-using GalviVan.Pipes;
 using GalviVan.UI;
 using Yummy.List;
 using Yummy.Packing;

@@ -6,14 +6,10 @@ using System.Threading.Tasks;
 using Yummy;
 using Yummy.App;
 using Yummy.Central;
-using GalviVan.Services;
 using GalviVan.UI;
-using GalviVan.UI.Result;
-using Yummy.DatesAndTimes;
 using Yummy.Packing;
 using Yummy.Sales;
 using Yummy.Types;
-using ZensaRix.Combined;
 
 namespace ZensaRix.Shed
 {

@@ -49,7 +49,16 @@ public class PickSequenceDatastore(string fullPath, ILoggerFacade logger, TimeSp
     : TableDatastore<PickSequence, Guid>(fullPath, logger, "picksequence", keepWindow, a => a.PickedAt, a => a.EmployeeId);
 
 public class PickTrayDatastore(string fullPath, ILoggerFacade logger, TimeSpan keepWindow)
-    : TableDatastore<PickTray, Guid>(fullPath, logger, "picktray", keepWindow, a => a.PickedAt, a => a.EmployeeId);
+    : TableDatastore<PickTray, Guid>(fullPath, logger, "picktray", keepWindow, a => a.PickedAt, a => a.EmployeeId), IAsyncMessageConsumer<PickRecordAddedEvent>
+{
+    /// <summary>
+    /// Keeps each tray scanned with the pick's containers; a container's empty weight is shared
+    /// evenly among its trays.
+    /// </summary>
+    public Task ConsumeAsync(IEnvelope<PickRecordAddedEvent> message) => MergeAsync(message.TBody.Containers
+        .SelectMany(c => c.Trays.Select(t => new PickTray(null, t.trayGuid, c.PickRecordGuid, c.EmployeeId, message.TBody.PickedAt, t.trayNumber, c.EmptyWeight / c.Trays.Count())))
+        .ToList());
+}
 
 public class BatchNumberDatastore(string fullPath, ILoggerFacade logger, TimeSpan keepWindow)
     : TableDatastore<BatchNumber, Guid>(fullPath, logger, "batchnumber", keepWindow, a => a.StartTime)

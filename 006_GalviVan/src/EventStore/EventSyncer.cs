@@ -100,9 +100,7 @@ namespace GalviVan.EventStore
             for (int i = 0; i < unsynced.Length; i++)
             {
                 var rec = unsynced[i];
-                // The client documents this last argument as seconds, so 20000 is a very long
-                // timeout.
-                var result = await client.SendAsync(rec, cancellationToken, 20000);
+                var result = await client.SendAsync(rec, cancellationToken, 20);
                 if (result.Success)
                 {
                     await localStore.MarkAsSynchronised(rec.EventId);
@@ -203,7 +201,7 @@ namespace GalviVan.EventStore
             for (int i=0;i<unsynced.Length;i++)
             {
                 var rec = unsynced[i];
-                var resp = await client.SendAsync(rec, default(CancellationToken), 20000);
+                var resp = await client.SendAsync(rec, default(CancellationToken), 20);
                 
                 if (resp.Success)
                 {

@@ -24,9 +24,9 @@ namespace GalviVan.Migrations
                     GLCode = table.Column<string>(nullable: true),
                     Description = table.Column<string>(nullable: true),
                     IsPiecemeal = table.Column<bool>(nullable: false),
-                    IsTeam = table.Column<bool>(nullable: true),
+                    IsTeam = table.Column<bool>(nullable: false, defaultValue: false),
                     Category = table.Column<string>(nullable: true),
-                    Archived = table.Column<bool>(nullable: false, defaultValue: false)
+                    Archived = table.Column<bool>(nullable: true)
                 },
                 constraints: table =>
                 {

@@ -24,12 +24,12 @@ namespace GalviVan.Migrations {
             migrationBuilder.CreateTable(
                 name: "TimeSheet",
                 columns: table => new {
-                    EmployeeId = table.Column<int>(nullable: true),
+                    EmployeeId = table.Column<int>(nullable: false),
                     TimeSheetId = table.Column<System.Guid>(nullable: false),
                     ActivityId = table.Column<int>(nullable: false),
                     Timestamp = table.Column<System.DateTime>(nullable: false),
                     StationName = table.Column<string>(nullable: true),
-                    SequenceId = table.Column<int>(nullable: false),
+                    SequenceId = table.Column<int>(nullable: true),
                     LunchTime = table.Column<double>(nullable: true),
                     IsPiecemeal = table.Column<bool>(nullable: false),
                     LocationId = table.Column<int>(nullable: true)
@@ -51,12 +51,12 @@ namespace GalviVan.Migrations {
             migrationBuilder.CreateTable(
                 name: "TimeSheet",
                 columns: table => new {
-                    EmployeeId = table.Column<int>(nullable: true),
+                    EmployeeId = table.Column<int>(nullable: false),
                     TimeSheetId = table.Column<System.Guid>(nullable: false),
                     ActivityId = table.Column<int>(nullable: false),
                     Timestamp = table.Column<System.DateTime>(nullable: false),
                     StationName = table.Column<string>(nullable: true),
-                    SequenceId = table.Column<int>(nullable: false),
+                    SequenceId = table.Column<int>(nullable: true),
                     LunchTime = table.Column<double>(nullable: true),
                     IsPiecemeal = table.Column<bool>(nullable: false)
                 },

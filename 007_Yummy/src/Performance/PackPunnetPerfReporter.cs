@@ -165,13 +165,13 @@ namespace Yummy.Performance
 			if (doPay) headRow.Add("Pay");
 			if (doPay) headRow.Add("Pay/hr");
 			if (doPay) headRow.Add("Value/hr");
-			headRow.Add(outerName_byDiv.Pluralise());
-			headRow.Add(innerName_byDiv.Pluralise());
-			headRow.Add(innerName_byDiv.Pluralise() + "/hr");
+			headRow.Add(PunnetType.Pluralise(outerName_byDiv));
+			headRow.Add(PunnetType.Pluralise(innerName_byDiv));
+			headRow.Add(PunnetType.Pluralise(innerName_byDiv) + "/hr");
 			// This loop must run over divUnit in the same order as the body loop below, or the
 			// per-unit quantities will sit under the wrong headings.
 			foreach (var unit in divUnit)
-				headRow.Add(unit.PayableVariantName.Pluralise() + " (" + unit.UnitName + ")");
+				headRow.Add(PunnetType.Pluralise(unit.PayableVariantName) + " (" + unit.UnitName + ")");
 			if (doPay) headRow.Add("Top Up");
 			if (doPay) headRow.Add("Score");
 			if (doPay) headRow.Add("Experience");
@@ -329,7 +329,7 @@ namespace Yummy.Performance
 				csvRow.Add(row.UnitName);
 				csvRow.Add(row.UnitDetail);
 				csvRow.Add(Math.Round(row.InnerCount, 2));
-				csvRow.Add(row.InnerName.Pluralise());
+				csvRow.Add(PunnetType.Pluralise(row.InnerName));
 				csvRow.Add(row.IssueType);
 				csvRow.Add(row.ContractorName);
 				rows.Add(csvRow);

@@ -130,13 +130,13 @@ public class PerfReporter : IPerfReporter
                 return new { session.DivisionCode, session.DivisionName, session.LocationId, session.LocationName, session.ActivityId, session.ActivityName };
             })
             .Select(a => new TimelessHighLevelSession(
-                divisionCode: a.Key.DivisionCode,
-                divisionName: a.Key.DivisionName,
-                locationId: a.Key.LocationId,
-                locationName: a.Key.LocationName,
-                activityId: a.Key.ActivityId,
-                activityName: a.Key.ActivityName,
-                perfWorkers: a))
+                DivisionCode: a.Key.DivisionCode,
+                DivisionName: a.Key.DivisionName,
+                LocationId: a.Key.LocationId,
+                LocationName: a.Key.LocationName,
+                ActivityId: a.Key.ActivityId,
+                ActivityName: a.Key.ActivityName,
+                PerfWorkers: a))
             .ToList()
             .SelectMany(s => {
                 return s.PerfWorkers

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Yummy.Types;
 using Yummy.Picking;
-using Yummy.Maths;
 using Dorrafen.Report;
 using Dorrafen.Report.ReportTypes;
 using Yummy.Logging;

@@ -7,9 +7,9 @@ namespace Yummy.Reporter;
 /// <summary>
 /// Turns objects into dictionaries and row lists that report templates can read by property name.
 /// </summary>
-public class DicTool
+public static class DicTool
 {
-    public static IDictionary<string, object> ToDic(Object obj)
+    public static IDictionary<string, object> ToDic<T>(T obj)
     {
         Dictionary<string, object> dic = new Dictionary<string, object>();
         PropertyInfo[] properties = obj.GetType().GetProperties();
@@ -40,7 +40,7 @@ public class DicTool
         return dic;
     }
 
-    public static IDictionary<string, object> ToTemplatedCsvData<T>(IEnumerable<T> records)
+    public static IDictionary<string, object> ToTemplatedCsvData<T>(this IEnumerable<T> records)
     {
         PropertyInfo[] properties = typeof(T).GetProperties();
         // Today's date is read once, so every row carries the same filedate and reference even if

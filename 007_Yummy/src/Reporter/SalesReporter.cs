@@ -2,7 +2,6 @@ using Dorrafen.Report;
 using Dorrafen.Report.Ibex;
 using Dorrafen.Report.ReportTypes;
 using Yummy.List;
-using Yummy.Reporter.Sales;
 using Yummy.Sales;
 
 namespace Yummy.Reporter;

@@ -105,7 +105,7 @@ namespace Yummy.App
 			{
 				// EndDate is the inclusive last day, so a block whose last day equals start still
 				// qualifies. Records are then filtered to the half-open range [start, end).
-				var target = blocks.Where(a => start <= a.EndDate && a.StartDate < end).ToArray();
+				var target = blocks.Where(a => start.Date <= a.EndDate && a.StartDate < end).ToArray();
 				var tasks = target.Select(b => store.GetManyAsync<T>(key(b))).ToList();
 				await Task.WhenAll(tasks);
 

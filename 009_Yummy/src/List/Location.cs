@@ -11,6 +11,11 @@ namespace Yummy.List
     public class Location
     {
         /// <summary>
+        /// Id of the "More..." filler item a location picker adds when only some locations show.
+        /// </summary>
+        public const int LOCATION_ID_FILLER_MORE = -9;
+
+        /// <summary>
         /// Parameterless constructor used by the serializer.
         /// </summary>
         private Location() { }

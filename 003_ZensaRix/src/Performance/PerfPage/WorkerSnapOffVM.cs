@@ -11,7 +11,6 @@ using Yummy.List;
 using Yummy.Performance;
 using Yummy.Types;
 using Yummy.Work;
-using ZensaRix.Shared;
 
 namespace ZensaRix.Performance.PerfPage;
 

@@ -2,11 +2,8 @@ using System.Reactive.Subjects;
 using System.Windows;
 using System.Windows.Controls;
 using GalviVan;
-using GalviVan.Services;
-using Yummy.Protocol;
 using static System.Reactive.Disposables.Disposable;
 using static System.Reactive.Linq.Observable;
-using static ZensaRix.Style;
 
 namespace ZensaRix.Performance.Track
 {

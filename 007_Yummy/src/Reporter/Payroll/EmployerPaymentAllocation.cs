@@ -85,9 +85,8 @@ public class EmployerPaymentAllocation : ITalredexEmployerPayslipsReport {
         // MergeHourly runs before sorting so rows are merged first, then ordered by location cost
         // centre, location, category, activity and cost type, giving a stable layout for both
         // formats.
-        var costs = businessPayrollReport.CostCentres
-            .GetAllocations()
-            .MergeHourly()
+        var costs = BusinessCostAllocation.MergeHourly(businessPayrollReport.CostCentres
+            .GetAllocations())
             .OrderBy(a => a.LocationCostCentreCode)
             .ThenBy(a => a.LocationName)
             .ThenBy(a => a.Category)

@@ -71,7 +71,7 @@ public class PayrollEmployerWeeks : ITalredexEmployerPayslipsReport {
       // ExpandoObject lets the template bind these fields by name, so the property names must
       // match the template.
       dynamic dynaResult = new ExpandoObject();
-      var costs = business.CostCentres;
+      IPayCosts costs = business.CostCentres;
       dynaResult.Date = business.PeriodEnd.ToShortDateString() ?? "";
       dynaResult.Gross = costs.GrossPay;
       dynaResult.Tax = costs.Tax;
@@ -88,15 +88,15 @@ public class PayrollEmployerWeeks : ITalredexEmployerPayslipsReport {
     data["rows"] = rows;
 
     dynamic totals = new ExpandoObject();
-    totals.Gross = businessReports.Sum(a => a.CostCentres.GrossPay);
-    totals.Tax = businessReports.Sum(a => a.CostCentres.Tax);
-    totals.Net = businessReports.Sum(a => a.CostCentres.NetPay);
-    totals.PersonalLeave = businessReports.Sum(a => a.CostCentres.PersonalLeave);
-    totals.AnnualLeave = businessReports.Sum(a => a.CostCentres.AnnualLeave);
-    totals.Overtime = businessReports.Sum(a => a.CostCentres.StpOvertime);
-    totals.Allowances = businessReports.Sum(a => a.CostCentres.Allowances);
-    totals.Deductions = businessReports.Sum(a => a.CostCentres.DeductionsAll);
-    totals.Super = businessReports.Sum(a => a.CostCentres.SuperPayable);
+    totals.Gross = businessReports.Sum(a => ((IPayCosts)a.CostCentres).GrossPay);
+    totals.Tax = businessReports.Sum(a => ((IPayCosts)a.CostCentres).Tax);
+    totals.Net = businessReports.Sum(a => ((IPayCosts)a.CostCentres).NetPay);
+    totals.PersonalLeave = businessReports.Sum(a => ((IPayCosts)a.CostCentres).PersonalLeave);
+    totals.AnnualLeave = businessReports.Sum(a => ((IPayCosts)a.CostCentres).AnnualLeave);
+    totals.Overtime = businessReports.Sum(a => ((IPayCosts)a.CostCentres).StpOvertime);
+    totals.Allowances = businessReports.Sum(a => ((IPayCosts)a.CostCentres).Allowances);
+    totals.Deductions = businessReports.Sum(a => ((IPayCosts)a.CostCentres).DeductionsAll);
+    totals.Super = businessReports.Sum(a => ((IPayCosts)a.CostCentres).SuperPayable);
     // The template reads "totals" alongside "rows"; each total sums the same cost-centre field as
     // the matching row column, so adding a column needs both a row field and a total.
     data["totals"] = totals;

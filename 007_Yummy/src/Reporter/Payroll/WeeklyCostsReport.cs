@@ -77,19 +77,18 @@ public class WeeklyCostsReport : ITalredexPayslipsReport
         List<object> rows = [];
 
         YummyWeek week = YummyWeek.FromDate(startDate);
-        // Weeks are walked from the week containing startDate; a week is only processed while its
-        // end date is before endDate, so the week that ends on or after endDate is never included.
-        while (week.EndDate < endDate)
+        // Weeks are walked from the week containing startDate; a week is processed while its end
+        // date is on or before endDate, so a one-week period (start to start+6) gives that week.
+        while (week.EndDate <= endDate)
         {
             
                  // Costs from all reports in the week are combined before allocation, so several
                  // payslips for one cost centre yield a single row rather than one per payslip.
-                 var allocations = new CostCentres(CostCentreCost.Combine(
+                 var allocations = BusinessCostAllocation.MergeHourlyAndPiece(new CostCentres(CostCentreCost.Combine(
                     reports
                         .Where(a=>a.PeriodEnd>week.StartDate && a.PeriodEnd<=week.EndDate)
                         .SelectMany(a=>a.CostCentres.Costs)))
-                .GetAllocations()
-                .MergeHourlyAndPiece()
+                .GetAllocations())
                 .OrderBy(a => a.LocationName)
                 .ThenBy(a => a.Category)
                 .ThenBy(a => a.ActivityName)
@@ -129,8 +128,8 @@ public class WeeklyCostsReport : ITalredexPayslipsReport
           // periods outside the walked weeks.
           dynamic totals = new System.Dynamic.ExpandoObject();
             totals.HoursWorked = reports.Sum(a=>a.CostCentres.Costs.Sum(c=>c.HoursWorked));
-            totals.Gross=reports.Sum(a=>a.CostCentres.GrossPay);
-            totals.Super=reports.Sum(a=>a.CostCentres.SuperPayable);
+            totals.Gross=reports.Sum(a=>((IPayCosts)a.CostCentres).GrossPay);
+            totals.Super=reports.Sum(a=>((IPayCosts)a.CostCentres).SuperPayable);
             totals.CostExGst = reports.Sum(a=>a.CostExGst);
             // Workers are counted by distinct employee id, so one person with several payslips
             // counts once.

@@ -5,7 +5,6 @@ using System.Dynamic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Yummy.Business;
 using Yummy.Types;
 
 namespace Yummy.Reporter.Payroll
