@@ -50,7 +50,7 @@ public class PayrollReportTests
         Assert.Contains("Annual Leave", Csv("Pay Entitlements"));
         var stats = Csv("Employee Pay Stats");
         Assert.Contains("101,\"Ann Lee\"", stats);
-        Assert.Contains("Total,,,,,,46,1200.00,-180.00,", stats);
+        Assert.Contains("Total,,,,,,46,1200,-180,1020,138", stats);
 
         Assert.False((await machine.Reports.First().RunReport(new Dictionary<string, object>
         {

@@ -14,10 +14,15 @@ static class Sample
     public static readonly DateTime WeekStart = YummyWeek.FromDate(new DateTime(2025, 1, 6)).Date;
     public static readonly DateTime WeekEnd = WeekStart.AddDays(6);
 
-    public static Contractor Employer(int id = 7, bool isInternal = false) => new(id, "Berry Labour", null, 0.05m, 0.02m, isInternal, null,
+    public static Contractor Employer(int id = 7, bool isInternal = false)
+    {
+        var c = new Contractor(id, "Berry Labour", null, 0.05m, 0.02m, isInternal, null,
         "Jo Boss", "0400000000", 12345678901, "Berry Labour Pty Ltd", "1 Farm Rd", "Stanthorpe", "QLD", 4380, "0746000000",
         "pay@berry.example", "CBA", 301500m, 62001m, "87654321", null, null, false, false, true, null, null, true, null,
         "Berry Labour", false, null);
+        c.SetOptions(false, false);
+        return c;
+    }
 
     public static Organisation Org() => new("BF", "BF", null, "Berry Farms", new SemVersion(1, 0, 0), new SemVersion(1, 0, 0),
         new SemVersion(1, 0, 0), "http://127.0.0.1", 7, new FeatureSet(true, true, true, true), [], null);
@@ -47,7 +52,7 @@ static class Sample
             "Bo Ray", "whm", "F", 1,
             [Item(1, Weeding.Id, 16m, 400m, 16m, 25m), Item(100, null, null, -60m), Item(120, null, null, 46m)],
             null, null, null, null, null);
-        return [ytd1, ytd2].Select(y => PayslipDisplayViewModel.FromPayslip(y, [employer], Types, [Picking, Weeding], [Farm], [Straw])).ToList();
+        return new[] { ytd1, ytd2 }.Select(y => PayslipDisplayViewModel.FromPayslip(y, [employer], Types, [Picking, Weeding], [Farm], [Straw])).ToList();
     }
 
     public static OrgEmployeeDto Employee(int id, string first, string last, string bsb, string account) => new(null, id, null, first, last,

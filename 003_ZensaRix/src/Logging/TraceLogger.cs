@@ -23,17 +23,17 @@ namespace ZensaRix.Logging
 
             switch (category)
             {
-                case Category.Verbose:
+                case Category.Debug:
                     {
                         t = TraceEventType.Verbose;
                         break;
                     }
-                case Category.Error:
+                case Category.Exception:
                     {
                         t = TraceEventType.Error;
                         break;
                     }
-                case Category.Warning:
+                case Category.Warn:
                     {
                         t = TraceEventType.Warning;
                         break;

@@ -1,5 +1,6 @@
 using Prism.Commands;
 using Prism.Mvvm;
+using Yummy.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;

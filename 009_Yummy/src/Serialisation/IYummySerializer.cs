@@ -11,8 +11,8 @@ namespace Yummy.Serialisation
         JSON = 1,
         Protobuf = 2,
         SystemTextJson = 3,
-        // Names the callers use. Default: a plain JSON body, not a serialised payload.
-        Default = 0,
+        // Names the callers use; JSON is the default, sent as a plain JSON body.
+        Default = JSON,
         Json = JSON, JsonCustom = JSON, NewtonsoftJson = JSON, Message = JSON, Linq_Expression = JSON, PluginBSON = JSON,
         Binary = Protobuf, ProtoBufferBinary = Protobuf, MessagePack = Protobuf, MsgPack = Protobuf, Protoc = Protobuf
     }

@@ -1,5 +1,6 @@
 using System;
 using Prism.Mvvm;
+using Yummy.Types;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 

@@ -1,4 +1,5 @@
 using Prism.Mvvm;
+using Yummy.Types;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -22,7 +22,7 @@ namespace ZensaRix.Work.Timesheet
 	/// View model for the automatic lunch settings; values persist to the local user config under
 	/// the two keys below, with defaults of 7 hours and 0.5 hours.
 	/// </summary>
-	public class FunctionLunchViewModel : Prism.Mvvm.BindableBase
+	public class FunctionLunchViewModel : Yummy.Types.BindableBase
 	{
 
 		public FunctionLunchViewModel()

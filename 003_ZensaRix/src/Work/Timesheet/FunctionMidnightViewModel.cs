@@ -20,7 +20,7 @@ namespace ZensaRix.Work.Timesheet
 	/// View model for finding shifts left open past midnight; the maximum hours persist under
 	/// MidnightClockoffMaxHours, with a default of 20.
 	/// </summary>
-	public class FunctionMidnightViewModel : Prism.Mvvm.BindableBase
+	public class FunctionMidnightViewModel : Yummy.Types.BindableBase
 	{
 
 		public FunctionMidnightViewModel()

@@ -1,4 +1,5 @@
 using Prism.Mvvm;
+using Yummy.Types;
 
 namespace ZensaRix.Work.WorkReports
 {

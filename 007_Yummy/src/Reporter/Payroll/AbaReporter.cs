@@ -74,7 +74,8 @@ public class AbaReporter
         // The employer's bank abbreviation must be exactly 3 characters. Null is rejected too.
         if (contractor.BankLetterCode == null || contractor.BankLetterCode.Length != 3) errors.Add("Employer needs a 3 letter Bank Abbreviation");
 
-        var res2 = Employee.ValidateBankAccount(contractor.BankBSB?.ToString(), contractor.BankAccountNumber);
+        // The BSB is held as a number, so it is written back with its leading zeros ("062001").
+        var res2 = Employee.ValidateBankAccount(contractor.BankBSB?.ToString("000000"), contractor.BankAccountNumber);
         if (!res2.Valid) errors.Add("Employer " + res2.Message);
         return errors.ToArray();
     }
