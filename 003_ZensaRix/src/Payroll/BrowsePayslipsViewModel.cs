@@ -22,6 +22,7 @@ using LoadingViewModel = Yummy.WpfShell.Common.LoadingViewModel;
 namespace ZensaRix.Payroll;
 
 using System.Diagnostics;
+using System.IO;
 using Yummy.Logging;
 
 public class BrowsePayslipsViewModel:NavigationViewModelBase
@@ -503,7 +504,7 @@ public class BrowsePayslipsViewModel:NavigationViewModelBase
                     chunk = [];
                 }
                 chunk.Add(payslip);
-                amount += payslip.NetPay;
+                amount += payslip.NetPayAmount;
             }
             // The last part is always added, even when payVMs is empty, so one call to
             // EmployerAbaFile is still made, with an empty list.
@@ -1241,7 +1242,7 @@ public class BrowsePayslipsViewModel:NavigationViewModelBase
             loadedPayslips.Remove(loadedPayslips.Single(a => a.PayslipId == payslipId));
             // A failed result is passed on purpose so that PayslipLoaded is cleared once the
             // editor has no payslip left.
-            PayslipLoadedHandler(ResultMessage.Fail());
+            PayslipLoadedHandler(ResultMessage.Fail(""));
             Message = String.Format("Payslip {0} successfully deleted", payslipId);
             
         }

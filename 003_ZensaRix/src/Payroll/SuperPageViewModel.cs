@@ -96,7 +96,7 @@ namespace ZensaRix.Payroll
             // Opens on the quarter that contains the date three months back, so normally the last
             // completed quarter.
             var prev3Months = YummyYear.GetQuarter(System.DateTime.Now.AddMonths(-3));
-            periodNavigator.SetPeriod(prev3Months.fromDate, prev3Months.toDate);
+            periodNavigator.SetPeriod(prev3Months.Start, prev3Months.End);
 
             MakeSuperCommand = new DelegateCommand(ExecuteMakeSuper);
             FixSuperCommand = new DelegateCommand(ExecuteFixSuper);
@@ -170,7 +170,7 @@ namespace ZensaRix.Payroll
             {
                 // defaultFund is set only by loadLists, so this depends on that load having
                 // succeeded.
-                if (supe.Validate(defaultFund.SuperFundName, defaultFund.USI).isValid == false)
+                if (supe.Validate(defaultFund.SuperFundName, defaultFund.USI).pass == false)
                 {
                     supe.FixMe(contractor, defaultFund.SuperFundName, defaultFund.USI);
                 }
@@ -187,7 +187,7 @@ namespace ZensaRix.Payroll
                 var rec = fixedSupers[si];
                 superRecords.Add(rec);
                 var val = rec.Validate(defaultFund.SuperFundName, defaultFund.USI);
-                foreach (var m in val.messages)
+                foreach (var m in val.Item2)
                 {
                     messageSubject.OnNext($"{rec.EmployeeId}: {m}");
                 }
@@ -243,7 +243,7 @@ namespace ZensaRix.Payroll
                 {
                     superRecords.Add(paygrade);
                     var val = paygrade.Validate(defaultFund.SuperFundName, defaultFund.USI);
-                    foreach (var m in val.messages)
+                    foreach (var m in val.Item2)
                     {
                         messageSubject.OnNext($"{paygrade.EmployeeId}: {m}");
                     }

@@ -470,9 +470,9 @@ namespace ZensaRix.People
             }
 
             msg = new Contractor(
-                contractorId:         this.contractorId.HasValue ? this.contractorId.Value : -1, 
+                id:                   this.contractorId.HasValue ? this.contractorId.Value : -1, 
                 contractorName:       this.ContractorName,
-                 payrollId:            null,
+                 ownerId:              null,
                  commission:          this.Commission,
                 workCover:            this.WorkCover,
                 isInternal:           this.IsInternal,
@@ -503,7 +503,7 @@ namespace ZensaRix.People
                 bankAccountName:      this.BankAccountName ?? this.BusinessName ?? this.ContractorName,
                 archived:             Archived, 
                 lastActive: null,
-                workerId: null,
+                employerId: null,
                 payrollTax:           this.PayrollTax
             ); 
             // A valid read always carries an empty reason list.

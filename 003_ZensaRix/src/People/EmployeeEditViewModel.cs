@@ -19,7 +19,6 @@ using Yummy.Work;
 using Yummy.Contractors;
 using Yummy.Payroll;
 using Yummy.Reporter;
-using Yummy.Reporter.Models;
 
 using ZensaRix.Printing;
 using ZensaRix.Utils;
@@ -249,7 +248,7 @@ public class EmployeeEditViewModel : NavigationViewModelBase
       }
    }
 
-   public bool IsWorkingHolidayVisa => (TaxTypesCV.CurrentItem as TaxTableType)?.TaxType == TaxTableType.TAX_TABLE_TYPE_WORKING_HOLIDAY_VISA;
+   public bool IsWorkingHolidayVisa => (TaxTypesCV.CurrentItem as TaxTableType)?.TaxType == TaxTableType.WorkingHolidayMaker;
 
    public string? BankName { get; set; }
 
@@ -506,9 +505,9 @@ public class EmployeeEditViewModel : NavigationViewModelBase
 
          var ecvm = new EmployeeCardVM(EmployeeId.Value,
                                        WorkerId, FirstName, LastName, KnownAs,
-                                       cpo.backImage, cpo.footerText,
-                                       cpo.footerText2, idCardImage, PassportNumber,
-                                       cpo.idBackSrc, workerFarms
+                                       cpo.contractorName, cpo.recruiterName,
+                                       cpo.farmName, idCardImage, PassportNumber,
+                                       cpo.employerName, workerFarms
          );
 
 
@@ -528,9 +527,9 @@ public class EmployeeEditViewModel : NavigationViewModelBase
 
          var ecvm = new EmployeeCardVM(EmployeeId.Value,
                                        WorkerId, FirstName, LastName, KnownAs,
-                                       cpo.backImage, cpo.footerText,
-                                       cpo.footerText2, idCardImage, PassportNumber,
-                                       cpo.idBackSrc, workerFarms
+                                       cpo.contractorName, cpo.recruiterName,
+                                       cpo.farmName, idCardImage, PassportNumber,
+                                       cpo.employerName, workerFarms
          );
 
          // A worker with a WorkerId prints in passport style, otherwise portrait.
@@ -1086,61 +1085,61 @@ public class EmployeeEditViewModel : NavigationViewModelBase
       var contractor = ContractorsCV.CurrentItem as Contractor ?? currentContractor;
 
       var ee = new OrgEmployeeDto(
-         WorkerId: WorkerId,
-         EmployeeId: EmployeeId,
-         PersonTitle: PersonTitle?.Trim(),
-         FirstName: FirstName?.Trim(),
-         LastName: LastName?.Trim(),
-         KnownAs: KnownAs?.Trim(),
-         Nationality: Nationality?.Trim(),
-         DateOfBirth: DateOfBirth,
-         Gender: Gender,
-         ContractorId: contractor.Id,
-         ContractorName: contractor.ContractorName,
-         RecruiterId: recruiterId,
-         RecruiterName: recruiterName,
-         IsActive: IsActive,
-         AccessCard: AccessCard,
-         PhoneMobile: Mobile?.Trim(),
-         Email: Email?.Trim(),
-         AddrHomeStreet: AddrStreet?.Trim(),
-         AddrHomeSuburb: AddrSuburb?.Trim(),
-         AddrHomeState: AddrState?.Trim(),
-         AddrHomePostcode: AddrPostcode?.Trim(),
-         AddrHomeCountry: AddrCountry?.Trim(),
-         EmploymentBasis: (EmploymentBasisCV.CurrentItem as EmploymentBasis)?.Id,
-         PayRateHourly: PayRate,
-         MainJob: this.mainJobId,
+         workerId: WorkerId,
+         employeeId: EmployeeId,
+         title: PersonTitle?.Trim(),
+         firstName: FirstName?.Trim(),
+         lastName: LastName?.Trim(),
+         knownAs: KnownAs?.Trim(),
+         nationality: Nationality?.Trim(),
+         dateOfBirth: DateOfBirth,
+         gender: Gender,
+         contractorId: contractor.Id,
+         contractorName: contractor.ContractorName,
+         recruiterId: recruiterId,
+         recruiterName: recruiterName,
+         isActive: IsActive,
+         accessCard: AccessCard,
+         phoneMobile: Mobile?.Trim(),
+         email: Email?.Trim(),
+         addrHomeStreet: AddrStreet?.Trim(),
+         addrHomeSuburb: AddrSuburb?.Trim(),
+         addrHomeState: AddrState?.Trim(),
+         addrHomePostcode: AddrPostcode?.Trim(),
+         addrHomeCountry: AddrCountry?.Trim(),
+         employmentBasis: (EmploymentBasisCV.CurrentItem as EmploymentBasis)?.Id,
+         payRateHourly: PayRate,
+         mainJob: this.mainJobId,
          /** This is the user's free text notes record for job histories */
-         Activities: Activities,
-         ActivityLock: ActivityLock,
-         Overtime: OvertimeAllowed,
-         TaxFileNumber: TFN,
-         TaxType: (TaxTypesCV.CurrentItem as TaxTableType)?.TaxType,
-         PassportNumber: PassportNumber?.Trim(),
-         DriversLicense: DriversLicense?.Trim(),
-         VisaExpiry: VisaExpiry,
-         BankName: BankName?.Trim(),
-         BankAccountName: AccountName?.Trim(),
-         BankBSB: BSB?.Trim(),
-         BankAccountNumber: AccountNumber?.Trim(),
-         SuperFundName: FundName?.Trim(),
-         SuperFundUSI: USI?.Trim(),
-         SuperFundMemberNumber: MemberNumber?.Trim(),
-         Notes: Notes?.Trim(),
-         Created: CreatedAt,
-         Creator: Creator,
-         Modified: DateTimeOffset.Now,
-         Modifier: Modifier,
-         StartDate: StartDate,
-         LastWorked: LastWorked!,
-         PayrollId: PayrollId?.Trim(),
-         ClassificationLevel: (ClassificationLevelCV.CurrentItem as ClassificationLevel)?.Id,
-         CessationDate: CessationDate,
-         HoursPerWeek: HoursPerWeek,
-         PieceRateEnabled: PieceRateEnabled,
-         ToilEnabled: ToilEnabled,
-         FlexEnabled: FlexEnabled
+         activities: Activities,
+         activityLock: ActivityLock,
+         overtime: OvertimeAllowed,
+         taxFileNumber: TFN,
+         taxType: (TaxTypesCV.CurrentItem as TaxTableType)?.TaxType,
+         passportNumber: PassportNumber?.Trim(),
+         driversLicense: DriversLicense?.Trim(),
+         visaExpiry: VisaExpiry,
+         bankName: BankName?.Trim(),
+         bankAccountName: AccountName?.Trim(),
+         bankBSB: BSB?.Trim(),
+         bankAccountNumber: AccountNumber?.Trim(),
+         superFundName: FundName?.Trim(),
+         superFundUSI: USI?.Trim(),
+         superFundMemberNumber: MemberNumber?.Trim(),
+         notes: Notes?.Trim(),
+         created: CreatedAt,
+         creator: Creator,
+         modified: DateTimeOffset.Now,
+         modifier: Modifier,
+         startDate: StartDate,
+         lastWorked: LastWorked!,
+         payrollId: PayrollId?.Trim(),
+         classificationLevel: (ClassificationLevelCV.CurrentItem as ClassificationLevel)?.Id,
+         cessationDate: CessationDate,
+         hoursPerWeek: HoursPerWeek,
+         pieceRateEnabled: PieceRateEnabled,
+         toilEnabled: ToilEnabled,
+         flexEnabled: FlexEnabled
          );
       return ee;
    }

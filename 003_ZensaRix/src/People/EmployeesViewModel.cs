@@ -8,10 +8,8 @@ using Yummy.Contractors;
 using Yummy.Employees;
 using Yummy.Reporter;
 using Yummy.Reporter.Employees;
-using Yummy.Reporter.Utility;
 using Yummy.Types;
 using Yummy.WpfShell.Common;
-using ZensaRix.Common;
 
 namespace ZensaRix.People
 {

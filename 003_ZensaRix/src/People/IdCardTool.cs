@@ -3,7 +3,6 @@ using System.Windows.Xps;
 using Yummy.Alg;
 using Yummy.App;
 using GalviVan;
-using GalviVan.DataServices;
 using Yummy.Employees;
 using Yummy.Hardware;
 using ZensaRix.Printing;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Prism.Commands;
 using Dorrafen.Report;
 using Dorrafen.Report.Wpf;
-using Dorrafen.Report.Wpf.Data;
 using Yummy.Agronomy;
 using Yummy.App;
 using Yummy.Central;

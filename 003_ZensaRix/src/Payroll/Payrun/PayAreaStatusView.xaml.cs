@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using ZensaRix.Payroll.Core;
 using Yummy.Payroll;
 
 namespace ZensaRix.Payroll.Payrun

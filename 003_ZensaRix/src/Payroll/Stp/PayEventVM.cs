@@ -655,7 +655,7 @@ namespace ZensaRix.Payroll.Stp
                     {
                         // A non-numeric payroll id is reported with id 0.
                         _ = int.TryParse(empEvent.PayeePayrollID, out int id);
-                        list.Add(new PayeeValidationError(id, EmployeeSummary.GetDisplayName(empEvent.PayeeFirstName, empEvent.PayeeFamilyName), msg));
+                        list.Add(new PayeeValidationError(id, EmployeeSummary.GetDisplayName(empEvent.PayeeFirstName, empEvent.PayeeFamilyName, null), msg));
                     }
                 }
             }

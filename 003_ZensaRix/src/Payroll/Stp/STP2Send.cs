@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Security.Claims;
 using Yummy.Payroll.Stp;
 using Microsoft.Identity.Client;
-using Microsoft.Identity.Client.Desktop;
+using Microsoft.Identity.Client.Broker;
 using System.IdentityModel.Tokens.Jwt;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
@@ -68,7 +68,7 @@ namespace ZensaRix.Payroll.Stp
 
                 // The broker and desktop features are added only for the embedded mode; otherwise
                 // the plain builder is used with the system browser.
-                this._clientApp = (embedded ? builder.WithWindowsDesktopFeatures(new BrokerOptions(BrokerOptions.OperatingSystems.Windows)) : builder).Build();
+                this._clientApp = (embedded ? builder.WithBroker(new BrokerOptions(BrokerOptions.OperatingSystems.Windows)) : builder).Build();
                 ITokenCache tokenCache = this._clientApp.UserTokenCache;
                 // These handlers must be registered before any token call, or MSAL would use an
                 // in-memory cache only and sign-ins would not survive a restart.

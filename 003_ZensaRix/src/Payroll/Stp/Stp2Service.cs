@@ -76,7 +76,7 @@ namespace ZensaRix.Payroll.Stp
             stpSender = new STP2Send(useEmbeddedBrowser);
             // Any non-empty msg from initialisation is treated as fatal and becomes the exception
             // text.
-            stpSender.SingleTouchInit(appDataFolder, ApiEndPoint, ApiPollEndPoint, ApiScopes, ClientId, Tenant, PolicySignUpSignIn, out msg);
+            stpSender.SingleTouchInit(appDataFolder, ApiEndPoint, ApiPollEndPoint, ApiScopes, ClientId, Tenant, PolicySignUpSignIn, ref msg);
             if (!string.IsNullOrEmpty(msg))
                 throw new Exception(msg);
         }
@@ -560,15 +560,15 @@ namespace ZensaRix.Payroll.Stp
             if (ok)
             {
                 var response = await stpSender.CheckReponse(stp.ABN, stp.AcceptedBy, stp.PayrollTrxId);
-                ok = response.success;
+                ok = response.isSuccess;
                 if (!ok)
                 {
-                    result = response.errorMessage;
+                    result = response.responseError;
                 }
                 else
                 {
 
-                    string ackResult = response.result;
+                    string ackResult = response.responseStatus;
                     if (string.IsNullOrEmpty(ackResult))
                     {
                         result = "The information provided did not match any pay events";
@@ -592,7 +592,7 @@ namespace ZensaRix.Payroll.Stp
                         {
                             ok = false;
                             status = "Rejected";
-                            acknowledgementId = response.errorMessage;
+                            acknowledgementId = response.responseError;
                         }
                         else
                         {

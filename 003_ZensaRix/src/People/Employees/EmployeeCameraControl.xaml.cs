@@ -1,4 +1,3 @@
-using ZensaRix.Libs;
 using System.Windows;
 using System.Windows.Controls;
 

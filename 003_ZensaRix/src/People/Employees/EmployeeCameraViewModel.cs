@@ -273,7 +273,7 @@ namespace ZensaRix.People.Employees
 			{
 				await stream.WriteAsync(bytes.AsBuffer());
 				stream.Seek(0);
-				var decoder = await BitmapDecoder.CreateAsync(stream);
+				var decoder = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(stream);
 				bmp = await decoder.GetSoftwareBitmapAsync();
 			}
 			// Converts to BGRA8 premultiplied, the same form the snap path produces, so the

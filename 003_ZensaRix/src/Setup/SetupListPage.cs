@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+using GalviVan.UI;
+
+namespace ZensaRix.Setup
+{
+    /// <summary>
+    /// A setup page that lists the items its query returns; LoadAsync reads them afresh and a
+    /// failed read is shown in Message.
+    /// </summary>
+    public abstract class SetupListPage<T> : NavigationViewModelBase, ISetupPage
+    {
+        private bool isLoading;
+        private string message;
+
+        protected SetupListPage(string title) => Title = title;
+
+        public ObservableCollection<T> Items { get; } = new();
+
+        public bool IsLoading { get => isLoading; set { isLoading = value; OnPropertyChanged(nameof(IsLoading)); } }
+
+        public string Message { get => message; set { message = value; OnPropertyChanged(nameof(Message)); } }
+
+        protected abstract Task<IEnumerable<T>> QueryAsync();
+
+        public virtual async Task LoadAsync()
+        {
+            IsLoading = true;
+            Message = null;
+            Items.Clear();
+            try
+            {
+                foreach (var item in await QueryAsync()) Items.Add(item);
+            }
+            catch (Exception ex)
+            {
+                Message = "Fetching data failed: " + ex.Message;
+            }
+            IsLoading = false;
+        }
+    }
+}

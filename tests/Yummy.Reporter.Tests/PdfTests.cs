@@ -1,0 +1,47 @@
+using System.Text.RegularExpressions;
+using Yummy.Employees;
+using Yummy.Hardware;
+using Yummy.Logging;
+using Yummy.Reporter.Barcodes;
+using Yummy.Reporter.Employees;
+
+namespace Yummy.Reporter.Tests;
+
+/// <summary>PDFs made from XSL-FO templates by FOP (Debian package fop).</summary>
+public class PdfTests
+{
+    static int Pages(string path)
+    {
+        var pdf = File.ReadAllText(path, System.Text.Encoding.Latin1);
+        Assert.StartsWith("%PDF", pdf);
+        return Regex.Matches(pdf, @"/Type\s*/Page[^s]").Count;
+    }
+
+    [Fact]
+    public async Task Employee_forms_and_id_sheet()
+    {
+        var folder = Sample.TempFolder();
+        var reporter = await EmployeesReporter.Create(folder, new EmptyLogger());
+        var employee = Sample.Employee(101, "Ann", "Lee", "062000", "12345678");
+
+        Assert.Equal(1, Pages(await reporter.GenerateSecondVisaForm(employee, [Sample.Employer()], new SecondVisaWorkSummary(Sample.WeekStart, Sample.WeekEnd.AddDays(80), 88, 101))));
+        Assert.Equal(1, Pages(await reporter.GenerateBlankSecondVisaForm()));
+
+        var cards = Enumerable.Range(101, 12).Select(i => new EmployeeCardVM(i, null, "Ann", "Lee", null, "Berry Labour", null, "North Farm"));
+        Assert.Equal(2, Pages(await reporter.GenerateEmployeeIdSheet(cards, "ids")));   // 10 cards a page
+    }
+
+    [Fact]
+    public async Task Tag_number_cards_and_barcode_label_sheets()
+    {
+        var folder = Sample.TempFolder();
+        var tags = await TagNumberReporter.Create(folder, new EmptyLogger());
+        Assert.Equal(4, Pages(await tags.GenerateCards(500, 2, 2, true, "tags")));        // a card for each copy of each number
+        Assert.Equal(1, Pages(await tags.GenerateCards([7], 1, false, "tag-bw")));
+
+        var labels = await BarcodeReporter.Create(folder, new EmptyLogger());
+        var codes = Enumerable.Range(1, 31).Select(i => new BarcodeShortVM($"Bin {i}", new Scancode(BarcodeType.Code128B, $"B{i:000}"))).ToList();
+        Assert.Equal(2, Pages(await labels.GenerateSheet3x10(codes, "bins")));           // 30 labels a page
+        Assert.Equal(1, Pages(await labels.GenerateSheet2x5(codes.Take(3).Select(c => new BarcodeTitleCaptionVM(c.Title, "caption", c.Scancode)).ToList(), "bins2x5")));
+    }
+}

@@ -1,0 +1,64 @@
+using Dorrafen.Report.OfficeOpenXml.Fillers;
+using OfficeOpenXml;
+using Yummy.Agronomy;
+using Yummy.Logging;
+using Yummy.Performance;
+using Yummy.Work;
+
+namespace Yummy.Reporter.Tests;
+
+public class PerformanceAndFieldTests
+{
+    static readonly DateTime Day = new(2024, 3, 5);
+
+    // 8 hours at 25/h; 150 kg at 2/kg = 300 piece pay
+    static PerfWorkerPay Picker(int id, string name, decimal kgs)
+    {
+        var worker = new PerfWorker(id, name, 7, null, "Berry Labour",
+            [new PerfWorkerUnit(1, "Tray", [new PayVariantQuantity(PayBy.KgsPicked, "kg", kgs)], 2m, PayBy.KgsPicked)], [],
+            [new WorkerTime(id, 10, Day.AddHours(8), true, Day.AddHours(16.5), true, 0.5m, 1, "STR", 1, true)],
+            25m, null, 100, true, true);
+        worker.SetSession(new WorkSession(10, "Pick", Day, "STR", "Strawberries", 1, "North Farm", 11, "Picking", 7, "Berry Labour", [], 2,
+            Day.AddHours(8), Day.AddHours(16.5), false, WorkSourceTable.Timesheet));
+        return new PerfWorkerPay(worker, new HortAward2022());
+    }
+
+    [Fact]
+    public async Task Performance_csv_and_xlsx()
+    {
+        var records = new[] { Picker(101, "Ann Lee", 150m), Picker(102, "Bo Ray", 50m) };
+        var reporter = await PerfReporter.Create(Sample.TempFolder(), new EmptyLogger());
+        Assert.Equal(["totals", "items"], reporter.ReportNames);
+
+        var totals = File.ReadAllLines((await reporter.RunReport("totals", records, "perf.csv"))!);
+        Assert.Equal(3, totals.Length);
+        Assert.StartsWith("Date,ID,Employee Name,Pay,Hours,$/hr,Items/hr,Top Up,Score,Experience,kgs (Tray-Picking-STR),Pay (Tray),Employer", totals[0]);
+        Assert.StartsWith("05/03/2024,101,Ann Lee,300,8,37.5,18.75,0,", totals[1]);
+        Assert.StartsWith("05/03/2024,102,Bo Ray,200,8,25,6.25,100,", totals[2]);   // topped up to the hourly floor
+
+        var xlsx = new MemoryStream();
+        Assert.True(await new ExcelEnumerableFiller().FillAsync(null, PerfReporter.ToCsvItems(records), xlsx));
+        xlsx.Position = 0;
+        using var package = new ExcelPackage(xlsx);
+        var sheet = package.Workbook.Worksheets.First();
+        Assert.Equal("Employee Name", sheet.Cells[1, 3].Text);
+        Assert.Equal("Bo Ray", sheet.Cells[3, 3].Text);
+        Assert.Equal(50m, Convert.ToDecimal(sheet.Cells[3, 8].Value));
+        Assert.Equal(3, sheet.Dimension.End.Row);
+    }
+
+    [Fact]
+    public async Task Field_kgs_csv_has_packable_and_rubbish_per_field()
+    {
+        Field F(int n) => new(2024, n, null, null, 1000, null, 1, "Block " + n);
+        var days = new[]
+        {
+            new PickedFieldsDay(Day, [new PickedField(F(1), 120, 15), new PickedField(F(2), 80, 0)]),
+            new PickedFieldsDay(Day.AddDays(1), [new PickedField(F(1), 60, 5), new PickedField(F(2), 0, 0)]),
+        };
+        var reporter = await AgronomyReporter.Create(Sample.TempFolder(), new EmptyLogger());
+        var lines = File.ReadAllLines(await reporter.FieldKgs(days, "fields.csv"));
+
+        Assert.Equal(["Date,Block 1,,Block 2,", ",Packable,Rubbish,Packable,Rubbish", "2024-03-05,105,15,80,0", "2024-03-06,55,5,0,0"], lines);
+    }
+}
