@@ -711,7 +711,7 @@ namespace ZensaRix.App
                                                 performanceQuery, trayPackingQuery, punnetIssueQuery,
                                                 punnetQuery, cultivarQuery);
 
-            var quicksheet = new ZensaRix.Work.WorkReports.WorkReporterViewModel(new[] { 
+            var quicksheet = new ZensaRix.Work.WorkReports.WorkReporterViewModel(new Yummy.Work.IWorkSource[] { 
                                                 new PickPayWorkSource(apiClient), 
                                                 new HourlyWorkSource(apiClient),
                                                 new PieceWorkSource(apiClient) 

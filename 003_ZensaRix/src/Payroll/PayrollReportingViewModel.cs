@@ -45,7 +45,7 @@ namespace ZensaRix.Payroll
 			IContractorQuery contractorQuery,
 			ILocationQuery locq,
 			IEmployeeQuery employeeQuery,
-			Types.IMessageStream messageStream,
+			Yummy.Types.IMessageStream messageStream,
 			FarmAppSettings appSettings,
 			IDivisionQuery divisionQuery,
 			IOrgConfigQuery orgConfigQuery)
@@ -117,7 +117,7 @@ namespace ZensaRix.Payroll
 		public const string PrinterKey = "PayrollPrinter";
 
 		// ##### Services #####
-		private readonly Types.IMessageStream messageStream;
+		private readonly Yummy.Types.IMessageStream messageStream;
 		private readonly IPayslipQuery payslipQuery;
 		private readonly IPayItemQuery payitemQuery;
 		private readonly IContractorQuery contractorQuery;

@@ -185,7 +185,7 @@ namespace ZensaRix.People
                         // PersonId. The throw is caught below and reported as a failed load, so
                         // one unmatched record fails the whole load.
                         CurrentDwellers.Add(
-                            new ExtendedDongaOccupancyViewModel(summaries.Single(a => a.EmployeeId == record.PersonId), record, donga));
+                            new ExtendedDongaOccupancyViewModel(summaries.Single(a => a.EmployeeId == record.EmployeeId), record, donga));
                     }
                 }
                 // Raised explicitly because adding items does not change the property reference.

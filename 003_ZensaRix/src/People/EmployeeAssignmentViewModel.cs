@@ -222,7 +222,7 @@ namespace ZensaRix.People
                 {
                     Assigned            = true;
                     Assigning           = false;
-                    OccupancyId         = info.DongaOccupancyId;
+                    OccupancyId         = info.Id;
                     AssignedAt          = info.AssignedAt;
                     KeyIssuedOn         = info.KeyIssuedOn;
                     KeyReturnedOn       = info.KeyReturnedOn;

@@ -739,6 +739,7 @@ public class EmployeeEditViewModel : NavigationViewModelBase
       TaxTypesCV.CurrentChanged += TaxTypesCV_CurrentChanged;
 
       DeductionsVM = new EmployeeDeductionsVM(employeeQuery, payslipQuery, mediator);
+      EntitlementsVM = new EmployeeDeductionsVM(employeeQuery, payslipQuery, mediator);
 
       WorkerOpsVM = new WorkerOpsViewModel(mediator, employeeQuery, farmApp);
       #endregion initialise

@@ -66,7 +66,7 @@ namespace ZensaRix.People
 			{
 				userControl = new WorkerPassportCR80();
 			}
-			else if (this.style == IdCardStyle.Portrait)
+			else if (this.style == IdCardStyle.HardPortrait)
 			{
 				userControl = new EmployeeIdCardCR80();
 			}

@@ -641,7 +641,7 @@ namespace ZensaRix.People
 
         private async void photo_StateChanged(ScreenStates photoState)
         {
-            if (photoState != ScreenStates.Closed) return;
+            if (photoState != ScreenStates.Done) return;
             if (Employees.CurrentItem is EmployeeSummary current) {
                 ScreenMode = EmployeeScreenMode.LoadingState;
                 CurrentPhotoVM.OnNavigatedFrom();

@@ -208,7 +208,7 @@ namespace ZensaRix.People
                 Guid.NewGuid(),
                 EmployeeId.Value,
                 hdBytes,
-                ImageSize.Hd);
+                ImageSize.HD);
             var idOp = new UploadEmployeePhotoOperation(
                 Guid.NewGuid(),
                 EmployeeId.Value,

@@ -542,15 +542,15 @@ namespace ZensaRix.People
                 stableVm.FirstName,
                 stableVm.LastName,
                 stableVm.KnownAs,
-                cardPrintOptions.first,
-                cardPrintOptions.middle,
-                cardPrintOptions.last,
+                cardPrintOptions.contractorName,
+                cardPrintOptions.recruiterName,
+                cardPrintOptions.farmName,
                 stableVm.IdCardImage,
                 stableVm.PassportNumber,
-                cardPrintOptions.employer,
+                cardPrintOptions.employerName,
                 null);
 
-            await IdCardTool.PrintBestFit(vm, this.farmApp);
+            await IdCardTool.PrintBestFit(vm, this.farmApp, false);
 
         }
 

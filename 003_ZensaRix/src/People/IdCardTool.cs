@@ -219,10 +219,10 @@ namespace ZensaRix.People
                         // Only a BitmapImage is shown. The "as" cast yields null for any other
                         // image type.
                         image.Source = vm.IdCardImage as BitmapImage;
-                        // The photo is forced to the Medium dimensions and stretched to fill them,
+                        // The photo is forced to the IDCard dimensions and stretched to fill them,
                         // so its aspect ratio is not kept.
-                        int width = ImageSizeUtils.ImageDimensionsTable[ImageSize.Medium].Item1;
-                        int height = ImageSizeUtils.ImageDimensionsTable[ImageSize.Medium].Item2;
+                        int width = ImageSizeUtils.ImageDimensionsTable[ImageSize.IDCard].Item1;
+                        int height = ImageSizeUtils.ImageDimensionsTable[ImageSize.IDCard].Item2;
                         image.Width = width;
                         image.Height = height;
                         image.Stretch = Stretch.Fill;
@@ -337,7 +337,7 @@ namespace ZensaRix.People
                     style = IdCardStyle.HardPassport;
             }
 
-            var pagePrinter = new EmployeeIdLabelGenerator(new[] { employeeVM }, style, scaleX, scaleY, new Thickness(ZensaRix.Utils.WpfUnits.MmToDots(0)), rotation);
+            var pagePrinter = new EmployeeIdLabelGenerator(new[] { employeeVM }, style, scaleX, scaleY, new Thickness(ZensaRix.Utils.WpfUnits.MmToDots(0)), rotation, 0, 0);
             // The 25 margin applies only to the full-sheet case.
             var thickness = fudge ? new Thickness(25) : new Thickness(0);
             print.Print(pagePrinter, queue, thickness, size);
@@ -358,7 +358,7 @@ namespace ZensaRix.People
             var queue = await print.GetQueue(true);
             var size = print.GetPageSizeDots(queue, new Size(300, 300), false);
             var fudge = false;
-            var pagePrinter = new EmployeeIdLabelGenerator(new[] { employeeVM }, style, scaleX, scaleY, new Thickness(ZensaRix.Utils.WpfUnits.MmToDots(0)), rotation);
+            var pagePrinter = new EmployeeIdLabelGenerator(new[] { employeeVM }, style, scaleX, scaleY, new Thickness(ZensaRix.Utils.WpfUnits.MmToDots(0)), rotation, 0, 0);
             var thickness = fudge ? new Thickness(25) : new Thickness(0);
             print.Print(pagePrinter, queue, thickness, size);
             return ResultMessage.EmptySuccess;

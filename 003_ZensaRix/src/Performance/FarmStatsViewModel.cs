@@ -277,14 +277,13 @@ namespace ZensaRix.Performance
 			var summaries = new List<FarmPickStat>();
 			foreach (var dloc in divLocs)
 			{
-				// Any row with a zero quantity adds int.MaxValue to that divisor, so the divisor
-				// is never zero. For example, cost 100 over 0 kg gives 100 / int.MaxValue, which
-				// is close to zero.
+				// A zero total quantity is replaced by int.MaxValue, so the divisor is never zero.
+				// For example, cost 100 over 0 kg gives 100 / int.MaxValue, which is close to zero.
 				var grouped = points.Where(a => a.LocationName == dloc.LocationName && a.DivisionCode == dloc.DivisionCode).SelectMany(a => a.UnitStats).GroupBy(g => new { g.UnitName, })
-					.Select(g => new FarmPickStat(dloc.LocationName, dloc.DivisionCode, g.Key.UnitName, g.Sum(p => p.KgsPicked), g.Sum(p => p.OutersPicked), g.Sum(p => p.InnersPicked), g.Sum(p => p.Cost),
-					g.Sum(p => p.Cost) / g.Sum(p=>p.KgsPicked == 0 ? int.MaxValue : p.KgsPicked), 
-					g.Sum(p => p.Cost) / g.Sum(p => p.OutersPicked == 0 ? int.MaxValue : p.OutersPicked), 
-					g.Sum(p => p.Cost) / g.Sum(p => p.InnersPicked == 0 ? int.MaxValue : p.InnersPicked)))
+					.Select(g => new FarmPickStat(dloc.LocationName, dloc.DivisionCode, g.Key.UnitName, g.Sum(p => p.KgsPicked), g.Sum(p => p.OutersPicked), g.Sum(p => p.InnersPicked),
+					g.Sum(p => p.Cost) / (g.Sum(p => p.KgsPicked) is var tK && tK != 0 ? tK : int.MaxValue), 
+					g.Sum(p => p.Cost) / (g.Sum(p => p.OutersPicked) is var tO && tO != 0 ? tO : int.MaxValue), 
+					g.Sum(p => p.Cost) / (g.Sum(p => p.InnersPicked) is var tI && tI != 0 ? tI : int.MaxValue)))
 					.OrderBy(a => a.UnitName);
 				summaries.AddRange(grouped);
 			}

@@ -1,5 +1,4 @@
 using Prism.Mvvm;
-using Yummy.Types;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -29,6 +29,8 @@ public class UnitRatesApprovalViewModel : BindableBase, IPerfRateApprover , IPer
   private Task? settingRatesTask;
   private object lockObject = new object();
   public Subject<WorkSessionUnitVM> rateChangedSubject = new Subject<WorkSessionUnitVM>();
+  private readonly Subject<(string UnitName, decimal? Rate, int Units)[]> ratesApprovedSubject = new();
+  public IObservable<(string UnitName, decimal? Rate, int Units)[]> RatesApproved => ratesApprovedSubject.AsObservable();
   private List<PerfWorkerPay>? perfRecords;
   private DateTime sessionsBecomeAThing = new DateTime(2022, 4, 26);
 
@@ -263,6 +265,7 @@ public class UnitRatesApprovalViewModel : BindableBase, IPerfRateApprover , IPer
         // Ratios are saved locally only after the stream accepts the rates.
         await SaveRatios(localConfig, SelectedSession);
         RateMessage = "";
+        ratesApprovedSubject.OnNext(approvedRates.Select(a => (a.UnitName, (decimal?)a.Rate, a.PayBy)).ToArray());
       }
 
       // This pause keeps the status message and busy state visible before editing mode ends.

@@ -436,6 +436,12 @@ namespace ZensaRix.Shed
             return this.IsDeleting;
         }
 
+        /// <summary>
+        /// Wraps an event for the local sale as this user and station, typed so Sale.Apply finds its overload.
+        /// </summary>
+        private IEnvelope<T> envelop<T>(T msg) where T : IMessage =>
+            Envelope<T>.Create(msg, this.farmApp.Org.Code, this.farmApp.YummyUser.Username, this.farmApp.StationName);
+
         private async void ExecuteSaveComment()
         {
             if (this.SaleGuid == null)
@@ -448,7 +454,7 @@ namespace ZensaRix.Shed
 
             // The event is applied locally only after the send has finished. If SendAsync throws,
             // the saved comment baseline is left unchanged and Save stays enabled.
-            this.currentSale.Apply(msg.Envelop(this.farmApp.Org.Code, this.farmApp.YummyUser.Username, this.farmApp.StationName));
+            this.currentSale.Apply(envelop(msg));
             // The text just sent becomes the new baseline, so CanSaveComment turns false until the
             // comment is edited again.
             this.originalComment = this.comment;
@@ -569,7 +575,7 @@ namespace ZensaRix.Shed
             this.IsPosted = true;
             var msg = new SalePostedEvent(Guid.NewGuid(), (Guid)this.SaleGuid, (DateTimeOffset)this.DatePosted);
             await this.mediator.SendAsync(msg);
-            this.currentSale.Apply(msg.Envelop(this.farmApp.Org.Code, this.farmApp.YummyUser.Username, this.farmApp.StationName));
+            this.currentSale.Apply(envelop(msg));
 
             this.PostMessage = "";
             this.IsPosting = false;
@@ -615,7 +621,7 @@ namespace ZensaRix.Shed
             await this.mediator.SendAsync(msg);
             // This overload receives the Pallet itself, so the sale can count its trays. TrayCount
             // is read back from the sale after Apply.
-            this.currentSale.Apply(msg.Envelop(this.farmApp.Org.Code, this.farmApp.YummyUser.Username, this.farmApp.StationName), pallet);
+            this.currentSale.Apply(envelop(msg), pallet);
             this.TrayCount = this.currentSale.TrayCount;
             this.OnPropertyChanged(nameof(TrayCount));
 
@@ -636,7 +642,7 @@ namespace ZensaRix.Shed
 
             var msg = new PalletRemovedFromSaleEvent(Guid.NewGuid(), (Guid)this.SaleGuid, pallet.PalletGuid);
             await this.mediator.SendAsync(msg);
-            this.currentSale.Apply(msg.Envelop(this.farmApp.Org.Code, this.farmApp.YummyUser.Username, this.farmApp.StationName));
+            this.currentSale.Apply(envelop(msg));
             this.TrayCount = this.currentSale.TrayCount;
             // Pallets is updated after the send completes, so if the send throws, the row stays on
             // screen and matches the sale.
@@ -693,7 +699,7 @@ namespace ZensaRix.Shed
             this.OnPropertyChanged(nameof(ShippedStatus));
             this.OnPropertyChanged(nameof(IsShipped));
             await this.mediator.SendAsync(msg);
-            this.currentSale.Apply(msg.Envelop(this.farmApp.Org.Code, this.farmApp.YummyUser.Username, this.farmApp.StationName));
+            this.currentSale.Apply(envelop(msg));
         }
 
         #endregion

@@ -674,7 +674,8 @@ namespace ZensaRix.Shed
 					 DateTimeOffset.Now,
 					 DateTime.Today,
 					 trays,
-					 "tester"
+					 "tester",
+					 null
 				);
 				await messageStream.SendAsync(packed);
 			}

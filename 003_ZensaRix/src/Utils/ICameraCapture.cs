@@ -1,3 +1,5 @@
+using System.IO;
+
 namespace ZensaRix.Utils;
 
 public interface ICameraCapture

@@ -8,6 +8,7 @@ using System.Windows.Media.Imaging;
 using Windows.Storage.Streams;
 using Yummy.Types;
 using Windows.Graphics.Imaging;
+using BitmapEncoder = Windows.Graphics.Imaging.BitmapEncoder;
 
 namespace ZensaRix.Utils
 {
@@ -189,7 +190,7 @@ namespace ZensaRix.Utils
         {
 
 
-             var (retainedWidth, retainedHeight) = ImageSizeUtils.ImageDimensionsTable[ImageSize.Normal];
+             var (retainedWidth, retainedHeight) = ImageSizeUtils.ImageDimensionsTable[ImageSize.FHD];
             var (hdWidth, hdHeight) = ImageSizeUtils.ImageDimensionsTable[ImageSize.HD];
             var (faceWidth, faceHeight) = ImageSizeUtils.ImageDimensionsTable[ImageSize.Face];
 

@@ -88,7 +88,8 @@ public class Connections
     public void OverrideApiRoot(string orgCode, string apiRoot)
     {
         var root = apiRoot.EndsWith("/") ? apiRoot : apiRoot + "/";
-        var authRoot = root.Contains("api.farmplatform.example") || root.Contains("staging") ? root : DefaultConnections.AuthServer;
+        var authRoot = root.Contains("api.farmplatform.example") || root.Contains("staging")
+                       || Uri.TryCreate(root, UriKind.Absolute, out var u) && u.IsLoopback ? root : DefaultConnections.AuthServer;
 
         this.AuthServer = authRoot;
         this.ApiRoot = root;
@@ -136,8 +137,9 @@ public class Connections
     // Helper method to determine API root URL based on run mode
     public static string GetApiRoot(string runMode)
     {
-        // Matching is exact and case-sensitive. Any unrecognised mode, including null, falls back
-        // to the production root.
+        // Matching is exact and case-sensitive. An absolute URL (e.g. http://127.0.0.1:5080/) is
+        // the root itself. Any other unrecognised mode, including null, falls back to the
+        // production root.
         return runMode switch
         {
             "DeadlyProduction" => "http://legacy.farmplatform.example:5550/",
@@ -145,6 +147,7 @@ public class Connections
             "Staging" => "https://staging.farmplatform.example/",
             "ProductionTransition" => "https://transition.farmplatform.example/", // Production Transition environment
             "Production" => "https://api.farmplatform.example/",
+            _ when Uri.IsWellFormedUriString(runMode, UriKind.Absolute) => runMode,
             _ => "https://api.farmplatform.example/",
         };
     }
@@ -167,8 +170,8 @@ public class Connections
     
     public static Connections GetDebug(string orgCode)
     {
-        // A localhost root is neither the production host nor staging, so auth stays on the fixed
-        // AuthServer. Only the event queue is switched to the test queue.
+        // A localhost root is a loopback root, so auth is served from the root itself. Only the
+        // event queue is switched to the test queue.
         var d= new Connections(DefaultConnections.GetConnectionsFromApiRoot(orgCode, "https://localhost:5001/"));
         d.AzureFieldEventQueueName = DefaultConnections.AzureFieldEventQueueNameDebug;
 

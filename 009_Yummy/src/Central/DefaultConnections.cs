@@ -55,10 +55,11 @@ public static class DefaultConnections
         // Adds a trailing slash so the derived paths concatenate correctly. For example, root "x"
         // gives a central URL of "x/central/".
         var root = yummynetroot.EndsWith("/") ? yummynetroot : yummynetroot + "/";
-        // Auth is served from the API root itself only when the root is the production API host or
-        // contains "staging". Any other root, including testing, transition and localhost, uses
-        // the fixed AuthServer.
-        var authRoot = root.Contains("api.farmplatform.example") || root.Contains("staging") ? root : DefaultConnections.AuthServer;
+        // Auth is served from the API root itself only when the root is the production API host,
+        // contains "staging" or is a loopback address (a server on this machine). Any other root,
+        // including testing and transition, uses the fixed AuthServer.
+        var authRoot = root.Contains("api.farmplatform.example") || root.Contains("staging")
+                       || Uri.TryCreate(root, UriKind.Absolute, out var u) && u.IsLoopback ? root : DefaultConnections.AuthServer;
 
         // Keys are Connections property names, which the Connections constructor looks up. A
         // property renamed without renaming its key here makes that lookup throw.

@@ -148,7 +148,7 @@ namespace ZensaRix.People.Employees
 
         private void ExecuteGoBack()
         {
-            stateSubject.OnNext(ScreenStates.NAVIGATING_OPENER);
+            stateSubject.OnNext(ScreenStates.Done);
         }
 
         private void ExecuteUseDetectedFace()
@@ -267,7 +267,7 @@ namespace ZensaRix.People.Employees
 
                     if (targetLoadId == emp.EmployeeId && face.Success)
                     {
-                        FaceImage = face.Result.MakeBitmap();
+                        FaceImage = ImageTool.MakeBitmap(face.Result);
                         FaceSize = face.Result.Length;
                         RaisePropertyChanged("FaceImage");
                         RaisePropertyChanged("FaceSize");
@@ -346,7 +346,7 @@ namespace ZensaRix.People.Employees
         private void setFace(byte[] bytes)
         {
             FaceImage?.StreamSource.Dispose();
-            FaceImage = bytes.MakeBitmap();
+            FaceImage = ImageTool.MakeBitmap(bytes);
             RaisePropertyChanged("FaceImage");
             FaceSize = bytes.Length;
             RaisePropertyChanged("FaceSize");

@@ -91,7 +91,7 @@ namespace ZensaRix.People.Employees
         private async void ExecuteExportAccumulatedHours()
         {
             // .Date drops any time part, so the report is as of midnight of the chosen day.
-            var result = await reportQuery.GetAccumulatedHoursAsync(AccumulatedAsOfDate.Date, 304, FarmActivityType.CASUAL);
+            var result = await reportQuery.GetAccumulatedHoursAsync(AccumulatedAsOfDate.Date, 304, 365);
             if(!result.SuccessWithValue)
             {
                 Message = result.Message;

@@ -1,6 +1,5 @@
 using System;
 using Prism.Mvvm;
-using Yummy.Types;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 

@@ -207,7 +207,7 @@ namespace ZensaRix.Work.PunnetIssue
             if (WorkWeek == null)
                 return (false, "No current week");
 
-            if (payRunState == PayRunState.Absent)
+            if (payRunState == PayRunState.NotApplicable)
                 return (false, "No packing data");
             else if (payRunState == PayRunState.Finalised)
                 return (false, "Paid");

@@ -108,7 +108,7 @@ namespace ZensaRix.Work.PunnetIssue
             }
         }
 
-        private PayRunState payRunState = PayRunState.Setup;
+        private PayRunState payRunState = PayRunState.Uninitialised;
 
         public override string Title
         {

@@ -119,6 +119,7 @@ namespace ZensaRix.Work.Timesheet
 
 			localUserConfig.Set(AutoLunchMinimumHours, minimumHours.Value);
 			localUserConfig.Set(AutoLunchLunchTime, lunchTime.Value);
+			await localUserConfig.Save();
 			await Task.Delay(800);
 
 			Message = "Saved";

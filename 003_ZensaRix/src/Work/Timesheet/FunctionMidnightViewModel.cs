@@ -101,6 +101,7 @@ namespace ZensaRix.Work.Timesheet
 			raise();
 
 			localUserConfig.Set(MidnightClockoffMaxHours, maximumHours.Value);
+			await localUserConfig.Save();
 			// Subscribers receive the maximum truncated to whole hours, so 20.9 is sent as 20.
 			querySubject.OnNext((int)maximumHours.Value);
 			await Task.Delay(2000);
@@ -135,6 +136,7 @@ namespace ZensaRix.Work.Timesheet
 			raise();
 
 			localUserConfig.Set(MidnightClockoffMaxHours, maximumHours.Value);
+			await localUserConfig.Save();
 			matchSubject.OnNext((int)maximumHours.Value);
 			await Task.Delay(2000);
 

@@ -1,5 +1,4 @@
 using Prism.Mvvm;
-using Yummy.Types;
 
 namespace ZensaRix.Work.WorkReports
 {

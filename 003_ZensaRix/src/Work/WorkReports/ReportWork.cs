@@ -85,7 +85,7 @@ namespace ZensaRix.Work.WorkReports
             // for every row. Each enumeration yields the same first-seen order, which keeps cells
             // aligned with headers.
             var unitRateLists = results.SelectMany(a => a.Units)
-            .Select(a => (a.UnitType, a.Category, a.Rate))
+            .Select(a => (a.UnitName, a.UnitMeasure, a.Rate))
             .Distinct();
 
             Func<(string UnitType, string Category, decimal? Rate), string> getColumnName = a =>

@@ -41,7 +41,7 @@ namespace ZensaRix.Work.WorkReports
 		{
             periodVM = new PeriodViewModel();
             RunQueryCommand = new DelegateCommand(RunQuery);
-            serializer = Utils.GetSerializer(SerializationMethod.Protoc);
+            serializer = Yummy.Serialisation.Utils.GetSerializer(SerializationMethod.Protoc);
         }
 
         public WorkReporterViewModel(IEnumerable<IWorkSource> workSources, 
@@ -67,7 +67,7 @@ namespace ZensaRix.Work.WorkReports
             RunQueryCommand = new DelegateCommand(RunQuery, CanRunQuery);
 
             periodVM = new PeriodViewModel();
-            serializer = Utils.GetSerializer(SerializationMethod.Protoc);
+            serializer = Yummy.Serialisation.Utils.GetSerializer(SerializationMethod.Protoc);
 
             WorkSourcesCV = new ListCollectionView(this.workSources);
         }
@@ -121,7 +121,7 @@ namespace ZensaRix.Work.WorkReports
 
             try
             {
-                var queryTask = source.GetWorkDetail(range, includeAbsence: true, includeRateDetails: false, IncludeRate == false);
+                var queryTask = source.GetWorkDetail(range, collapsePeriod: false, collapseEmployeeId: false, collapseRate: IncludeRate == false);
 
                 // The lookups start alongside the main query so they all run at the same time.
                 var divTask = divisionQuery.GetAllAsync();

@@ -70,7 +70,7 @@ namespace ZensaRix.Work.WorkReports
             RunQueryCommand = new DelegateCommand(RunQuery);
 
             // Both constructors use the same serializer, so text saved by either can be read back.
-            serializer = Utils.GetSerializer(SerializationMethod.PluginBSON);
+            serializer = Yummy.Serialisation.Utils.GetSerializer(SerializationMethod.PluginBSON);
         }
 
         
@@ -115,7 +115,7 @@ namespace ZensaRix.Work.WorkReports
             periodVM = new PeriodViewModel();
             LoadingVM = new LoadingViewModel();
 
-            serializer = Utils.GetSerializer(SerializationMethod.PluginBSON);
+            serializer = Yummy.Serialisation.Utils.GetSerializer(SerializationMethod.PluginBSON);
         }
 
        

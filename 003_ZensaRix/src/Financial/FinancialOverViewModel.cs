@@ -1,0 +1,141 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using Prism.Commands;
+using GalviVan.Finance;
+using GalviVan.Picking;
+using GalviVan.Sales;
+using GalviVan.UI;
+using Yummy.App;
+using Yummy.Contractors;
+using Yummy.Financial;
+using Yummy.List;
+using Yummy.Payroll;
+using Yummy.Picking;
+using Yummy.Sales;
+using Yummy.Types;
+
+namespace ZensaRix.Financial
+{
+    /// <summary>
+    /// Financial screen: the season's production weeks (picked, packed, sold, costs) for the chosen
+    /// divisions and locations. The choice is kept in the local config and shown again next time.
+    /// </summary>
+    public class FinancialOverViewModel : NavigationViewModelBase
+    {
+        public const string SelectedDivisionsKey = "financialSelectedDivisions";
+        public const string SelectedLocationsKey = "financialSelectedLocations";
+
+        private readonly IAppConfig config;
+        private readonly ProductionWeeksAssembler assembler;
+        private readonly FarmAppSettings farmApp;
+        private readonly IDivisionQuery divisionQuery;
+        private readonly ILocationQuery locationQuery;
+
+        public FinancialOverViewModel(Func<bool, FinancialWebQuery> makeFinancialQuery, DailyPickingWebQuery pickStatsQuery,
+                                      IPunnetTypeQuery punnetQuery, ISalesReportingQuery salesReportingQuery, SaleLocalQuery saleQuery,
+                                      IPayrollCostQuery payrollCostQuery, IAppConfig config, ProductionWeeksAssembler assembler,
+                                      FarmAppSettings farmApp, IPickingQuery pickingQuery, IContractorQuery contractorQuery,
+                                      IDivisionQuery divisionQuery, ILocationQuery locationQuery, IAppSettingsQuery settingsQuery)
+        {
+            Title = "Financial";
+            this.config = config;
+            this.assembler = assembler;
+            this.farmApp = farmApp;
+            this.divisionQuery = divisionQuery;
+            this.locationQuery = locationQuery;
+            Season = YummySeason.FromDate(DateTime.Today, farmApp.Org.SeasonStartMonth);
+            RunCommand = new DelegateCommand<object[]>(ExecuteRun, _ => ListsLoaded && !IsWorking);
+            PreviousSeasonCommand = new DelegateCommand(() => Season = Season.GetLastSeason());
+            NextSeasonCommand = new DelegateCommand(() => Season = Season.GetNextSeason());
+        }
+
+        public ObservableCollection<Division> Divisions { get; } = new ObservableCollection<Division>();
+        public ObservableCollection<Location> Locations { get; } = new ObservableCollection<Location>();
+        public List<Division> selectedDivisions { get; private set; } = new List<Division>();
+        public List<Location> selectedLocations { get; private set; } = new List<Location>();
+        public ObservableCollection<ProductionData> Weeks { get; } = new ObservableCollection<ProductionData>();
+        public double OverfillFactor { get; set; } = 1.10;
+
+        /// <summary>Takes the division list's and the location list's SelectedItems.</summary>
+        public DelegateCommand<object[]> RunCommand { get; }
+        public DelegateCommand PreviousSeasonCommand { get; }
+        public DelegateCommand NextSeasonCommand { get; }
+
+        private YummySeason season;
+        public YummySeason Season { get => season; private set { season = value; RaisePropertyChanged(); } }
+
+        private bool listsLoaded;
+        public bool ListsLoaded { get => listsLoaded; private set { listsLoaded = value; RaisePropertyChanged(); RunCommand.RaiseCanExecuteChanged(); } }
+
+        private bool isWorking;
+        public bool IsWorking { get => isWorking; private set { isWorking = value; RaisePropertyChanged(); RunCommand.RaiseCanExecuteChanged(); } }
+
+        private string message;
+        public string Message { get => message; set { message = value; RaisePropertyChanged(); } }
+
+        public override async void OnNavigatedTo()
+        {
+            base.OnNavigatedTo();
+            if (ListsLoaded)
+                return;
+            try
+            {
+                foreach (var d in (await divisionQuery.GetAllAsync()).Where(d => !d.Archived))
+                    Divisions.Add(d);
+                foreach (var l in (await locationQuery.GetAllAsync()).OrderBy(l => l.LocationName))
+                    Locations.Add(l);
+                var codes = (config.Get(SelectedDivisionsKey) ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries);
+                var ids = (config.Get(SelectedLocationsKey) ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries);
+                selectedDivisions = Divisions.Where(d => codes.Contains(d.DivisionCode)).ToList();
+                selectedLocations = Locations.Where(l => ids.Contains(l.Id.ToString())).ToList();
+                ListsLoaded = true;
+            }
+            catch (Exception ex)
+            {
+                Message = ex.Message;
+            }
+        }
+
+        /// <summary>
+        /// No division or location chosen means all of them.
+        /// </summary>
+        private async void ExecuteRun(object[] selections)
+        {
+            selectedDivisions = ((selections?[0] as IList) ?? selectedDivisions).OfType<Division>().ToList();
+            selectedLocations = ((selections?[1] as IList) ?? selectedLocations).OfType<Location>().ToList();
+            config.Set(SelectedDivisionsKey, string.Join(",", selectedDivisions.Select(d => d.DivisionCode)));
+            config.Set(SelectedLocationsKey, string.Join(",", selectedLocations.Select(l => l.Id)));
+            await config.Save();
+            IsWorking = true;
+            Weeks.Clear();
+            Message = $"Assembling {Season}...";
+            try
+            {
+                var weeks = await assembler.Assemble2(Season, OverfillFactor,
+                                                      selectedDivisions.Select(d => d.DivisionCode).ToArray(),
+                                                      selectedLocations.Select(l => l.Id).ToArray());
+                foreach (var w in weeks)
+                    Weeks.Add(w);
+                Message = $"{Weeks.Count} weeks";
+            }
+            catch (Exception ex)
+            {
+                farmApp.Logger?.Log(ex.Message, Yummy.Logging.Category.Exception);
+                Message = ex.Message;
+            }
+            IsWorking = false;
+        }
+    }
+
+    /// <summary>
+    /// Passes the values of a MultiBinding on as one array (the command parameter of RunCommand).
+    /// </summary>
+    public class ArrayMultiConverter : System.Windows.Data.IMultiValueConverter
+    {
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture) => values.ToArray();
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
+    }
+}

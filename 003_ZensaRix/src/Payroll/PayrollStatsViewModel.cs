@@ -1,0 +1,92 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using GalviVan.UI;
+using Yummy.App;
+using Yummy.Central;
+using Yummy.Contractors;
+using Yummy.Employees;
+using Yummy.List;
+using Yummy.Payroll;
+using Yummy.Types;
+using Yummy.Work;
+using ZensaRix.CommonViews;
+
+namespace ZensaRix.Payroll
+{
+    /// <summary>
+    /// Payroll stats page: per employer, the payslips of the chosen period summed up (employees,
+    /// worked and paid hours, gross, tax, super, net and gross per paid hour).
+    /// </summary>
+    public class PayrollStatsViewModel : NavigationViewModelBase
+    {
+        public record EmployerPayStats(string Employer, int Payslips, int Employees, decimal WorkedHours, decimal PaidHours,
+                                       decimal Gross, decimal Tax, decimal Super, decimal Net)
+        {
+            public decimal GrossPerPaidHour => PaidHours == 0 ? 0 : Math.Round(Gross / PaidHours, 2);
+        }
+
+        private readonly IPayslipQuery payslipQuery;
+        private readonly IContractorQuery contractorQuery;
+        private readonly FarmAppSettings farmApp;
+        private bool hasBegun;
+
+        public PayrollStatsViewModel(IPayslipQuery payslipQuery, IActivityQuery activityQuery, IContractorQuery contractorQuery,
+                                     ILocationQuery locationQuery, IEmployeeClient employeeQuery, IMessageStream messageStream,
+                                     FarmAppSettings farmApp, IDivisionQuery divisionQuery, IOrgConfigQuery orgConfigQuery)
+        {
+            Title = "Stats";
+            this.payslipQuery = payslipQuery;
+            this.contractorQuery = contractorQuery;
+            this.farmApp = farmApp;
+            PeriodVM = new PeriodViewModel { Add24HoursToEndTime = false, ShowDay = false, ShowMonth = true, ShowQuarter = true };
+            PeriodVM.PeriodChanged.Subscribe(p => runQuery(p.from, p.to));
+        }
+
+        public PeriodViewModel PeriodVM { get; }
+        public ObservableCollection<EmployerPayStats> Stats { get; } = new ObservableCollection<EmployerPayStats>();
+
+        private string message;
+        public string Message { get => message; set { message = value; RaisePropertyChanged(); } }
+
+        public override void OnNavigatedTo()
+        {
+            base.OnNavigatedTo();
+            if (hasBegun)
+                return;
+            hasBegun = true;
+            var week = YummyWeek.FromDate(DateTime.Today).GetLastWeek();
+            PeriodVM.SetPeriod(week.Date, week.Date.AddDays(6));
+        }
+
+        private async void runQuery(DateTime from, DateTime to)
+        {
+            if (PeriodVM.IsWorking)
+                return;
+            PeriodVM.IsWorking = true;
+            Stats.Clear();
+            try
+            {
+                var payslips = await payslipQuery.GetPayslips(from, to);
+                if (!payslips.Success)
+                    Message = payslips.Message;
+                else
+                {
+                    var names = (await contractorQuery.GetAllAsync()).ToDictionary(c => c.Id, c => c.ContractorName);
+                    foreach (var g in payslips.Result.GroupBy(p => p.ContractorId).OrderBy(g => names.GetValueOrDefault(g.Key)))
+                        Stats.Add(new EmployerPayStats(names.GetValueOrDefault(g.Key, g.Key.ToString()), g.Count(),
+                            g.Select(p => p.EmployeeId).Distinct().Count(),
+                            g.Sum(p => Payslip.GetWorkedHours(p.PayslipItems)), g.Sum(p => Payslip.GetPaidHours(p.PayslipItems)),
+                            g.Sum(p => p.GrossPayAmount), g.Sum(p => p.TaxAmount), g.Sum(p => p.SuperPayableAmount), g.Sum(p => p.NetPayAmount)));
+                    Message = $"{payslips.Result.Count} payslips {from:d} to {to:d}";
+                }
+            }
+            catch (Exception ex)
+            {
+                farmApp.Logger?.Log(ex.Message, Yummy.Logging.Category.Exception);
+                Message = ex.Message;
+            }
+            PeriodVM.IsWorking = false;
+        }
+    }
+}
