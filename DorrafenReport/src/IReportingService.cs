@@ -10,16 +10,12 @@ public interface IReportingService
     Task<bool> GenerateReportAsync(string reportName, IDictionary<string, object> parameters, Stream responseStream, Stream? stdout = null, bool checkScript = true);
 }
 
-/// <summary>The form that 007's callers write with named arguments data, output and useRefactorReports.</summary>
-public static class ReportingServiceDataExtensions
+/// <summary>
+/// The form that 007's and 008's callers write with the named arguments data, output,
+/// useRefactorReports or createFile; neither flag has an effect.
+/// </summary>
+public static class ReportingServiceExtensions
 {
-    public static Task<bool> GenerateReportAsync(this IReportingService service, string reportName, IDictionary<string, object> data, Stream output, Stream? stdout = null, bool useRefactorReports = false)
-        => service.GenerateReportAsync(reportName, data, output, stdout, useRefactorReports);
-}
-
-/// <summary>The form that 008's callers write with the named argument createFile.</summary>
-public static class ReportingServiceFileExtensions
-{
-    public static Task<bool> GenerateReportAsync(this IReportingService service, string reportName, IDictionary<string, object> parameters, Stream responseStream, Stream? stdout, bool createFile)
-        => service.GenerateReportAsync(reportName, parameters, responseStream, stdout, createFile);
+    public static Task<bool> GenerateReportAsync(this IReportingService service, string reportName, IDictionary<string, object> data, Stream output, Stream? stdout = null, bool useRefactorReports = false, bool createFile = false)
+        => service.GenerateReportAsync(reportName, data, output, stdout);
 }

@@ -54,7 +54,6 @@ public sealed class CentralState
         Organisation = seed["organisation"]!.ToObject<Organisation>(json)!;
         User = seed["user"]!.ToObject<YummyUser>(json)!;
         Password = (string)seed["password"]!;
-        Settings = seed["settings"]?.ToObject<Dictionary<string, Dictionary<string, string>>>() ?? new();
         Lists = Kinds.ToDictionary(k => k.Name, k => new ListStore(k.Type, k.Key, k.Seq));
         foreach (var (name, items) in (JObject?)seed["lists"] ?? new JObject())
             foreach (var item in items!)
@@ -66,7 +65,6 @@ public sealed class CentralState
     public Organisation Organisation { get; }
     public YummyUser User { get; }
     public string Password { get; }
-    public Dictionary<string, Dictionary<string, string>> Settings { get; }
     public Dictionary<string, ListStore> Lists { get; }
     public ConcurrentDictionary<Guid, CommandRecord> Commands { get; } = new();
     public IReadOnlyList<EventRecord> Events { get { lock (gate) return events.ToList(); } }

@@ -1,5 +1,5 @@
 // Stand-in (not the real server): the routes FMS calls at start (sign-in, user, organisation,
-// connections, settings, server time), from its sync workers, and for command and event posts.
+// connections, server time), from its sync workers, and for command and event posts.
 // Layout as Yummy.Central.Connections builds it from one API root: <root>connect/token/,
 // <root>central/..., <root>api/{orgCode}/...
 // Each answer is written the way YummyWebApiClient reads that route (see Wire).
@@ -35,7 +35,7 @@ static class Routes
         var central = app.MapGroup("/central").AddEndpointFilter(Guard(s));
         central.MapGet("/user/current", () => Wire.Stj(s.User));
         central.MapGet("/organisation/{code}", (string code) =>
-            code.Equals(s.Organisation.Code, StringComparison.OrdinalIgnoreCase) ? Wire.Stj(s.Organisation) : Wire.Fail(true, "no such organisation"));
+            code.Equals(s.Organisation.Code, StringComparison.OrdinalIgnoreCase) ? Wire.Stj(s.Organisation) : Wire.Fail("no such organisation"));
         central.MapGet("/connection/{orgCode}", (string orgCode, HttpRequest req) =>
         {
             // This server is API root and auth server at once.
@@ -43,22 +43,17 @@ static class Routes
             var d = DefaultConnections.GetConnectionsFromApiRoot(orgCode, root);
             d[nameof(Connections.AuthServer)] = root;
             d[nameof(Connections.ApiToken)] = Connections.GetApiToken(root);
-            return Wire.Ns(Wire.Payload(d, "Json"));
+            return Wire.Ns(d);
         });
 
         var farm = app.MapGroup("/api/{org}").AddEndpointFilter(Guard(s));
         farm.MapGet("/app/serverTime", () => Wire.Ns(DateTimeOffset.Now));
-        farm.MapGet("/app/settings/{asOf}/{domains}", (string asOf, string domains) => Wire.NsRm(
-            domains.Split(',').Select(d => ((ApplicationDomain)int.Parse(d)).ToString())
-                .SelectMany(d => s.Settings.GetValueOrDefault(d) ?? new()).ToDictionary()));
-        farm.MapGet("/app/globalAppSettings", () => Wire.NsRm(s.Settings.GetValueOrDefault("Global")));
-        farm.MapGet("/app/fmsAppSettings", () => Wire.NsRm(s.Settings.GetValueOrDefault("FMS")));
         farm.MapPost("/app/command", (HttpRequest req) => Command(s, req));
         farm.MapPost("/app/commandQueue", (HttpRequest req) => Command(s, req));
         // (Success, Processed, Message) of a posted command, as the tuple's fields.
         farm.MapGet("/app/commandstatus/{guid}", (Guid guid) => s.Commands.TryGetValue(guid, out var c)
             ? Wire.Stj(new { item1 = !c.Failed, item2 = c.Handled, item3 = c.StatusMessage })
-            : Wire.Fail(true, "no such command"));
+            : Wire.Fail("no such command"));
         farm.MapPost("/event", async (HttpRequest req) =>
         {
             try
@@ -71,31 +66,31 @@ static class Routes
 
         // Sync workers (FarmAppService's slaves): serialisation methods as the web queries name them.
         var L = s.Lists;
-        farm.MapGet("/division", () => Wire.StjM(L["division"].Live(), "JsonCustom"));
-        farm.MapGet("/cultivar", () => Wire.StjM(L["cultivar"].Live(), "JsonCustom"));
-        farm.MapGet("/fruitgrade", () => Wire.StjM(L["fruitgrade"].Live(), "Linq_Expression"));
-        farm.MapGet("/fruitsize", () => Wire.StjM(L["fruitsize"].Live(), "Linq_Expression"));
-        farm.MapGet("/punnettype", () => Wire.StjM(L["punnettype"].Live(), "Json"));
-        farm.MapGet("/work/activityp", () => Wire.StjM(L["activity"].Live(), "ProtoBufferBinary"));
-        farm.MapGet("/field/summary/{year}", (int year) => Wire.NsRmM(L["fieldsummary"].Live(), "JSON"));
+        farm.MapGet("/division", () => Wire.StjM(L["division"].Live(), SerializationMethod.JsonCustom));
+        farm.MapGet("/cultivar", () => Wire.StjM(L["cultivar"].Live(), SerializationMethod.JsonCustom));
+        farm.MapGet("/fruitgrade", () => Wire.StjM(L["fruitgrade"].Live(), SerializationMethod.Linq_Expression));
+        farm.MapGet("/fruitsize", () => Wire.StjM(L["fruitsize"].Live(), SerializationMethod.Linq_Expression));
+        farm.MapGet("/punnettype", () => Wire.StjM(L["punnettype"].Live(), SerializationMethod.Json));
+        farm.MapGet("/work/activityp", () => Wire.StjM(L["activity"].Live(), SerializationMethod.ProtoBufferBinary));
+        farm.MapGet("/field/summary/{year}", (int year) => Wire.NsRmM(L["fieldsummary"].Live(), SerializationMethod.JSON));
         farm.MapGet("/picking/traydefinitions", () => Wire.Stj(L["traydefinition"].Live()));
         farm.MapGet("/traypacking/packedtray/{after}", (string after) => Wire.NsRm(
             long.TryParse(after, out var seq) ? L["packedtray"].AfterSequence(seq) : L["packedtray"].Live()));
-        farm.MapGet("/employee/pullall/proto", () => Wire.NsRmM(L["employee"].TrackedAfter(0), "Protobuf"));
-        farm.MapGet("/employee/pullchanges/proto/{version}", (long version) => Wire.NsRmM(L["employee"].TrackedAfter(version), "Protobuf"));
-        farm.MapGet("/employee/trackingstatus", () => Wire.NsRmM(new ChangeTrackingStatus(TimeSpan.FromDays(30), L["employee"].MaxVersion), "Protobuf"));
-        farm.MapGet("/work/timesheet/raw/after/{seq}", (long seq) => Wire.StjM(L["timesheet"].AfterSequence(seq), "Protobuf"));
-        farm.MapGet("/work/timesheet/raw/{start}/{end}/{emp}/{acti}/{stat?}", () => Wire.StjM(L["timesheet"].Live(), "Protobuf"));
-        foreach (var (path, list, deletions) in new[] { ("pallet", "pallet", "deletions"), ("sales", "sale", "deletionsp") })
+        farm.MapGet("/employee/pullall/proto", () => Wire.NsRmM(L["employee"].TrackedAfter(0), SerializationMethod.Protobuf));
+        farm.MapGet("/employee/pullchanges/proto/{version}", (long version) => Wire.NsRmM(L["employee"].TrackedAfter(version), SerializationMethod.Protobuf));
+        farm.MapGet("/employee/trackingstatus", () => Wire.NsRmM(new ChangeTrackingStatus(TimeSpan.FromDays(30), L["employee"].MaxVersion), SerializationMethod.Protobuf));
+        farm.MapGet("/work/timesheet/raw/after/{seq}", (long seq) => Wire.StjM(L["timesheet"].AfterSequence(seq), SerializationMethod.Protobuf));
+        farm.MapGet("/work/timesheet/raw/{start}/{end}/{emp}/{acti}/{stat?}", () => Wire.StjM(L["timesheet"].Live(), SerializationMethod.Protobuf));
+        foreach (var (path, list) in new[] { ("pallet", "pallet"), ("sales", "sale") })
         {
-            farm.MapGet($"/{path}/pullchangesp/{{t}}/{{o}}/{{wt}}/{{wo}}", (string t, string o) => Wire.StjM(L[list].ChangedSince(Wire.Time(t, o)), "Protobuf"));
-            farm.MapGet($"/{path}/period/{{start}}/{{end}}", () => Wire.Download(L[list].Live(), "Protobuf"));
+            farm.MapGet($"/{path}/pullchangesp/{{t}}/{{o}}/{{wt}}/{{wo}}", (string t, string o) => Wire.StjM(L[list].ChangedSince(Wire.Time(t, o)), SerializationMethod.Protobuf));
+            farm.MapGet($"/{path}/period/{{start}}/{{end}}", () => Wire.Download(L[list].Live(), SerializationMethod.Protobuf));
         }
         farm.MapGet("/pallet/deletions/{t}/{o}", (string t, string o) => Wire.Stj(L["pallet"].DeletedSince(Wire.Time(t, o))));
-        farm.MapGet("/sales/deletionsp/{t}/{o}", (string t, string o) => Wire.StjM(L["sale"].DeletedSince(Wire.Time(t, o)), "Protobuf"));
-        farm.MapGet("/block/block/deleted/{t}/{o}", (string t, string o) => Wire.NsRmM(L["block"].DeletedSince(Wire.Time(t, o)), "MessagePack"));
-        farm.MapGet("/block/block/pullchanges/{t}/{o}/{wt}/{wo}", (string t, string o) => Wire.NsRmM(L["block"].ChangedSince(Wire.Time(t, o)), "MessagePack"));
-        farm.MapGet("/block/block/since/{t}", () => Wire.NsRmM(L["block"].Live(), "MessagePack"));
+        farm.MapGet("/sales/deletionsp/{t}/{o}", (string t, string o) => Wire.StjM(L["sale"].DeletedSince(Wire.Time(t, o)), SerializationMethod.Protobuf));
+        farm.MapGet("/block/block/deleted/{t}/{o}", (string t, string o) => Wire.NsRmM(L["block"].DeletedSince(Wire.Time(t, o)), SerializationMethod.MessagePack));
+        farm.MapGet("/block/block/pullchanges/{t}/{o}/{wt}/{wo}", (string t, string o) => Wire.NsRmM(L["block"].ChangedSince(Wire.Time(t, o)), SerializationMethod.MessagePack));
+        farm.MapGet("/block/block/since/{t}", () => Wire.NsRmM(L["block"].Live(), SerializationMethod.MessagePack));
     }
 
     /// <summary>Runs a posted command (app/command and app/commandQueue) through its Accept.</summary>
@@ -131,7 +126,7 @@ static class Wire
 {
     static readonly System.Text.Json.JsonSerializerOptions StjOptions = new(System.Text.Json.JsonSerializerDefaults.Web);
 
-    // Utils.JsonSettings, but dictionary keys (connections, settings) keep their case.
+    // Utils.JsonSettings, but dictionary keys (connections) keep their case.
     static readonly JsonSerializerSettings NsSettings = new()
     {
         DateParseHandling = Utils.JsonSettings.DateParseHandling,
@@ -144,32 +139,23 @@ static class Wire
 
     public static IResult Stj(object? value) => Results.Text(System.Text.Json.JsonSerializer.Serialize(new { success = true, message = "", result = value }, StjOptions), "application/json", Encoding.UTF8);
 
-    public static IResult StjM(object value, string method) => Stj(Payload(value, method));
+    public static IResult StjM(object value, SerializationMethod method) => Stj(Payload(value, method));
 
-    public static IResult NsRm(object? value) => Ns(new { success = value != null, message = value == null ? "not found" : "", result = value });
+    public static IResult NsRm(object value) => Ns(new { success = true, message = "", result = value });
 
-    public static IResult NsRmM(object value, string method) => NsRm(Payload(value, method));
+    public static IResult NsRmM(object value, SerializationMethod method) => NsRm(Payload(value, method));
 
-    public static IResult Fail(bool stj, string message)
+    public static IResult Fail(string message) =>
+        Results.Text(System.Text.Json.JsonSerializer.Serialize(new { success = false, message, result = (object?)null }, StjOptions), "application/json");
+
+    /// <summary>The value itself for Default (JSON), else the bytes the method's serializer makes of it.</summary>
+    static object Payload(object value, SerializationMethod method) =>
+        method == SerializationMethod.Default ? value
+            : Generic(nameof(IYummySerializer.Serialize), value.GetType(), 1).Invoke(Utils.GetSerializer(method), [value])!;
+
+    public static IResult Download(IList items, SerializationMethod method)
     {
-        var body = new { success = false, message, result = (object?)null };
-        return stj ? Results.Text(System.Text.Json.JsonSerializer.Serialize(body, StjOptions), "application/json") : Ns(body);
-    }
-
-    /// <summary>The value itself for Default, else the bytes the named method's serializer makes of it.</summary>
-    public static object Payload(object value, string methodName)
-    {
-        var method = Method(methodName);
-        if (method == null)
-            return value;
-        if (method == SerializationMethod.JSON)
-            return Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value, NsSettings));
-        return Generic(nameof(IYummySerializer.Serialize), value.GetType(), 1).Invoke(Utils.GetSerializer(method.Value), [value])!;
-    }
-
-    public static IResult Download(IList items, string methodName)
-    {
-        var serializer = Utils.GetSerializer(Method(methodName) ?? SerializationMethod.Protobuf);
+        var serializer = Utils.GetSerializer(method);
         var write = Generic(nameof(IYummySerializer.Serialize), items.GetType().GetGenericArguments()[0], 2);
         using var ms = new MemoryStream();
         foreach (var item in items)
@@ -183,18 +169,6 @@ static class Wire
 
     public static async Task<T> Body<T>(HttpRequest req) =>
         JsonConvert.DeserializeObject<T>(await new StreamReader(req.Body).ReadToEndAsync(), Utils.JsonSettings)!;
-
-    /// <summary>
-    /// The client's method name read against 009's SerializationMethod at run time; null when it is
-    /// Default (the client then reads the plain value). A name the enum lacks counts as protobuf when
-    /// it names a binary form, else JSON.
-    /// </summary>
-    static SerializationMethod? Method(string name)
-    {
-        if (!Enum.TryParse<SerializationMethod>(name, out var method))
-            method = name.Contains("Proto") || name.Contains("Pack") || name.Contains("Binary") ? SerializationMethod.Protobuf : SerializationMethod.JSON;
-        return Enum.TryParse<SerializationMethod>("Default", out var d) && method == d ? null : method;
-    }
 
     static MethodInfo Generic(string name, Type t, int parameters) =>
         typeof(IYummySerializer).GetMethods().Single(m => m.Name == name && m.IsGenericMethod && m.GetParameters().Length == parameters

@@ -7,8 +7,8 @@ namespace ibex4;
 
 public class FODocument
 {
-    /// <summary>Renders the XSL-FO read from foStream as PDF into pdfStream; closes both when asked.</summary>
-    public void generate(Stream foStream, Stream pdfStream, bool closeStreams)
+    /// <summary>Renders the XSL-FO read from foStream as PDF into pdfStream.</summary>
+    public void generate(Stream foStream, Stream pdfStream)
     {
         var dir = Directory.CreateTempSubdirectory("ibex-fop-");
         try
@@ -34,11 +34,6 @@ public class FODocument
         finally
         {
             dir.Delete(true);
-            if (closeStreams)
-            {
-                foStream.Close();
-                pdfStream.Close();
-            }
         }
     }
 }

@@ -10,6 +10,14 @@ namespace Prism.Commands
     public abstract class DelegateCommandBase : ICommand
     {
         private readonly SynchronizationContext synchronizationContext = SynchronizationContext.Current;
+        private readonly Action<object> execute;
+        private readonly Func<object, bool> canExecute;
+
+        protected DelegateCommandBase(Action<object> execute, Func<object, bool> canExecute)
+        {
+            this.execute = execute;
+            this.canExecute = canExecute;
+        }
 
         public event EventHandler CanExecuteChanged;
 
@@ -23,51 +31,29 @@ namespace Prism.Commands
                 handler(this, EventArgs.Empty);
         }
 
-        protected abstract void Execute(object parameter);
-        protected abstract bool CanExecute(object parameter);
-
-        void ICommand.Execute(object parameter) => Execute(parameter);
-        bool ICommand.CanExecute(object parameter) => CanExecute(parameter);
+        void ICommand.Execute(object parameter) => execute(parameter);
+        bool ICommand.CanExecute(object parameter) => canExecute(parameter);
     }
 
     public class DelegateCommand : DelegateCommandBase
     {
         private readonly Action executeMethod;
-        private readonly Func<bool> canExecuteMethod;
 
-        public DelegateCommand(Action executeMethod) : this(executeMethod, () => true) { }
-
-        public DelegateCommand(Action executeMethod, Func<bool> canExecuteMethod)
+        public DelegateCommand(Action executeMethod, Func<bool> canExecuteMethod = null)
+            : base(_ => executeMethod(), _ => canExecuteMethod?.Invoke() ?? true)
         {
-            this.executeMethod = executeMethod ?? throw new ArgumentNullException(nameof(executeMethod));
-            this.canExecuteMethod = canExecuteMethod ?? throw new ArgumentNullException(nameof(canExecuteMethod));
+            this.executeMethod = executeMethod;
         }
 
         public void Execute() => executeMethod();
-        public bool CanExecute() => canExecuteMethod();
-
-        protected override void Execute(object parameter) => Execute();
-        protected override bool CanExecute(object parameter) => CanExecute();
     }
 
+    /// <summary>A binding hands over object; a null for a value type becomes its default.</summary>
     public class DelegateCommand<T> : DelegateCommandBase
     {
-        private readonly Action<T> executeMethod;
-        private readonly Func<T, bool> canExecuteMethod;
-
-        public DelegateCommand(Action<T> executeMethod) : this(executeMethod, _ => true) { }
-
-        public DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod)
+        public DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod = null)
+            : base(p => executeMethod(p == null ? default : (T)p), p => canExecuteMethod?.Invoke(p == null ? default : (T)p) ?? true)
         {
-            this.executeMethod = executeMethod ?? throw new ArgumentNullException(nameof(executeMethod));
-            this.canExecuteMethod = canExecuteMethod ?? throw new ArgumentNullException(nameof(canExecuteMethod));
         }
-
-        public void Execute(T parameter) => executeMethod(parameter);
-        public bool CanExecute(T parameter) => canExecuteMethod(parameter);
-
-        // A binding hands over object; a null for a value type becomes its default.
-        protected override void Execute(object parameter) => Execute(parameter == null ? default : (T)parameter);
-        protected override bool CanExecute(object parameter) => CanExecute(parameter == null ? default : (T)parameter);
     }
 }

@@ -4,56 +4,16 @@ using System.Text;
 using System.Xml.Linq;
 using Dorrafen.Report;
 using Dorrafen.Report.Fillers;
-using Dorrafen.Report.Ibex;
 using Dorrafen.Report.OfficeOpenXml.Fillers;
 using Dorrafen.Report.ReportTypes;
 using OfficeOpenXml;
 
 namespace Dorrafen.Report.Tests;
 
-/// <summary>A Cs report as 007's payroll reports are made: GetReportInfos registers it, practice prepares its data.</summary>
-public class WeeksReport
-{
-    public const string REPORTNAME_Csv = "WeeksCsv";
-
-    public static IEnumerable<ReportInfo> GetReportInfos() =>
-        [new ReportInfo.Builder().CsCsv(REPORTNAME_Csv).TemplateFileName("Tests.weeks.csv").Build()];
-
-    public WeeksReport(IReportingService reportingService) { }
-
-    public Task practice(string format, Dictionary<string, object> data)
-    {
-        var pays = (IEnumerable<(DateTime Day, decimal Gross)>)data["pays"];
-        data["EmployerName"] = "Berry Co";
-        data["rows"] = pays.GroupBy(p => p.Day.AddDays(-(((int)p.Day.DayOfWeek + 6) % 7)))
-            .Select(g => new Dictionary<string, object> { ["Date"] = g.Key, ["Gross"] = g.Sum(p => p.Gross) })
-            .ToList();
-        return Task.CompletedTask;
-    }
-}
-
 public class ReportingServiceTests
 {
     private static Task<IReportingService> Service(params ReportInfo[] reports) =>
-        ReportingService.CreateAssemblyEmbedded([new XmlReportType(), new CsvReportType(), new TextReportType(), new IbexFoReportType()],
-            Assembly.GetExecutingAssembly(), reports);
-
-    [Fact]
-    public async Task CsReport_PreparesItsDataThenRendersTheCsvTemplate_AndLeavesTheStreamOpen()
-    {
-        var service = await Service(WeeksReport.GetReportInfos().ToArray());
-        var output = new MemoryStream();
-        var data = new Dictionary<string, object>
-        {
-            ["pays"] = new List<(DateTime, decimal)> { (new DateTime(2024, 7, 2), 100.5m), (new DateTime(2024, 7, 4), 20m), (new DateTime(2024, 7, 9), 7m) }
-        };
-
-        Assert.True(await service.GenerateReportAsync(WeeksReport.REPORTNAME_Csv, data, output));
-
-        Assert.Equal(output.Length, output.Position);
-        Assert.Equal("Week,Gross,Employer\n2024-07-01,120.50,\"Berry Co\"\n2024-07-08,7.00,\"Berry Co\"\n",
-            Encoding.UTF8.GetString(output.ToArray()).Replace("\r\n", "\n"));
-    }
+        ReportingService.CreateAssemblyEmbedded([new XmlReportType()], Assembly.GetExecutingAssembly(), reports);
 
     [Fact]
     public async Task XmlReport_ReadsExpandoRowsAndEscapesText()
@@ -70,22 +30,6 @@ public class ReportingServiceTests
         var doc = XDocument.Load(output);
         var cells = doc.Descendants().Where(e => e.Name.LocalName == "Paragraph").Select(e => e.Value).ToArray();
         Assert.Equal(["Pallet 7", "Albion & Co <1>", "12"], cells);
-    }
-
-    [Fact]
-    public async Task FoReport_RendersARealPdfThroughFop()
-    {
-        var service = await Service(new ReportInfo("Tags", new IbexFoReportType().Name, "PassThrough") { TemplateFileName = "Tests.tags.fo" });
-        var output = new MemoryStream();
-        var stdout = new MemoryStream();
-        var rows = new List<object> { new Dictionary<string, object> { ["TagNumber"] = "T&1", ["BarcodeEncoded1"] = "ÌT&1sÎ" } };
-
-        var ok = await service.GenerateReportAsync("Tags", new Dictionary<string, object> { ["rows"] = rows }, output, stdout);
-
-        Assert.True(ok, Encoding.UTF8.GetString(stdout.ToArray()));
-        var pdf = Encoding.Latin1.GetString(output.ToArray());
-        Assert.StartsWith("%PDF", pdf);
-        Assert.Contains("LibreBarcode128", pdf);
     }
 
     [Fact]

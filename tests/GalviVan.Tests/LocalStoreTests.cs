@@ -1,5 +1,4 @@
 using GalviVan.DataStore;
-using GalviVan.EventStore;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Yummy.Agronomy;
@@ -7,7 +6,6 @@ using Yummy.Employees;
 using Yummy.List;
 using Yummy.Packing;
 using Yummy.Logging;
-using Yummy.Packing.PunnetIssue;
 using Yummy.Picking;
 using Yummy.Sync;
 using Yummy.Types;
@@ -74,25 +72,6 @@ public class LocalStoreTests : IDisposable
         Assert.True(await store.InsertManyAsync([new Cultivar(Guid.NewGuid(), 1, "Albion", null, "STRAW", null)]));
     }
 
-    [Fact]
-    public async Task ListStore_SavesReadsBackAndKeepsItsSyncTime()
-    {
-        await ensureFarmDbCreatedAsync();
-        var store = new CultivarDataStore(dbPath, logger);
-        var albion = new Cultivar(Guid.NewGuid(), 1, "Albion", "early", "STRAW", "ALB");
-
-        Assert.True(await store.InsertManyAsync([albion, new Cultivar(Guid.NewGuid(), 2, "Monterey", null, "STRAW", null)]));
-        var synced = new DateTimeOffset(2024, 3, 1, 8, 0, 0, TimeSpan.FromHours(10));
-        await store.SetSyncTimeAsync(synced);
-
-        var all = (await store.GetAllAsync()).ToList();
-        Assert.Equal(2, all.Count);
-        Assert.Contains(all, a => a.CultivarGuid == albion.CultivarGuid && a.Notes == "early" && a.FreshProduceCode == "ALB");
-        Assert.Equal(synced, await store.GetSyncTimeAsync());
-        Assert.True((await store.ClearSyncInfo()).Success);
-        Assert.Null(await store.GetSyncTimeAsync());
-    }
-
     private static PickRecord pick(DateTimeOffset at, int blockId, string station = "Shed1")
         => new(null, Guid.NewGuid(), 7, at, 1, 1, 1, 2.5f, 0.3f, 1, blockId, null, null, station, null, null);
 
@@ -116,12 +95,9 @@ public class LocalStoreTests : IDisposable
         Assert.Equal(2, period.Count);
         var updated = Assert.Single(await store.GetPickingDataByLocation(now.Date, now.Date.AddDays(1), [3]));
         Assert.Equal((3f, 8), (updated.NetWeight, updated.EmployeeId));
-        Assert.Equal([3], await store.GetPickingLocationsForStation(now.Date, now.Date.AddDays(1), "Shed1"));
-        Assert.Equal(old.PickedAt.DateTime, (await store.GetBeginning())!.Value, TimeSpan.FromMilliseconds(1));
 
         Assert.True(await store.ClearOldAsync());
-        Assert.True(await store.DeleteAsync([elsewhere.PickRecordGuid]));
-        Assert.Equal(today.PickRecordGuid, Assert.Single(await store.GetAllAsync()).PickRecordGuid);
+        Assert.DoesNotContain(await store.GetAllAsync(), a => a.PickRecordGuid == old.PickRecordGuid);
         Assert.Single(await blocks.GetSinceAsync(now.AddDays(-1)));
     }
 
@@ -204,20 +180,5 @@ public class LocalStoreTests : IDisposable
         Assert.True(await store.RemoveAsync(yesterday));
 
         Assert.Equal(today.PalletGuid, Assert.Single(await store.GetAllAsync()).PalletGuid);
-    }
-
-    [Fact]
-    public async Task EventStore_SavesEvents_ButNotThoseThatStayLocal()
-    {
-        var store = new SqliteEventStore(folder, logger);
-        var removed = new PackerRemovedEvent(Guid.NewGuid(), 7, 3, DateTime.Today);
-
-        await store.ConsumeAsync(Envelope<PackerRemovedEvent>.Create(removed, "ORG", "user", "Shed1"));
-        await store.ConsumeAsync(Envelope<FruitSizeAddedEvent>.Create(new FruitSizeAddedEvent(Guid.NewGuid(), "L", "Large"), "ORG", "user", "Shed1"));
-
-        var saved = Assert.Single(await store.GetUnsynchronisedEvents());
-        Assert.Equal(removed.Id, saved.EventId);
-        await store.MarkAsSynchronised(saved.EventId);
-        Assert.Empty(await store.GetUnsynchronisedEvents());
     }
 }

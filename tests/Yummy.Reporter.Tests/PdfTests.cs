@@ -41,7 +41,9 @@ public class PdfTests
 
         var labels = await BarcodeReporter.Create(folder, new EmptyLogger());
         var codes = Enumerable.Range(1, 31).Select(i => new BarcodeShortVM($"Bin {i}", new Scancode(BarcodeType.Code128B, $"B{i:000}"))).ToList();
-        Assert.Equal(2, Pages(await labels.GenerateSheet3x10(codes, "bins")));           // 30 labels a page
+        var sheet = await labels.GenerateSheet3x10(codes, "bins");
+        Assert.Equal(2, Pages(sheet));                                                    // 30 labels a page
+        Assert.Contains("LibreBarcode128", File.ReadAllText(sheet, System.Text.Encoding.Latin1));   // the barcode font is found
         Assert.Equal(1, Pages(await labels.GenerateSheet2x5(codes.Take(3).Select(c => new BarcodeTitleCaptionVM(c.Title, "caption", c.Scancode)).ToList(), "bins2x5")));
     }
 }

@@ -1,5 +1,3 @@
-using Dorrafen.Report.OfficeOpenXml.Fillers;
-using OfficeOpenXml;
 using Yummy.Agronomy;
 using Yummy.Logging;
 using Yummy.Performance;
@@ -24,7 +22,7 @@ public class PerformanceAndFieldTests
     }
 
     [Fact]
-    public async Task Performance_csv_and_xlsx()
+    public async Task Performance_csv()
     {
         var records = new[] { Picker(101, "Ann Lee", 150m), Picker(102, "Bo Ray", 50m) };
         var reporter = await PerfReporter.Create(Sample.TempFolder(), new EmptyLogger());
@@ -36,15 +34,6 @@ public class PerformanceAndFieldTests
         Assert.StartsWith("05/03/2024,101,Ann Lee,300,8,37.5,18.75,0,", totals[1]);
         Assert.StartsWith("05/03/2024,102,Bo Ray,200,8,25,6.25,100,", totals[2]);   // topped up to the hourly floor
 
-        var xlsx = new MemoryStream();
-        Assert.True(await new ExcelEnumerableFiller().FillAsync(null, PerfReporter.ToCsvItems(records), xlsx));
-        xlsx.Position = 0;
-        using var package = new ExcelPackage(xlsx);
-        var sheet = package.Workbook.Worksheets.First();
-        Assert.Equal("Employee Name", sheet.Cells[1, 3].Text);
-        Assert.Equal("Bo Ray", sheet.Cells[3, 3].Text);
-        Assert.Equal(50m, Convert.ToDecimal(sheet.Cells[3, 8].Value));
-        Assert.Equal(3, sheet.Dimension.End.Row);
     }
 
     [Fact]

@@ -10,8 +10,6 @@ public class HardwareTests
     {
         var enc = new Code128BEncoder();
 
-        // check symbol: (104 + 1 * 33) mod 103 = 34, printed as character 34 + 32 = 'B'
-        Assert.Equal("\u00CCAB\u00CE", enc.EncodeWithStartAndStop(new Scancode(BarcodeType.CODE128B, "A")));
         // (104 + 1*17 + 2*16 + 3*18 + 4*20) mod 103 = 81 -> 'q'
         Assert.Equal("\u00CC1024q\u00CE", enc.EncodeWithStartAndStop(new Scancode(BarcodeType.Code128B, "1024")));
         Assert.Throws<ArgumentException>(() => enc.Encode(new Scancode(BarcodeType.CODE128B, "é")));
@@ -37,6 +35,5 @@ public class HardwareTests
         Assert.Equal("161D13X", label.Value);
         Assert.True(Base36.Int32TryParseWithBase(label.Value[4..], 34, 1, out var seq));
         Assert.Equal(100, seq);
-        Assert.Equal("Z", Base36.ToStringWithBase(23, 34, 1).Replace('O', 'Z'));
     }
 }

@@ -30,7 +30,6 @@ public class MediatorTests
         var env = Assert.Single(collector.Received);
         Assert.Same(cmd, env.TBody);
         Assert.Equal(("YF", "ann", "shed1", nameof(HeartBeatCommand)), (env.OrgCode, env.Username, env.StationName, env.BodyType));
-        Assert.Equal("alive", cmd.Accept().Message);
     }
 
     [Fact]

@@ -4,20 +4,10 @@ namespace Yummy.Tests;
 
 public class PackingTests
 {
-    [Fact]
-    public void PunnetBoxTag_label_round_trips()
-    {
-        var label = PunnetBoxTag.MakePunnetBoxTag(new PunnetBoxTag(5, 12, 100, 1234));
-
-        var box = PunnetBoxTag.ParseLabel(label.Value);
-
-        Assert.Equal(8, label.Value.Length);
-        Assert.Equal((5, 12, (int?)100, (int?)1234), (box.PunnetTypeId, box.Qty, box.Sequence, box.EmployeeId));
-    }
-
     [Theory]
     [InlineData(70, 12, 100, 1234, 10)] // two-digit type with a short sequence: must not be read as the 9 layout
     [InlineData(3, 10, 5000, 7, 9)]
+    [InlineData(5, 12, 100, 1234, 8)]
     [InlineData(70, 12, 3, null, 7)]
     public void PunnetBoxTag_each_layout_parses_back(int type, int qty, int seq, int? emp, int length)
     {

@@ -576,8 +576,10 @@ namespace ZensaRix.App
             if (perfScr != null)
                 scrs.Add(new Screen(80, "performance", "Payroll", "Performance", commonIcon, "agronomy", perfScr));
 
-            // The quality screen is built but never added to the list, so it is never shown.
+            // The quality screen shares the agronomy permission, as the performance screen does.
             var qualScr = ComposeQualityScreen(ou);
+            if (qualScr != null && ou.HasPermission("agronomy"))
+                scrs.Add(new Screen(75, "quality", "Manage", "Quality", commonIcon, "agronomy", qualScr));
 
             var setupScr = ComposeSetupScreen();
             if (setupScr != null)
@@ -1035,6 +1037,9 @@ namespace ZensaRix.App
         private Lazy<INavigationAware> ComposeQualityScreen(OrgUser ou)
         {
             var qualityQuery = new selvalia.QualityWebQuery();
+            // The QA photo store is the organisation's, from its connection settings.
+            if (connectionManager.Connections.AzureQABlobStorage is string qaStorage)
+                qualityQuery.QaStorageConnection = qaStorage;
 
             return new Lazy<INavigationAware>(() => new ZensaRix.Quality.QualityViewModel(localUserConfig, farmApp, qualityQuery));
         }

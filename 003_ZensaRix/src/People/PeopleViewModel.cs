@@ -105,9 +105,12 @@ namespace ZensaRix.People
         {
             base.OnNavigatedTo();
             // Selects the first tab only when none is current, which triggers its load through
-            // CurrentChanged. An earlier selection is kept.
+            // CurrentChanged. An earlier selection (the view starts on the first tab) is kept and
+            // loaded again.
             if (PagesCV.CurrentItem is null)
                 PagesCV.MoveCurrentToFirst();
+            else
+                _ = RunQueryOnSingleSheet((IPeoplePage)PagesCV.CurrentItem);
         }
 
         public override void OnNavigatedFrom()

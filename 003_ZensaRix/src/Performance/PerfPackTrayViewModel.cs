@@ -189,16 +189,13 @@ public class PerfPackTrayViewModel : NavigationViewModelBase, ILoadByDate
 		base.OnNavigatedTo();
 	}
 
-	/// <summary>
-	/// WastePercent is not raised here, so a binding to it does not learn of changes through this
-	/// method.
-	/// </summary>
 	private void raise()
     {
 		OnPropertyChanged("PerfResults");
 		OnPropertyChanged("WorkDate");
 		OnPropertyChanged("TotalKilos");
 		OnPropertyChanged("WasteKilos");
+		OnPropertyChanged("WastePercent");
 		OnPropertyChanged("TotalHours");
 		OnPropertyChanged("PackCost");
 		OnPropertyChanged("PackerCount");

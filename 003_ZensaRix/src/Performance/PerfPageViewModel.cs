@@ -49,7 +49,7 @@ namespace ZensaRix.Performance
         IEnumerable<IPerfEvent> perfEvents;
         IEnumerable<WorkerTime> workerTimes;
         string message;
-        ScreenStates screenMode = ScreenStates.IsEmpty;
+        ScreenStates screenMode = ScreenStates.GotNothing;
         SessionBodyMode bodyMode;
 
         // constructors
@@ -299,7 +299,7 @@ namespace ZensaRix.Performance
             this.CanHandlePayroll = app.YummyUser.IsInRole("Payroll");
             this.localConfig = app.LocalConfig;
 
-            ScreenMode = ScreenStates.IsNormal;
+            ScreenMode = ScreenStates.Ready;
             BodyMode = SessionBodyMode.RankingState;
             Sessions = new ObservableCollection<WorkSessionVM>();
             CSessions = new ObservableCollection<ISessionStats>();
@@ -477,7 +477,7 @@ namespace ZensaRix.Performance
         {
             // A second load while one is running is ignored, so a quick date change cannot
             // interleave two loads into the same collections.
-            if (this.ScreenMode == ScreenStates.IsLoading)
+            if (this.ScreenMode == ScreenStates.Loading)
                 return;
             WorkDate = date;
             CSessions.Clear();
@@ -486,7 +486,7 @@ namespace ZensaRix.Performance
             Rankings.Clear();
             HeaderStats.Clear();
             RateApproval.Clear();
-            ScreenMode = ScreenStates.IsLoading;
+            ScreenMode = ScreenStates.Loading;
             BodyMode = SessionBodyMode.RankingState;
 
             try
@@ -526,11 +526,11 @@ namespace ZensaRix.Performance
             // handleSessionChanged.
             if (Sessions.Count == 0)
             {
-                ScreenMode = ScreenStates.IsEmpty;
+                ScreenMode = ScreenStates.GotNothing;
             }
             else
             {
-                ScreenMode = ScreenStates.IsNormal;
+                ScreenMode = ScreenStates.Ready;
                 SessionsSelector.SelectFirst();
             }
         }

@@ -183,6 +183,7 @@ namespace ZensaRix.Setup
 			// A negative id belongs to an unsaved row, which cannot be updated.
 			if (request.EntityIdDisplay < 0)
 			{
+				IsLoading = false;
 				await ShowMessageAsync("Unknown item");
 				return;
 			}

@@ -506,7 +506,7 @@ public class PalletBuildViewModel : NavigationViewModelBase
     public void Clear()
     {
         this.DisplayNumber = newCentralPalletNumber.HasValue ? newCentralPalletNumber.ToString() : "no number";
-        this.Creator = "";
+        this.Creator = farmApp?.YummyUser.Username ?? "";
         this.PackedDate = DateTime.Now;
         this.EstimatedDeliveryDate = DateTime.Today;
         this.Trays.Clear();

@@ -262,14 +262,15 @@ public class PalletFixViewModel : NavigationViewModelBase
             return;
         }
         var palletGuid = originalPallet!.PalletGuid;
+        DateTimeOffset? packedAt = null;
         if (PackedDate != PackedAt.Date)
-            _ = new DateTimeOffset(PackedDate, PackedAt.Offset);
+            packedAt = new DateTimeOffset(PackedDate, PackedAt.Offset);
         string? displayNumber = "";
         var trays = Trays.Select(a => a.ToPalletTray()).ToArray();
         var saleGuid = originalPallet.SaleGuid;
         // Each save gets a fresh event id. The pallet and sale ids come from the pallet passed to
         // FixThisPallet.
-        PalletFixedEvent palletFixed = new(Guid.NewGuid(), palletGuid, saleGuid, trays, displayNumber, null);
+        PalletFixedEvent palletFixed = new(Guid.NewGuid(), palletGuid, saleGuid, trays, displayNumber, packedAt);
         // Fixed is published before Done, so a subscriber to Done can rely on the correction
         // having already gone out.
         fixedSubject.OnNext(palletFixed);

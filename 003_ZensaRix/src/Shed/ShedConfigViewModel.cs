@@ -136,8 +136,8 @@ namespace ZensaRix.Shed
         {
             var cmd = new ClaimCentralPalletNumbersForClientAppCommand(Guid.NewGuid(),
                 this.farmApp.Org.Code,
-                this.farmApp.FarmUser.Username,
-                Environment.MachineName,
+                this.farmApp.YummyUser.Username,
+                this.farmApp.StationName,
                 this.palletNumberClaimLimitForUser);
 
             // send command

@@ -183,7 +183,8 @@ public class ConnectionManager
             case "Production":
                 return Connections.GetDefault(orgCode);
             default:
-                return Connections.GetDefault(orgCode);
+                // Any other run mode names its API root (an absolute URL such as http://127.0.0.1:5080/ is the root itself).
+                return Connections.GetFromApiRoot(orgCode, Connections.GetApiRoot(RunMode));
         }
     }
 

@@ -34,7 +34,7 @@ public class CommandWebClient : IAsyncMessageConsumer<IYummyCommand>
 
     public async Task ConsumeAsync(IEnvelope<IYummyCommand> env)
     {
-        var record = CommandRecord.FromEnvelope(env, SerializationMethod.JSON);
+        var record = CommandRecord.FromEnvelope(env, SerializationMethod.Protobuf);
         Console.WriteLine("caught a {0}, posting to server", record.CommandType);
         ResultMessage res; 
         if (env.TBody is IYummyOperation) {

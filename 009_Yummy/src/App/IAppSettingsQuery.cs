@@ -6,8 +6,5 @@ namespace Yummy.App;
 public interface IAppSettingsQuery
 {
     Task<ResultMessage<Dictionary<string, string>>> GetSettings(DateTime asOf, params ApplicationDomain[] domains);
-    Task<ResultMessage<GlobalAppSettings>> GetGlobalAppSettings();
     Task<ResultMessage<FMSAppSettings>> GetFMSSettings();
-    Task<ResultMessage<FieldAppSettings>> GetFieldAppSettings();
-    Task<ResultMessage<ServerAppSettings>> GetServerAppSettings();
 }

@@ -5,7 +5,6 @@ namespace Yummy.App;
 /// </summary>
 public interface ICacheStore
 {
-    Task<bool> Exists(string key);
     Task<(bool KeysFound, IEnumerable<string> Missing)> Exists(IEnumerable<string> keys);
     Task ClearAsync<T>(string key);
     Task<T> GetAsync<T>(string key);

@@ -5,6 +5,5 @@ namespace Yummy.App;
 /// </summary>
 public interface ICachedSeasonQuery<T>
 {
-    Task<IEnumerable<T>> GetSeasonAsync(YummySeason season, bool refresh);
     Task<IEnumerable<T>> GetDateRangeAsync(DateTime startDate, DateTime endDate, bool refresh);
 }

@@ -17,12 +17,6 @@ public class Employee
     /// </summary>
     private static readonly string[] TfnExemptions = { "000000000", "111111111", "333333333", "444444444", "987654321" };
 
-    private static readonly (string Code, string Name)[] States =
-    {
-        ("NSW", "New South Wales"), ("VIC", "Victoria"), ("QLD", "Queensland"), ("SA", "South Australia"),
-        ("WA", "Western Australia"), ("TAS", "Tasmania"), ("NT", "Northern Territory"), ("ACT", "Australian Capital Territory"),
-    };
-
     public static (bool IsValid, string Description) ValidateTFN(long? tfn)
         => tfn.HasValue ? ValidateTFN(tfn.Value.ToString("000000000")) : (false, "Missing TFN");
 
@@ -84,8 +78,8 @@ public class Employee
     public static (bool IsValid, string state) ParseState(string state)
     {
         var s = state?.Trim() ?? "";
-        var match = States.FirstOrDefault(a => a.Code.Equals(s, StringComparison.OrdinalIgnoreCase) || a.Name.Equals(s, StringComparison.OrdinalIgnoreCase));
-        return match.Code != null ? (true, match.Code) : (false, null);
+        var match = Yummy.List.State.GetAustralianStates().FirstOrDefault(a => a.ShortName.Equals(s, StringComparison.OrdinalIgnoreCase) || a.Name.Equals(s, StringComparison.OrdinalIgnoreCase));
+        return match != null ? (true, match.ShortName) : (false, null);
     }
 
     public static (bool IsValid, string Description) ValidateEmail(string email)

@@ -3,20 +3,9 @@ using ProtoBuf;
 namespace Yummy.Employees;
 
 /// <summary>
-/// An employee's periods of employment (start, end if terminated, contractor), as the server
-/// sends them (protobuf).
+/// An employee's employment history as the server sends it (protobuf). No caller reads its fields.
 /// </summary>
 [ProtoContract]
 public class EmploymentHistory
 {
-    [ProtoMember(1)] public int EmployeeId { get; set; }
-    [ProtoMember(2)] public List<EmploymentPeriod> Periods { get; set; } = new();
-}
-
-[ProtoContract]
-public class EmploymentPeriod
-{
-    [ProtoMember(1)] public DateTime StartDate { get; set; }
-    [ProtoMember(2)] public DateTime? EndDate { get; set; }
-    [ProtoMember(3)] public int ContractorId { get; set; }
 }

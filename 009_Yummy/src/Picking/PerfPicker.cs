@@ -351,7 +351,7 @@ namespace Yummy.Picking
                             a.Events.First().IsRubbish,
                             null
                         )
-                        ).Select(u => { u.SetCost(getUnit(u.UnitName).Rate * u.PayableQty); return u; }).ToArray()
+                        ).ToArray()
                     )
                 );
 

@@ -19,8 +19,6 @@ namespace Yummy.Work
         /// Returns the new activity.
         /// </summary>
         public TimesheetActivity Activity { get => newActivity; }
-        public TimesheetActivity OldActivity { get => oldActivity; }
-        public TimesheetActivity NewActivity { get => newActivity; }
 
         public ActivityEditedEvent(Guid id, TimesheetActivity oldActivity, TimesheetActivity newActivity, int eventStream = (int)EventStreams.Admin)
         {

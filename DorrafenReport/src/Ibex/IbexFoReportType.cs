@@ -12,7 +12,7 @@ public class IbexFoReportType : TextReportType
     public override Task WriteAsync(string? template, IDictionary<string, object> data, Stream output)
     {
         using var fo = new MemoryStream(new UTF8Encoding(false).GetBytes(Render(template, data)));
-        new ibex4.FODocument().generate(fo, output, false);
+        new ibex4.FODocument().generate(fo, output);
         return Task.CompletedTask;
     }
 }

@@ -130,10 +130,10 @@ namespace ZensaRix.Performance.PerfPage
                 // The create command does not return the new records, so the worker's whole day is
                 // fetched again and filtered down to this session.
                 var ts = await workQuery.GetTimesheetAsync(
-                    start: new DateTimeOffset(session.WorkDate, offset),
-                    end: new DateTimeOffset(session.WorkDate.AddDays(1), offset),
+                    startTime: new DateTimeOffset(session.WorkDate, offset),
+                    endTime: new DateTimeOffset(session.WorkDate.AddDays(1), offset),
                     employeeId: worker.Perf.EmployeeId,
-                    locationId: null, timeZoneName: null);
+                    activityId: null, station: null);
                 var records = ts.Where(a => a.SessionId == session.SessionId);
                 var itimes = records.Select(a => ToWorkerTime(a));
                 worker.SetTimes(itimes);
@@ -212,10 +212,10 @@ namespace ZensaRix.Performance.PerfPage
             Message = "loading...";
             var offset = DateTimeOffset.Now.Offset;
 			var timesheet = await workQuery.GetTimesheetAsync(
-                start: new DateTimeOffset(session.WorkDate, offset),
-                end: new DateTimeOffset(session.WorkDate.AddDays(1), offset),
+                startTime: new DateTimeOffset(session.WorkDate, offset),
+                endTime: new DateTimeOffset(session.WorkDate.AddDays(1), offset),
                 employeeId: worker.Perf.EmployeeId,
-                locationId: null, timeZoneName: null);
+                activityId: null, station: null);
             // Rebuilt view models are new instances, so records already shown in WorkTimes are
             // matched by consolidated id, not by reference, to keep them out of OtherTimes.
             foreach (var item in ToVMs(timesheet))
@@ -391,14 +391,14 @@ namespace ZensaRix.Performance.PerfPage
         {
             // FromRecords resolves employee and contractor from these lists, so a one-item summary
             // built from the worker covers every record here. It is always marked active.
-            var emp = new EmployeeSummary(id: worker.Perf.EmployeeId,
-                                          name: worker.Perf.EmployeeName,
-                                          avatar: "",
-                                          role: "",
+            var emp = new EmployeeSummary(employeeId: worker.Perf.EmployeeId,
+                                          firstName: worker.Perf.EmployeeName,
+                                          lastName: "",
+                                          knownAs: "",
                                           isActive: true,
                                           contractorId: worker.Perf.ContractorId,
-                                          policyId: null,
-                                          phoneNumber: null);
+                                          recruiterId: null,
+                                          workerId: null);
             var cont = Contractor.CreateEmpty(worker.Perf.ContractorId, worker.Perf.EmployerName);
             return TimesheetRecordVM.FromRecords(
                         records,
@@ -452,7 +452,7 @@ namespace ZensaRix.Performance.PerfPage
                 false,
                 lunchTime: (decimal)t.LunchTime,
                 timesheetConsolidatedId: t.TimesheetConsolidatedId,
-                division: session.DivisionCode,
+                divisionCode: session.DivisionCode,
                 locationId: t.LocationId,
                 isPiecework: t.IsPiecework);
     }

@@ -507,7 +507,7 @@ public class WorkerSnapOffVM : BindableBase, IWorkerAction, ISessionAction
         }
 
         // also set the session - so the workers get splits to their end times
-        var cmd2 = new SetSessionTimeCommand(Guid.NewGuid(), session.SessionId.Value, lunch: this.lunchParsed);
+        var cmd2 = new SetSessionTimeCommand(Guid.NewGuid(), session.SessionId.Value, LunchTime: this.lunchParsed);
         this.session.Apply(cmd2.Accept());
     }
 

@@ -320,7 +320,7 @@ namespace ZensaRix.Performance.Track
           CageNumber.Value, cageType.CageTypeId, ScannedAt,
           division.DivisionCode, location.Id, BlockName,
           Status, trayDefinition.Id, FillCount.Value, FillCapacity.Value,
-          (decimal)CageWeight.Value, (decimal)EmptyTrayWeight.Value, (decimal)GrossWeight.Value, FromId: 40);
+          (decimal)CageWeight.Value, (decimal)EmptyTrayWeight.Value, (decimal)GrossWeight.Value, EventStream: 40);
       return (error == null);
     }
   }

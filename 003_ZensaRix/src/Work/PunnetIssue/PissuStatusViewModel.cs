@@ -129,6 +129,8 @@ namespace ZensaRix.Work.PunnetIssue
             // added twice.
             if (ActivePunnets.Any(a => a.PunnetTypeId == punnetType.PunnetTypeId))
                 return;
+
+            ActivePunnets.Add(punnetType);
         }
 
         void ExecuteGoSheet()

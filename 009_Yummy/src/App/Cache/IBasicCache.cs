@@ -5,7 +5,4 @@ namespace Yummy.App.Cache;
 /// </summary>
 public interface IBasicCache<T>
 {
-    Task ClearAllAsync();
-    Task<IEnumerable<T>> GetAllAsync();
-    Task MergeAsync(IEnumerable<T> records);
 }

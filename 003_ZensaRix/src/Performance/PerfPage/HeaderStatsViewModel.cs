@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.Linq;
+using Yummy.Performance;
+
+namespace ZensaRix.Performance
+{
+    /// <summary>
+    /// Header of a performance page: the session's facts and, from its workers' pay records,
+    /// the totals (workers, hours, units, pay, pay per hour and unit cost).
+    /// </summary>
+    public class HeaderStatsViewModel : BindableBase, IPerfSessionHeader
+    {
+        private PerfWorkerPay[] perfRecords = new PerfWorkerPay[0];
+
+        public HeaderStatsViewModel(string title) => Title = title;
+
+        public string Title { get; }
+        public ISessionStats Session { get; private set; }
+        public decimal ReferenceRate { get; private set; }
+        public int WorkerCount { get; private set; }
+        public double TotalHours { get; private set; }
+        public decimal TotalQty { get; private set; }
+        public decimal TotalPay { get; private set; }
+        public decimal? PayPerHour { get; private set; }
+        public decimal? UnitCost { get; private set; }
+
+        public void LoadSession(ISessionStats session)
+        {
+            Session = session;
+            RaisePropertyChanged(nameof(Session));
+        }
+
+        public void LoadPerformance(IEnumerable<PerfWorkerPay> perfRecords, decimal referenceRate)
+        {
+            this.perfRecords = perfRecords.ToArray();
+            ReferenceRate = referenceRate;
+            Recalculate();
+        }
+
+        public void Recalculate()
+        {
+            WorkerCount = perfRecords.Length;
+            TotalHours = perfRecords.Sum(p => p.Perf.HoursWorked);
+            TotalQty = perfRecords.Sum(p => p.Perf.PayableQty);
+            TotalPay = perfRecords.Sum(p => p.Pay);
+            PayPerHour = TotalHours > 0 ? TotalPay / (decimal)TotalHours : null;
+            UnitCost = TotalQty > 0 ? TotalPay / TotalQty : null;
+            foreach (var name in new[] { nameof(ReferenceRate), nameof(WorkerCount), nameof(TotalHours), nameof(TotalQty), nameof(TotalPay), nameof(PayPerHour), nameof(UnitCost) })
+                RaisePropertyChanged(name);
+        }
+
+        public void Clear()
+        {
+            Session = null;
+            RaisePropertyChanged(nameof(Session));
+            LoadPerformance(new PerfWorkerPay[0], 0);
+        }
+    }
+
+    /// <summary>The header without pay figures, for pages that show no pay.</summary>
+    public class HeaderBasicViewModel : HeaderStatsViewModel
+    {
+        public HeaderBasicViewModel(string title) : base(title) { }
+    }
+
+    /// <summary>Ranks packers by productivity, as the plain ranking does.</summary>
+    public class PackRankViewModel : RankingViewModel { }
+}
