@@ -20,6 +20,7 @@ namespace ZensaRix.CommonViews
             toDate = DateTime.Today;
             PreviousCommand = new DelegateCommand(() => step(-1), () => !IsWorking);
             NextCommand = new DelegateCommand(() => step(1), () => !IsWorking);
+            SpanCommand = new DelegateCommand<string>(setSpan, _ => !IsWorking);
         }
 
         /// <summary>
@@ -30,6 +31,8 @@ namespace ZensaRix.CommonViews
 
         public DelegateCommand PreviousCommand { get; }
         public DelegateCommand NextCommand { get; }
+        /// <summary>"day", "week", "month" or "quarter": that span around FromDate.</summary>
+        public DelegateCommand<string> SpanCommand { get; }
 
         private DateTime fromDate;
         public DateTime FromDate { get => fromDate; private set { fromDate = value; RaisePropertyChanged("FromDate"); } }
@@ -50,6 +53,7 @@ namespace ZensaRix.CommonViews
                 RaisePropertyChanged("IsWorking");
                 PreviousCommand.RaiseCanExecuteChanged();
                 NextCommand.RaiseCanExecuteChanged();
+                SpanCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -64,6 +68,20 @@ namespace ZensaRix.CommonViews
             FromDate = from.Date;
             ToDate = to.Date;
             periodChanged.OnNext((FromDate, Add24HoursToEndTime ? ToDate.AddDays(1) : ToDate));
+        }
+
+        private void setSpan(string span)
+        {
+            var month = new DateTime(FromDate.Year, FromDate.Month, 1);
+            var quarter = month.AddMonths(-((FromDate.Month - 1) % 3));
+            var monday = YummyWeek.GetMondayBack(FromDate);
+            switch (span)
+            {
+                case "day": SetPeriod(FromDate, FromDate); break;
+                case "week": SetPeriod(monday, monday.AddDays(6)); break;
+                case "month": SetPeriod(month, month.AddMonths(1).AddDays(-1)); break;
+                case "quarter": SetPeriod(quarter, quarter.AddMonths(3).AddDays(-1)); break;
+            }
         }
 
         /// <summary>
