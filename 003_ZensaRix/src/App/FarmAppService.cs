@@ -603,6 +603,8 @@ namespace ZensaRix.App
         {
             eventSyncer.Stop();
             eventSyncer = null;
+            // Ends the KeepSyncersUpdated loop started by the shell, before the slaves go.
+            syncMaster.StopSyncer();
             ((IDisposable)syncMaster).Dispose();       // Dispose the sync services 
         }
 
@@ -1038,8 +1040,11 @@ namespace ZensaRix.App
         {
             var qualityQuery = new selvalia.QualityWebQuery();
             // The QA photo store is the organisation's, from its connection settings.
-            if (connectionManager.Connections.AzureQABlobStorage is string qaStorage)
+            if (connectionManager.Connections.AzureQABlobStorage is { Length: > 0 } qaStorage)
                 qualityQuery.QaStorageConnection = qaStorage;
+            // The quality API address can be set in the local config ("QualityApiUri").
+            if (Uri.TryCreate(localUserConfig.Get("QualityApiUri"), UriKind.Absolute, out var qualityApi))
+                qualityQuery.ApiUri = qualityApi;
 
             return new Lazy<INavigationAware>(() => new ZensaRix.Quality.QualityViewModel(localUserConfig, farmApp, qualityQuery));
         }
