@@ -35,9 +35,7 @@ namespace Imageflow.Fluent
         public BitmapEncoder Create() => new PngBitmapEncoder();
     }
 
-    public interface IBytesSource { byte[] GetBytes(); }
-
-    public class BytesSource : IBytesSource
+    public class BytesSource
     {
         private readonly byte[] bytes;
         public BytesSource(byte[] bytes) { this.bytes = bytes; }
@@ -66,7 +64,7 @@ namespace Imageflow.Fluent
             return new BuildNode(this, s => s);
         }
 
-        public static Task<ImageInfo> GetImageInfo(IBytesSource source)
+        public static Task<ImageInfo> GetImageInfo(BytesSource source)
         {
             var bytes = source.GetBytes();
             var frame = Load(bytes);
@@ -84,9 +82,6 @@ namespace Imageflow.Fluent
         {
             if (b.Length > 3 && b[0] == 0x89 && b[1] == 0x50 && b[2] == 0x4E && b[3] == 0x47) return "image/png";
             if (b.Length > 2 && b[0] == 0xFF && b[1] == 0xD8) return "image/jpeg";
-            if (b.Length > 2 && b[0] == 'G' && b[1] == 'I' && b[2] == 'F') return "image/gif";
-            if (b.Length > 1 && b[0] == 'B' && b[1] == 'M') return "image/bmp";
-            if (b.Length > 11 && b[8] == 'W' && b[9] == 'E' && b[10] == 'B' && b[11] == 'P') return "image/webp";
             return "application/octet-stream";
         }
 
@@ -181,7 +176,7 @@ namespace Imageflow.Fluent
         public int IoId { get; }
         public int Width { get; }
         public int Height { get; }
-        public ArraySegment<byte>? TryGetBytes() => bytes == null ? null : new ArraySegment<byte>(bytes);
+        public ArraySegment<byte>? TryGetBytes() => new ArraySegment<byte>(bytes);
     }
 
     public class BuildJobResult

@@ -67,7 +67,6 @@ namespace ZensaRix.Payroll
             PdfCommand = new DelegateCommand(() => payslipPDFed.OnNext(PayslipId), () => loaded != null && !IsWorking);
             GeneratePieceworkRecordCommand = new DelegateCommand(() => pieceworkRecordGenerated.OnNext(this), () => canEdit);
             AddItemCommand = new DelegateCommand(() => Items.Add(new ItemRow { PayslipItemTypeId = ItemTypes.FirstOrDefault()?.Id ?? 0 }), () => canEdit);
-            RemoveItemCommand = new DelegateCommand<ItemRow>(row => Items.Remove(row), row => canEdit && row != null);
         }
 
         public IObservable<PayslipEditViewModel> PayslipSaved => payslipSaved.AsObservable();
@@ -92,7 +91,6 @@ namespace ZensaRix.Payroll
         public DelegateCommand PdfCommand { get; }
         public DelegateCommand GeneratePieceworkRecordCommand { get; }
         public DelegateCommand AddItemCommand { get; }
-        public DelegateCommand<ItemRow> RemoveItemCommand { get; }
 
         public ObservableCollection<ItemRow> Items { get; } = new ObservableCollection<ItemRow>();
         public IReadOnlyList<Contractor> Contractors { get; private set; } = Array.Empty<Contractor>();
@@ -211,7 +209,6 @@ namespace ZensaRix.Payroll
             PdfCommand?.RaiseCanExecuteChanged();
             GeneratePieceworkRecordCommand?.RaiseCanExecuteChanged();
             AddItemCommand?.RaiseCanExecuteChanged();
-            RemoveItemCommand?.RaiseCanExecuteChanged();
         }
     }
 }

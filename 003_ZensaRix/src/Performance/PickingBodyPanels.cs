@@ -12,28 +12,15 @@ using Yummy.Types;
 
 namespace ZensaRix.Performance
 {
-    /// <summary>
-    /// Body panel listing the day's weigh-ins, newest first, narrowed to one picker when an
-    /// employee id is typed, to track down odd weights.
-    /// </summary>
+    /// <summary>Body panel listing the day's weigh-ins, newest first, to track down odd weights.</summary>
     public class DetectiveViewModel : BindableBase
     {
-        private readonly PickingWeighInStats[] all;
-        private string employeeFilter;
-
         public DetectiveViewModel(IEnumerable<PickingWeighInStats> weighIns, IMessageStream messageStream)
         {
-            all = (weighIns ?? Enumerable.Empty<PickingWeighInStats>()).OrderByDescending(w => w.WeighedAt).ToArray();
+            WeighIns = (weighIns ?? Enumerable.Empty<PickingWeighInStats>()).OrderByDescending(w => w.WeighedAt).ToArray();
         }
 
-        public IEnumerable<PickingWeighInStats> WeighIns =>
-            int.TryParse(employeeFilter, out var id) ? all.Where(w => w.EmployeeId == id) : all;
-
-        public string EmployeeFilter
-        {
-            get => employeeFilter;
-            set { employeeFilter = value; OnPropertyChanged(nameof(EmployeeFilter)); OnPropertyChanged(nameof(WeighIns)); }
-        }
+        public PickingWeighInStats[] WeighIns { get; }
     }
 
     /// <summary>Body panel with one unit's weigh-ins and its average net weight per tray.</summary>

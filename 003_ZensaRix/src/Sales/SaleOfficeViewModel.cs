@@ -210,12 +210,6 @@ namespace ZensaRix.Sales
         }
 
         /// <summary>
-        /// Wraps an event for the local sale as this user and station, typed so Sale.Apply finds its overload.
-        /// </summary>
-        private IEnvelope<T> envelop<T>(T msg) where T : IMessage =>
-            Envelope<T>.Create(msg, app.Org.Code, app.YummyUser.Username, app.StationName);
-
-        /// <summary>
         /// Comment save is enabled only when the text differs from the last saved or loaded value.
         /// Once the event has been sent, originalComment is reset, which disables the command
         /// again.
@@ -228,7 +222,7 @@ namespace ZensaRix.Sales
             }
             var msg = new SaleCommentChangedEvent(Guid.NewGuid(), currentSale.SaleGuid.Value, this.Comment);
             await this.mediator.SendAsync<SaleCommentChangedEvent>(msg);
-            currentSale.Apply(envelop(msg));
+            currentSale.Apply(msg.Envelop(app));
 
             originalComment = comment;
             SaveCommentCommand.RaiseCanExecuteChanged();
@@ -259,7 +253,7 @@ namespace ZensaRix.Sales
             }
             var msg = NewCharge.Save();
             await this.mediator.SendAsync<SaleChargeAddedEvent>(msg);
-            currentSale.Apply(envelop(msg));
+            currentSale.Apply(msg.Envelop(app));
 
             loadSaleCharges();
             recalculate();
@@ -277,7 +271,7 @@ namespace ZensaRix.Sales
             }
             var msg = vm.Delete();
             await this.mediator.SendAsync<SaleChargeDeletedEvent>(msg);
-            currentSale.Apply(envelop(msg));
+            currentSale.Apply(msg.Envelop(app));
             loadSaleCharges();
             recalculate();
         }
@@ -294,7 +288,7 @@ namespace ZensaRix.Sales
             }
             var msg = NewPayment.Save();
             await this.mediator.SendAsync<SalePaymentAddedEvent>(msg);
-            currentSale.Apply(envelop(msg));
+            currentSale.Apply(msg.Envelop(app));
 
             loadSalePayments();
             recalculate();
@@ -314,7 +308,7 @@ namespace ZensaRix.Sales
             }
             var msg = vm.Delete();
             await this.mediator.SendAsync<SalePaymentDeletedEvent>(msg);
-            currentSale.Apply(envelop(msg));
+            currentSale.Apply(msg.Envelop(app));
             loadSalePayments();
             recalculate();
         }
@@ -461,7 +455,7 @@ namespace ZensaRix.Sales
         {
             var msg = new Yummy.Sales.SaleChargeAddedEvent(Guid.NewGuid(), currentSale.SaleGuid.Value, ch);
             await this.mediator.SendAsync<SaleChargeAddedEvent>(msg);
-            currentSale.Apply(envelop(msg));
+            currentSale.Apply(msg.Envelop(app));
         }
 
         public async Task Load(Sale sale)

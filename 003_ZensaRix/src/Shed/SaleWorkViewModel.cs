@@ -18,6 +18,7 @@ using Yummy.Packing;
 using Yummy.Sales;
 using Yummy.Types;
 using ZensaRix.Printing;
+using ZensaRix.Sales;
 
 namespace ZensaRix.Shed
 {
@@ -436,12 +437,6 @@ namespace ZensaRix.Shed
             return this.IsDeleting;
         }
 
-        /// <summary>
-        /// Wraps an event for the local sale as this user and station, typed so Sale.Apply finds its overload.
-        /// </summary>
-        private IEnvelope<T> envelop<T>(T msg) where T : IMessage =>
-            Envelope<T>.Create(msg, this.farmApp.Org.Code, this.farmApp.YummyUser.Username, this.farmApp.StationName);
-
         private async void ExecuteSaveComment()
         {
             if (this.SaleGuid == null)
@@ -454,7 +449,7 @@ namespace ZensaRix.Shed
 
             // The event is applied locally only after the send has finished. If SendAsync throws,
             // the saved comment baseline is left unchanged and Save stays enabled.
-            this.currentSale.Apply(envelop(msg));
+            this.currentSale.Apply(msg.Envelop(this.farmApp));
             // The text just sent becomes the new baseline, so CanSaveComment turns false until the
             // comment is edited again.
             this.originalComment = this.comment;
@@ -575,7 +570,7 @@ namespace ZensaRix.Shed
             this.IsPosted = true;
             var msg = new SalePostedEvent(Guid.NewGuid(), (Guid)this.SaleGuid, (DateTimeOffset)this.DatePosted);
             await this.mediator.SendAsync(msg);
-            this.currentSale.Apply(envelop(msg));
+            this.currentSale.Apply(msg.Envelop(this.farmApp));
 
             this.PostMessage = "";
             this.IsPosting = false;
@@ -621,7 +616,7 @@ namespace ZensaRix.Shed
             await this.mediator.SendAsync(msg);
             // This overload receives the Pallet itself, so the sale can count its trays. TrayCount
             // is read back from the sale after Apply.
-            this.currentSale.Apply(envelop(msg), pallet);
+            this.currentSale.Apply(msg.Envelop(this.farmApp), pallet);
             this.TrayCount = this.currentSale.TrayCount;
             this.OnPropertyChanged(nameof(TrayCount));
 
@@ -642,7 +637,7 @@ namespace ZensaRix.Shed
 
             var msg = new PalletRemovedFromSaleEvent(Guid.NewGuid(), (Guid)this.SaleGuid, pallet.PalletGuid);
             await this.mediator.SendAsync(msg);
-            this.currentSale.Apply(envelop(msg));
+            this.currentSale.Apply(msg.Envelop(this.farmApp));
             this.TrayCount = this.currentSale.TrayCount;
             // Pallets is updated after the send completes, so if the send throws, the row stays on
             // screen and matches the sale.
@@ -699,7 +694,7 @@ namespace ZensaRix.Shed
             this.OnPropertyChanged(nameof(ShippedStatus));
             this.OnPropertyChanged(nameof(IsShipped));
             await this.mediator.SendAsync(msg);
-            this.currentSale.Apply(envelop(msg));
+            this.currentSale.Apply(msg.Envelop(this.farmApp));
         }
 
         #endregion

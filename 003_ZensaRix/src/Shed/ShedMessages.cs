@@ -1,4 +1,5 @@
 using System;
+using Yummy.App;
 using Yummy.Types;
 
 namespace ZensaRix.Shed
@@ -38,5 +39,12 @@ namespace ZensaRix.Sales
 
         public IEnvelope Envelop(string orgCode, string username, string stationName) =>
             Envelope<PullSaleChangesRequest>.Create(this, orgCode, username, stationName);
+    }
+
+    /// <summary>Wraps a sale event as this user and station, typed so Sale.Apply finds its overload.</summary>
+    public static class SaleEnvelope
+    {
+        public static IEnvelope<T> Envelop<T>(this T msg, FarmAppSettings app) where T : IMessage =>
+            Envelope<T>.Create(msg, app.Org.Code, app.YummyUser.Username, app.StationName);
     }
 }

@@ -16,7 +16,6 @@ namespace ZensaRix.Performance
 
         public string Title { get; }
         public ISessionStats Session { get; private set; }
-        public decimal ReferenceRate { get; private set; }
         public int WorkerCount { get; private set; }
         public double TotalHours { get; private set; }
         public decimal TotalQty { get; private set; }
@@ -33,7 +32,6 @@ namespace ZensaRix.Performance
         public void LoadPerformance(IEnumerable<PerfWorkerPay> perfRecords, decimal referenceRate)
         {
             this.perfRecords = perfRecords.ToArray();
-            ReferenceRate = referenceRate;
             Recalculate();
         }
 
@@ -45,7 +43,7 @@ namespace ZensaRix.Performance
             TotalPay = perfRecords.Sum(p => p.Pay);
             PayPerHour = TotalHours > 0 ? TotalPay / (decimal)TotalHours : null;
             UnitCost = TotalQty > 0 ? TotalPay / TotalQty : null;
-            foreach (var name in new[] { nameof(ReferenceRate), nameof(WorkerCount), nameof(TotalHours), nameof(TotalQty), nameof(TotalPay), nameof(PayPerHour), nameof(UnitCost) })
+            foreach (var name in new[] { nameof(WorkerCount), nameof(TotalHours), nameof(TotalQty), nameof(TotalPay), nameof(PayPerHour), nameof(UnitCost) })
                 RaisePropertyChanged(name);
         }
 

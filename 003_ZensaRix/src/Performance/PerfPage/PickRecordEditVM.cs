@@ -18,26 +18,22 @@ namespace ZensaRix.Performance.PerfPage
         private readonly PickRecordWebQuery pickRecordQuery;
         private readonly IMessageStream messageStream;
         private PickRecord record;
-        private PickActionMode mode;
         private string message;
 
         public PickRecordEditVM(PickRecordWebQuery pickRecordQuery, IMessageStream messageStream, TrayDefinitionLocalQuery trayDefinitionQuery)
         {
             this.pickRecordQuery = pickRecordQuery;
             this.messageStream = messageStream;
-            SetModeCommand = new DelegateCommand<PickActionMode?>(m => Mode = m ?? PickActionMode.View);
             DeleteCommand = new DelegateCommand(() => Send(new ClientDeletePickRecordCommand(Guid.NewGuid(), record.PickRecordGuid)), () => record != null);
             SaveWeightCommand = new DelegateCommand(() => Send(new UpdatePickRecordWeightCommand(Guid.NewGuid(), record.PickRecordGuid, NewNetWeight, record.EmptyWeight)), () => record != null);
             SaveEmployeeCommand = new DelegateCommand(() => Send(new UpdatePickRecordEmployeeCommand(Guid.NewGuid(), record.PickRecordGuid, NewEmployeeId)), () => record != null);
         }
 
         public PickRecord Record => record;
-        public PickActionMode Mode { get => mode; set { mode = value; RaisePropertyChanged(nameof(Mode)); } }
         public double NewNetWeight { get; set; }
         public int NewEmployeeId { get; set; }
         public string Message { get => message; private set { message = value; RaisePropertyChanged(nameof(Message)); } }
 
-        public DelegateCommand<PickActionMode?> SetModeCommand { get; }
         public DelegateCommand DeleteCommand { get; }
         public DelegateCommand SaveWeightCommand { get; }
         public DelegateCommand SaveEmployeeCommand { get; }
@@ -56,7 +52,6 @@ namespace ZensaRix.Performance.PerfPage
         public void Clear()
         {
             record = null;
-            Mode = PickActionMode.View;
             Message = null;
             Raise();
         }
@@ -65,7 +60,6 @@ namespace ZensaRix.Performance.PerfPage
         {
             var result = await messageStream.SendAsync(command);
             Message = result.Success ? "saved" : result.Message;
-            if (result.Success) Mode = PickActionMode.View;
         }
 
         private void Raise()
