@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Data;
 using Prism.Commands;
 using GalviVan.Payroll;
@@ -12,6 +13,7 @@ using Yummy.Contractors;
 using Yummy.Employees;
 using Yummy.Logging;
 using Yummy.Payroll;
+using Yummy.Reporter.Payroll;
 using Yummy.Types;
 using ZensaRix.Payroll.Stp;
 
@@ -60,6 +62,8 @@ namespace ZensaRix.Payroll
             PreviousWeekCommand = new DelegateCommand(() => { Week = Week.GetLastWeek(); ExecuteLoad(); }, () => !IsWorking);
             NextWeekCommand = new DelegateCommand(() => { Week = Week.GetNextWeek(); ExecuteLoad(); }, () => !IsWorking);
             CreateCommand = new DelegateCommand(ExecuteCreate, () => !IsWorking && stpService != null);
+            LoadFinalsCommand = new DelegateCommand(ExecuteLoadFinals, () => !IsWorking && stpService != null);
+            CreateFinalCommand = new DelegateCommand(ExecuteCreateFinal, () => !IsWorking && stpService != null);
             SignInCommand = new DelegateCommand(async () => Message = (await stpService.SignInAsync()).Message, () => stpService != null);
             SignOutCommand = new DelegateCommand(async () => Message = (await stpService.SignOutAsync()).Message, () => stpService != null);
         }
@@ -70,11 +74,20 @@ namespace ZensaRix.Payroll
         public DelegateCommand PreviousWeekCommand { get; }
         public DelegateCommand NextWeekCommand { get; }
         public DelegateCommand CreateCommand { get; }
+        public DelegateCommand LoadFinalsCommand { get; }
+        public DelegateCommand CreateFinalCommand { get; }
         public DelegateCommand SignInCommand { get; }
         public DelegateCommand SignOutCommand { get; }
 
         private YummyWeek week;
-        public YummyWeek Week { get => week; private set { week = value; RaisePropertyChanged(); } }
+        public YummyWeek Week { get => week; private set { week = value; RaisePropertyChanged(); RaisePropertyChanged(nameof(FinancialYear)); } }
+
+        /// <summary>The financial year of the shown week, the year that finals are made and listed for.</summary>
+        public YummyFinYear FinancialYear => YummyFinYear.CreateFrom(Week.Date);
+
+        private PayEventVM details;
+        /// <summary>The pay event whose Details button was pressed last.</summary>
+        public PayEventVM Details { get => details; private set { details = value; RaisePropertyChanged(); } }
 
         private string message;
         public string Message { get => message; set { message = value; RaisePropertyChanged(); } }
@@ -111,33 +124,16 @@ namespace ZensaRix.Payroll
         }
 
         /// <summary>
-        /// Lists the week's pay events; individual update events are handed to the pay event of
-        /// their employer, and the newest event of each employer is marked most recent.
+        /// Lists the week's pay events.
         /// </summary>
         private async void ExecuteLoad()
         {
             if (stpService == null)
                 return;
             IsWorking = true;
-            foreach (var s in subscriptions) s.Dispose();
-            subscriptions.Clear();
-            foreach (var p in PayEvents) p.Dispose();
-            PayEvents.Clear();
             try
             {
-                var histories = (await payrunQuery.GetStpHistoryAsync(Week)).ToList();
-                foreach (var group in histories.Where(h => !h.IsUpdate).GroupBy(h => h.ContractorId))
-                {
-                    var employer = await contractorQuery.GetAsync(group.Key);
-                    var updates = histories.Where(h => h.IsUpdate && h.ContractorId == group.Key).ToList();
-                    var newest = group.OrderBy(h => h.EventDate).Last();
-                    foreach (var stp in group.OrderBy(h => h.EventDate))
-                    {
-                        var vm = new PayEventVM(stp, updates, stpService, employeeQuery, payslipQuery, paygQuery, employer, false, stp == newest);
-                        subscriptions.Add(vm.MessageReceived.Subscribe(m => Message = m));
-                        PayEvents.Add(vm);
-                    }
-                }
+                await showEvents(await payrunQuery.GetStpHistoryAsync(Week), false);
                 Message = $"{PayEvents.Count} pay events for the week of {Week.Date:d}";
             }
             catch (Exception ex)
@@ -146,6 +142,120 @@ namespace ZensaRix.Payroll
                 Message = ex.Message;
             }
             IsWorking = false;
+        }
+
+        /// <summary>
+        /// Lists the year-end final events of the shown week's financial year.
+        /// </summary>
+        private async void ExecuteLoadFinals()
+        {
+            IsWorking = true;
+            try
+            {
+                await showEvents(await payrunQuery.GetStpFinalsAsync(FinancialYear.EndDate.Year), true);
+                Message = $"{PayEvents.Count} final events for {FinancialYear}";
+            }
+            catch (Exception ex)
+            {
+                logger?.Log(ex.Message, Category.Exception);
+                Message = ex.Message;
+            }
+            IsWorking = false;
+        }
+
+        /// <summary>
+        /// Individual update events (see StpHistory.IsIndividual) are handed to the pay event of
+        /// their employer; every other event, whole updates and finals included, is listed. In the
+        /// week's list the newest event of each employer is marked most recent. A final event
+        /// learns whether its employer has reported this financial year, which Send requires.
+        /// </summary>
+        private async Task showEvents(IEnumerable<StpHistory> found, bool finals)
+        {
+            foreach (var s in subscriptions) s.Dispose();
+            subscriptions.Clear();
+            foreach (var p in PayEvents) p.Dispose();
+            PayEvents.Clear();
+            Details = null;
+            var histories = found.ToList();
+            foreach (var group in histories.Where(h => !(h.IsUpdate && h.IsIndividual())).GroupBy(h => h.ContractorId))
+            {
+                var employer = await contractorQuery.GetAsync(group.Key);
+                var updates = histories.Where(h => h.IsUpdate && h.IsIndividual() && h.ContractorId == group.Key).ToList();
+                var newest = group.OrderBy(h => h.EventDate).Last();
+                foreach (var stp in group.OrderBy(h => h.EventDate))
+                {
+                    var vm = new PayEventVM(stp, updates, stpService, employeeQuery, payslipQuery, paygQuery, employer, finals, !finals && stp == newest);
+                    if (stp.IsEOFYFinal)
+                    {
+                        var submitted = await payrunQuery.HasSubmittedThisFY(YummyFinYear.CreateFrom(stp.PaymentDate).EndDate.Year, stp.ContractorId);
+                        vm.HasSubmittedThisFY = submitted.Success && submitted.Result;
+                    }
+                    subscriptions.Add(vm.MessageReceived.Subscribe(m => Message = m));
+                    subscriptions.Add(vm.ExportRequested.Subscribe(e => exportPayEvent(employer, e)));
+                    subscriptions.Add(vm.DetailsRequested.Subscribe(e => Details = e));
+                    PayEvents.Add(vm);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the pay event's payload as a spreadsheet (StpReporter) and opens it.
+        /// </summary>
+        private async void exportPayEvent(Contractor employer, PayEventVM payEvent)
+        {
+            try
+            {
+                var reporter = await StpReporter.Create(farmApp.OutputFolder, logger);
+                var file = await reporter.StpSpreadsheet(employer, payEvent.PayEvent);
+                if (file == null)
+                {
+                    Message = "This pay event has no payload to export";
+                    return;
+                }
+                Message = $"Exported {file}";
+                var info = new System.Diagnostics.ProcessStartInfo(file);
+                info.UseShellExecute = true;
+                System.Diagnostics.Process.Start(info);
+            }
+            catch (Exception ex)
+            {
+                logger?.Log(ex.Message, Category.Exception);
+                Message = ex.Message;
+            }
+        }
+
+        /// <summary>
+        /// Makes the year-end final event of the chosen employer from its payment summaries of the
+        /// shown week's financial year, then lists that year's finals.
+        /// </summary>
+        private async void ExecuteCreateFinal()
+        {
+            if (Employers.CurrentItem is not Contractor employer)
+            {
+                Message = "Choose an employer first";
+                return;
+            }
+            IsWorking = true;
+            try
+            {
+                var fy = FinancialYear;
+                var paygs = await paygQuery.GetYtdForContractorAsync(fy.StartDate, fy.EndDate, employer.Id);
+                if (paygs.FailedOrNull || paygs.Result.Count == 0)
+                    Message = paygs.FailedOrNull ? paygs.Message : $"No payment summaries for that employer in {fy}";
+                else
+                {
+                    var employees = await employeeQuery.GetEmployeeDtos(paygs.Result.Select(a => a.EmployeeId).Distinct().ToArray());
+                    var result = await stpService.AddEmployerFinalUpdateAsync(employer, paygs.Result, employees.Result, stpService.SignedInUsername, null);
+                    Message = result.Message;
+                }
+            }
+            catch (Exception ex)
+            {
+                logger?.Log(ex.Message, Category.Exception);
+                Message = ex.Message;
+            }
+            IsWorking = false;
+            ExecuteLoadFinals();
         }
 
         /// <summary>
@@ -186,6 +296,8 @@ namespace ZensaRix.Payroll
             PreviousWeekCommand.RaiseCanExecuteChanged();
             NextWeekCommand.RaiseCanExecuteChanged();
             CreateCommand.RaiseCanExecuteChanged();
+            LoadFinalsCommand.RaiseCanExecuteChanged();
+            CreateFinalCommand.RaiseCanExecuteChanged();
             SignInCommand.RaiseCanExecuteChanged();
             SignOutCommand.RaiseCanExecuteChanged();
         }

@@ -26,6 +26,7 @@ public interface IStpService
     /// </summary>
     Task<ResultMessage<StpHistory>> UpdateThisFinalEventAsync(StpHistory stpRecord, Contractor employer, IEnumerable<PaymentSummaryYtd> paygs, IEnumerable<OrgEmployeeDto> employees, string acceptedBy, string previousBMSId);
     Task<ResultMessage<StpHistory>> UpdateIndividualFinalRecordAsync(StpHistory stpRecord1, Contractor employer, PaymentSummaryYtd payg, OrgEmployeeDto employee, string acceptedBy);
+    Task<ResultMessage<StpHistory>> AddEmployerFinalUpdateAsync(Contractor employer, IEnumerable<PaymentSummaryYtd> paygs, IEnumerable<OrgEmployeeDto> employees, string acceptedBy, string previousBMSId);
 
     Task<ResultMessage<string>> SignInAsync();
 
