@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive.Linq;
@@ -45,6 +46,8 @@ namespace ZensaRix.Payroll
             LoadCommand = new DelegateCommand(ExecuteLoad, () => !IsWorking);
             PreviousYearCommand = new DelegateCommand(() => { FinancialYear = FinancialYear.GetLastYear(); ExecuteLoad(); });
             NextYearCommand = new DelegateCommand(() => { FinancialYear = FinancialYear.GetNextYear(); ExecuteLoad(); });
+            EmailCommand = new DelegateCommand(ExecuteEmail, () => !IsWorking);
+            EmailSelectedCommand = new DelegateCommand<IList>(ExecuteEmailSelected, _ => !IsWorking);
         }
 
         public IObservable<string> MessageReceived => messageSubject.AsObservable();
@@ -53,12 +56,14 @@ namespace ZensaRix.Payroll
         public DelegateCommand LoadCommand { get; }
         public DelegateCommand PreviousYearCommand { get; }
         public DelegateCommand NextYearCommand { get; }
+        public DelegateCommand EmailCommand { get; }
+        public DelegateCommand<IList> EmailSelectedCommand { get; }
 
         private YummyFinYear financialYear;
         public YummyFinYear FinancialYear { get => financialYear; private set { financialYear = value; RaisePropertyChanged(); } }
 
         private bool isWorking;
-        public bool IsWorking { get => isWorking; private set { isWorking = value; RaisePropertyChanged(); LoadCommand.RaiseCanExecuteChanged(); } }
+        public bool IsWorking { get => isWorking; private set { isWorking = value; RaisePropertyChanged(); LoadCommand.RaiseCanExecuteChanged(); EmailCommand.RaiseCanExecuteChanged(); EmailSelectedCommand.RaiseCanExecuteChanged(); } }
 
         public override async void OnNavigatedTo()
         {
@@ -100,6 +105,53 @@ namespace ZensaRix.Payroll
                 }
                 else
                     messageSubject.OnNext("error" + result.Message);
+            }
+            catch (Exception ex)
+            {
+                logger?.Log(ex.Message, Category.Exception);
+                messageSubject.OnNext("error" + ex.Message);
+            }
+            IsWorking = false;
+        }
+
+        /// <summary>
+        /// Emails the payment summaries of every employee of the chosen employer for the financial
+        /// year (the year is sent as the calendar year it ends in).
+        /// </summary>
+        private async void ExecuteEmail()
+        {
+            if (Contractors.CurrentItem is not Contractor contractor)
+            {
+                messageSubject.OnNext("errorChoose an employer first");
+                return;
+            }
+            var cmd = new EmailPaymentSummariesCommand(Guid.NewGuid(), new YummyYear(FinancialYear.EndDate.Year), contractor.Id);
+            await send(cmd, $"Emailing payment summaries {FinancialYear} of {contractor.ContractorName}...");
+        }
+
+        /// <summary>
+        /// Emails the payment summaries of the selected rows for the financial year.
+        /// </summary>
+        private async void ExecuteEmailSelected(IList selected)
+        {
+            var ids = (selected ?? Array.Empty<object>()).OfType<PaymentSummaryYtd>().Select(s => s.EmployeeId).Distinct().ToArray();
+            if (ids.Length == 0)
+            {
+                messageSubject.OnNext("errorSelect the employees first");
+                return;
+            }
+            var cmd = new EmailSomePaymentSummariesCommand(Guid.NewGuid(), new YummyYear(FinancialYear.EndDate.Year), ids);
+            await send(cmd, $"Emailing {ids.Length} payment summaries {FinancialYear}...");
+        }
+
+        private async System.Threading.Tasks.Task send<T>(T cmd, string progress) where T : IMessage
+        {
+            IsWorking = true;
+            messageSubject.OnNext(progress);
+            try
+            {
+                var result = await messageStream.SendAsync(cmd);
+                messageSubject.OnNext(result.Success ? "successCommand received, emails will be sent." : "error" + result.Message);
             }
             catch (Exception ex)
             {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
+using Prism.Commands;
 using GalviVan.UI;
 using Yummy.App;
 using Yummy.Central;
@@ -8,6 +10,7 @@ using Yummy.Contractors;
 using Yummy.Employees;
 using Yummy.List;
 using Yummy.Payroll;
+using Yummy.Reporter.Payroll;
 using Yummy.Types;
 using Yummy.Work;
 using ZensaRix.CommonViews;
@@ -28,6 +31,9 @@ namespace ZensaRix.Payroll
 
         private readonly IPayslipQuery payslipQuery;
         private readonly IContractorQuery contractorQuery;
+        private readonly IActivityQuery activityQuery;
+        private readonly ILocationQuery locationQuery;
+        private readonly IDivisionQuery divisionQuery;
         private readonly FarmAppSettings farmApp;
         private bool hasBegun;
 
@@ -38,12 +44,17 @@ namespace ZensaRix.Payroll
             Title = "Stats";
             this.payslipQuery = payslipQuery;
             this.contractorQuery = contractorQuery;
+            this.activityQuery = activityQuery;
+            this.locationQuery = locationQuery;
+            this.divisionQuery = divisionQuery;
             this.farmApp = farmApp;
             PeriodVM = new PeriodViewModel { Add24HoursToEndTime = false, ShowDay = false, ShowMonth = true, ShowQuarter = true };
             PeriodVM.PeriodChanged.Subscribe(p => runQuery(p.from, p.to));
+            ExportCommand = new DelegateCommand(ExecuteExport);
         }
 
         public PeriodViewModel PeriodVM { get; }
+        public DelegateCommand ExportCommand { get; }
         public ObservableCollection<EmployerPayStats> Stats { get; } = new ObservableCollection<EmployerPayStats>();
 
         private string message;
@@ -79,6 +90,49 @@ namespace ZensaRix.Payroll
                             g.Sum(p => Payslip.GetWorkedHours(p.PayslipItems)), g.Sum(p => Payslip.GetPaidHours(p.PayslipItems)),
                             g.Sum(p => p.GrossPayAmount), g.Sum(p => p.TaxAmount), g.Sum(p => p.SuperPayableAmount), g.Sum(p => p.NetPayAmount)));
                     Message = $"{payslips.Result.Count} payslips {from:d} to {to:d}";
+                }
+            }
+            catch (Exception ex)
+            {
+                farmApp.Logger?.Log(ex.Message, Yummy.Logging.Category.Exception);
+                Message = ex.Message;
+            }
+            PeriodVM.IsWorking = false;
+        }
+
+        /// <summary>
+        /// Writes the employee pay stats of the period (one row per employee, a column per activity
+        /// and per non-wage item type) as a CSV with PayStatsReporter, and opens it.
+        /// </summary>
+        private async void ExecuteExport()
+        {
+            if (PeriodVM.IsWorking)
+                return;
+            PeriodVM.IsWorking = true;
+            Message = "Exporting...";
+            try
+            {
+                DateTime from = PeriodVM.FromDate, to = PeriodVM.ToDate;
+                var contractors = contractorQuery.GetAllAsync();
+                var activities = activityQuery.GetAllAsync();
+                var locations = locationQuery.GetAllAsync();
+                var divisions = divisionQuery.GetAllAsync();
+                var itemTypes = payslipQuery.GetPayslipItemTypes();
+                var payslips = payslipQuery.GetPayslipYtds(from, to);
+                await Task.WhenAll(contractors, activities, locations, divisions, itemTypes, payslips);
+                if (payslips.Result.FailedOrNull || itemTypes.Result.FailedOrNull)
+                    Message = payslips.Result.FailedOrNull ? payslips.Result.Message : itemTypes.Result.Message;
+                else
+                {
+                    var slips = payslips.Result.Result.Select(p => PayslipDisplayViewModel.FromPayslip(p, contractors.Result, itemTypes.Result.Result,
+                                                                activities.Result, locations.Result, divisions.Result)).ToList();
+                    var stats = EmployeePayStat.StatsByEmployee(slips).OrderBy(a => a.EmployerName).ThenBy(a => a.EmployeeId).ToList();
+                    var reporter = await PayStatsReporter.Create(farmApp.OutputFolder, farmApp.Logger);
+                    var file = await reporter.EmployeeStatsCSV(stats, $"Employee pay stats {from:yyyy-MM-dd} {to:yyyy-MM-dd}.csv");
+                    Message = $"{stats.Count} employees exported to {file}";
+                    var info = new System.Diagnostics.ProcessStartInfo(file);
+                    info.UseShellExecute = true;
+                    System.Diagnostics.Process.Start(info);
                 }
             }
             catch (Exception ex)

@@ -40,6 +40,7 @@ namespace ZensaRix.People
             EnableStpCommand = new DelegateCommand(ExecuteEnableStp, CanEnableStp);
             SetWorkcoverGrossOnlyCommand = new DelegateCommand(ExecuteSetWorkcoverGrossOnly);
             SetPayrollTaxGrossOnlyCommand = new DelegateCommand(ExecuteSetPayrollTaxGrossOnly);
+            MakeRecruiterCommand = new DelegateCommand(ExecuteMakeRecruiter);
         }
         
         #region Bindable Properties
