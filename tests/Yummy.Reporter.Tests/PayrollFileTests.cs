@@ -71,6 +71,21 @@ public class PayrollFileTests
     }
 
     [Fact]
+    public async Task Pay_stats_gather_wages_without_an_activity_under_other_wage()
+    {
+        var stat = new EmployeePayStat(101, "Ann Lee", 7, "Berry Labour", null, null, Sample.WeekStart, Sample.WeekEnd, true,
+        [
+            new EmployeePayItemStat(1, "Hourly wage", 12, "Weeding", "STR", 1, "North Farm", "Granite Belt", 20m, 25m, 500m, 20m),
+            new EmployeePayItemStat(1, "Hourly wage", null, null, null, 1, "North Farm", "Granite Belt", 4m, 25m, 100m, 4m),
+            new EmployeePayItemStat(100, "Tax", null, null, null, null, null, null, 0m, null, -90m, null),
+        ]);
+        var csv = File.ReadAllLines((await (await PayStatsReporter.Create(Sample.TempFolder(), new EmptyLogger())).EmployeeStatsCSV([stat], "other.csv"))!);
+
+        Assert.EndsWith(",Region,Weeding,Other wage,Tax", csv[0]);
+        Assert.EndsWith(",North Farm,500,100,-90", csv[1]);
+    }
+
+    [Fact]
     public async Task Payslip_pdf_and_weekly_pack()
     {
         var employer = Sample.Employer();

@@ -26,4 +26,15 @@ public class YummyWeekTests
         Assert.Equal(3, a.EachWeekUpTo(a.GetNextWeek().GetNextWeek()).Count());
         Assert.Empty(a.EachWeekUpTo(a.GetLastWeek()));
     }
+
+    [Theory]
+    [InlineData("2024-06-30", 2024)] // June closes the year that started the July before
+    [InlineData("2024-07-01", 2025)]
+    public void FinYear_OfADay_EndsOnTheNext30June(string day, int endYear)
+    {
+        var fy = YummyFinYear.CreateFrom(DateTime.Parse(day));
+
+        Assert.Equal(new DateTime(endYear, 6, 30), fy.EndDate);
+        Assert.Equal(new DateTime(endYear - 1, 7, 1), fy.StartDate);
+    }
 }
