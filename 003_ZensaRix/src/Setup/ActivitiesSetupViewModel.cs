@@ -12,7 +12,7 @@ namespace ZensaRix.Setup
 {
     /// <summary>
     /// Setup page for timesheet activities: each activity is an editable row, and a saved row is
-    /// sent as an add (new row) or edit command.
+    /// sent as an add (new row) or edit command; a deleted row as a delete command.
     /// </summary>
     public class ActivitiesSetupViewModel : SetupListPage<ActivityEditViewModel>
     {
@@ -34,6 +34,7 @@ namespace ZensaRix.Setup
             {
                 var row = Watch(new ActivityEditViewModel(new TimesheetActivity(0, null, "Fill me", 0, null, null, false, false, null, false, null), divisions, isSuperUser, true));
                 Items.Add(row);
+                SelectedItem = row;
                 row.EditCommand.Execute();
             });
         }
@@ -52,6 +53,7 @@ namespace ZensaRix.Setup
         private ActivityEditViewModel Watch(ActivityEditViewModel row)
         {
             subscriptions.Add(row.SaveChangesRequested.Subscribe(SaveChanges));
+            subscriptions.Add(row.DeleteRequested.Subscribe(Delete));
             return row;
         }
 
@@ -66,6 +68,16 @@ namespace ZensaRix.Setup
             if (!result.Success) { Message = "Saving failed: " + result.Message; return; }
             if (row.IsBlank) await LoadAsync();
             else { row.IsBeingEdited = false; Message = "Changes saved successfully"; }
+        }
+
+        private async void Delete(SetupEditVMBase<TimesheetActivity> row)
+        {
+            IsLoading = true;
+            var result = await mediator.SendAsync(new DeleteActivityCommand(Guid.NewGuid(), row.ToInstance()));
+            IsLoading = false;
+            if (!result.Success) { Message = "Deleting failed: " + result.Message; return; }
+            Items.Remove((ActivityEditViewModel)row);
+            Message = "Activity deleted";
         }
 
         public override void OnNavigatedFrom()

@@ -344,6 +344,7 @@ namespace ZensaRix.Setup
 				else
 				{
 					find.PayPerPunnet = request.PayPerPunnet;
+					find.PayPerPunnetPenalised = request.PayPerPunnetPenalised;
 				}
 			}
 			else

@@ -22,7 +22,7 @@ namespace ZensaRix.Setup
         private int weight, defaultTrayCount;
         private bool isSeconds;
         private bool? archived;
-        private decimal? payPerPunnet, payPerTray, newTrayPay, newPunnetPay;
+        private decimal? payPerPunnet, payPerPunnetPenalised, payPerTray, newTrayPay, newPunnetPay, newPunnetPayPenalised;
 
         public PunnetTypePriceEditViewModel(PunnetType punnetType, IEnumerable<PunnetPayRate> rates, bool isBlank)
             : base(canDelete: true, isBlank)
@@ -38,11 +38,13 @@ namespace ZensaRix.Setup
             FreshInnerUnitCode = punnetType.FreshInnerUnitCode;
             FreshOuterUnitCode = punnetType.FreshOuterUnitCode;
             PayPerTray = NewTrayPay = punnetType.PayPerTray;
-            PayPerPunnet = NewPunnetPay = rates.Where(r => r.PunnetTypeId == PunnetTypeId)
-                .OrderByDescending(r => r.EffectiveDate).FirstOrDefault()?.PayPerPunnet;
+            var rate = rates.Where(r => r.PunnetTypeId == PunnetTypeId)
+                .OrderByDescending(r => r.EffectiveDate).FirstOrDefault();
+            PayPerPunnet = NewPunnetPay = rate?.PayPerPunnet;
+            PayPerPunnetPenalised = NewPunnetPayPenalised = rate?.PayPerPunnetPenalised;
             SetPunnetPriceCommand = new DelegateCommand(
-                () => setPunnetPriceSubject.OnNext(new PunnetPayRate(DateTime.Today, PunnetTypeId, NewPunnetPay!.Value, NewPunnetPay.Value)),
-                () => !IsBlank && NewPunnetPay.HasValue);
+                () => setPunnetPriceSubject.OnNext(new PunnetPayRate(DateTime.Today, PunnetTypeId, NewPunnetPay!.Value, NewPunnetPayPenalised!.Value)),
+                () => !IsBlank && NewPunnetPay.HasValue && NewPunnetPayPenalised.HasValue);
             SetTrayPriceCommand = new DelegateCommand(() => setTrayPriceSubject.OnNext(this), () => !IsBlank);
         }
 
@@ -59,9 +61,11 @@ namespace ZensaRix.Setup
         public string FreshInnerUnitCode { get => freshInnerUnitCode; set => SetProperty(ref freshInnerUnitCode, value); }
         public string FreshOuterUnitCode { get => freshOuterUnitCode; set => SetProperty(ref freshOuterUnitCode, value); }
         public decimal? PayPerPunnet { get => payPerPunnet; set { SetProperty(ref payPerPunnet, value); SaveCommand.RaiseCanExecuteChanged(); } }
+        public decimal? PayPerPunnetPenalised { get => payPerPunnetPenalised; set => SetProperty(ref payPerPunnetPenalised, value); }
         public decimal? PayPerTray { get => payPerTray; set => SetProperty(ref payPerTray, value); }
         public decimal? NewTrayPay { get => newTrayPay; set => SetProperty(ref newTrayPay, value); }
         public decimal? NewPunnetPay { get => newPunnetPay; set { SetProperty(ref newPunnetPay, value); SetPunnetPriceCommand?.RaiseCanExecuteChanged(); } }
+        public decimal? NewPunnetPayPenalised { get => newPunnetPayPenalised; set { SetProperty(ref newPunnetPayPenalised, value); SetPunnetPriceCommand?.RaiseCanExecuteChanged(); } }
 
         public DelegateCommand SetPunnetPriceCommand { get; }
         public DelegateCommand SetTrayPriceCommand { get; }
@@ -75,7 +79,7 @@ namespace ZensaRix.Setup
             && (!IsBlank || PayPerPunnet.HasValue);
 
         public override PunnetTypePriceEditViewModel ToInstance() =>
-            new(ToReal(), PayPerPunnet.HasValue ? new[] { new PunnetPayRate(DateTime.Today, PunnetTypeId, PayPerPunnet.Value, PayPerPunnet.Value) } : Array.Empty<PunnetPayRate>(), IsBlank);
+            new(ToReal(), PayPerPunnet.HasValue && PayPerPunnetPenalised.HasValue ? new[] { new PunnetPayRate(DateTime.Today, PunnetTypeId, PayPerPunnet.Value, PayPerPunnetPenalised.Value) } : Array.Empty<PunnetPayRate>(), IsBlank);
 
         public PunnetType ToReal() => new(PunnetTypeId, Description, PayslipDesc, Weight, DefaultTrayCount, IsSeconds,
             punnetType.DisplayOrder, PayPerTray, FreshOuterUnitCode, FreshInnerUnitCode, Archived,
@@ -93,6 +97,7 @@ namespace ZensaRix.Setup
             FreshInnerUnitCode = b.FreshInnerUnitCode;
             FreshOuterUnitCode = b.FreshOuterUnitCode;
             PayPerPunnet = b.PayPerPunnet;
+            PayPerPunnetPenalised = b.PayPerPunnetPenalised;
         }
     }
 }

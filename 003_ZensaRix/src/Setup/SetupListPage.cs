@@ -14,6 +14,7 @@ namespace ZensaRix.Setup
     {
         private bool isLoading;
         private string message;
+        private T selectedItem;
 
         protected SetupListPage(string title) => Title = title;
 
@@ -22,6 +23,8 @@ namespace ZensaRix.Setup
         public bool IsLoading { get => isLoading; set { isLoading = value; OnPropertyChanged(nameof(IsLoading)); } }
 
         public string Message { get => message; set { message = value; OnPropertyChanged(nameof(Message)); } }
+
+        public T SelectedItem { get => selectedItem; set { selectedItem = value; OnPropertyChanged(nameof(SelectedItem)); } }
 
         protected abstract Task<IEnumerable<T>> QueryAsync();
 
