@@ -100,8 +100,19 @@ namespace ZensaRix.Setup
         {
             IsLoading = true;
             var season = Season;
-            var lastFields = await fieldQuery.GetFieldsAsync(season.GetLastSeason());
-            var numbers = lastFields.Select(f => f.FieldNumber).Except(Items.Select(f => f.FieldNumber)).ToList();
+            List<int> numbers;
+            try
+            {
+                numbers = (await fieldQuery.GetFieldsAsync(season.GetLastSeason()))
+                    .Select(f => f.FieldNumber).Except(Items.Select(f => f.FieldNumber)).ToList();
+            }
+            catch (Exception ex)
+            {
+                IsLoading = false;
+                Message = "Fetching last season's fields failed: " + ex.Message;
+                return;
+            }
+            if (numbers.Count == 0) { IsLoading = false; Message = "Every field of last season is in this season already"; return; }
             var result = await mediator.SendAsync(new MigrateFieldsCommand(Guid.NewGuid(), season.SeasonStartDate.Year, numbers));
             IsLoading = false;
             if (!result.Success) { Message = "Migrating failed: " + result.Message; return; }
