@@ -126,6 +126,30 @@ namespace ZensaRix.Performance
 
     private async void ExecuteExport()
     {
+			// One sheet as the page shows it: the per-unit totals, a blank row, then the daily pickings.
+			var rows = new List<object>();
+			rows.Add(new[] { "Location", "Division", "Unit", "Kgs", "Outers", "Inners", "$/kg", "$/outer", "$/inner" });
+			foreach (var s in PickStats)
+				rows.Add(new object[] { s.LocationName, s.DivisionCode, s.UnitName, s.Kgs, s.OuterCount, s.InnerCount, s.RatePerKg, s.RatePerOuter, s.RatePerInner });
+			rows.Add(new object[0]);
+			rows.Add(new[] { "WorkDate", "Division", "Location", "Unit", "Kgs", "Outers", "Inners", "Outer", "Inner", "Rate", "PayBy" });
+			foreach (var d in DailyPickings)
+				rows.Add(new object[] { d.WorkDate, d.DivisionName, d.LocationName, d.UnitName, d.KgsPicked, d.OutersPicked, d.InnersPicked, d.OuterContainerName, d.InnerContainerName, d.Rate, d.PayBy });
+
+			try
+			{
+				var filler = new Dorrafen.Report.OfficeOpenXml.Fillers.ExcelEnumerableFiller();
+				string file = Dorrafen.Report.Wpf.WpfReportingService.PrepareOutputFilePath($"FarmStats_{periodVM.FromDate:yyyy-MM-dd}_{periodVM.ToDate:yyyy-MM-dd}.xlsx", appSettings.OutputFolder);
+				bool isOk;
+				using (var output = new System.IO.FileStream(file, System.IO.FileMode.Create))
+					isOk = await filler.FillAsync(null, new Dictionary<string, object> { { "rows", rows } }, output);
+				if (isOk)
+					System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file) { UseShellExecute = true });
+			}
+			catch (Exception ex)
+			{
+				Message = "ERROR!! " + ex.Message;
+			}
 		}
 
     private bool CanExecuteExport()
@@ -242,6 +266,10 @@ namespace ZensaRix.Performance
 			periodVM.IsWorking = false;
       raise();
 			Message = null;
+			// A period set while this load ran was dropped above; load it now, so its grids are not
+			// left empty.
+			if (startTime != this.startTime || endTime != this.endTime)
+				await runQuery(this.startTime, this.endTime, readContractorFilter());
 		}
 
     private async Task filterChanged()

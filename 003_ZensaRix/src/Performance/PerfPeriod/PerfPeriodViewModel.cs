@@ -20,7 +20,7 @@ namespace ZensaRix.Performance.PerfPeriod
     /// joined into one period worker (PerfWorkerPeriod) and paid by the award; exported through
     /// the period reporter.
     /// </summary>
-    public class PerfPeriodViewModel : NavigationViewModelBase
+    public class PerfPeriodViewModel : NavigationViewModelBase, ILoadByDate
     {
         private readonly ISessionQuery sessionQuery;
         private readonly FarmAppSettings farmApp;
@@ -41,6 +41,14 @@ namespace ZensaRix.Performance.PerfPeriod
         public ObservableCollection<PerfWorkerPay> Workers { get; } = new();
         public DelegateCommand<string> ExportCommand { get; }
         public string Message { get => message; private set { message = value; OnPropertyChanged(nameof(Message)); } }
+
+        /// <summary>Loads the week of the given date, as the other period pages start.</summary>
+        public Task RunQuery(DateTime date)
+        {
+            var week = YummyWeek.FromDate(date);
+            PeriodVM.SetPeriod(week.Date, week.Date.AddDays(6));
+            return Task.CompletedTask;
+        }
 
         private async Task Load(DateTime from, DateTime to)
         {

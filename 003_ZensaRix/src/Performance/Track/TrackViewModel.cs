@@ -262,6 +262,26 @@ public class TrackViewModel : NavigationViewModelBase, ILoadByDate
 
     private async void ExecuteExport()
     {
+        // One row per orbit, as the page lists them.
+        var rows = new List<object>();
+        rows.Add(new[] { "Cage", "Type", "Division", "Location", "FillStation", "WeighStation", "Fill", "Capacity", "CageKgs", "GrossKgs", "NetKgs", "FillStart", "FillEnd", "Loaded", "Weighed", "Stored", "Packed", "Scans" });
+        foreach (var o in Orbits)
+            rows.Add(new object?[] { o.CageNumber, o.CageTypeName, o.DivisionName, o.BestLocation, o.FillStation, o.WeighStation, o.FillCount, o.FillCapacity, o.CageWeight, o.GrossWeight, o.NetWeight,
+                o.FillTimeStart?.DateTime, o.FillTimeEnd?.DateTime, o.LoadedTime?.DateTime, o.WeighedTime?.DateTime, o.StoredTime?.DateTime, o.PackTime?.DateTime, o.ScanCount });
+        try
+        {
+            var filler = new Dorrafen.Report.OfficeOpenXml.Fillers.ExcelEnumerableFiller();
+            string file = Dorrafen.Report.Wpf.WpfReportingService.PrepareOutputFilePath($"Tracking_{PeriodVM.FromDate:yyyy-MM-dd}.xlsx", farmApp.OutputFolder);
+            bool isOk;
+            using (var output = new System.IO.FileStream(file, System.IO.FileMode.Create))
+                isOk = await filler.FillAsync(null, new Dictionary<string, object> { { "rows", rows } }, output);
+            if (isOk)
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file) { UseShellExecute = true });
+        }
+        catch (Exception ex)
+        {
+            Message = "ERROR!! " + ex.Message;
+        }
     }
 
     private bool CanExecuteExport()
