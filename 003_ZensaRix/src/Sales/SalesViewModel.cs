@@ -76,15 +76,12 @@ public class SalesViewModel : NavigationViewModelBase
     private async void onEditSale(Sale s)
     {
         // Remember where the edit came from before switching, so closing the single-sale view goes
-        // back there. This happens even for a null sale, and then the view switches without
-        // loading anything.
+        // back there. A double-click with no sale selected opens nothing.
+        if(s == null) return;
         returnToState = ScreenState;
         ScreenState = SaleScreenStates.SingleSale;
 
-        if(s != null)
-        {
-            await saleOfficeSheet.Load(s);
-        }
+        await saleOfficeSheet.Load(s);
     }
 
     private void onOfficeClosed(Guid guid)

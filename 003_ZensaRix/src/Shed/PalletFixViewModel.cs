@@ -332,6 +332,7 @@ public class PalletFixViewModel : NavigationViewModelBase
         EstimatedDeliveryDate = pallet.EstimatedDeliveryDate;
         foreach (var tray in pallet.Trays.Select(a => PalletTrayViewModel.FromPalletTray(pallet, a, punnetTypeList, cultivarList)))
             Trays.Add(tray);
+        raise();
     }
     async Task LoadLists(bool reload = false)
     {

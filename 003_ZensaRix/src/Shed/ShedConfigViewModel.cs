@@ -57,11 +57,11 @@ namespace ZensaRix.Shed
 
             // Reserving the org range and claiming a user batch are enabled only on the pallet
             // master station; becoming master is enabled only when this station is not one.
-            this.ReserveOrgRangeCommand = new DelegateCommand(this.ExecuteReserve, () => { return isPalletMaster; });
+            this.ReserveOrgRangeCommand = new DelegateCommand(this.ExecuteReserve, () => { return this.isPalletMaster; });
             this.CheckIsMaxedOutCommand = new DelegateCommand(this.ExecuteCheckIsMaxed);
             this.GetClaimedUnusedCommand = new DelegateCommand(this.ExecuteGetClaimed);
-            this.ClaimUserRangeCommand = new DelegateCommand(this.ExecuteClaim, () => { return isPalletMaster; });
-            this.MakeMeMasterCommand = new DelegateCommand(this.ExecuteMakeMeMaster, () => { return !isPalletMaster; });
+            this.ClaimUserRangeCommand = new DelegateCommand(this.ExecuteClaim, () => { return this.isPalletMaster; });
+            this.MakeMeMasterCommand = new DelegateCommand(this.ExecuteMakeMeMaster, () => { return !this.isPalletMaster; });
         }
 
         public ReservedCentralNumberRange? OrgRange
@@ -142,6 +142,9 @@ namespace ZensaRix.Shed
 
             // send command
             await this.messageStream.SendAsync(cmd);
+
+            // As Reserve re-reads the range, the claimed numbers are re-read so the claim shows.
+            this.ExecuteGetClaimed();
         }
 
         private async void ExecuteMakeMeMaster()
@@ -152,6 +155,9 @@ namespace ZensaRix.Shed
             await this.farmApp.LocalConfig.Save();
             this.isPalletMaster = true;
             this.OnPropertyChanged("IsPalletMaster");
+            this.ReserveOrgRangeCommand.RaiseCanExecuteChanged();
+            this.ClaimUserRangeCommand.RaiseCanExecuteChanged();
+            this.MakeMeMasterCommand.RaiseCanExecuteChanged();
         }
 
         /// <summary>

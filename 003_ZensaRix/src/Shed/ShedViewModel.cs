@@ -40,7 +40,7 @@ namespace ZensaRix.Shed
 		readonly ShedConfigViewModel shedConfig;
 
 		bool isWorking = false;
-		readonly bool isPalletMaster;
+		bool isPalletMaster;
 
 		string numberMessage;
 		ShedScreenStates screenState;
@@ -125,7 +125,8 @@ namespace ZensaRix.Shed
 			this.palletFix.Fixed.Subscribe(onPalletFixed);
 			this.palletFix.Done.Subscribe(onPalletFixDone);
 
-			this.shedPalletsSheet.StartNewBuild.Subscribe(onStartBuild);
+			// The Pallets sheet's New pallet obeys the same rules as the shed's own.
+			this.shedPalletsSheet.StartNewBuild.Subscribe(cmd => { if (CanNewPallet()) onStartBuild(cmd); });
 
 
 			this.saleOpenSheet.Opened.Subscribe(onSaleOpened);
@@ -136,6 +137,9 @@ namespace ZensaRix.Shed
 			this.shedSalesSheet.StartOpenSale.Subscribe(onStartOpenSale);
 
 			this.saleWorkSheet.Done.Subscribe(onWorkSheetDone);
+
+			// "Make me pallet master" on the config sheet takes effect at once, not after a restart.
+			this.shedConfig.PropertyChanged += shedConfig_PropertyChanged;
 
 			ShedConfigCommand = new DelegateCommand(ExecuteShedConfig);
 			NewSaleCommand = new DelegateCommand(ExecuteNewSale, CanNewSale);
@@ -352,6 +356,16 @@ namespace ZensaRix.Shed
 			// by guid.
 			await palletSearchBlade.RunQuery("Today", true);
 			palletSearchBlade.ChooseThisPallet(msg.PalletGuid);
+		}
+
+		async void shedConfig_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName != nameof(ShedConfigViewModel.IsPalletMaster)) { return; }
+
+			isPalletMaster = shedConfig.IsPalletMaster;
+			OnPropertyChanged(nameof(IsPalletMaster));
+			raise();
+			await RunANumberCheck();
 		}
 
 		async void palletInShed_onPalletDeleted(Guid palletGuid)

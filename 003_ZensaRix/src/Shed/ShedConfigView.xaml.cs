@@ -1,0 +1,14 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+
+namespace ZensaRix.Shed;
+
+public partial class ShedConfigView : UserControl
+{
+    public ShedConfigView()
+    {
+        // InitializeComponent loads the XAML markup; named controls are null until it has run.
+        InitializeComponent();
+    }
+}
