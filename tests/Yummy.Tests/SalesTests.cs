@@ -70,4 +70,18 @@ public class SalesTests
         Assert.Throws<ArgumentException>(() => sale.Apply(Env(new SaleCommentChangedEvent(Guid.NewGuid(), Guid.NewGuid(), "x"))));
         Assert.Throws<ArgumentException>(() => sale.Apply(Env(new PalletFixedEvent(Guid.NewGuid(), pallet.PalletGuid, SaleGuid, [], "fix"))));
     }
+
+    [Fact]
+    public void Pallet_fix_keeps_or_corrects_the_packed_date()
+    {
+        var pallet = NewPallet(Tray(10));
+        var packed = pallet.PackedAt;
+        var fixedTray = Tray(8);
+
+        pallet.Apply(Env(new PalletFixedEvent(Guid.NewGuid(), pallet.PalletGuid, null, [fixedTray], "")));
+        Assert.Equal(packed, pallet.PackedAt);
+
+        pallet.Apply(Env(new PalletFixedEvent(Guid.NewGuid(), pallet.PalletGuid, null, [fixedTray], "", new DateTimeOffset(Day, TimeSpan.Zero))));
+        Assert.Equal((Day, 8), (pallet.PackedAt.Date, pallet.Trays.Sum(t => t.TrayCount)));
+    }
 }

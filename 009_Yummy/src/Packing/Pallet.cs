@@ -42,7 +42,7 @@ public class Pallet
     private Guid palletGuid;
     public Guid PalletGuid => this.palletGuid;
     
-    private readonly DateTimeOffset packedAt;
+    private DateTimeOffset packedAt;
     public DateTimeOffset PackedAt => this.packedAt;
     
     private readonly string stationName;
@@ -113,6 +113,8 @@ public class Pallet
     public void Apply(IEnvelope<PalletFixedEvent> e)
     {
         this.trays = e.TBody.Trays;
+        // A fix carries a packed time only when the date was corrected.
+        if (e.TBody.PackedAt.HasValue) this.packedAt = e.TBody.PackedAt.Value;
     }
     
     public void Apply(IEnvelope<PalletAddedToSaleEvent> e)
