@@ -74,7 +74,7 @@ namespace ZensaRix.Performance
             // Generic page: no session actions, with snap-off and records as mini actions and the
             // plain reporter.
             return new PerfPageViewModel(title, messageStream, app, settingsQuery, configQuery, sessionQuery, activityQuery, contractorQuery,
-                new PerfSessionsViewModel(),
+                new PerfSessionsViewModel(messageStream, app),
                 new HeaderStatsViewModel(title),
                 new UnitRatesApprovalViewModel(messageStream, app),
                 new RankingViewModel(),
@@ -104,7 +104,7 @@ namespace ZensaRix.Performance
             IRunnerGrowerQuery growerQuery)
         {
             return new PerfPageViewModel(title, messageStream, app, settingsQuery, configQuery, sessionQuery, activityQuery, contractorQuery,
-                new PerfSessionsViewModel(),
+                new PerfSessionsViewModel(messageStream, app),
                 new PickHeaderVM(title, blockQuery, cultivarQuery,growerQuery, app, employeeQuery, contractorQuery),
                 new UnitRatesApprovalViewModel(messageStream, app),
                 new PickRankViewModel(),
@@ -146,7 +146,7 @@ namespace ZensaRix.Performance
             Yummy.Employees.IEmployeeClient employeeQuery)
         {
             return new PerfPageViewModel(title, messageStream, app, settingsQuery, configQuery, sessionQuery, activityQuery, contractorQuery,
-                new PerfSessionsViewModel(),
+                new PerfSessionsViewModel(messageStream, app),
                 new HeaderBasicViewModel(title),
                 new UnitTotalsDisplayViewModel(messageStream, app),
                 new PickabillyRankViewModel(),
@@ -179,7 +179,7 @@ namespace ZensaRix.Performance
             IPunnetTypeQuery punnetTypeQuery)
         {
             return new PerfPageViewModel(title, messageStream, app, settingsQuery, configQuery, sessionQuery, activityQuery, contractorQuery,
-                new PerfSessionsViewModel(),
+                new PerfSessionsViewModel(messageStream, app),
                 new HeaderStatsViewModel(title),
                 new UnitRatesApprovalViewModel(messageStream, app),
                 new PackRankViewModel(),
@@ -212,7 +212,7 @@ namespace ZensaRix.Performance
             IPunnetTypeQuery punnetTypeQuery)
         {
             return new PerfPageViewModel(title, messageStream, app, settingsQuery, configQuery, sessionQuery, activityQuery, contractorQuery,
-                new PerfSessionsViewModel(),
+                new PerfSessionsViewModel(messageStream, app),
                 new HeaderStatsViewModel(title),
                 new UnitRatesApprovalViewModel(messageStream, app),
                 new PackRankViewModel(),
@@ -243,7 +243,7 @@ namespace ZensaRix.Performance
             IContractorQuery contractorQuery)
         {
             return new PerfPageViewModel(title, messageStream, app, settingsQuery, configQuery, sessionQuery, activityQuery, contractorQuery,
-                new PerfSessionsViewModel(),
+                new PerfSessionsViewModel(messageStream, app),
                 new HeaderStatsViewModel(title),
                 new UnitRatesApprovalViewModel(messageStream, app),
                 new RankingViewModel(),

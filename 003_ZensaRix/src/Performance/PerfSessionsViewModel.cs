@@ -9,6 +9,9 @@ using System.Reactive.Subjects;
 using System.Windows.Data;
 using Yummy.Performance;
 using Yummy.List;
+using Yummy.App;
+using Yummy.Types;
+using Yummy.Work;
 
 namespace ZensaRix.Performance
 {
@@ -21,12 +24,22 @@ namespace ZensaRix.Performance
         public ObservableCollection<WorkSessionUnit> WorkUnitTotals { get; private set; } = 
             new ObservableCollection<WorkSessionUnit>();
         private Subject<ISessionStats> selectedSubject = new Subject<ISessionStats>();
+        private readonly IMessageStream messageStream;
+        private readonly FarmAppSettings app;
+        private string message;
 
         public PerfSessionsViewModel()
         {
             Sessions = new ObservableCollection<ISessionStats>();
             SessionsCV = new ListCollectionView(Sessions);
             SessionsCV.CurrentChanged += SessionsCV_CurrentChanged;
+        }
+
+        public PerfSessionsViewModel(IMessageStream messageStream, FarmAppSettings app) : this()
+        {
+            this.messageStream = messageStream;
+            this.app = app;
+            NewSessionCommand = new DelegateCommand<object>(ExecuteNewSession);
         }
 
         private void SessionsCV_CurrentChanged(object sender, EventArgs e)
@@ -57,8 +70,34 @@ namespace ZensaRix.Performance
         public string MainUnitQty { get => Sessions?.Cast<WorkSessionVM>().Sum(a => a.PayableQty).ToString("N0"); }
 
         public DelegateCommand<object> NewSessionCommand { get; private set; }
-        private void ExecuteNewSession(object param)
+        public string Message
         {
+            get { return message; }
+            set { message = value; RaisePropertyChanged("Message"); }
+        }
+
+        /// <summary>
+        /// Starts a new session now at the place, activity and title of the given (or current)
+        /// session; once sent it is listed without an id until the sessions are loaded again.
+        /// </summary>
+        private async void ExecuteNewSession(object param)
+        {
+            var from = param as ISessionStats ?? SessionsCV.CurrentItem as ISessionStats;
+            if (from == null)
+                return;
+            var cmd = new CreateSessionCommand(Guid.NewGuid(), Guid.NewGuid(), from.WorkDate, from.SessionTitle, from.DivisionCode,
+                from.LocationId, from.ActivityId, app.StationName, from.WorkDate.Date.Add(DateTime.Now.TimeOfDay), null, DateTimeOffset.Now, app.Org.Code, null);
+            Message = "creating session...";
+            var result = await messageStream.SendAsync(cmd);
+            if (!result.Success)
+            {
+                Message = "error: " + result.Message;
+                return;
+            }
+            var e = cmd.Accept();
+            Sessions.Add(new WorkSessionVM(new[] { new WorkSession(null, e.SessionTitle, e.WorkDate, e.DivisionCode, from.DivisionName, e.LocationId, from.LocationName,
+                e.ActivityId, from.ActivityName, null, null, new WorkSessionUnit[0], 0, e.StartTime, e.FinishTime, true, from.Table) }));
+            Message = "new session created";
         }
         public void LoadSessions(IEnumerable<ISessionStats> sessions)
         {

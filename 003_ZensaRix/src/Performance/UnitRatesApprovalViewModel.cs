@@ -265,7 +265,7 @@ public class UnitRatesApprovalViewModel : BindableBase, IPerfRateApprover , IPer
         // Ratios are saved locally only after the stream accepts the rates.
         await SaveRatios(localConfig, SelectedSession);
         RateMessage = "";
-        ratesApprovedSubject.OnNext(approvedRates.Select(a => (a.UnitName, (decimal?)a.Rate, a.PayBy)).ToArray());
+        ratesApprovedSubject.OnNext(approvedRates.Select(a => (a.UnitName, (decimal?)a.Rate, (int)SelectedSession.UnitVMs.First(u => u.UnitName == a.UnitName).PayableQty)).ToArray());
       }
 
       // This pause keeps the status message and busy state visible before editing mode ends.

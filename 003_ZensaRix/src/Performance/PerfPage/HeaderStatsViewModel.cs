@@ -11,6 +11,7 @@ namespace ZensaRix.Performance
     public class HeaderStatsViewModel : BindableBase, IPerfSessionHeader
     {
         private PerfWorkerPay[] perfRecords = new PerfWorkerPay[0];
+        private decimal referenceRate;
 
         public HeaderStatsViewModel(string title) => Title = title;
 
@@ -22,6 +23,8 @@ namespace ZensaRix.Performance
         public decimal TotalPay { get; private set; }
         public decimal? PayPerHour { get; private set; }
         public decimal? UnitCost { get; private set; }
+        /// <summary>The session's hours paid at the reference (casual) rate.</summary>
+        public decimal CostAtHourly { get; private set; }
 
         public void LoadSession(ISessionStats session)
         {
@@ -29,13 +32,16 @@ namespace ZensaRix.Performance
             RaisePropertyChanged(nameof(Session));
         }
 
-        public void LoadPerformance(IEnumerable<PerfWorkerPay> perfRecords, decimal referenceRate)
+        public virtual void LoadPerformance(IEnumerable<PerfWorkerPay> perfRecords, decimal referenceRate)
         {
             this.perfRecords = perfRecords.ToArray();
+            this.referenceRate = referenceRate;
             Recalculate();
         }
 
-        public void Recalculate()
+        protected PerfWorkerPay[] PerfRecords => perfRecords;
+
+        public virtual void Recalculate()
         {
             WorkerCount = perfRecords.Length;
             TotalHours = perfRecords.Sum(p => p.Perf.HoursWorked);
@@ -43,7 +49,8 @@ namespace ZensaRix.Performance
             TotalPay = perfRecords.Sum(p => p.Pay);
             PayPerHour = TotalHours > 0 ? TotalPay / (decimal)TotalHours : null;
             UnitCost = TotalQty > 0 ? TotalPay / TotalQty : null;
-            foreach (var name in new[] { nameof(WorkerCount), nameof(TotalHours), nameof(TotalQty), nameof(TotalPay), nameof(PayPerHour), nameof(UnitCost) })
+            CostAtHourly = Yummy.Financial.DailyPickingPay.CalculateHourlyCost(TotalHours, referenceRate);
+            foreach (var name in new[] { nameof(WorkerCount), nameof(TotalHours), nameof(TotalQty), nameof(TotalPay), nameof(PayPerHour), nameof(UnitCost), nameof(CostAtHourly) })
                 RaisePropertyChanged(name);
         }
 

@@ -508,7 +508,15 @@ public class WorkerSnapOffVM : BindableBase, IWorkerAction, ISessionAction
 
         // also set the session - so the workers get splits to their end times
         var cmd2 = new SetSessionTimeCommand(Guid.NewGuid(), session.SessionId.Value, LunchTime: this.lunchParsed);
-        this.session.Apply(cmd2.Accept());
+        var result2 = await this.messageStream.SendAsync(cmd2);
+        if (result2.Success)
+        {
+            this.session.Apply(cmd2.Accept());
+        }
+        else
+        {
+            MessageSnap += $";error: {result2.Message}";
+        }
     }
 
     private bool CanExecuteConfirmLunch()
