@@ -1,4 +1,5 @@
 using Yummy.Performance;
+using Yummy.Picking.Crunch;
 using Yummy.Work;
 
 namespace Yummy.Tests;
@@ -32,5 +33,27 @@ public class PerformanceTests
         Assert.Equal((true, 200m), HortAward2022.ApplyMinimumFloor(Picker(100m)));
         Assert.Equal((false, 200m), HortAward2022.ApplyMinimumFloor(Picker(500m, canPieceWork: false)));
         Assert.Equal((false, 100m), HortAward2022.ApplyMinimumFloor(Picker(50m, clocked: false)));
+    }
+
+    [Fact]
+    public void Session_time_keeps_the_lunch_unless_the_message_sets_it()
+    {
+        var session = new WorkSessionVM([new WorkSession(5, null, Day, "STRW", "Strawberries", 1, "North", 2, "Picking", 1, "Farm", [], 3, Day.AddHours(7), null, true, WorkSourceTable.Timesheet)]);
+
+        session.Apply(new SetSessionTimeCommand(Guid.NewGuid(), 5, LunchTime: 0.5f).Accept());
+        session.Apply(new SetSessionTimeCommand(Guid.NewGuid(), 5, Day.AddHours(8)).Accept());
+
+        Assert.Equal(0.5, session.GetLunch());
+        Assert.Equal(8, session.StartTime.Hour);
+    }
+
+    [Fact]
+    public void Pick_crunch_refuses_a_session_without_hours()
+    {
+        var pays = new[] { new PerfWorkerPay(Picker(50m, clocked: false), new HortAward2022()) };
+
+        var result = PickSessionCruncher.LoadSession(null, null, pays, [], [], [], [], [], DateTimeOffset.Now);
+
+        Assert.False(result.Success);
     }
 }
