@@ -729,7 +729,7 @@ public class EmployeeEditViewModel : NavigationViewModelBase
       employmentBases = new ObservableCollection<EmploymentBasis>();
       EmploymentBasisCV = new ListCollectionView(employmentBases);
 
-      classificationLevels = new ObservableCollection<ClassificationLevel>();
+      classificationLevels = new ObservableCollection<ClassificationLevel>(ClassificationLevel.GetStandardList());
       ClassificationLevelCV = new ListCollectionView(classificationLevels);
 
       taxTypes = new ObservableCollection<TaxTableType>();
@@ -739,7 +739,7 @@ public class EmployeeEditViewModel : NavigationViewModelBase
       TaxTypesCV.CurrentChanged += TaxTypesCV_CurrentChanged;
 
       DeductionsVM = new EmployeeDeductionsVM(employeeQuery, payslipQuery, mediator);
-      EntitlementsVM = new EmployeeDeductionsVM(employeeQuery, payslipQuery, mediator);
+      EntitlementsVM = new EmployeeDeductionsVM(employeeQuery, payslipQuery, mediator, entitlements: true);
 
       WorkerOpsVM = new WorkerOpsViewModel(mediator, employeeQuery, farmApp);
       #endregion initialise
@@ -781,6 +781,7 @@ public class EmployeeEditViewModel : NavigationViewModelBase
          taxTypes.Clear();
          allActivities.Clear();
          DeductionsVM.Clear();
+         EntitlementsVM.Clear();
          WorkerOpsVM.Clear();
 
          // The one list from the caller is split by IsRecruiter into two sorted lists, contractors
@@ -1053,10 +1054,13 @@ public class EmployeeEditViewModel : NavigationViewModelBase
          IsEditingContractor = false;
          try
          {
-            // The deductions and worker ops panels reload only if they are already open; otherwise
-            // they stay cleared until ExecuteShowRelated opens them.
+            // The deductions, entitlements and worker ops panels reload only if they are already
+            // open; otherwise they stay cleared until ExecuteShowRelated opens them.
             if (ShowDeductions)
                await DeductionsVM.Load(es.EmployeeId);
+
+            if (ShowEntitlements)
+               await EntitlementsVM.Load(es.EmployeeId);
 
             if (ShowWorkerOps)
                await WorkerOpsVM.Load(e);

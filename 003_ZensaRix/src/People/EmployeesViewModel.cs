@@ -299,6 +299,8 @@ namespace ZensaRix.People
                 foreach (EmployeeSummary s in employees.OrderByDescending(a => a.EmployeeId)) {
                     employeeList.Add(s);
                 }
+                // The exports work on the loaded list, as after a search.
+                PowerVM.LoadEmployees(employeeList);
 
                 Message = null;
                 // A failed contractor or classification load returns early, so tax types,
@@ -317,9 +319,11 @@ namespace ZensaRix.People
                 else {
                     await ShowMessageAsync("Could not load tax types", 5000);
                 }
+                activityList.Clear();
                 foreach (Yummy.Work.TimesheetActivity act in await actTask) {
                     activityList.Add(act);
                 }
+                tagList.Clear();
                 foreach (Yummy.Work.TagNumber number in (await tagTask).Result) {
                     tagList.Add(number);
                 }

@@ -480,7 +480,9 @@ namespace ZensaRix.People
             if (this.RequirePhoto)
             {
                 hdBytes = this.CameraVM.PhotoBytes;
-                faceBytes = this.CameraVM.FaceBytes;
+                // No face detected in the snap leaves FaceBytes null; the face is then cut from the
+                // HD photo, as the photo page does on save.
+                faceBytes = this.CameraVM.FaceBytes ?? await ImageTool.GenerateFaceBytes(hdBytes);
                 faceImage = ImageTool.MakeBitmap(faceBytes);
             }
 
