@@ -887,7 +887,7 @@ namespace ZensaRix.App
             {
                 return new ZensaRix.Financial.FinancialOverViewModel(b => new FinancialWebQuery(apiClient, b), pickStatsQuery, punnetQuery, salesReportingQuery,
                                                                     saleQuery, payrollCostQuery, localUserConfig, pwAss, farmApp, pickingQuery, contractorQuery, 
-                                                                        divisionQuery, locationQuery, settingsQuery);
+                                                                        divisionQuery, locationQuery, settingsQuery, orgConfigQuery);
             });
         }
 

@@ -85,8 +85,33 @@ public class QualityViewModel : NavigationViewModelBase
 
     public DelegateCommand ExportWeeklyReportCommand { get; private set; }
 
-    private void ExecuteExportWeekly()
+    /// <summary>
+    /// Writes the checks of the seven days before today, one line per tray, to a CSV in the output
+    /// folder and opens it.
+    /// </summary>
+    private async void ExecuteExportWeekly()
     {
+        IsWorking = true;
+        Message = "making weekly report...";
+        try {
+            var lines = new System.Collections.Generic.List<string> { "TakenAt,Class,Division,Cultivar,Location,Block,EmployeeId,Container" };
+            for (int d = 7; d >= 1; d--) {
+                var checks = await qualityQuery.GetPickTrayChecks(farmApp.Org.Code, DateTime.Today.AddDays(-d));
+                foreach (var c in (checks ?? []).OrderBy(a => a.TakenAt)) {
+                    lines.Add(string.Join(",", new[] { c.TakenAt.ToString("yyyy-MM-dd HH:mm"), c.ClassAssigned, c.Division, c.Cultivar,
+                        c.Location, c.Block, c.EmployeeId?.ToString(), c.Container }.Select(v => "\"" + (v ?? "").Replace("\"", "\"\"") + "\"")));
+                }
+            }
+            var file = Yummy.Reporter.FileTool.PrepareOutputFilePath(
+                $"{farmApp.Org.Code}_quality_week_{DateTime.Today.AddDays(-7):yyyy-MM-dd}.csv", farmApp.OutputFolder);
+            await System.IO.File.WriteAllLinesAsync(file, lines);
+            Message = "Saved to " + file;
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file) { UseShellExecute = true });
+        }
+        catch (Exception ex) {
+            Message = "error making weekly report: " + ex.Message;
+        }
+        IsWorking = false;
     }
 
     private bool CanExecuteExport()
@@ -124,7 +149,7 @@ public class QualityViewModel : NavigationViewModelBase
             }
         }
         catch (System.Exception ex) {
-
+            Message = "error loading records: " + ex.Message;
         }
         updateStats();
         IsWorking = false;
