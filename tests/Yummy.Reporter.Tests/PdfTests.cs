@@ -3,6 +3,7 @@ using Yummy.Employees;
 using Yummy.Hardware;
 using Yummy.Logging;
 using Yummy.Reporter.Barcodes;
+using Yummy.Reporter.Dongas;
 using Yummy.Reporter.Employees;
 
 namespace Yummy.Reporter.Tests;
@@ -45,5 +46,17 @@ public class PdfTests
         Assert.Equal(2, Pages(sheet));                                                    // 30 labels a page
         Assert.Contains("LibreBarcode128", File.ReadAllText(sheet, System.Text.Encoding.Latin1));   // the barcode font is found
         Assert.Equal(1, Pages(await labels.GenerateSheet2x5(codes.Take(3).Select(c => new BarcodeTitleCaptionVM(c.Title, "caption", c.Scancode)).ToList(), "bins2x5")));
+    }
+
+    [Fact]
+    public async Task Dongas_overview_and_rent_audit()
+    {
+        var reporter = await DongasReporter.Create(Sample.TempFolder(), new EmptyLogger());
+        var donga = new Donga(3, "D3", 4, 90m, 200m, "", 1);
+        var stay = new DongaOccupancyRecord(1, 3, 101, Sample.WeekStart, null, 90m, 200m, true, Sample.WeekStart, null);   // key not returned
+        var employee = new EmployeeSummary(101, "Ann", "Lee", null, true, 7, null, null);
+        Assert.Equal(1, Pages(await reporter.GenerateOverviewPDF([new ExtendedDongaOccupancyViewModel(employee, stay, donga, 40m)])));
+        var weeks = new List<WeeklyRentReport> { new(Sample.WeekEnd, 50m, 50m, 90m, 40m) };
+        Assert.Equal(1, Pages(await reporter.GenerateAuditPDF([new RentAuditReport(101, "Ann Lee", Sample.WeekStart, null, 90m, weeks)])));
     }
 }

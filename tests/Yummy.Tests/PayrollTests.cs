@@ -55,4 +55,12 @@ public class PayrollTests
         Assert.Equal(0m, slip.GrossPayAmount);
         Assert.Equal(0m, slip.NetPayAmount);
     }
+
+    [Fact]
+    public void Entitlement_rows_split_accruals_into_accrued_and_taken_and_take_the_balance_from_the_total()
+    {
+        PayeeAccrual[] accruals = [new(1, 7, 1, 3m), new(1, 7, 1, -2m), new(1, 7, 1, 1.5m), new(1, 7, 2, 4m)];
+        var row = Assert.Single(PayeeEntitlementDisplay.From(accruals, [new PayeeAccrual(1, 7, 1, 10m)]));
+        Assert.Equal(("Annual Leave", 10m, 4.5m, -2m), (row.Description, row.Balance, row.Accrued, row.Taken));
+    }
 }

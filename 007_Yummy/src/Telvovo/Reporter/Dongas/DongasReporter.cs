@@ -66,7 +66,7 @@ namespace Yummy.Reporter.Dongas
 
             reportData["overviewRecords"] = overviewRecords;
             var outpath = FileTool.PrepareOutputFilePath($"dongaoverview-{DateTime.Now.ToString("yyyy-MM-dd HH:mm")}.pdf", outfolder);
-            var outputFs = new FileStream(outpath, FileMode.Create, FileAccess.Write);
+            using var outputFs = new FileStream(outpath, FileMode.Create, FileAccess.Write);
             await reportingService.GenerateReportAsync(REPORTNAME_DongasOverviewPDF, reportData, outputFs, null);
             return outpath;
         }
@@ -87,7 +87,7 @@ namespace Yummy.Reporter.Dongas
 
             reportData["auditReports"] = auditReports;
             var outpath = FileTool.PrepareOutputFilePath($"dongaaudit-{DateTime.Now.ToString("yyyy-MM-dd HH:mm")}.pdf", outfolder);
-            var outputFs = new FileStream(outpath, FileMode.Create, FileAccess.Write);
+            using var outputFs = new FileStream(outpath, FileMode.Create, FileAccess.Write);
             await reportingService.GenerateReportAsync(REPORTNAME_DongasAuditPDF, reportData, outputFs, null);
             return outpath;
         }
