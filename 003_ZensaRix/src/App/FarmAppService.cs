@@ -701,11 +701,11 @@ namespace ZensaRix.App
             var punissue = new ZensaRix.Work.PunnetIssue.PackingPunnetIssueViewModel(punnetIssueQuery,
                                     employeeQuery,
                                     punnetQuery,
-                                    messageStream, farmApp, contractorQuery);
+                                    messageStream, farmApp, contractorQuery, locationQuery);
 
             var nowPacking = new ZensaRix.Work.Hosts.HostedSessionsViewModel(messageStream, 
                                                                                 lightSessionQuery,
-                                                                                employeeQuery, farmApp);
+                                                                                employeeQuery, farmApp, workQuery, locationQuery);
 
             var workreport = new ZensaRix.Work.WorkReports.WorkReportsViewModel(messageStream, payItemLiveQuery,
                                                 workQuery,

@@ -47,6 +47,7 @@ namespace ZensaRix.Work
             workDate = DateTime.Today;
             this.pages = new ObservableCollection<INavigationAware>(pages);
             this.PagesCV = new ListCollectionView(this.pages);
+            this.PagesCV.CurrentChanging += (s, e) => { if (hasBegun) (PagesCV.CurrentItem as INavigationAware)?.OnNavigatedFrom(); };
             this.PagesCV.CurrentChanged += PagesCV_CurrentChanged;
             isLoading = false;
             hasBegun = false;
@@ -90,6 +91,12 @@ namespace ZensaRix.Work
                     navAware.OnNavigatedTo();
                 }
             }
+        }
+
+        public override void OnNavigatedFrom()
+        {
+            base.OnNavigatedFrom();
+            (PagesCV.CurrentItem as INavigationAware)?.OnNavigatedFrom();
         }
 	}
 }

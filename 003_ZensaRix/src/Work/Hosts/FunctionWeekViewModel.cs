@@ -43,6 +43,7 @@ namespace ZensaRix.Work.Hosts
         ObservableCollection<TimesheetActivity> activities;
         ObservableCollection<Location> locations;
         EmployeeSummary[] employees;
+        DateTime workDate = DateTime.Today;
 
         #region Constructors
 
@@ -130,8 +131,13 @@ namespace ZensaRix.Work.Hosts
         public DelegateCommand SaveWorkCommand { get; private set; }
         public DelegateCommand CancelCommand { get; private set; }
 
+        /// <summary>
+        /// Puts the day's default times back and clears the message.
+        /// </summary>
         void ExecuteCancel()
         {
+            setDefaults(workDate);
+            Message = null;
         }
 
         /// <summary>
@@ -182,9 +188,18 @@ namespace ZensaRix.Work.Hosts
                 return;
 
             raise();
+
+            // One command records the day's work for every worker the form was loaded with.
+            var cmd = new Yummy.Work.Timesheet.SubmitTimesheetRecordsCommand(Guid.NewGuid(), activity.Id,
+                new DateTimeOffset(startTime.Value), new DateTimeOffset(finishTime.Value), lunchTime.Value,
+                (employees ?? Array.Empty<EmployeeSummary>()).Select(e => e.EmployeeId).ToArray(), location.Id);
+            var result = await messageStream.SendAsync(cmd);
+            Message = result.Success ? "Saved" : "Error: " + result.Message;
+            if (result.Success)
+                savedSubject.OnNext(true);
             IsSaving = false;
 
-            // "Saving..." stays on screen for two seconds and is then cleared.
+            // The result stays on screen for two seconds and is then cleared.
             await System.Threading.Tasks.Task.Delay(2000);
             Message = null;
             raise();
@@ -227,6 +242,7 @@ namespace ZensaRix.Work.Hosts
         {
             // The activity must be picked again for each day, while the location falls back to the
             // first one.
+            this.workDate = workDate;
             Activities.MoveCurrentTo(null);
             Locations.MoveCurrentToFirst();
 

@@ -21,14 +21,19 @@ namespace ZensaRix.Work.Hosts
     {
         private readonly LightSessionWebQuery sessionQuery;
         private readonly IEmployeeQuery employeeQuery;
+        private readonly IWorkQuery workQuery;
+        private readonly ILocationQuery locationQuery;
         private bool isLoading;
         private string message;
 
-        public HostedSessionsViewModel(IMessageStream messageStream, LightSessionWebQuery sessionQuery, IEmployeeQuery employeeQuery, FarmAppSettings appSettings)
+        public HostedSessionsViewModel(IMessageStream messageStream, LightSessionWebQuery sessionQuery, IEmployeeQuery employeeQuery, FarmAppSettings appSettings,
+            IWorkQuery workQuery, ILocationQuery locationQuery)
         {
             Title = "Now packing";
             this.sessionQuery = sessionQuery;
             this.employeeQuery = employeeQuery;
+            this.workQuery = workQuery;
+            this.locationQuery = locationQuery;
             FunctionWeek = new FunctionWeekViewModel(messageStream, appSettings);
         }
 
@@ -46,7 +51,9 @@ namespace ZensaRix.Work.Hosts
             if (result.Success) foreach (var s in result.Result.OrderByDescending(s => s.WorkDate)) Sessions.Add(s);
             Message = result.Success ? null : result.Message;
             var employees = (await employeeQuery.GetAllAsync()).ToArray();
-            FunctionWeek.Load(today, Array.Empty<TimesheetActivity>(), employees, Array.Empty<Location>());
+            var activities = (await workQuery.GetActivitiesAsync()).Where(a => !a.Archived).ToArray();
+            var locations = (await locationQuery.GetAllAsync()).ToArray();
+            FunctionWeek.Load(today, activities, employees, locations);
             IsLoading = false;
         }
     }

@@ -22,9 +22,13 @@ namespace ZensaRix.Work.PunnetIssue
     {
         private readonly ObservableCollection<EmployeePunnetIssueWeek> data = new();
         private readonly Subject<DateTime> goDay = new();
+        private readonly IMessageStream messageStream;
+        private readonly List<IDisposable> subscriptions = new();
+        private string message;
 
         public PissuSheetViewModel(IMessageStream messageStream, Organisation org)
         {
+            this.messageStream = messageStream;
             DataCV = new ListCollectionView(data);
             GoDayCommand = new DelegateCommand<DateTime?>(d => { if (d.HasValue) goDay.OnNext(d.Value); });
             DoneCommand = new DelegateCommand(() => stateSubject.OnNext(ScreenStates.Done));
@@ -35,6 +39,8 @@ namespace ZensaRix.Work.PunnetIssue
         public PunnetIssuePayRunConfig Config { get; private set; }
         public PunnetType[] PunnetTypes { get; private set; } = Array.Empty<PunnetType>();
         public DateTime[] Days => Week == null ? Array.Empty<DateTime>() : Enumerable.Range(0, 7).Select(i => Week.Date.AddDays(i)).ToArray();
+
+        public string Message { get => message; private set { message = value; OnPropertyChanged(nameof(Message)); } }
 
         public DelegateCommand<DateTime?> GoDayCommand { get; }
         public DelegateCommand DoneCommand { get; }
@@ -47,10 +53,23 @@ namespace ZensaRix.Work.PunnetIssue
             Config = config;
             PunnetTypes = punnetTypes;
             data.Clear();
-            foreach (var w in issueWeeks.OrderBy(w => w.EmployeeName)) data.Add(w);
+            subscriptions.ForEach(a => a.Dispose());
+            subscriptions.Clear();
+            // A corrected opening, issue or closing count becomes an event on the row's Changed.
+            foreach (var w in issueWeeks.OrderBy(w => w.EmployeeName))
+            {
+                subscriptions.Add(w.Changed.Subscribe(send));
+                data.Add(w);
+            }
             OnPropertyChanged(nameof(Week));
             OnPropertyChanged(nameof(Days));
             OnPropertyChanged(nameof(PunnetTypes));
+        }
+
+        private async void send(IEnvelope<IYummyEvent> env)
+        {
+            var result = await messageStream.SendAsync(env);
+            Message = result.Success ? null : "Saving failed: " + result.Message;
         }
     }
 }

@@ -51,6 +51,7 @@ namespace ZensaRix.Work.PunnetIssue
             AddPackerCommand = new DelegateCommand(ExecuteAddPacker);
             AddPunnetTypeCommand = new DelegateCommand(ExecuteAddPunnet);
 
+            RollOverCommand = new DelegateCommand(ExecuteRollOver, CanExecuteInitialise);
             GoSheetCommand = new DelegateCommand(ExecuteGoSheet);
             ReportHistoryCommand = new DelegateCommand(ExecuteReportHistory);
             ReportTotalsCommand = new DelegateCommand(ExecuteReportTotals);
@@ -71,6 +72,8 @@ namespace ZensaRix.Work.PunnetIssue
         public ObservableCollection<object> PackedVsSoldPunnets { get; private set; }
 
         public ListCollectionView AllPunnetsCV { get; private set; }
+        /// <summary>The location the roll-over and a packer's quit are recorded against.</summary>
+        public ListCollectionView LocationsCV { get; private set; }
 
         public string PackerIdText { get; set; }
 
@@ -88,6 +91,7 @@ namespace ZensaRix.Work.PunnetIssue
 
         public DelegateCommand AddPunnetTypeCommand { get; private set; }
         public DelegateCommand AddPackerCommand { get; private set; }
+        public DelegateCommand RollOverCommand { get; private set; }
 
         public DelegateCommand GoSheetCommand { get; private set; }
 
@@ -99,7 +103,7 @@ namespace ZensaRix.Work.PunnetIssue
             return WorkWeek != null;
         }
 
-        void ExecuteAddPacker()
+        async void ExecuteAddPacker()
         {
             if (WorkWeek == null)
                 return;
@@ -110,10 +114,22 @@ namespace ZensaRix.Work.PunnetIssue
             if (packers.Count() == 0)
                 return;
 
-            var pot = packers.First();
+            // A packer is one with an opening or an issue this week (PissuTools.FindPackers), so a
+            // new packer gets an opening of nought for each of the week's punnet types. Packers
+            // already on the sheet keep their openings.
+            if (ActivePunnets.Count == 0)
+            {
+                ReportMessage = "Add a punnet type first";
+                raise();
+                return;
+            }
+            var newIds = packers.Select(p => p.Employee.EmployeeId).Where(id => !PissuData.Any(d => d.EmployeeId == id)).ToArray();
+            if (await sendOpenings(newIds, ActivePunnets.Select(p => p.PunnetTypeId).ToArray()))
+                PackerIdText = null;
+            OnPropertyChanged(nameof(PackerIdText));
         }
 
-        void ExecuteAddPunnet()
+        async void ExecuteAddPunnet()
         {
             if (WorkWeek == null)
                 return;
@@ -131,6 +147,49 @@ namespace ZensaRix.Work.PunnetIssue
                 return;
 
             ActivePunnets.Add(punnetType);
+
+            // The sheet's columns come from the week's events (PissuTools.ScanForConfig), so the
+            // type is opened at nought for each packer of the week.
+            await sendOpenings(PissuData.Select(d => d.EmployeeId).ToArray(), new[] { punnetType.PunnetTypeId });
+        }
+
+        /// <summary>
+        /// Sends an opening of nought at the start of the week for each packer and punnet type,
+        /// then asks for the week to be loaded again. False when a send failed.
+        /// </summary>
+        async Task<bool> sendOpenings(int[] employeeIds, int[] punnetTypeIds)
+        {
+            var openedAt = new DateTimeOffset(WorkWeek.Date.AddHours(1));
+            foreach (var employeeId in employeeIds)
+                foreach (var punnetTypeId in punnetTypeIds)
+                {
+                    var result = await messageStream.SendAsync(new PunnetBalanceOpenedEvent(Guid.NewGuid(), employeeId, openedAt, punnetTypeId, 0, null));
+                    if (!result.Success)
+                    {
+                        ReportMessage = "Saving failed: " + result.Message;
+                        raise();
+                        return false;
+                    }
+                }
+            refreshSubject.OnNext(true);
+            return true;
+        }
+
+        /// <summary>
+        /// Carries last week's closing balances into this week's openings at the chosen location.
+        /// </summary>
+        async void ExecuteRollOver()
+        {
+            if (WorkWeek == null || !(LocationsCV?.CurrentItem is Location location))
+                return;
+
+            RollOverStatusMessage = "rolling over...";
+            raise();
+            var result = await messageStream.SendAsync(new RollOverBalancesCommand(Guid.NewGuid(), WorkWeek.Date, location.Id, OverwriteExistingOpenings));
+            RollOverStatusMessage = result.Success ? "Rolled over" : "Roll over failed: " + result.Message;
+            raise();
+            if (result.Success)
+                refreshSubject.OnNext(true);
         }
 
         void ExecuteGoSheet()
@@ -229,7 +288,8 @@ namespace ZensaRix.Work.PunnetIssue
             IEnumerable<PackingPunnet> packingPunnets,
             IEnumerable<PunnetType> allPunnets,
             IEnumerable<EmployeeSummary> allEmployees,
-            IEnumerable<Contractor> contractors)
+            IEnumerable<Contractor> contractors,
+            IEnumerable<Location> locations)
         {
             this.payRunState = payRunState;
 
@@ -241,6 +301,12 @@ namespace ZensaRix.Work.PunnetIssue
 
             // A new view is built on every load, which is why raise() announces AllPunnetsCV.
             AllPunnetsCV = new ListCollectionView(AllPunnetTypes);
+            // The chosen location is kept from one week to the next.
+            var location = (LocationsCV?.CurrentItem as Location)?.Id;
+            LocationsCV = new ListCollectionView(locations.ToList());
+            var same = locations.FirstOrDefault(l => l.Id == location);
+            if (same != null)
+                LocationsCV.MoveCurrentTo(same);
 
             ActivePunnets.Clear();
             PissuData.Clear();
@@ -286,6 +352,10 @@ namespace ZensaRix.Work.PunnetIssue
             OnPropertyChanged(nameof(WorkWeek));
             OnPropertyChanged(nameof(AllPunnetsCV));
             OnPropertyChanged(nameof(ReportMessage));
+            OnPropertyChanged(nameof(LocationsCV));
+            OnPropertyChanged(nameof(RollOverStatusMessage));
+
+            RollOverCommand.RaiseCanExecuteChanged();
 
             ReportHistoryCommand.RaiseCanExecuteChanged();
             ReportTotalsCommand.RaiseCanExecuteChanged();

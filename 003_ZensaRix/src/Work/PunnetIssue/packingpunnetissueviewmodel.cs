@@ -128,7 +128,8 @@ namespace ZensaRix.Work.PunnetIssue
             IPunnetTypeQuery punnetTypeQuery,
             IMessageStream stream,
             FarmAppSettings appSettings,
-            IContractorQuery contractorQuery
+            IContractorQuery contractorQuery,
+            ILocationQuery locationQuery
             )
         {
             this.q = q;
@@ -137,6 +138,7 @@ namespace ZensaRix.Work.PunnetIssue
             this.punnetTypeQuery = punnetTypeQuery;
             this.appSettings = appSettings;
             this.contractorQuery = contractorQuery;
+            this.locationQuery = locationQuery;
 
             this.PissuStatusVM = new PissuStatusViewModel(messageStream, q, appSettings);
             this.PissuSheetVM = new PissuSheetViewModel(messageStream, appSettings.Org);
@@ -148,6 +150,12 @@ namespace ZensaRix.Work.PunnetIssue
             this.PissuSheetVM.StateChanged.Subscribe(onSheetDone);
             // Finishing the day view, like finishing the sheet, goes back to status through
             // onGoDeep(false), which re-queries the week.
+            // A quit or an erase on the day reloads the week and shows the same day again.
+            this.PissuDayVM.Refresh.Subscribe(async _ =>
+            {
+                await this.RunQuery(WorkWeek);
+                onGoDay(selectedDay);
+            });
             this.PissuDayVM.StateChanged.Subscribe((s) =>
             {
                 if (s == ScreenStates.Done)
@@ -231,7 +239,7 @@ namespace ZensaRix.Work.PunnetIssue
                 appSettings.Org.Code
                 );
 
-            // Only the Status and Sheet views are reloaded here; Day state loads nothing.
+            // Only the view being shown is reloaded here.
             if (ScreenState == PissuScreenStates.Status)
             {
                 PissuStatusVM.Load(
@@ -242,7 +250,8 @@ namespace ZensaRix.Work.PunnetIssue
                     weekPackingPunnets,
                     allPunnetTypes,
                     allEmployees,
-                    allContractors
+                    allContractors,
+                    allLocations
                     );
             }
             else if (ScreenState == PissuScreenStates.Sheet)
@@ -252,6 +261,15 @@ namespace ZensaRix.Work.PunnetIssue
                     config,
                     weekEmployeeIssueWeeks,
                     allPunnetTypes
+                    );
+            }
+            else if (ScreenState == PissuScreenStates.Day)
+            {
+                this.PissuDayVM.Load(
+                    selectedDay,
+                    config,
+                    weekEmployeeIssueWeeks,
+                    (PissuStatusVM.LocationsCV?.CurrentItem as Location)?.Id
                     );
             }
         }
@@ -318,14 +336,11 @@ namespace ZensaRix.Work.PunnetIssue
 
         private async void onGoDay(DateTime day)
         {
+            // The week is already loaded: the day is shown from it. Running the week's query again
+            // here would put the screen back on the sheet.
+            selectedDay = day;
             ScreenState = PissuScreenStates.Day;
             await ReDisplay();
-
-            ShowLoading = true;
-            raise();
-            await this.RunQuery(WorkWeek);
-            ShowLoading = false;
-
             raise();
         }
 
@@ -345,6 +360,7 @@ namespace ZensaRix.Work.PunnetIssue
                 allPunnetTypes = (await punnetTypeQuery.GetAllAsync()).ToArray();
                 allEmployees = (await employeeQuery.GetAllAsync()).ToArray();
                 allContractors = (await contractorQuery.GetAllAsync()).ToArray();
+                allLocations = (await locationQuery.GetAllAsync()).ToArray();
             }
         }
 
@@ -355,6 +371,7 @@ namespace ZensaRix.Work.PunnetIssue
             OnPropertyChanged(nameof(ShowLoading));
             OnPropertyChanged(nameof(ShowStatus));
             OnPropertyChanged(nameof(ShowSheet));
+            OnPropertyChanged(nameof(ShowDay));
             OnPropertyChanged(nameof(StartDate));
             OnPropertyChanged(nameof(EndDate));
         }
@@ -363,6 +380,7 @@ namespace ZensaRix.Work.PunnetIssue
         private readonly IEmployeeQuery employeeQuery;
         private readonly IPunnetTypeQuery punnetTypeQuery;
         private readonly IContractorQuery contractorQuery;
+        private readonly ILocationQuery locationQuery;
         private readonly IMessageStream messageStream;
         private readonly FarmAppSettings appSettings;
         private bool isLoading;
@@ -371,6 +389,8 @@ namespace ZensaRix.Work.PunnetIssue
         private EmployeeSummary[] allEmployees;
         private PackingPunnet[] weekPackingPunnets;
         private Contractor[] allContractors;
+        private Location[] allLocations;
+        private DateTime selectedDay;
     }
 
     public static class PissuUITools

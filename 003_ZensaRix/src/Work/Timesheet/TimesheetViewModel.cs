@@ -32,6 +32,7 @@ namespace ZensaRix.Work.Timesheet
         private readonly IAppConfig localUserConfig;
         private readonly ILocationQuery locationQuery;
         private TimesheetActivity[] activities = Array.Empty<TimesheetActivity>();
+        private TimesheetActivity[] allActivities = Array.Empty<TimesheetActivity>();
         private Location[] locations = Array.Empty<Location>();
         private EmployeeSummary[] employees = Array.Empty<EmployeeSummary>();
         private Contractor[] contractors = Array.Empty<Contractor>();
@@ -68,16 +69,25 @@ namespace ZensaRix.Work.Timesheet
             PreviousDayCommand = new DelegateCommand(() => WorkDate = WorkDate.AddDays(-1));
             NextDayCommand = new DelegateCommand(() => WorkDate = WorkDate.AddDays(1));
             ExportCommand = new DelegateCommand(ExecuteExport);
+            EditRecordCommand = new DelegateCommand<TimesheetRecordVM>(ExecuteEditRecord);
+            SaveRecordCommand = new DelegateCommand<TimesheetRecordVM>(ExecuteSaveRecord);
+            DeleteRecordCommand = new DelegateCommand<TimesheetRecordVM>(ExecuteDeleteRecord);
         }
 
         public FunctionBatchViewModel FunctionBatch { get; }
         public FunctionLunchViewModel FunctionLunch { get; }
         public FunctionMidnightViewModel FunctionMidnight { get; }
         public ObservableCollection<TimesheetRecordVM> Records { get; } = new();
+        /// <summary>The choices for a row being edited.</summary>
+        public TimesheetActivity[] Activities => activities;
+        public Location[] Locations => locations;
 
         public DelegateCommand PreviousDayCommand { get; }
         public DelegateCommand NextDayCommand { get; }
         public DelegateCommand ExportCommand { get; }
+        public DelegateCommand<TimesheetRecordVM> EditRecordCommand { get; }
+        public DelegateCommand<TimesheetRecordVM> SaveRecordCommand { get; }
+        public DelegateCommand<TimesheetRecordVM> DeleteRecordCommand { get; }
 
         public DateTime WorkDate
         {
@@ -95,12 +105,15 @@ namespace ZensaRix.Work.Timesheet
             IsLoading = true;
             try
             {
-                activities = (await workQuery.GetActivitiesAsync()).Where(a => !a.Archived)
+                allActivities = (await workQuery.GetActivitiesAsync()).ToArray();
+                activities = allActivities.Where(a => !a.Archived)
                     .OrderBy(a => a.Category).ThenBy(a => a.Order).ToArray();
                 StaticActivitiesActive = activities;
                 locations = (await locationQuery.GetAllAsync()).ToArray();
                 employees = (await employeeQuery.GetAllAsync()).ToArray();
                 contractors = (await contractorQuery.GetAllAsync()).ToArray();
+                OnPropertyChanged(nameof(Activities));
+                OnPropertyChanged(nameof(Locations));
                 ShowRecords(await workQuery.GetTimesheetAsync(workDate, workDate.AddDays(1), null, null, null));
                 FunctionBatch.Load(workDate, activities, employees, locations);
                 FunctionLunch.Load(workDate);
@@ -121,7 +134,8 @@ namespace ZensaRix.Work.Timesheet
             {
                 var employee = employees.FirstOrDefault(e => e.EmployeeId == r.EmployeeId);
                 var contractor = employee == null ? null : contractors.FirstOrDefault(c => c.Id == employee.ContractorId);
-                Records.Add(new TimesheetRecordVM(r, employee, contractor, activities, locations));
+                // All activities, archived too: a record on an archived activity must still load.
+                Records.Add(new TimesheetRecordVM(r, employee, contractor, allActivities, locations));
             }
         }
 
@@ -150,7 +164,44 @@ namespace ZensaRix.Work.Timesheet
         private async void ExecuteExport()
         {
             var file = await ReportTimesheet.ExportTimesheet(Records, $"Timesheet {workDate:yyyy-MM-dd}", appSettings.OutputFolder);
+            if (file == null) { Message = "The export failed"; return; }
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file) { UseShellExecute = true });
+        }
+
+        /// <summary>Starts or cancels the edit of a row; the row is put back so its template is chosen again.</summary>
+        private void ExecuteEditRecord(TimesheetRecordVM record)
+        {
+            if (record == null) return;
+            if (record.IsEditing) record.CancelEdit();
+            else record.IsEditing = true;
+            redraw(record);
+        }
+
+        private async void ExecuteSaveRecord(TimesheetRecordVM record)
+        {
+            if (record == null) return;
+            var (success, evt) = record.Save();
+            if (!success) { Message = "error: check your times"; return; }
+            redraw(record);
+            var result = await messageStream.SendAsync(evt);
+            Message = result.Success ? null : "Saving failed: " + result.Message;
+        }
+
+        private async void ExecuteDeleteRecord(TimesheetRecordVM record)
+        {
+            if (record == null) return;
+            var evt = record.Delete();
+            redraw(record);
+            var result = await messageStream.SendAsync(evt);
+            Message = result.Success ? null : "Deleting failed: " + result.Message;
+        }
+
+        private void redraw(TimesheetRecordVM record)
+        {
+            var idx = Records.IndexOf(record);
+            if (idx < 0) return;
+            Records.RemoveAt(idx);
+            Records.Insert(idx, record);
         }
     }
 }
