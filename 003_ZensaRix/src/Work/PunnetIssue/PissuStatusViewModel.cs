@@ -125,7 +125,7 @@ namespace ZensaRix.Work.PunnetIssue
             }
             var newIds = packers.Select(p => p.Employee.EmployeeId).Where(id => !PissuData.Any(d => d.EmployeeId == id)).ToArray();
             if (await sendOpenings(newIds, ActivePunnets.Select(p => p.PunnetTypeId).ToArray()))
-                PackerIdText = null;
+                PackerIdText = "";
             OnPropertyChanged(nameof(PackerIdText));
         }
 

@@ -372,14 +372,17 @@ namespace ZensaRix.Work.WorkReports
             if (LocationMappings == null)
             {
                 LocationMappings = new ObservableCollection<ReportFieldMapping<int>>();
+                OnPropertyChanged("LocationMappings");
             }
             if (DivisionMappings == null)
             {
                 DivisionMappings = new ObservableCollection<ReportFieldMapping<string>>();
+                OnPropertyChanged("DivisionMappings");
             }
             if (ActivityMappings == null)
             {
                 ActivityMappings = new ObservableCollection<ActivityMapping>();
+                OnPropertyChanged("ActivityMappings");
             }
 
             var settings = await appSettingsQuery.GetFMSSettings();
