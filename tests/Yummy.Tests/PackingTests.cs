@@ -46,4 +46,24 @@ public class PackingTests
         Assert.False(TrayLabelViewModel.ParseLabel("1111111").validParse);
         Assert.Throws<OverflowException>(() => TrayLabelViewModel.MakeAPackTrayLabel34(39304, 1, 1));
     }
+
+    [Fact]
+    public void A_corrected_issue_count_on_a_past_day_is_sent_as_the_difference_at_noon()
+    {
+        var pun = new Yummy.List.PunnetType(3, "Punnet 250g", "P250", 250, 10, false, 1, null, "", "", false, "punnet", "tray", "STRW");
+        var day = new DateTime(2024, 3, 5);
+        var issued = new Yummy.Packing.PunnetIssue.PackingPunnet(Guid.NewGuid(), 1, day.AddHours(9), "shed", 3, 9, false, false, null, null, null, null);
+        var week = new Yummy.Packing.PunnetIssue.EmployeePunnetIssueWeek(day.AddDays(-1), 1, "Ann", null,
+            Yummy.Packing.PunnetIssue.PunnetCountViewModel.GetEmptyCounts([pun]),
+            [new Yummy.Packing.PunnetIssue.DailyIssueViewModel(day, Yummy.Packing.PunnetIssue.PunnetCountViewModel.GetIssues([issued], [pun]))],
+            Yummy.Packing.PunnetIssue.PunnetCountViewModel.GetEmptyCounts([pun]), "user", "station", "org");
+        var sent = new List<Yummy.Types.IEnvelope<Yummy.Types.IYummyEvent>>();
+        week.Changed.Subscribe(sent.Add);
+
+        week.IssueDays[0].Issues[0].Override = 12;
+
+        var ev = Assert.IsType<Yummy.Packing.PunnetIssue.PunnetsIssuedEvent>(Assert.Single(sent).TBody);
+        Assert.Equal((3, day.AddHours(12)), (ev.Quantity, ev.IssuedAt.DateTime));
+        Assert.Equal(12, week.Packed[0].Count);
+    }
 }

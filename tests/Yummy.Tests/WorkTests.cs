@@ -53,4 +53,23 @@ public class WorkTests
         Assert.Throws<InvalidOperationException>(() =>
             RawTimesheetRecord.Consolidate([Clock(1, 8, Picking)], [], [Activities[0]], []).ToArray());
     }
+
+    [Fact]
+    public void Saving_a_timesheet_row_gives_its_change_event_unless_both_times_are_blank()
+    {
+        var rec = new TimesheetRecord(7, 1, Picking, Day.AddHours(8), Day.AddHours(12), 0.5f, false, null, null, null, null, false, "shed", null, null);
+        var row = new TimesheetRecordVM(rec, null, null, Activities, []) { IsEditing = true };
+        row.FinishTimeText = "13:00";
+
+        var (saved, evt) = row.Save();
+
+        Assert.True(saved);
+        Assert.False(row.IsEditing);
+        Assert.Equal(7, evt.TimesheetRecordId);
+        Assert.Equal(Day.AddHours(13), rec.FinishedAt!.Value.DateTime);
+
+        row.StartTime = null;
+        row.FinishTime = null;
+        Assert.Equal((false, null), row.Save());
+    }
 }
