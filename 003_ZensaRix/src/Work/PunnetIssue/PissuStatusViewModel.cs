@@ -114,15 +114,16 @@ namespace ZensaRix.Work.PunnetIssue
             if (packers.Count() == 0)
                 return;
 
-            // A packer is one with an opening or an issue this week (PissuTools.FindPackers), so a
-            // new packer gets an opening of nought for each of the week's punnet types. Packers
-            // already on the sheet keep their openings.
             if (ActivePunnets.Count == 0)
             {
                 ReportMessage = "Add a punnet type first";
                 raise();
                 return;
             }
+
+            // A packer is one with an opening or an issue this week (PissuTools.FindPackers), so a
+            // new packer gets an opening of nought for each of the week's punnet types. Packers
+            // already on the sheet keep their openings.
             var newIds = packers.Select(p => p.Employee.EmployeeId).Where(id => !PissuData.Any(d => d.EmployeeId == id)).ToArray();
             if (await sendOpenings(newIds, ActivePunnets.Select(p => p.PunnetTypeId).ToArray()))
                 PackerIdText = "";
@@ -155,10 +156,15 @@ namespace ZensaRix.Work.PunnetIssue
 
         /// <summary>
         /// Sends an opening of nought at the start of the week for each packer and punnet type,
-        /// then asks for the week to be loaded again. False when a send failed.
+        /// then asks for the week to be loaded again. With nothing to send (a punnet type added
+        /// before any packer) the week is not reloaded, so the type stays for Add packer. False
+        /// when a send failed.
         /// </summary>
         async Task<bool> sendOpenings(int[] employeeIds, int[] punnetTypeIds)
         {
+            if (employeeIds.Length == 0 || punnetTypeIds.Length == 0)
+                return true;
+
             var openedAt = new DateTimeOffset(WorkWeek.Date.AddHours(1));
             foreach (var employeeId in employeeIds)
                 foreach (var punnetTypeId in punnetTypeIds)
@@ -344,7 +350,8 @@ namespace ZensaRix.Work.PunnetIssue
         }
 
         /// <summary>
-        /// WorkWeek, AllPunnetsCV and ReportMessage have setters that do not notify, so the view
+        /// WorkWeek, AllPunnetsCV, LocationsCV, ReportMessage and RollOverStatusMessage have
+        /// setters that do not notify, so the view
         /// only hears of them through this method.
         /// </summary>
         void raise()

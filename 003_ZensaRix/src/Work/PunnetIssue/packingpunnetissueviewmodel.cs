@@ -148,14 +148,14 @@ namespace ZensaRix.Work.PunnetIssue
             this.PissuStatusVM.Refresh.Subscribe(onRefresh);
             this.PissuSheetVM.GoDay.Subscribe(onGoDay);
             this.PissuSheetVM.StateChanged.Subscribe(onSheetDone);
-            // Finishing the day view, like finishing the sheet, goes back to status through
-            // onGoDeep(false), which re-queries the week.
             // A quit or an erase on the day reloads the week and shows the same day again.
             this.PissuDayVM.Refresh.Subscribe(async _ =>
             {
                 await this.RunQuery(WorkWeek);
                 onGoDay(selectedDay);
             });
+            // Finishing the day view, like finishing the sheet, goes back to status through
+            // onGoDeep(false), which re-queries the week.
             this.PissuDayVM.StateChanged.Subscribe((s) =>
             {
                 if (s == ScreenStates.Done)
