@@ -50,7 +50,7 @@ namespace ZensaRix.Work.Hosts
             Sessions.Clear();
             if (result.Success) foreach (var s in result.Result.OrderByDescending(s => s.WorkDate)) Sessions.Add(s);
             Message = result.Success ? null : result.Message;
-            var employees = (await employeeQuery.GetAllAsync()).ToArray();
+            var employees = (await employeeQuery.GetAllAsync()).Where(e => e.IsActive).ToArray();
             var activities = (await workQuery.GetActivitiesAsync()).Where(a => !a.Archived).ToArray();
             var locations = (await locationQuery.GetAllAsync()).ToArray();
             FunctionWeek.Load(today, activities, employees, locations);
