@@ -1,3 +1,4 @@
+using System.Collections;
 using Yummy.App;
 using Yummy.Central;
 using Yummy.Serialisation;
@@ -25,6 +26,62 @@ public class SerialisationTests
         var env = Assert.Single(collector.Received);
         var back = Assert.IsType<HeartBeatCommand>(env.TBody);
         Assert.Equal((cmd.Id, "alive", "YF", "ann", "shed1"), (back.Id, back.Message, env.OrgCode, env.Username, env.StationName));
+    }
+
+    /// <summary>Command types that nothing in the program sends.</summary>
+    private static readonly string[] notSent = ["AddOrUpdateCustomerCommand", "AddPieceworkBatchOperation", "ChangeUserInfoCommand",
+        "DeletePayslipItemCommand", "EmailPaymentSummariesCommand", "EmailSomePaymentSummariesCommand", "RegisterUserCommand",
+        "ReuploadEmployeePhotoUnderDifferentIdOperation", "UpdatePieceworkBatchOperation", "UploadQAPictureOperation",
+        "WeatherStationCreateCommand", "WeatherStationUpdateCommand"];
+
+    /// <summary>
+    /// CommandWebClient posts every command as Protobuf; each one sent must come back whole
+    /// (compared through its JSON form).
+    /// </summary>
+    [Fact]
+    public void EverySentCommand_RoundTripsThroughProtobufRecord()
+    {
+        var failed = new List<string>();
+        foreach (var t in typeof(IYummyCommand).Assembly.GetTypes().Where(t => typeof(IYummyCommand).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract && !notSent.Contains(t.Name)))
+        {
+            try
+            {
+                var env = ((IYummyCommand)sample(t, 0)).Envelop("YF", "ann", "shed1");
+                var back = CommandRecord.FromEnvelope(env, SerializationMethod.Protobuf).ReEncode(SerializationMethod.JSON);
+                if (back.Data != CommandRecord.FromEnvelope(env, SerializationMethod.JSON).Data)
+                    failed.Add(t.Name + ": changed");
+            }
+            catch (Exception ex)
+            {
+                failed.Add(t.Name + ": " + (ex.InnerException ?? ex).Message);
+            }
+        }
+
+        Assert.Empty(failed);
+    }
+
+    /// <summary>A value with every member filled, built through the type's widest constructor.</summary>
+    private static object sample(Type t, int depth)
+    {
+        t = Nullable.GetUnderlyingType(t) ?? t;
+        if (t == typeof(string)) return "s1";
+        if (t == typeof(Guid)) return Guid.NewGuid();
+        if (t == typeof(DateTime)) return new DateTime(2024, 3, 4, 5, 6, 7);
+        if (t == typeof(DateTimeOffset)) return new DateTimeOffset(2024, 3, 4, 5, 6, 7, TimeSpan.FromHours(10));
+        if (t == typeof(TimeSpan)) return TimeSpan.FromMinutes(90);
+        if (t == typeof(bool)) return true;
+        if (t.IsEnum) return Enum.GetValues(t).GetValue(Enum.GetValues(t).Length - 1);
+        if (t.IsPrimitive || t == typeof(decimal)) return Convert.ChangeType(t == typeof(double) || t == typeof(float) || t == typeof(decimal) ? 0.5 : 7, t);
+        var item = t.IsArray ? t.GetElementType() : t.IsGenericType && typeof(IEnumerable).IsAssignableFrom(t) ? t.GetGenericArguments()[0] : null;
+        if (item != null)
+        {
+            var one = Array.CreateInstance(item, 1);
+            one.SetValue(sample(item, depth + 1), 0);
+            return t.IsAssignableFrom(one.GetType()) ? one : Activator.CreateInstance(t, one);
+        }
+        var ctor = t.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault();
+        if (depth > 7 || ctor == null) return null;
+        return ctor.Invoke(ctor.GetParameters().Select(p => sample(p.ParameterType, depth + 1)).ToArray());
     }
 
     [Fact]

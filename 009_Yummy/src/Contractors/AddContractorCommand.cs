@@ -1,3 +1,4 @@
+using ProtoBuf;
 using System;
 using Yummy.Types;
 
@@ -7,6 +8,7 @@ namespace Yummy.Contractors;
 /// Command to add a contractor. Accepting it yields the matching added event, which carries the
 /// same id and contractor.
 /// </summary>
+[ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
 public class AddContractorCommand:IYummyCommand
 {
     private readonly Guid id;

@@ -1,3 +1,4 @@
+using ProtoBuf;
 using Yummy.App;
 
 
@@ -6,6 +7,7 @@ namespace Yummy.Contractors
     /// <summary>
     /// Labour-hire contractor. IsLicensed decides whether it acts as an employer or as a recruiter.
     /// </summary>
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class Contractor
     {
         public int Id { get; private set; }

@@ -1,3 +1,4 @@
+using ProtoBuf;
 using Yummy.Types;
 
 namespace Yummy.Contractors;
@@ -6,6 +7,7 @@ namespace Yummy.Contractors;
 /// Enables payroll reporting for one employer. Nothing is validated here, so abn and the names pass
 /// through as given.
 /// </summary>
+[ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
 public class EnableEmployerSTPCommand(
     Guid id,
     int employerId,

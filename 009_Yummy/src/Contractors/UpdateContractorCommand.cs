@@ -1,3 +1,4 @@
+using ProtoBuf;
 using Yummy.Types;
 
 namespace Yummy.Contractors;
@@ -5,6 +6,7 @@ namespace Yummy.Contractors;
 /// <summary>
 /// Command to replace a contractor's details. Unlike the add, accepting it needs no extra input.
 /// </summary>
+[ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
 public class UpdateContractorCommand:IYummyCommand
 {
     private readonly Guid id;

@@ -1,3 +1,4 @@
+using ProtoBuf;
 using Yummy.Types;
 
 namespace Yummy.Employees
@@ -6,6 +7,7 @@ namespace Yummy.Employees
     /// Holds one unit's values; every property setter raises a change notification so bound views
     /// refresh. Only Notes and CurrentDwellers can be changed after construction.
     /// </summary>
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class Donga : BindableBase
     {
         private int dongaId;

@@ -1,5 +1,7 @@
+using ProtoBuf;
 namespace Yummy.Employees
 {
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class DongaAddOrUpdateCommand : Yummy.Types.IYummyCommand
     {
         public System.Guid Id { get; private set; }

@@ -1,9 +1,11 @@
+using ProtoBuf;
 namespace Yummy.Employees;
 
 /// <summary>
 /// One employee's stay in a donga: when assigned and unassigned, the rent and bond, the rental
 /// agreement and the key. Id is -1 for a stay not saved yet.
 /// </summary>
+[ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
 public class DongaOccupancyRecord
 {
     public DongaOccupancyRecord(int id, int dongaId, int employeeId, DateTime assignedAt, DateTime? unassignedAt,

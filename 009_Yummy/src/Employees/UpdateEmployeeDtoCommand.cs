@@ -1,9 +1,11 @@
+using ProtoBuf;
 using System;
 
 using Yummy.Types;
 
 namespace Yummy.Employees
 {
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class UpdateEmployeeDtoCommand : IYummyCommand
     {
         public Guid Id { get; set; }

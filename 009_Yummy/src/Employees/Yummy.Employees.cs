@@ -1,3 +1,4 @@
+using ProtoBuf;
 using Yummy.Types;
 
 namespace Yummy.Employees;
@@ -5,6 +6,7 @@ namespace Yummy.Employees;
 /// <summary>
 /// Carries the photo bytes and size for one employee; the constructor stores the array it is given.
 /// </summary>
+[ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
 public class UploadEmployeePhotoOperation : IYummyOperation
 {
 	public Guid Id { get; set; }

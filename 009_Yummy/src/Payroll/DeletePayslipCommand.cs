@@ -1,8 +1,10 @@
+using ProtoBuf;
 using System;
 using Yummy.Types;
 
 namespace Yummy.Payroll
 {
+  [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
   public class DeletePayslipCommand : IYummyCommand
   {
     /// <summary>

@@ -1,3 +1,4 @@
+using ProtoBuf;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -8,6 +9,7 @@ namespace Yummy.Payroll;
 /// Payroll record for one employee and pay period. Totals come from the IPayCosts defaults over
 /// PayslipItems, so changing the items changes every amount below.
 /// </summary>
+[ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
 public class Payslip : IPayrollCostSource, IPayCosts {
     public Payslip(
         int payslipId, 

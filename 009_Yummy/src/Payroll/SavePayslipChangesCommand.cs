@@ -1,3 +1,4 @@
+using ProtoBuf;
 using Yummy.Types;
 
 namespace Yummy.Payroll
@@ -5,6 +6,7 @@ namespace Yummy.Payroll
     /// <summary>
     /// Carries the whole edited payslip, which is passed unchanged into the saved event.
     /// </summary>
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class SavePayslipChangesCommand : IYummyCommand
     {
         public Guid Id { get; set; }

@@ -1,3 +1,4 @@
+using ProtoBuf;
 using Newtonsoft.Json;
 using Yummy.Contractors;
 using Yummy.Payroll.Stp;
@@ -10,6 +11,7 @@ namespace Yummy.Payroll
     /// One lodged payroll report and its lodgement status. Status is a plain string compared by
     /// value against the state arrays below.
     /// </summary>
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class StpHistory
     {
         public const string SubmitStatus_Uninitialised = "Uninitialised";
@@ -33,6 +35,7 @@ namespace Yummy.Payroll
         public static string[] NotGoodStates = ["Rejected"];
         public static string[] GoodStates = ["Accepted"];
 
+        [ProtoIgnore]
         private IStpPayEvent? stpEvent;
         private decimal employerPeriodW1;
         private decimal employerPeriodW2;
@@ -179,6 +182,12 @@ namespace Yummy.Payroll
 
             return stp;
         }
+
+        /// <summary>
+        /// protobuf-net skips the constructor, so the event is parsed again from Payload.
+        /// </summary>
+        [ProtoAfterDeserialization]
+        private void afterProtobuf() => stpEvent = ParsePayload(Payload);
 
         /// <summary>
         /// Returns null for empty input or for any payload that fails to deserialise; exceptions

@@ -1,3 +1,4 @@
+using ProtoBuf;
 using System;
 using Yummy.Types;
 
@@ -6,6 +7,7 @@ namespace Yummy.Payroll
     /// <summary>
     /// Reopens a finalised payslip, identified only by its id.
     /// </summary>
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class UnfinalisePayslipCommand : IYummyCommand
     {
         public Guid Id { get; set; }

@@ -1,3 +1,4 @@
+using ProtoBuf;
 using System;
 using Yummy.Types;
 
@@ -7,6 +8,7 @@ namespace Yummy.Work
     /// Request to add a timesheet activity. Accept turns it into an ActivityAddedEvent with the
     /// same id and activity.
     /// </summary>
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class AddActivityCommand : IYummyCommand
     {
         private readonly Guid id;

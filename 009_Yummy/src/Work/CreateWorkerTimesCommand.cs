@@ -1,3 +1,4 @@
+using ProtoBuf;
 namespace Yummy.Work;
 
 using System;
@@ -7,6 +8,7 @@ using Types;
 /// Creates one timesheet record per employee for a work session: its activity, location, start,
 /// finish and lunch (hours), hourly or piecework. The server gives the new records their ids.
 /// </summary>
+[ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
 public class CreateWorkerTimesCommand : IYummyCommand
 {
     public CreateWorkerTimesCommand(Guid commandId, int sessionId, int activityId, int? locationId, DateTime startedAt,

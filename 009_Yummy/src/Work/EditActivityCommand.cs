@@ -1,3 +1,4 @@
+using ProtoBuf;
 using System;
 using Yummy.Types;
 
@@ -7,6 +8,7 @@ namespace Yummy.Work
     /// Request to replace a timesheet activity. Both versions are kept so the resulting event can
     /// carry the old and the new activity.
     /// </summary>
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class EditActivityCommand : IYummyCommand
     {
         private readonly Guid id;

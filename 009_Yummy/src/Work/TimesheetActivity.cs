@@ -1,3 +1,4 @@
+using ProtoBuf;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,6 +9,7 @@ namespace Yummy.Work
     /// Equality and the hash code use Id only. Two instances with the same Id but different fields
     /// are equal and collide in sets and dictionaries.
     /// </summary>
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class TimesheetActivity
     {
         public TimesheetActivity(int id, string systemCode, string description, int order, string divisionCode, string glCode, bool isPiecemeal, bool archived, string category, bool isTeam, string orgCode)

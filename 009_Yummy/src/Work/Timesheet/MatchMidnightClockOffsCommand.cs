@@ -1,9 +1,11 @@
+using ProtoBuf;
 using System;
 using Yummy.Types;
 
 
 namespace Yummy.Work.Timesheet
 {
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class MatchMidnightClockOffsCommand : IYummyCommand
     {
         private readonly Guid id;

@@ -1,3 +1,4 @@
+using ProtoBuf;
 using System.Collections.Generic;
 using Yummy.Types;
 
@@ -7,6 +8,7 @@ namespace Yummy.Work.Timesheet
     /// Command asking to record hours for a set of employees on one activity; Accept turns it into
     /// the matching submitted event with identical field values.
     /// </summary>
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class SubmitTimesheetRecordsCommand: IYummyCommand, IMessage
     {
         private readonly System.Guid id;
