@@ -8,7 +8,7 @@ namespace ZensaRix.CommonViews
 {
     /// <summary>
     /// Period picker shared by the report pages: holds a from and a to date (both inclusive) and
-    /// tells its owner, through PeriodChanged, each time the period is set or stepped.
+    /// tells its owner, through PeriodChanged, each time the user steps it or picks a span.
     /// </summary>
     public class PeriodViewModel : BindableBase
     {
@@ -63,10 +63,19 @@ namespace ZensaRix.CommonViews
         public bool ShowMonth { get => showMonth; set { showMonth = value; RaisePropertyChanged("ShowMonth"); } }
         public bool ShowQuarter { get => showQuarter; set { showQuarter = value; RaisePropertyChanged("ShowQuarter"); } }
 
+        /// <summary>
+        /// Sets the period without raising PeriodChanged: the owners call their own handler after
+        /// it when they want the period loaded.
+        /// </summary>
         public void SetPeriod(DateTime from, DateTime to)
         {
             FromDate = from.Date;
             ToDate = to.Date;
+        }
+
+        private void changePeriod(DateTime from, DateTime to)
+        {
+            SetPeriod(from, to);
             periodChanged.OnNext((FromDate, Add24HoursToEndTime ? ToDate.AddDays(1) : ToDate));
         }
 
@@ -77,10 +86,10 @@ namespace ZensaRix.CommonViews
             var monday = YummyWeek.GetMondayBack(FromDate);
             switch (span)
             {
-                case "day": SetPeriod(FromDate, FromDate); break;
-                case "week": SetPeriod(monday, monday.AddDays(6)); break;
-                case "month": SetPeriod(month, month.AddMonths(1).AddDays(-1)); break;
-                case "quarter": SetPeriod(quarter, quarter.AddMonths(3).AddDays(-1)); break;
+                case "day": changePeriod(FromDate, FromDate); break;
+                case "week": changePeriod(monday, monday.AddDays(6)); break;
+                case "month": changePeriod(month, month.AddMonths(1).AddDays(-1)); break;
+                case "quarter": changePeriod(quarter, quarter.AddMonths(3).AddDays(-1)); break;
             }
         }
 
@@ -94,12 +103,12 @@ namespace ZensaRix.CommonViews
             {
                 int months = (ToDate.Year - FromDate.Year) * 12 + ToDate.Month - FromDate.Month + 1;
                 var from = FromDate.AddMonths(direction * months);
-                SetPeriod(from, from.AddMonths(months).AddDays(-1));
+                changePeriod(from, from.AddMonths(months).AddDays(-1));
             }
             else
             {
                 int days = (ToDate - FromDate).Days + 1;
-                SetPeriod(FromDate.AddDays(direction * days), ToDate.AddDays(direction * days));
+                changePeriod(FromDate.AddDays(direction * days), ToDate.AddDays(direction * days));
             }
         }
     }
