@@ -1,7 +1,7 @@
 // Stand-in (not the real server): what the central server keeps. Starts from the seed file (one
 // organisation, one user, a few list items), keeps the commands and events clients post, runs each
-// command through the command's own Accept (009) and applies the resulting event to the lists the
-// sync routes serve.
+// command through the command's own Accept (009) where it has one it can call, and applies the
+// resulting event to the lists the sync routes serve.
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Reflection;
@@ -17,6 +17,7 @@ using Yummy.Serialisation;
 using Yummy.Sync;
 using Yummy.Types;
 using Yummy.Work;
+using Yummy.Work.Timesheet;
 
 namespace CentralServer;
 
@@ -93,7 +94,7 @@ public sealed class CentralState
 
     #region commands and events
     /// <summary>
-    /// Keeps the command and runs it through the command's Accept; the outcome is marked on the
+    /// Keeps the command and runs it through the command's Accept (see AcceptAsync); the outcome is marked on the
     /// record (MarkAsHandled/MarkAsFailed). A repeat of a handled command is not run again.
     /// </summary>
     public async Task<CommandRecord> ExecuteAsync(CommandRecord record)
@@ -124,13 +125,19 @@ public sealed class CentralState
     async Task AcceptAsync(IEnvelope<IYummyCommand> env)
     {
         var cmd = env.TBody;
-        var accept = cmd.GetType().GetMethods().Where(m => m.Name == "Accept").MinBy(m => m.GetParameters().Length)
-                     ?? throw new InvalidOperationException($"{cmd.GetType().Name} has no Accept");
-        // Values the server gives out: new ids for int parameters, the processing time for time parameters.
-        var args = accept.GetParameters().Select(p =>
+        var accept = cmd.GetType().GetMethods().Where(m => m.Name == "Accept").MinBy(m => m.GetParameters().Length);
+        // Values the server gives out: new ids for int parameters, the processing time for time parameters,
+        // and the ids of the timesheet records it keeps for the work date whose midnight clock-offs are matched.
+        var args = accept?.GetParameters().Select(p =>
             p.ParameterType == typeof(int) ? Interlocked.Increment(ref nextId)
             : p.ParameterType == typeof(DateTimeOffset) ? (object)DateTimeOffset.Now
-            : throw new NotSupportedException($"the stand-in server cannot supply {p.Name} to {cmd.GetType().Name}.Accept")).ToArray();
+            : p.ParameterType == typeof(int[]) && cmd is MatchMidnightClockOffsCommand match ? Lists["timesheet"].Live().Cast<RawTimesheetRecord>()
+                .Where(r => r.Timestamp.Date == match.WorkDate.Date && r.SequenceId != null).Select(r => r.SequenceId!.Value).ToArray()
+            : (object?)null).ToArray();
+        // A command with no Accept, or one whose Accept needs what the stand-in does not hold, is only
+        // kept: its status reads back accepted and it makes no event.
+        if (accept == null || args!.Contains(null))
+            return;
         object? result;
         try { result = accept.Invoke(cmd, args); }
         catch (TargetInvocationException e) { throw e.InnerException!; }
@@ -212,9 +219,10 @@ public sealed class CentralState
                     entries[id] = e with { Version = version, Modified = DateTimeOffset.Now, Deleted = true };
         }
 
-        public IList Live() => Typed(itemType, Select(e => !e.Deleted).Select(e => e.Item));
+        public IList Live(Func<object, bool>? keep = null) => Typed(itemType, Select(e => !e.Deleted && (keep == null || keep(e.Item))).Select(e => e.Item));
 
-        public IList ChangedSince(DateTimeOffset since) => Typed(itemType, Select(e => !e.Deleted && e.Modified > since).Select(e => e.Item));
+        public IList ChangedSince(DateTimeOffset since, Func<object, bool>? keep = null) =>
+            Typed(itemType, Select(e => !e.Deleted && e.Modified > since && (keep == null || keep(e.Item))).Select(e => e.Item));
 
         public IList DeletedSince(DateTimeOffset since) => Typed(key.PropertyType, Select(e => e.Deleted && e.Modified > since).Select(e => key.GetValue(e.Item)!));
 

@@ -12,10 +12,14 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
+using Yummy.Agronomy;
 using Yummy.Central;
+using Yummy.Packing;
+using Yummy.Sales;
 using Yummy.Serialisation;
 using Yummy.Sync;
 using Yummy.Types;
+using Yummy.Work;
 
 namespace CentralServer;
 
@@ -43,6 +47,10 @@ static class Routes
             var d = DefaultConnections.GetConnectionsFromApiRoot(orgCode, root);
             d[nameof(Connections.AuthServer)] = root;
             d[nameof(Connections.ApiToken)] = Connections.GetApiToken(root);
+            // Blob storage is the Azurite emulator named in this server's settings (appsettings.json, BlobStorage).
+            foreach (var blob in new[] { nameof(Connections.AzurePhotoBlobStorage), nameof(Connections.AzureQABlobStorage),
+                         nameof(Connections.AzureDiagnosticsBlobStorage), nameof(Connections.InstallerBlobStorage) })
+                d[blob] = app.Configuration["BlobStorage"]!;
             return Wire.Ns(d);
         });
 
@@ -72,25 +80,38 @@ static class Routes
         farm.MapGet("/fruitsize", () => Wire.StjM(L["fruitsize"].Live(), SerializationMethod.Linq_Expression));
         farm.MapGet("/punnettype", () => Wire.StjM(L["punnettype"].Live(), SerializationMethod.Json));
         farm.MapGet("/work/activityp", () => Wire.StjM(L["activity"].Live(), SerializationMethod.ProtoBufferBinary));
-        farm.MapGet("/field/summary/{year}", (int year) => Wire.NsRmM(L["fieldsummary"].Live(), SerializationMethod.JSON));
+        farm.MapGet("/field/summary/{year}", (int year) => Wire.NsRmM(L["fieldsummary"].Live(a => ((FieldSummary)a).FieldYear == year), SerializationMethod.JSON));
         farm.MapGet("/picking/traydefinitions", () => Wire.Stj(L["traydefinition"].Live()));
         farm.MapGet("/traypacking/packedtray/{after}", (string after) => Wire.NsRm(
-            long.TryParse(after, out var seq) ? L["packedtray"].AfterSequence(seq) : L["packedtray"].Live()));
+            long.TryParse(after, out var seq) ? L["packedtray"].AfterSequence(seq)
+                : L["packedtray"].Live(a => ((PackedTray)a).PackedAt >= Wire.Time(after))));
         farm.MapGet("/employee/pullall/proto", () => Wire.NsRmM(L["employee"].TrackedAfter(0), SerializationMethod.Protobuf));
         farm.MapGet("/employee/pullchanges/proto/{version}", (long version) => Wire.NsRmM(L["employee"].TrackedAfter(version), SerializationMethod.Protobuf));
         farm.MapGet("/employee/trackingstatus", () => Wire.NsRmM(new ChangeTrackingStatus(TimeSpan.FromDays(30), L["employee"].MaxVersion), SerializationMethod.Protobuf));
         farm.MapGet("/work/timesheet/raw/after/{seq}", (long seq) => Wire.StjM(L["timesheet"].AfterSequence(seq), SerializationMethod.Protobuf));
-        farm.MapGet("/work/timesheet/raw/{start}/{end}/{emp}/{acti}/{stat?}", () => Wire.StjM(L["timesheet"].Live(), SerializationMethod.Protobuf));
-        foreach (var (path, list) in new[] { ("pallet", "pallet"), ("sales", "sale") })
+        // From start up to end; -1 for any employee or activity, no station for any station.
+        farm.MapGet("/work/timesheet/raw/{start}/{end}/{emp}/{acti}/{stat?}", (string start, string end, int emp, int acti, string? stat) =>
+            Wire.StjM(L["timesheet"].Live(a => a is RawTimesheetRecord r && r.Timestamp >= Wire.Time(start) && r.Timestamp < Wire.Time(end) && (emp == -1 || r.EmployeeId == emp)
+                && (acti == -1 || r.ActivityId == acti) && (string.IsNullOrEmpty(stat) || r.StationName == stat)), SerializationMethod.Protobuf));
+        // Pallets by the day they were packed, sales by their sale date (as the client's stores keep them).
+        foreach (var (path, list, date) in new (string, string, Func<object, DateTime>)[] {
+                     ("pallet", "pallet", a => ((PalletProto)a).PackedAt.DateTime), ("sales", "sale", a => ((SaleProto)a).SaleDate) })
         {
-            farm.MapGet($"/{path}/pullchangesp/{{t}}/{{o}}/{{wt}}/{{wo}}", (string t, string o) => Wire.StjM(L[list].ChangedSince(Wire.Time(t, o)), SerializationMethod.Protobuf));
-            farm.MapGet($"/{path}/period/{{start}}/{{end}}", () => Wire.Download(L[list].Live(), SerializationMethod.Protobuf));
+            farm.MapGet($"/{path}/pullchangesp/{{t}}/{{o}}/{{wt}}/{{wo}}", (string t, string o, string wt, string wo) =>
+                Wire.StjM(L[list].ChangedSince(Wire.Time(t, o), a => date(a) >= Wire.Time(wt, wo).DateTime), SerializationMethod.Protobuf));
+            farm.MapGet($"/{path}/period/{{start}}/{{end}}", (string start, string end) =>
+                Wire.Download(L[list].Live(a => date(a) >= Wire.Time(start) && date(a) <= Wire.Time(end)), SerializationMethod.Protobuf));
         }
         farm.MapGet("/pallet/deletions/{t}/{o}", (string t, string o) => Wire.Stj(L["pallet"].DeletedSince(Wire.Time(t, o))));
         farm.MapGet("/sales/deletionsp/{t}/{o}", (string t, string o) => Wire.StjM(L["sale"].DeletedSince(Wire.Time(t, o)), SerializationMethod.Protobuf));
         farm.MapGet("/block/block/deleted/{t}/{o}", (string t, string o) => Wire.NsRmM(L["block"].DeletedSince(Wire.Time(t, o)), SerializationMethod.MessagePack));
-        farm.MapGet("/block/block/pullchanges/{t}/{o}/{wt}/{wo}", (string t, string o) => Wire.NsRmM(L["block"].ChangedSince(Wire.Time(t, o)), SerializationMethod.MessagePack));
-        farm.MapGet("/block/block/since/{t}", () => Wire.NsRmM(L["block"].Live(), SerializationMethod.MessagePack));
+        // Blocks still in effect at the window start or at since (Block.FindActiveSince).
+        farm.MapGet("/block/block/pullchanges/{t}/{o}/{wt}/{wo}", (string t, string o, string wt, string wo) =>
+        {
+            var active = Block.FindActiveSince(L["block"].Live().Cast<Block>(), Wire.Time(wt, wo).DateTime).ToHashSet();
+            return Wire.NsRmM(L["block"].ChangedSince(Wire.Time(t, o), a => active.Contains((Block)a)), SerializationMethod.MessagePack);
+        });
+        farm.MapGet("/block/block/since/{t}", (string t) => Wire.NsRmM(Block.FindActiveSince(L["block"].Live().Cast<Block>(), Wire.Time(t)).ToList(), SerializationMethod.MessagePack));
     }
 
     /// <summary>Runs a posted command (app/command and app/commandQueue) through its Accept.</summary>
@@ -162,6 +183,9 @@ static class Wire
             write.Invoke(serializer, [ms, item]);
         return Results.Bytes(ms.ToArray(), "application/octet-stream");
     }
+
+    /// <summary>Time sent as local wall-clock text.</summary>
+    public static DateTime Time(string time) => DateTime.Parse(time, CultureInfo.InvariantCulture);
 
     /// <summary>Time sent as local wall-clock text plus its offset in hours.</summary>
     public static DateTimeOffset Time(string time, string offsetHours) =>

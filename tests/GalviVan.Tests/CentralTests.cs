@@ -11,6 +11,7 @@ using Yummy.Central;
 using Yummy.List;
 using Yummy.Logging;
 using Yummy.Packing;
+using Yummy.Payroll;
 using Yummy.Types;
 
 namespace GalviVan.Tests;
@@ -75,6 +76,17 @@ public class CentralTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task Command_WithoutAccept_IsKeptByServer_AndReadsBackAccepted()
+    {
+        var id = Guid.NewGuid();
+
+        var sent = await mediator.SendAsync(new FinalisePayslipCommand(id, 5));
+
+        Assert.True(sent.Success, sent.Message);
+        Assert.Equal((true, true, "accepted"), await new CommandWebQuery(api).GetCommandStatusAsync(id));
+    }
+
+    [Fact]
     public async Task Operation_SentThroughMediator_StaysOnTheClient()
     {
         var sent = await mediator.SendAsync(new BatchNumberGotIdOperation(Guid.NewGuid(), Guid.NewGuid(), 5));
@@ -96,6 +108,8 @@ public class CentralTests : IAsyncLifetime
 
         Assert.Empty(await eventStore.GetUnsynchronisedEvents());
         Assert.Equal([uploaded.Id], server.State.Events.Select(a => a.EventId));
-        Assert.Equal("Strawberry 500g", ((PunnetType)server.State.Lists["punnettype"].Live()[0]!).Description);
+        var (query, slave) = new PunnetTypeDataFactory(dbPath, api, logger, TimeSpan.FromDays(1), TimeSpan.FromMinutes(5)).Create();
+        Assert.True((await slave.PullAll()).Success);
+        Assert.Equal("Strawberry 500g", (await query.GetAsync(42)).Description);
     }
 }
