@@ -201,7 +201,7 @@ namespace Yummy.WpfShell
             TitleText = "Yummy vX"; TitleBarMessage = "Welcome"; FriendlyName = "Pat Example"; WindowWidth = 800; WindowHeight = 550;
 
             mainScreens = new List<IScreen>();
-            _noInternetVM = new NoInternetViewModel();
+            _noInternetVM = new NoInternetViewModel(syncMaster);
             _loadingVM = new LoadingViewModel();
             makeCategories(mainScreens);
             syncVM = new SyncStatusViewModel();
@@ -228,7 +228,7 @@ namespace Yummy.WpfShell
             this.logger = logger ?? throw new ArgumentNullException("logger");
 
             syncVM = new SyncStatusViewModel(syncMaster, eventSyncer, uiStream, logger);
-            _noInternetVM = new NoInternetViewModel();
+            _noInternetVM = new NoInternetViewModel(syncMaster);
             _loadingVM = new LoadingViewModel();
 
             IEnumerable<ScreenCategory> c = makeCategories(mainScreens);

@@ -157,10 +157,10 @@ namespace ZensaRix.App
                 AuthenticatedUser = null;
                 token = null;
             }
-            // Reached on success, failure and exception alike, re-enabling the button once raise
-            // has run.
+            // Reached on success, failure and exception alike; the button is enabled again.
             IsSigningIn = false;
             OnPropertyChanged(nameof(ShowOrgChooser));
+            SigninCommand.RaiseCanExecuteChanged();
         }
 
         private bool CanExecuteSignin(string arg)
