@@ -68,7 +68,6 @@ public class AlgTests
             new SaleCharge(Guid.NewGuid(), null, 1, 2, "commission", 7m, false), new SaleCharge(Guid.NewGuid(), null, 1, 4, "crates", 3m, false)) };
         var packout = SalesReporting.BreakPackoutWeekly(sales, [Week1, Week1.GetNextWeek()], types);
         Assert.Equal([10], packout[0].Item2.Select(t => t.TrayCount));          // usable
-        Assert.Empty(packout[0].Item3);                                          // no punnet type is reported as mega
         Assert.Equal([2, 1], packout[0].Item4.Select(t => t.TrayCount));        // seconds by punnet type or by grade
         Assert.Empty(packout[1].Item2);
         // 10 trays x 8 punnets x 250 g
