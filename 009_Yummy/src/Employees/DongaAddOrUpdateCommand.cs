@@ -1,7 +1,6 @@
-using ProtoBuf;
 namespace Yummy.Employees
 {
-    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
+    [ProtoBuf.ProtoContract(ImplicitFields = ProtoBuf.ImplicitFields.AllFields, SkipConstructor = true)]
     public class DongaAddOrUpdateCommand : Yummy.Types.IYummyCommand
     {
         public System.Guid Id { get; private set; }

@@ -1,4 +1,5 @@
 using ProtoBuf;
+
 namespace Yummy.Employees;
 
 /// <summary>

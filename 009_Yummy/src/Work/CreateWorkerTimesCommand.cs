@@ -1,7 +1,7 @@
-using ProtoBuf;
 namespace Yummy.Work;
 
 using System;
+using ProtoBuf;
 using Types;
 
 /// <summary>
