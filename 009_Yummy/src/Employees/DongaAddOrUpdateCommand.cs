@@ -1,5 +1,6 @@
 namespace Yummy.Employees
 {
+    [ProtoBuf.ProtoContract(ImplicitFields = ProtoBuf.ImplicitFields.AllFields, SkipConstructor = true)]
     public class DongaAddOrUpdateCommand : Yummy.Types.IYummyCommand
     {
         public System.Guid Id { get; private set; }
