@@ -52,6 +52,7 @@ namespace ZensaRix.Financial
             hasBegun = true;
             var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
             PeriodVM.SetPeriod(month, month.AddMonths(1).AddDays(-1));
+            runQuery(PeriodVM.FromDate, PeriodVM.ToDate);
         }
 
         private async void runQuery(DateTime from, DateTime to)

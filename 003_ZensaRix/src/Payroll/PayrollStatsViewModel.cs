@@ -68,6 +68,7 @@ namespace ZensaRix.Payroll
             hasBegun = true;
             var week = YummyWeek.FromDate(DateTime.Today).GetLastWeek();
             PeriodVM.SetPeriod(week.Date, week.Date.AddDays(6));
+            runQuery(PeriodVM.FromDate, PeriodVM.ToDate);
         }
 
         private async void runQuery(DateTime from, DateTime to)

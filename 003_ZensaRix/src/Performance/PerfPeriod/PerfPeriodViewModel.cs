@@ -47,7 +47,7 @@ namespace ZensaRix.Performance.PerfPeriod
         {
             var week = YummyWeek.FromDate(date);
             PeriodVM.SetPeriod(week.Date, week.Date.AddDays(6));
-            return Task.CompletedTask;
+            return Load(PeriodVM.FromDate, PeriodVM.ToDate);
         }
 
         private async Task Load(DateTime from, DateTime to)
