@@ -640,7 +640,9 @@ namespace ZensaRix.Sales
         void raise()
         {
             OnPropertyChanged("DisplayNumber");
+            OnPropertyChanged("SaleType");
             OnPropertyChanged("CustomerName");
+            OnPropertyChanged("DeliveryCustomerName");
             OnPropertyChanged("PurchaseOrder");
             OnPropertyChanged("Creator");
             OnPropertyChanged("CreatedAt");

@@ -567,6 +567,7 @@ namespace ZensaRix.Shed
             // IsPosted is set before the event is sent, so CanConfirmSale already returns false
             // while the send is awaited.
             this.DatePosted = DateTimeOffset.Now;
+            this.OnPropertyChanged(nameof(DatePosted));
             this.IsPosted = true;
             var msg = new SalePostedEvent(Guid.NewGuid(), (Guid)this.SaleGuid, (DateTimeOffset)this.DatePosted);
             await this.mediator.SendAsync(msg);
