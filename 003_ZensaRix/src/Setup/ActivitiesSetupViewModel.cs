@@ -73,7 +73,9 @@ namespace ZensaRix.Setup
         private async void Delete(SetupEditVMBase<TimesheetActivity> row)
         {
             IsLoading = true;
-            var result = await mediator.SendAsync(new DeleteActivityCommand(Guid.NewGuid(), row.ToInstance()));
+            // While the row is being edited its description may not be valid; the backup is the saved activity.
+            var activity = row.IsBeingEdited ? row.GetBackup() : row.ToInstance();
+            var result = await mediator.SendAsync(new DeleteActivityCommand(Guid.NewGuid(), activity));
             IsLoading = false;
             if (!result.Success) { Message = "Deleting failed: " + result.Message; return; }
             Items.Remove((ActivityEditViewModel)row);

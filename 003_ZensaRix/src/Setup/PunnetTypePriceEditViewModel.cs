@@ -11,7 +11,8 @@ namespace ZensaRix.Setup
 {
     /// <summary>
     /// One punnet type row of the packing price setup page: its descriptive fields, the current
-    /// punnet pay (the latest rate of this type) and its tray pay, each price set by its own command.
+    /// punnet pay and penalised punnet pay (the latest rate of this type) and its tray pay, each
+    /// price set by its own command.
     /// </summary>
     public class PunnetTypePriceEditViewModel : SetupEditVMBase<PunnetTypePriceEditViewModel>
     {
