@@ -21,7 +21,6 @@ namespace ZensaRix.Sales
         private readonly ICustomerQuery customerQuery;
         private readonly ISaleQuery saleQuery;
         private readonly IMessageStream mediator;
-        private readonly List<IDisposable> subscriptions = new();
 
         public CustomersViewModel(IMessageStream messageStream, ICustomerQuery customerQuery, ISaleQuery saleQuery) : base("Customers")
         {
@@ -42,8 +41,6 @@ namespace ZensaRix.Sales
 
         protected override async Task<IEnumerable<CustomerEditVM>> QueryAsync()
         {
-            foreach (var s in subscriptions) s.Dispose();
-            subscriptions.Clear();
             return (await customerQuery.GetAllAsync()).Select(c => Watch(new CustomerEditVM(c, false))).ToList();
         }
 
@@ -80,12 +77,6 @@ namespace ZensaRix.Sales
             if (!result.Success) { Message = "Deleting failed: " + result.Message; return; }
             Items.Remove(customer);
             Message = "Customer deleted";
-        }
-
-        public override void OnNavigatedFrom()
-        {
-            foreach (var s in subscriptions) s.Dispose();
-            subscriptions.Clear();
         }
     }
 }

@@ -21,7 +21,6 @@ namespace ZensaRix.Setup
         private readonly IMessageStream mediator;
         private readonly bool isSuperUser;
         private List<Division> divisions = new();
-        private readonly List<IDisposable> subscriptions = new();
 
         public ActivitiesSetupViewModel(IWorkQuery workQuery, IDivisionQuery divisionQuery, IMessageStream messageStream, bool isSuperUser)
             : base("Activities")
@@ -43,8 +42,6 @@ namespace ZensaRix.Setup
 
         protected override async Task<IEnumerable<ActivityEditViewModel>> QueryAsync()
         {
-            foreach (var s in subscriptions) s.Dispose();
-            subscriptions.Clear();
             divisions = (await divisionQuery.GetAllAsync()).ToList();
             return (await workQuery.GetActivitiesAsync()).OrderBy(a => a.Order)
                 .Select(a => Watch(new ActivityEditViewModel(a, divisions, isSuperUser, false))).ToList();
@@ -80,12 +77,6 @@ namespace ZensaRix.Setup
             if (!result.Success) { Message = "Deleting failed: " + result.Message; return; }
             Items.Remove((ActivityEditViewModel)row);
             Message = "Activity deleted";
-        }
-
-        public override void OnNavigatedFrom()
-        {
-            foreach (var s in subscriptions) s.Dispose();
-            subscriptions.Clear();
         }
     }
 }

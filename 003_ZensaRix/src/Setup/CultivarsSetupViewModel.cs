@@ -21,7 +21,6 @@ namespace ZensaRix.Setup
         private readonly IMessageStream mediator;
         private readonly Func<Task<ResultMessage>> cultivarSyncerHandle;
         private List<Division> divisions = new();
-        private readonly List<IDisposable> subscriptions = new();
 
         public CultivarsSetupViewModel(ICultivarQuery cultivarQuery, IDivisionQuery divisionQuery, IMessageStream messageStream,
             Func<Task<ResultMessage>> cultivarSyncerHandle) : base("Cultivars")
@@ -43,8 +42,6 @@ namespace ZensaRix.Setup
 
         protected override async Task<IEnumerable<CultivarEditVM>> QueryAsync()
         {
-            foreach (var s in subscriptions) s.Dispose();
-            subscriptions.Clear();
             if (cultivarSyncerHandle != null) await cultivarSyncerHandle();
             divisions = (await divisionQuery.GetAllAsync()).ToList();
             return (await cultivarQuery.GetAllAsync()).Select(c => Watch(new CultivarEditVM(c, divisions, false))).ToList();
@@ -80,12 +77,6 @@ namespace ZensaRix.Setup
             if (!result.Success) { Message = "Deleting failed: " + result.Message; return; }
             await LoadAsync();
             Message = "Cultivar " + cultivar.Description + " deleted";
-        }
-
-        public override void OnNavigatedFrom()
-        {
-            foreach (var s in subscriptions) s.Dispose();
-            subscriptions.Clear();
         }
     }
 }

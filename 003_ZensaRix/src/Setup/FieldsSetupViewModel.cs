@@ -26,7 +26,6 @@ namespace ZensaRix.Setup
         private List<Cultivar> cultivars = new();
         private List<RunnerGrower> growers = new();
         private List<Location> locations = new();
-        private readonly List<IDisposable> subscriptions = new();
 
         public FieldsSetupViewModel(IFieldQuery fieldQuery, IRunnerGrowerQuery runnerGrowerQuery, ILocationQuery locationQuery,
             ICultivarQuery cultivarQuery, FarmAppSettings farmApp, IMessageStream messageStream) : base("Fields")
@@ -56,8 +55,6 @@ namespace ZensaRix.Setup
 
         protected override async Task<IEnumerable<FieldEditVM>> QueryAsync()
         {
-            foreach (var s in subscriptions) s.Dispose();
-            subscriptions.Clear();
             cultivars = (await cultivarQuery.GetAllAsync()).ToList();
             growers = await runnerGrowerQuery.GetAllAsync();
             locations = (await locationQuery.GetAllAsync()).ToList();
@@ -118,12 +115,6 @@ namespace ZensaRix.Setup
             if (!result.Success) { Message = "Migrating failed: " + result.Message; return; }
             await LoadAsync();
             Message = numbers.Count + " fields migrated to " + season;
-        }
-
-        public override void OnNavigatedFrom()
-        {
-            foreach (var s in subscriptions) s.Dispose();
-            subscriptions.Clear();
         }
     }
 }

@@ -16,6 +16,9 @@ namespace ZensaRix.Setup
         private string message;
         private T selectedItem;
 
+        /// <summary>The rows' request subscriptions; dropped when the list is read afresh and when the page is left.</summary>
+        protected readonly List<IDisposable> subscriptions = new();
+
         protected SetupListPage(string title) => Title = title;
 
         public ObservableCollection<T> Items { get; } = new();
@@ -33,6 +36,7 @@ namespace ZensaRix.Setup
             IsLoading = true;
             Message = null;
             Items.Clear();
+            DropSubscriptions();
             try
             {
                 foreach (var item in await QueryAsync()) Items.Add(item);
@@ -42,6 +46,14 @@ namespace ZensaRix.Setup
                 Message = "Fetching data failed: " + ex.Message;
             }
             IsLoading = false;
+        }
+
+        public override void OnNavigatedFrom() => DropSubscriptions();
+
+        private void DropSubscriptions()
+        {
+            foreach (var s in subscriptions) s.Dispose();
+            subscriptions.Clear();
         }
     }
 }

@@ -17,7 +17,6 @@ namespace ZensaRix.Setup
     {
         private readonly IPerformanceQuery performanceQuery;
         private readonly IMessageStream mediator;
-        private readonly List<IDisposable> subscriptions = new();
 
         public WarningsSetupViewModel(IPerformanceQuery performanceQuery, IMessageStream messageStream) : base("Warnings")
         {
@@ -36,8 +35,6 @@ namespace ZensaRix.Setup
 
         protected override async Task<IEnumerable<WarningTypeEditVM>> QueryAsync()
         {
-            foreach (var s in subscriptions) s.Dispose();
-            subscriptions.Clear();
             return (await performanceQuery.GetWarningTypesAsync()).Select(w => Watch(new WarningTypeEditVM(w, false))).ToList();
         }
 
@@ -69,12 +66,6 @@ namespace ZensaRix.Setup
             if (!result.Success) { Message = "Deleting failed: " + result.Message; return; }
             Items.Remove((WarningTypeEditVM)row);
             Message = "Warning type deleted";
-        }
-
-        public override void OnNavigatedFrom()
-        {
-            foreach (var s in subscriptions) s.Dispose();
-            subscriptions.Clear();
         }
     }
 }
