@@ -21,7 +21,6 @@ namespace ZensaRix.Setup
         private readonly IMessageStream mediator;
         private readonly bool isSuperUser;
         private List<Division> divisions = new();
-        private readonly List<IDisposable> subscriptions = new();
 
         public ActivitiesSetupViewModel(IWorkQuery workQuery, IDivisionQuery divisionQuery, IMessageStream messageStream, bool isSuperUser)
             : base("Activities")
@@ -43,8 +42,6 @@ namespace ZensaRix.Setup
 
         protected override async Task<IEnumerable<ActivityEditViewModel>> QueryAsync()
         {
-            foreach (var s in subscriptions) s.Dispose();
-            subscriptions.Clear();
             divisions = (await divisionQuery.GetAllAsync()).ToList();
             return (await workQuery.GetActivitiesAsync()).OrderBy(a => a.Order)
                 .Select(a => Watch(new ActivityEditViewModel(a, divisions, isSuperUser, false))).ToList();
@@ -73,17 +70,13 @@ namespace ZensaRix.Setup
         private async void Delete(SetupEditVMBase<TimesheetActivity> row)
         {
             IsLoading = true;
-            var result = await mediator.SendAsync(new DeleteActivityCommand(Guid.NewGuid(), row.ToInstance()));
+            // While the row is being edited its description may not be valid; the backup is the saved activity.
+            var activity = row.IsBeingEdited ? row.GetBackup() : row.ToInstance();
+            var result = await mediator.SendAsync(new DeleteActivityCommand(Guid.NewGuid(), activity));
             IsLoading = false;
             if (!result.Success) { Message = "Deleting failed: " + result.Message; return; }
             Items.Remove((ActivityEditViewModel)row);
             Message = "Activity deleted";
-        }
-
-        public override void OnNavigatedFrom()
-        {
-            foreach (var s in subscriptions) s.Dispose();
-            subscriptions.Clear();
         }
     }
 }
