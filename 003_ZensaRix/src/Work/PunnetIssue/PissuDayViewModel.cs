@@ -20,6 +20,7 @@ namespace ZensaRix.Work.PunnetIssue
         private readonly List<IDisposable> subscriptions = new();
         private readonly Subject<bool> refresh = new();
         private int? locationId;
+        private PackingPunnet[] weekEvents = Array.Empty<PackingPunnet>();
         private string message;
 
         public PissuDayViewModel(IMessageStream messageStream, Organisation org)
@@ -45,11 +46,12 @@ namespace ZensaRix.Work.PunnetIssue
         /// <summary>
         /// Shows each packer's issues on the day; a corrected count is sent as the row's event.
         /// </summary>
-        public void Load(DateTime day, PunnetIssuePayRunConfig config, IEnumerable<EmployeePunnetIssueWeek> issueWeeks, int? locationId)
+        public void Load(DateTime day, PunnetIssuePayRunConfig config, IEnumerable<EmployeePunnetIssueWeek> issueWeeks, int? locationId, IEnumerable<PackingPunnet> weekEvents)
         {
             Day = day;
             PunnetTypes = config.PunnetTypes;
             this.locationId = locationId;
+            this.weekEvents = weekEvents.ToArray();
             subscriptions.ForEach(a => a.Dispose());
             subscriptions.Clear();
             Rows.Clear();
@@ -65,7 +67,7 @@ namespace ZensaRix.Work.PunnetIssue
 
         private async void send(IEnvelope<IYummyEvent> env)
         {
-            var result = await messageStream.SendAsync(env);
+            var result = await PissuUITools.SendChangeAsync(messageStream, env);
             Message = result.Success ? null : "Saving failed: " + result.Message;
         }
 
@@ -79,20 +81,30 @@ namespace ZensaRix.Work.PunnetIssue
             if (!locationId.HasValue) { Message = "Choose a location on the status page"; return; }
             var held = row.Week.Closings.Any(c => c.Count > 0) ? row.Week.Closings : row.Week.Openings;
             var stock = held.Select(c => new PunnetCountRecord(c.PunnetTypeId, c.PunnetDescription, c.Count)).ToArray();
-            await sendAndRefresh(new QuitPackerCommand(Guid.NewGuid(), row.Week.EmployeeId, locationId.Value, Day, stock));
+            if (await sendMessage(new QuitPackerCommand(Guid.NewGuid(), row.Week.EmployeeId, locationId.Value, Day, stock)))
+                refresh.OnNext(true);
         }
 
+        /// <summary>
+        /// Once the server has erased them, the accepted event (it stays local) has the local store
+        /// drop the day's balances of the type, as PunnetIssueLocalQuery does with it.
+        /// </summary>
         private async void ExecuteErase(PunnetType punnetType)
         {
             if (punnetType == null) return;
-            await sendAndRefresh(new ErasePissuePunnetCommand(Guid.NewGuid(), Day, punnetType.PunnetTypeId, null));
+            var cmd = new ErasePissuePunnetCommand(Guid.NewGuid(), Day, punnetType.PunnetTypeId, null);
+            if (!await sendMessage(cmd)) return;
+            var removed = weekEvents.Where(a => a.IsBalance && a.PunnetTypeId == punnetType.PunnetTypeId && a.IssuedAt.Date == Day.Date)
+                .Select(a => a.PackingPunnetsId);
+            if (await sendMessage(cmd.Accept(removed)))
+                refresh.OnNext(true);
         }
 
-        private async System.Threading.Tasks.Task sendAndRefresh<T>(T command) where T : IMessage
+        private async System.Threading.Tasks.Task<bool> sendMessage<T>(T message) where T : IMessage
         {
-            var result = await messageStream.SendAsync(command);
-            if (!result.Success) { Message = "Saving failed: " + result.Message; return; }
-            refresh.OnNext(true);
+            var result = await messageStream.SendAsync(message);
+            if (!result.Success) Message = "Saving failed: " + result.Message;
+            return result.Success;
         }
     }
 

@@ -68,7 +68,7 @@ namespace ZensaRix.Work.PunnetIssue
 
         private async void send(IEnvelope<IYummyEvent> env)
         {
-            var result = await messageStream.SendAsync(env);
+            var result = await PissuUITools.SendChangeAsync(messageStream, env);
             Message = result.Success ? null : "Saving failed: " + result.Message;
         }
     }

@@ -191,7 +191,11 @@ namespace ZensaRix.Work.PunnetIssue
 
             RollOverStatusMessage = "rolling over...";
             raise();
-            var result = await messageStream.SendAsync(new RollOverBalancesCommand(Guid.NewGuid(), WorkWeek.Date, location.Id, OverwriteExistingOpenings));
+            var cmd = new RollOverBalancesCommand(Guid.NewGuid(), WorkWeek.Date, location.Id, OverwriteExistingOpenings);
+            var result = await messageStream.SendAsync(cmd);
+            // The accepted event stays local; the punnet issue store is its consumer.
+            if (result.Success)
+                result = await messageStream.SendAsync(cmd.Accept());
             RollOverStatusMessage = result.Success ? "Rolled over" : "Roll over failed: " + result.Message;
             raise();
             if (result.Success)

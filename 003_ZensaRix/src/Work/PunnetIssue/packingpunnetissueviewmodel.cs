@@ -269,7 +269,8 @@ namespace ZensaRix.Work.PunnetIssue
                     selectedDay,
                     config,
                     weekEmployeeIssueWeeks,
-                    (PissuStatusVM.LocationsCV?.CurrentItem as Location)?.Id
+                    (PissuStatusVM.LocationsCV?.CurrentItem as Location)?.Id,
+                    weekPackingPunnets
                     );
             }
         }
@@ -461,5 +462,18 @@ namespace ZensaRix.Work.PunnetIssue
             // Materialised so the filter does not run again on each enumeration.
             return found.ToArray();
         }
+
+        /// <summary>
+        /// Sends a count correction from EmployeePunnetIssueWeek.Changed as its own event type: the
+        /// stream hands a message only to consumers of the type it is sent as, and the local punnet
+        /// issue store takes the opened, issued and closed events, not IYummyEvent.
+        /// </summary>
+        public static Task<ResultMessage> SendChangeAsync(IMessageStream stream, IEnvelope<IYummyEvent> env) => env switch
+        {
+            IEnvelope<PunnetBalanceOpenedEvent> e => stream.SendAsync(e),
+            IEnvelope<PunnetsIssuedEvent> e => stream.SendAsync(e),
+            IEnvelope<PunnetBalanceClosedEvent> e => stream.SendAsync(e),
+            _ => stream.SendAsync(env)
+        };
     }
 }
