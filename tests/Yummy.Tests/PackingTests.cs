@@ -66,4 +66,25 @@ public class PackingTests
         Assert.Equal((3, day.AddHours(12)), (ev.Quantity, ev.IssuedAt.DateTime));
         Assert.Equal(12, week.Packed[0].Count);
     }
+
+    [Fact]
+    public void A_nought_opening_puts_a_packer_and_a_punnet_type_on_the_week_but_a_closing_alone_does_not()
+    {
+        // Add packer and Add punnet rest on this: the sheet's packers and columns come from the week's events.
+        var pun = new Yummy.List.PunnetType(3, "Punnet 250g", "P250", 250, 10, false, 1, null, "", "", false, "punnet", "tray", "STRW");
+        var monday = new DateTime(2024, 3, 4);
+        var employees = new[] { new Yummy.Employees.EmployeeSummary(1, "Ann", "Lee", null, true, 7, null, null), new Yummy.Employees.EmployeeSummary(2, "Bob", "Ng", null, true, 7, null, null) };
+        var events = new[]
+        {
+            new Yummy.Packing.PunnetIssue.PackingPunnet(Guid.NewGuid(), 1, monday.AddHours(1), "shed", 3, 0, true, true, null, null, null, null),
+            new Yummy.Packing.PunnetIssue.PackingPunnet(Guid.NewGuid(), 2, monday.AddHours(23), "shed", 3, 4, true, false, null, null, null, null),
+        };
+
+        var config = Yummy.Packing.PunnetIssue.PissuTools.ScanForConfig(Yummy.Types.YummyWeek.FromDate(monday), employees, [pun], events);
+
+        Assert.Equal([1], config.Packers.Select(p => p.EmployeeId));
+        Assert.Equal([3], config.PunnetTypes.Select(p => p.PunnetTypeId));
+        var week = Assert.Single(Yummy.Packing.PunnetIssue.EmployeePunnetIssueWeek.FromEvents(config, events, [], "user", "station", "org"));
+        Assert.Equal(0, week.Openings[0].Count);
+    }
 }
