@@ -29,8 +29,8 @@ public class SerialisationTests
     }
 
     /// <summary>Command types that nothing in the program sends.</summary>
-    private static readonly string[] notSent = ["AddOrUpdateCustomerCommand", "AddPieceworkBatchOperation", "ChangeUserInfoCommand",
-        "DeletePayslipItemCommand", "EmailPaymentSummariesCommand", "EmailSomePaymentSummariesCommand", "RegisterUserCommand",
+    private static readonly string[] notSent = ["AddPieceworkBatchOperation", "ChangeUserInfoCommand",
+        "DeletePayslipItemCommand", "RegisterUserCommand",
         "ReuploadEmployeePhotoUnderDifferentIdOperation", "UpdatePieceworkBatchOperation", "UploadQAPictureOperation",
         "WeatherStationCreateCommand", "WeatherStationUpdateCommand"];
 
@@ -70,6 +70,7 @@ public class SerialisationTests
         if (t == typeof(DateTimeOffset)) return new DateTimeOffset(2024, 3, 4, 5, 6, 7, TimeSpan.FromHours(10));
         if (t == typeof(TimeSpan)) return TimeSpan.FromMinutes(90);
         if (t == typeof(bool)) return true;
+        if (t == typeof(YummyYear)) return new YummyYear(2024);
         if (t.IsEnum) return Enum.GetValues(t).GetValue(Enum.GetValues(t).Length - 1);
         if (t.IsPrimitive || t == typeof(decimal)) return Convert.ChangeType(t == typeof(double) || t == typeof(float) || t == typeof(decimal) ? 0.5 : 7, t);
         var item = t.IsArray ? t.GetElementType() : t.IsGenericType && typeof(IEnumerable).IsAssignableFrom(t) ? t.GetGenericArguments()[0] : null;

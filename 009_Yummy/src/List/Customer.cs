@@ -1,3 +1,4 @@
+using ProtoBuf;
 using Yummy.List.Messages;
 using Yummy.Types;
 
@@ -7,6 +8,7 @@ namespace Yummy.List
     /// Customer record with postal and delivery addresses and contact details, updated in place
     /// through Apply.
     /// </summary>
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class Customer
     {
 

@@ -1,3 +1,4 @@
+using ProtoBuf;
 using System;
 using Yummy.Types;
 
@@ -7,6 +8,7 @@ namespace Yummy.Payroll
   /// A queued command covering one contractor for one YummyYear. Its fields are fixed at
   /// construction.
   /// </summary>
+  [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
   public class EmailPaymentSummariesCommand : IYummyQueuedCommand
   {
     private readonly Guid id;

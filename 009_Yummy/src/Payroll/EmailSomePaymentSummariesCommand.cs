@@ -1,3 +1,4 @@
+using ProtoBuf;
 using System;
 using Yummy.Types;
 
@@ -7,6 +8,7 @@ namespace Yummy.Payroll
   /// The employee id array is stored by reference. Later changes the caller makes to it show
   /// through EmployeeIds and the event.
   /// </summary>
+  [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
   public class EmailSomePaymentSummariesCommand : IYummyQueuedCommand
   {
     private readonly Guid id;

@@ -1,3 +1,4 @@
+using ProtoBuf;
 using System;
 
 namespace Yummy.Types
@@ -5,6 +6,7 @@ namespace Yummy.Types
     /// <summary>
     /// A calendar year between 1700 and 2099.
     /// </summary>
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class YummyYear : IDateRange
     {
         private readonly int value;

@@ -1,3 +1,4 @@
+using ProtoBuf;
 using Yummy.Types;
 
 namespace Yummy.List.Messages
@@ -37,6 +38,7 @@ namespace Yummy.List.Messages
     /// <summary>
     /// Command form of an add or update; Accept turns it into the matching event.
     /// </summary>
+    [ProtoContract(ImplicitFields = ImplicitFields.AllFields, SkipConstructor = true)]
     public class AddOrUpdateCustomerCommand : IYummyCommand
     {
         private readonly Guid id;
