@@ -89,10 +89,12 @@ public class CentralTests : IAsyncLifetime
     [Fact]
     public async Task Operation_SentThroughMediator_StaysOnTheClient()
     {
-        var sent = await mediator.SendAsync(new BatchNumberGotIdOperation(Guid.NewGuid(), Guid.NewGuid(), 5));
+        var id = Guid.NewGuid();
+
+        var sent = await mediator.SendAsync(new BatchNumberGotIdOperation(id, Guid.NewGuid(), 5));
 
         Assert.True(sent.Success, sent.Message);
-        Assert.Empty(server.State.Commands);
+        Assert.Null(await new CommandWebQuery(api).GetCommandStatusAsync(id));
     }
 
     [Fact]
