@@ -87,26 +87,33 @@ public class QualityViewModel : NavigationViewModelBase
 
     /// <summary>
     /// Writes the checks of the seven days before today, one line per tray, to a CSV in the output
-    /// folder and opens it.
+    /// folder (the report engine's CSV filler) and opens it.
     /// </summary>
     private async void ExecuteExportWeekly()
     {
         IsWorking = true;
         Message = "making weekly report...";
         try {
-            var lines = new System.Collections.Generic.List<string> { "TakenAt,Class,Division,Cultivar,Location,Block,EmployeeId,Container" };
+            var rows = new System.Collections.Generic.List<object?[]> { new object?[] { "TakenAt", "Class", "Division", "Cultivar", "Location", "Block", "EmployeeId", "Container" } };
             for (int d = 7; d >= 1; d--) {
                 var checks = await qualityQuery.GetPickTrayChecks(farmApp.Org.Code, DateTime.Today.AddDays(-d));
                 foreach (var c in (checks ?? []).OrderBy(a => a.TakenAt)) {
-                    lines.Add(string.Join(",", new[] { c.TakenAt.ToString("yyyy-MM-dd HH:mm"), c.ClassAssigned, c.Division, c.Cultivar,
-                        c.Location, c.Block, c.EmployeeId?.ToString(), c.Container }.Select(v => "\"" + (v ?? "").Replace("\"", "\"\"") + "\"")));
+                    rows.Add(new object?[] { c.TakenAt.LocalDateTime, c.ClassAssigned, c.Division, c.Cultivar, c.Location, c.Block, c.EmployeeId, c.Container });
                 }
             }
             var file = Yummy.Reporter.FileTool.PrepareOutputFilePath(
                 $"{farmApp.Org.Code}_quality_week_{DateTime.Today.AddDays(-7):yyyy-MM-dd}.csv", farmApp.OutputFolder);
-            await System.IO.File.WriteAllLinesAsync(file, lines);
-            Message = "Saved to " + file;
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file) { UseShellExecute = true });
+            bool written;
+            using (var output = new System.IO.FileStream(file, System.IO.FileMode.Create)) {
+                written = await new Dorrafen.Report.Fillers.CsvFiller().FillAsync(null, new System.Collections.Generic.Dictionary<string, object> { ["rows"] = rows }, output);
+            }
+            if (!written) {
+                Message = "error making weekly report";
+            }
+            else {
+                Message = "Saved to " + file;
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file) { UseShellExecute = true });
+            }
         }
         catch (Exception ex) {
             Message = "error making weekly report: " + ex.Message;
