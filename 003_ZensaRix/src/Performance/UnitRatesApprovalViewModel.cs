@@ -262,6 +262,7 @@ public class UnitRatesApprovalViewModel : BindableBase, IPerfRateApprover , IPer
       {
         this.ApprovedBy = cmd.ApprovedBy;
         this.ApprovedAt = cmd.ApprovedAt;
+        IsApproved = true;
         // Ratios are saved locally only after the stream accepts the rates.
         await SaveRatios(localConfig, SelectedSession);
         RateMessage = "";
@@ -275,7 +276,6 @@ public class UnitRatesApprovalViewModel : BindableBase, IPerfRateApprover , IPer
 
     // These resets run even when no session is loaded.
     isApproving = false;
-    IsApproved = true;
     IsWorking = false;
     raise();
   }
@@ -311,6 +311,7 @@ public class UnitRatesApprovalViewModel : BindableBase, IPerfRateApprover , IPer
       {
         this.ApprovedBy = cmd.ApprovedBy;
         this.ApprovedAt = cmd.ApprovedAt;
+        IsApproved = true;
         await SaveRatios(localConfig, SelectedSession);
         RateMessage = "";
       }
@@ -319,7 +320,6 @@ public class UnitRatesApprovalViewModel : BindableBase, IPerfRateApprover , IPer
     }
 
     isApproving = false;
-    IsApproved = true;
     IsWorking = false;
     raise();
   }

@@ -6,7 +6,8 @@ namespace ZensaRix.Performance
 {
     /// <summary>
     /// Header of a performance page: the session's facts and, from its workers' pay records,
-    /// the totals (workers, hours, units, pay, pay per hour and unit cost).
+    /// the totals (workers, hours, units, pay, pay per hour and unit cost) and the hours' cost at
+    /// the reference rate.
     /// </summary>
     public class HeaderStatsViewModel : BindableBase, IPerfSessionHeader
     {
@@ -32,7 +33,7 @@ namespace ZensaRix.Performance
             RaisePropertyChanged(nameof(Session));
         }
 
-        public virtual void LoadPerformance(IEnumerable<PerfWorkerPay> perfRecords, decimal referenceRate)
+        public void LoadPerformance(IEnumerable<PerfWorkerPay> perfRecords, decimal referenceRate)
         {
             this.perfRecords = perfRecords.ToArray();
             this.referenceRate = referenceRate;
