@@ -1,4 +1,5 @@
 using Yummy.Performance;
+using Yummy.Picking;
 using Yummy.Picking.Crunch;
 using Yummy.Work;
 
@@ -55,5 +56,22 @@ public class PerformanceTests
         var result = PickSessionCruncher.LoadSession(null, null, pays, [], [], [], [], [], DateTimeOffset.Now);
 
         Assert.False(result.Success);
+    }
+
+    [Fact]
+    public void Pick_session_stats_total_a_units_kgs_rubbish_and_trays_and_cost_the_pay()
+    {
+        static PickEventRecord Tray(decimal kgs, bool rubbish) =>
+            new(1, Day.AddHours(9), 1, "Tray", null, [new QuantityVariant(PayBy.KgsPicked, kgs), new QuantityVariant(PayBy.OuterContainers, 1)], "S1", 1, null, rubbish, WorkSourceTable.PickRecord);
+        var session = new PickSession(5, null, Day, "STRW", "Strawberries", 1, "North", 2, "Picking", 1, "Farm", [], 2, Day.AddHours(8), null, false, WorkSourceTable.PickRecord);
+        var picker = new PerfPicker(7, "Pat", 1, null, "Farm", [new PerfWorkerUnit(1, "Tray", [new PayVariantQuantity(PayBy.KgsPicked, "kg", 150m)], 2m, PayBy.KgsPicked)],
+            [Tray(100m, false), Tray(50m, true)], [new WorkerTime(7, 10, Day.AddHours(8), true, Day.AddHours(16.5), true, 0.5m, 1, "STRW", 1, true)], 25m, 50m, 0, null, true, true);
+
+        var stats = PickSessionPerfStats.Create("ORG", session, [new PerfWorkerPay(picker, new HortAward2022())], [], Day);
+
+        var unit = Assert.Single(stats.Units);
+        Assert.Equal((150m, 50m, 2m), (unit.Kgs, unit.RubbishKgs, unit.OuterCount));
+        // 150 kg at 2 is 300, above the 8 hours' floor of 200
+        Assert.Equal(300m, stats.Cost);
     }
 }
