@@ -261,13 +261,12 @@ namespace ZensaRix.Performance
 				await Task.Delay(5000);
 			}
 			// This line is reached after a caught error as well, so a failed load does not block
-			// later periods. During the 5 second error delay IsWorking stays true, so period
-			// changes in that time are ignored.
+			// later periods. During the load and the 5 second error delay IsWorking stays true, so
+			// a period set in that time is not started then; it is loaded below.
 			periodVM.IsWorking = false;
       raise();
 			Message = null;
-			// A period set while this load ran was dropped above; load it now, so its grids are not
-			// left empty.
+			// A period set while this load ran is loaded now, so its grids are not left empty.
 			if (startTime != this.startTime || endTime != this.endTime)
 				await runQuery(this.startTime, this.endTime, readContractorFilter());
 		}
