@@ -74,4 +74,22 @@ public class PerformanceTests
         // 150 kg at 2 is 300, above the 8 hours' floor of 200
         Assert.Equal(300m, stats.Cost);
     }
+
+    [Fact]
+    public void Cage_scans_make_one_orbit_per_trip_and_a_field_scan_after_weighing_starts_the_next()
+    {
+        DateTimeOffset At(double h) => new(Day.AddHours(h));
+        CageScanDisplay Field(double h) =>
+            new(1, Guid.NewGuid(), 5, "", 1, "Bin", At(h), "S1", "North", "B1", "field", "Tray", "tray", "STRW", "Strawberries", 10, 20, 15m, null, "bin", At(h), "pat");
+        var weigh = new CageWeighDisplay(2, Guid.NewGuid(), 5, "", 1, "Bin", At(10), "S2", "Shed", "", "weigh", "Tray", "tray", "STRW", "Strawberries", 10, 20, 15m, null, "bin", 0.5m, 120m, At(10), "pat");
+
+        var orbits = CageOrbit.FromScans([Field(8), Field(9), weigh, Field(13)], []).ToArray();
+
+        Assert.Equal(2, orbits.Length);
+        Assert.Equal(At(8), orbits[0].FillTimeStart);
+        Assert.Equal(At(9), orbits[0].FillTimeEnd);
+        // gross 120 less the 15 kg cage and 10 trays at 0.5
+        Assert.Equal(100m, orbits[0].NetWeight);
+        Assert.Equal(1, orbits[1].ScanCount);
+    }
 }
