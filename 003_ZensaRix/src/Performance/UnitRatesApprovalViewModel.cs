@@ -262,7 +262,6 @@ public class UnitRatesApprovalViewModel : BindableBase, IPerfRateApprover , IPer
       {
         this.ApprovedBy = cmd.ApprovedBy;
         this.ApprovedAt = cmd.ApprovedAt;
-        IsApproved = true;
         // Ratios are saved locally only after the stream accepts the rates.
         await SaveRatios(localConfig, SelectedSession);
         RateMessage = "";
@@ -276,6 +275,7 @@ public class UnitRatesApprovalViewModel : BindableBase, IPerfRateApprover , IPer
 
     // These resets run even when no session is loaded.
     isApproving = false;
+    IsApproved = ApprovedAt.HasValue;
     IsWorking = false;
     raise();
   }
@@ -311,7 +311,6 @@ public class UnitRatesApprovalViewModel : BindableBase, IPerfRateApprover , IPer
       {
         this.ApprovedBy = cmd.ApprovedBy;
         this.ApprovedAt = cmd.ApprovedAt;
-        IsApproved = true;
         await SaveRatios(localConfig, SelectedSession);
         RateMessage = "";
       }
@@ -320,6 +319,7 @@ public class UnitRatesApprovalViewModel : BindableBase, IPerfRateApprover , IPer
     }
 
     isApproving = false;
+    IsApproved = ApprovedAt.HasValue;
     IsWorking = false;
     raise();
   }
