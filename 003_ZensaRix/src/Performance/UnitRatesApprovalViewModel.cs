@@ -275,7 +275,7 @@ public class UnitRatesApprovalViewModel : BindableBase, IPerfRateApprover , IPer
 
     // These resets run even when no session is loaded.
     isApproving = false;
-    IsApproved = true;
+    IsApproved = ApprovedAt.HasValue;
     IsWorking = false;
     raise();
   }
@@ -319,7 +319,7 @@ public class UnitRatesApprovalViewModel : BindableBase, IPerfRateApprover , IPer
     }
 
     isApproving = false;
-    IsApproved = true;
+    IsApproved = ApprovedAt.HasValue;
     IsWorking = false;
     raise();
   }
