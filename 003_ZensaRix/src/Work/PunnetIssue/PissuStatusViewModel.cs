@@ -114,6 +114,8 @@ namespace ZensaRix.Work.PunnetIssue
             if (packers.Count() == 0)
                 return;
 
+            var pot = packers.First();
+
             if (ActivePunnets.Count == 0)
             {
                 ReportMessage = "Add a punnet type first";
