@@ -57,6 +57,16 @@ public class PayrollTests
     }
 
     [Fact]
+    public void A_payslip_saved_without_items_decodes_from_protobuf_with_zero_totals()
+    {
+        var protobuf = Yummy.Serialisation.Utils.GetSerializer(Yummy.Serialisation.SerializationMethod.Protobuf);
+
+        var back = protobuf.Deserialize<Payslip>(protobuf.Serialize(Slip()));
+
+        Assert.Equal(0m, back.GrossPayAmount);
+    }
+
+    [Fact]
     public void Entitlement_rows_split_accruals_into_accrued_and_taken_and_take_the_balance_from_the_total()
     {
         PayeeAccrual[] accruals = [new(1, 7, 1, 3m), new(1, 7, 1, -2m), new(1, 7, 1, 1.5m), new(1, 7, 2, 4m)];

@@ -70,6 +70,13 @@ public class Payslip : IPayrollCostSource, IPayCosts {
     public IEnumerable<PayslipItem> PayslipItems { get; set;  }
 
     /// <summary>
+    /// protobuf-net skips the constructor and reads an empty item list back as none, so the list
+    /// is made empty again as the constructor does.
+    /// </summary>
+    [ProtoAfterDeserialization]
+    private void afterProtobuf() => PayslipItems ??= [];
+
+    /// <summary>
     /// These properties cast to the interface because its members are explicit or default members,
     /// which can't be reached through the class type.
     /// </summary>
