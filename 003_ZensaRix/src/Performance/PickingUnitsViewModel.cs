@@ -888,7 +888,6 @@ namespace ZensaRix.Performance
                 {
                     ApprovedBy = cmd.ApprovedBy;
                     ApprovedAt = cmd.ApprovedAt;
-                    IsApproved = true;
                     // Ratios are stored on this machine only after the server accepts the rates.
                     // Later unapproved pickings with the same key start from these ratios.
                     await SaveRatios(localConfig, SelectedPicking);
@@ -904,6 +903,7 @@ namespace ZensaRix.Performance
             // Approving mode ends here whatever the server replied, and every dependent command is
             // re-evaluated.
             isApproving = false;
+            IsApproved = ApprovedAt.HasValue;
             OnPropertyChanged(nameof(IsApproved));
             OnPropertyChanged(nameof(IsApproving));
             OnPropertyChanged(nameof(ApprovedBy));
