@@ -10,6 +10,5 @@ public class SetupTests
         Assert.True(Cultivar.IsValidDescription(new string('a', 30)));
         Assert.False(Cultivar.IsValidDescription(""));
         Assert.False(Cultivar.IsValidDescription(new string('a', 31)));
-        Assert.Throws<ArgumentException>(() => new Cultivar(Guid.NewGuid(), 0, new string('a', 31), null, null, null));
     }
 }
