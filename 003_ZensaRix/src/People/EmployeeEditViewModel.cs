@@ -1325,6 +1325,7 @@ public class EmployeeEditViewModel : NavigationViewModelBase
       OnPropertyChanged(nameof(ModifiedAt));
       OnPropertyChanged(nameof(Modifier));
       OnPropertyChanged(nameof(StartDate));
+      OnPropertyChanged(nameof(CessationDate));
       OnPropertyChanged(nameof(LastWorked));
       OnPropertyChanged(nameof(LastWorkedInterpretation));
       OnPropertyChanged(nameof(DaysWorked));

@@ -636,6 +636,7 @@ public class PalletBuildViewModel : NavigationViewModelBase
         OnPropertyChanged(nameof(NewGrade));
         OnPropertyChanged(nameof(NewSize));
         OnPropertyChanged(nameof(NewInnerCount));
+        OnPropertyChanged(nameof(NewPresetName));
         OnPropertyChanged(nameof(TrayCount));
         SavePalletCommand.RaiseCanExecuteChanged();
     }
