@@ -376,6 +376,7 @@ namespace Yummy.Work
 			this.OnPropertyChanged("LunchText");
 			this.OnPropertyChanged("HoursClocked");
 			this.OnPropertyChanged("HoursWorked");
+			this.OnPropertyChanged("HoursWorkedText");
 			this.OnPropertyChanged("IsEditing");
 			this.OnPropertyChanged("ActivityName");
 			this.OnPropertyChanged("ActivityCategory");
