@@ -17,7 +17,6 @@ using Yummy.Serialisation;
 using Yummy.Sync;
 using Yummy.Types;
 using Yummy.Work;
-using Yummy.Work.Timesheet;
 
 namespace CentralServer;
 
@@ -126,13 +125,10 @@ public sealed class CentralState
     {
         var cmd = env.TBody;
         var accept = cmd.GetType().GetMethods().Where(m => m.Name == "Accept").MinBy(m => m.GetParameters().Length);
-        // Values the server gives out: new ids for int parameters, the processing time for time parameters,
-        // and the ids of the timesheet records it keeps for the work date whose midnight clock-offs are matched.
+        // Values the server gives out: new ids for int parameters, the processing time for time parameters.
         var args = accept?.GetParameters().Select(p =>
             p.ParameterType == typeof(int) ? Interlocked.Increment(ref nextId)
             : p.ParameterType == typeof(DateTimeOffset) ? (object)DateTimeOffset.Now
-            : p.ParameterType == typeof(int[]) && cmd is MatchMidnightClockOffsCommand match ? Lists["timesheet"].Live().Cast<RawTimesheetRecord>()
-                .Where(r => r.Timestamp.Date == match.WorkDate.Date && r.SequenceId != null).Select(r => r.SequenceId!.Value).ToArray()
             : (object?)null).ToArray();
         // A command with no Accept, or one whose Accept needs what the stand-in does not hold, is only
         // kept: its status reads back accepted and it makes no event.

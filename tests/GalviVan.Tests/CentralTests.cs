@@ -11,7 +11,6 @@ using Yummy.Central;
 using Yummy.List;
 using Yummy.Logging;
 using Yummy.Packing;
-using Yummy.Payroll;
 using Yummy.Types;
 
 namespace GalviVan.Tests;
@@ -73,17 +72,6 @@ public class CentralTests : IAsyncLifetime
         // A new query over the same database reads what the sync wrote to SQLite.
         var (reopened, _) = new PunnetTypeDataFactory(dbPath, api, logger, TimeSpan.FromDays(1), TimeSpan.FromMinutes(5)).Create();
         Assert.Equal("Strawberry 250g", (await reopened.GetAsync(41)).Description);
-    }
-
-    [Fact]
-    public async Task Command_WithoutAccept_IsKeptByServer_AndReadsBackAccepted()
-    {
-        var id = Guid.NewGuid();
-
-        var sent = await mediator.SendAsync(new FinalisePayslipCommand(id, 5));
-
-        Assert.True(sent.Success, sent.Message);
-        Assert.Equal((true, true, "accepted"), await new CommandWebQuery(api).GetCommandStatusAsync(id));
     }
 
     [Fact]

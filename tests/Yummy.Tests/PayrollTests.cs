@@ -1,4 +1,5 @@
 using Yummy.Payroll;
+using Yummy.Types;
 
 namespace Yummy.Tests;
 
@@ -72,5 +73,25 @@ public class PayrollTests
         PayeeAccrual[] accruals = [new(1, 7, 1, 3m), new(1, 7, 1, -2m), new(1, 7, 1, 1.5m), new(1, 7, 2, 4m)];
         var row = Assert.Single(PayeeEntitlementDisplay.From(accruals, [new PayeeAccrual(1, 7, 1, 10m)]));
         Assert.Equal(("Annual Leave", 10m, 4.5m, -2m), (row.Description, row.Balance, row.Accrued, row.Taken));
+    }
+
+    [Fact]
+    public void Contractor_year_to_date_sums_each_weeks_commission()
+    {
+        var contractor = new Yummy.Contractors.Contractor(7, "Berry Labour", null, 0.05m, 0.02m, false, null,
+            "Jo Boss", "0400000000", 12345678901, "Berry Labour Pty Ltd", "1 Farm Rd", "Stanthorpe", "QLD", 4380, "0746000000",
+            "pay@berry.example", "CBA", 301500m, 62001m, "87654321", null, null, false, false, true, null, null, true, null,
+            "Berry Labour", false, null);
+        var week = YummyWeek.FromDate(new DateTime(2025, 1, 6));
+        var weeks = new List<ContractorPayrollReport>
+        {
+            ContractorPayrollReport.FromPayslips(week, [Slip(Item(PayslipItemTypes.HourlyWage, 1000m))], contractor, 0.1m),
+            ContractorPayrollReport.FromPayslips(week.GetNextWeek(), [Slip(Item(PayslipItemTypes.HourlyWage, 600m))], contractor, 0.1m),
+        };
+
+        var ytd = new ZensaRix.Financial.ContractorYTDReportVM(weeks);
+
+        Assert.Equal(80m, ytd.Commission);
+        Assert.Equal(weeks.Sum(a => a.TotalCalculated), ytd.Total);
     }
 }

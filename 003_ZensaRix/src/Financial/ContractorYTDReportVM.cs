@@ -36,6 +36,7 @@ namespace ZensaRix.Financial
                 ContractorName = weeklyReports.First().ContractorName;
             }
             // Sums are per field. For example, weekly Gross values of 500 and 700 give 1200.
+            Commission = weeklyReports.Sum(a => a.Commission);
             Gross = weeklyReports.Sum(a => a.Gross);
             GSTAmount = weeklyReports.Sum(a => a.GstAmount);
             Rent = weeklyReports.Sum(a => a.Rent);

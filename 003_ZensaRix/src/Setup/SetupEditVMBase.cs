@@ -97,6 +97,8 @@ namespace ZensaRix.Setup
         {
             if (_backupToRecoverFrom != null)
                 RecoverFromBackup();
+            // A row whose recovery locks it is offered Edit again; a getter-only override stays as it is.
+            IsEditable = true;
             IsBeingEdited = false;
         }
 

@@ -9,6 +9,7 @@ using System.Windows.Data;
 using Prism.Commands;
 using GalviVan.UI;
 using Yummy.Packing;
+using Yummy.Sales;
 using Yummy.Types;
 
 namespace ZensaRix.Shed
@@ -53,6 +54,10 @@ namespace ZensaRix.Shed
             RunQueryCommand = new DelegateCommand<string>(async q => await RunQuery(q, false));
             ChoosePalletCommand = new DelegateCommand<Pallet>(p => chosenSubject.OnNext(p));
             AddPalletCommand = new DelegateCommand<Pallet>(p => addedSubject.OnNext(p));
+
+            messageStream.Subscribe<PalletAddedToSaleEvent>(_ => delayedRefresh());
+            messageStream.Subscribe<PalletRemovedFromSaleEvent>(_ => delayedRefresh());
+            messageStream.Subscribe<PalletDeletedEvent>(_ => delayedRefresh());
         }
 
         public ListCollectionView Pallets { get; }
@@ -79,6 +84,15 @@ namespace ZensaRix.Shed
         }
 
         public Task Refresh() => RunQuery(lastQuery, false);
+
+        // Reloads the last query once the event has reached the local store, so the listed pallets
+        // carry their current sale.
+        private async Task delayedRefresh()
+        {
+            if (!started) return;
+            await Task.Delay(500);
+            await Refresh();
+        }
 
         /// <summary>Fills the list from the query; with select the first pallet becomes current.</summary>
         public async Task RunQuery(string query, bool select)

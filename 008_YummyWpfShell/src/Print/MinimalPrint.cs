@@ -160,12 +160,6 @@ namespace Yummy.WpfShell.Print
     /// </summary>
     public class MinimalPrintOptionsVM : BindableBase
     {
-        public MinimalPrintOptionsVM()
-        {
-            HAlignList = new ListCollectionView(Enum.GetValues<HorizontalAlignment>());
-            VAlignList = new ListCollectionView(Enum.GetValues<VerticalAlignment>());
-        }
-
         private string outerWidthInput;
         public string OuterWidthInput
         {

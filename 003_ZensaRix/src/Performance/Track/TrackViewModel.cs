@@ -71,6 +71,7 @@ public class TrackViewModel : NavigationViewModelBase, ILoadByDate
         // Lets PeriodVM treat the end time as a full day past the start, matching the one-day
         // range used in RunQuery.
         periodVM.Add24HoursToEndTime = true;
+        periodVM.PeriodChanged.Subscribe(onPeriodChanged);
         // Replaced by the first cage type's name once the lists load.
         ContainerName = "Bin"; // default until loadlist is called.
         TrayContainerName = ""; // default until loadlist is called.
@@ -374,6 +375,7 @@ public class TrackViewModel : NavigationViewModelBase, ILoadByDate
 
     async void onPeriodChanged((DateTime start, DateTime end) period)
     {
+        workDate = period.start;
         startTime = period.start;
         endTime = period.end;
         await runQuery(startTime, endTime);
