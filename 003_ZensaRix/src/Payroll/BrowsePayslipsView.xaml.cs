@@ -18,15 +18,26 @@ namespace ZensaRix.Payroll
         {
             InitializeComponent();
             Loaded += BrowsePayslipsView_Loaded;
+            Unloaded += BrowsePayslipsView_Unloaded;
 
         }
+        private IDisposable messageSubscription;
+
+        private void BrowsePayslipsView_Unloaded(object sender, RoutedEventArgs e)
+        {
+            messageSubscription?.Dispose();
+            messageSubscription = null;
+        }
+
         private void BrowsePayslipsView_Loaded(object sender, RoutedEventArgs e)
         {
             // Subscribe to the MessageReceived branch of the ViewModel.  Whenever it sees a message
             //  event, it will call the local function newMessage to deal with it.
-            VM.MessageReceived.Subscribe(newMessage);
+            messageSubscription?.Dispose();
+            messageSubscription = VM.MessageReceived.Subscribe(newMessage);
             // Hooked only after Loaded, so selection changes before then never reach the
             // ViewModel.
+            payslipsList.SelectionChanged -= PayslipsList_SelectionChanged;
             payslipsList.SelectionChanged += PayslipsList_SelectionChanged;
 
         }
