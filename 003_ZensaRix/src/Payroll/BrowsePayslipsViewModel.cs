@@ -485,19 +485,17 @@ public class BrowsePayslipsViewModel:NavigationViewModelBase
             // make sure the amount is < 999,999
             var maxAmt = 990000m;
             // Payslips are split into parts so no single payment file totals more than maxAmt. A
-            // new part starts only once the running total has already gone past maxAmt, so a part
-            // can end up above it by up to one payslip's NetPay. For example, with 600,000 then
-            // 500,000 then 10,000, the first two make 1,100,000 in part one and the 10,000 starts
-            // part two.
+            // new part starts when adding the next payslip would take the running total past
+            // maxAmt. For example, with 600,000 then 500,000 then 10,000, part one holds 600,000
+            // and the 500,000 and 10,000 make part two.
             List<List<PayslipDisplayViewModel>> chunks = [];
             List<PayslipDisplayViewModel> chunk = [];
             decimal amount = 0;
             foreach (var payslip in payVMs)
             {
-                // The check runs before the payslip is added, which means the payslip that pushes
-                // the total past the limit stays in the current part. Since the first check sees
-                // an amount of 0, the first part is never empty.
-                if (amount > maxAmt )
+                // The check runs before the payslip is added, so the payslip that would push the
+                // total past the limit starts a new part. A part is never left empty.
+                if (chunk.Count > 0 && amount + payslip.NetPayAmount > maxAmt )
                 {
                     chunks.Add(chunk);
                     amount = 0;
@@ -841,6 +839,7 @@ public class BrowsePayslipsViewModel:NavigationViewModelBase
         {
             CurrentPayslip.Clear();
             CurrentPayslip.Load(selectedPayslip);
+            selectedVMs = [selectedPayslip];
             PayslipLoaded = true;
             SelectedPayslipCount = 1;
             AbaState = false;
@@ -848,6 +847,7 @@ public class BrowsePayslipsViewModel:NavigationViewModelBase
         }
         else
         {
+            selectedVMs = [];
             CurrentPayslip.Clear();
             PayslipLoaded = false;
             SelectedPayslipCount = 0;
@@ -867,8 +867,8 @@ public class BrowsePayslipsViewModel:NavigationViewModelBase
     {
         // Several rows are selected, so the editor is cleared and the count is set to the size of
         // the selection, not the 0 that LoadPayslip sets.
-        selectedVMs = payVMs;
         LoadPayslip(null);
+        selectedVMs = payVMs;
         SelectedPayslipCount = selectedVMs.Count();
         RaisePropertyChanged(nameof(SelectedPayslipCount));
         makeDirty(false);
@@ -1505,8 +1505,8 @@ public class BrowsePayslipsViewModel:NavigationViewModelBase
             conId = contractor.Id;
         }
         var week = YummyWeek.FromDate(selectedStartDate);
-        // Only the ids from the last multi-selection are sent. If a single row was opened after
-        // that, selectedVMs still holds the earlier selection.
+        // Only the ids from the current selection are sent. Opening a single row makes that row
+        // the selection.
         var payIds = selectedVMs.Select(a => a.PayslipId).ToArray();
         var cmd = new DeleteSomePayslipsCommand(Guid.NewGuid(), week.Date,conId,payIds);
         Message = "Deleting...";
