@@ -19,11 +19,14 @@ namespace ZensaRix.Payroll
             // Subscription waits for Loaded because VM comes from DataContext, which may not be
             // set yet in the constructor.
             this.Loaded += PaymentSummaryView_Loaded;
+            this.Unloaded += (s, e) => messageSubscription.Disposable = null;
         }
+
+        private readonly SerialDisposable messageSubscription = new SerialDisposable();
 
         private void PaymentSummaryView_Loaded(object sender, RoutedEventArgs e)
         {
-            VM.MessageReceived.Subscribe(newMessage);
+            messageSubscription.Disposable = VM.MessageReceived.Subscribe(newMessage);
         }
 
         private void newMessage(string msg)

@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Disposables;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -17,11 +18,14 @@ namespace ZensaRix.Payroll
             // Subscription happens on Loaded rather than in the constructor because DataContext,
             // and therefore VM, is normally set only after construction.
             this.Loaded += SuperPageView_Loaded;
+            this.Unloaded += (s, e) => messageSubscription.Disposable = null;
         }
+
+        private readonly SerialDisposable messageSubscription = new SerialDisposable();
 
         private void SuperPageView_Loaded(object sender, RoutedEventArgs e)
         {
-            VM.MessageReceived.Subscribe(newMessage);
+            messageSubscription.Disposable = VM.MessageReceived.Subscribe(newMessage);
         }
 
         /// <summary>
