@@ -122,8 +122,11 @@ namespace ZensaRix.Payroll
         /// Runs when the selected pay week changes. The pending list is emptied before the null
         /// check, so clearing the selection also clears the grid.
         /// </summary>
+        private int selectionVersion;
+
         private async void Summaries_CurrentChanged(object? sender, EventArgs e)
         {
+            int version = ++selectionVersion;
             Summary = this.Summaries.CurrentItem as PayrunWithPendingVM;
             GenerateCommand.RaiseCanExecuteChanged();
             UnlockPayrunCommand.RaiseCanExecuteChanged();
@@ -154,6 +157,8 @@ namespace ZensaRix.Payroll
             // Pending pays are loaded before the location list is built, because the location ids
             // come from those pays.
             await Summary.LoadPending();
+            if (version != selectionVersion)
+                return;
             foreach (EmployeePayPendingLocation epl in Summary.PaysPending)
             {
                 paysPending.Add(epl);
