@@ -243,6 +243,7 @@ namespace ZensaRix.Payroll
 				return;
 
 			SelectedReport = selected;
+			flow2 = null;
 			raise();
 
 			if (arg is ITalredexEmployerPayslipsReport prep1)
@@ -355,6 +356,11 @@ namespace ZensaRix.Payroll
 				if (report is ITalredexEmployerPayslipsReport erep)
 				{
 					var employer = ContractorList.CurrentItem as Contractor;
+					if (employer == null || employer.Id == -1)
+					{
+						Message = "Please select an employer.";
+						return;
+					}
 
 					var result = await erep.RunReport(format, employer, appSettings.Org, slips, PeriodVM.FromDate, PeriodVM.ToDate, superRate, gstRate);
 					if (result.SuccessWithValue == false)
@@ -469,6 +475,7 @@ namespace ZensaRix.Payroll
 			RaisePropertyChanged(nameof(IsWorking));
 			RaisePropertyChanged(nameof(FullPayslipReports));
 			RaisePropertyChanged(nameof(EmployerReports));
+			RaisePropertyChanged(nameof(PayslipsReports));
 			RaisePropertyChanged(nameof(FlowReportViewer));
 			RaisePropertyChanged(nameof(PayslipCount));
 		}
@@ -592,12 +599,16 @@ namespace ZensaRix.Payroll
 			}
 
 			// Any earlier preview is discarded because it was built from the previous slips. flow2
-			// is not reset here.
+			// is reset too.
 			periodVM.IsWorking = false;
+			flow2 = null;
 			FlowReportViewer = new FlowDocumentScrollViewer();
 			FlowReportViewer.Document = new FlowDocument();
 			RaisePropertyChanged(nameof(FlowReportViewer));
 			raise();
+
+			if (this.startTime != startTime || this.endTime != endTime)
+				await filterChanged();
 		}
 
 		private async Task filterChanged()
