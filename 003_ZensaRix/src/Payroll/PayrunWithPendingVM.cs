@@ -102,6 +102,8 @@ namespace ZensaRix.Payroll
         private async Task loadPendingInternal()
         {
             IsLoading = true;
+            try
+            {
             paysPending.Clear();
             // Sorted by contractor name and then employee id, so the grid order stays stable
             // between loads.
@@ -116,7 +118,11 @@ namespace ZensaRix.Payroll
             {
                 paysPending.Add(ee);
             }
-            IsLoading = false;
+            }
+            finally
+            {
+                IsLoading = false;
+            }
         }
 
         /// <summary>
@@ -129,6 +135,8 @@ namespace ZensaRix.Payroll
             // not added twice.
             if(this.CanLoadSessions == false) return;
             this.IsLoadingSessions = true;
+            try
+            {
             this.PieceRates.Clear();
             DateTime workDate = payrun.PayrollWeek.StartDate;
             while (workDate <= payrun.PayrollWeek.EndDate)
@@ -164,7 +172,11 @@ namespace ZensaRix.Payroll
                 }
                 workDate = workDate.AddDays(1);
             }            
-            this.IsLoadingSessions = false;
+            }
+            finally
+            {
+                this.IsLoadingSessions = false;
+            }
         }
 
         /// <summary>
