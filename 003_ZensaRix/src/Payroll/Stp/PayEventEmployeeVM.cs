@@ -32,8 +32,8 @@ namespace ZensaRix.Payroll.Stp
             // Sorted by EventDate so that Last() below is the most recent update.
             this.updates    = updates.OrderBy(a => a.EventDate).ToList();
 
-            // int.Parse throws on a non-numeric payroll id. Lookups compare against
-            // EmployeeId.ToString(), so an id like "007" is searched for as "7".
+            // int.Parse throws on a non-numeric payroll id. Lookups compare payroll ids
+            // as numbers, so an id like "007" matches EmployeeId 7.
             EmployeeId = int.Parse(original.PayeePayrollID);
             if (this.updates.Count > 0)
             {
@@ -161,7 +161,7 @@ namespace ZensaRix.Payroll.Stp
             OnPropertyChanged(nameof(Status));
         }
 
-        static IStpPayeeEvent getEmployeeRecord(int employeeId, StpHistory stp) => stp.GetSTPEvent().GetPayees().FirstOrDefault(a => a.PayeePayrollID == employeeId.ToString());
+        static IStpPayeeEvent getEmployeeRecord(int employeeId, StpHistory stp) => stp.GetSTPEvent().GetPayees().FirstOrDefault(a => int.TryParse(a.PayeePayrollID, out var id) && id == employeeId);
 
         private void loadCurrentProperties(IStpPayeeEvent current)
         {
