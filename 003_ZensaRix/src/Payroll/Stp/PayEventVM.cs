@@ -601,6 +601,11 @@ namespace ZensaRix.Payroll.Stp
             // look at the data. complain if problems. complain if the ato is not happy.
 
             var data = stpHistory.GetSTPEvent();
+            if (data == null)
+            {
+                logError("No payload to send. REGENERATE and Send.");
+                return false;
+            }
             var employerName = stpHistory?.TradingName ?? data.OrgName;
 
             // Employer checks run only when every payee passes, so the user sees one group of
@@ -770,7 +775,13 @@ namespace ZensaRix.Payroll.Stp
 
             var fy = new YummyFinYear(StpHistory.PaymentDate.Year);
             Message = "Regenerating...";
-            var regenPaymentSummary = (await paygQuery.GetOneYtdAsync(fy.StartDate, fy.EndDate, empVM.EmployeeId, employer.Id)).Result;
+            var regenRes = await paygQuery.GetOneYtdAsync(fy.StartDate, fy.EndDate, empVM.EmployeeId, employer.Id);
+            if (regenRes.FailedOrNull)
+            {
+                logError($"No payment summary found for {empVM.EmployeeId}: {regenRes.Message}");
+                return;
+            }
+            var regenPaymentSummary = regenRes.Result;
             var dto = await employeeQuery.GetEmployeeDto(regenPaymentSummary.EmployeeId);
 
             // The event is already accepted, so the update keeps the same AcceptedBy.
