@@ -523,12 +523,12 @@ namespace ZensaRix.Payroll.Stp
 
                     (ok, result, _) = await stpSender.SingleTouchSendMessage(payEvents);
 
-                    // A send that succeeds with a response not containing the ABN is stored as
-                    // sent and awaits polling. A failed send, or a response containing the ABN, is
-                    // stored as Rejected with the raw response.
+                    // A send that succeeds with a response containing the ABN is stored as
+                    // sent and awaits polling. A failed send, or a response not containing the ABN,
+                    // is stored as Rejected with the raw response.
                     bool assumeSuccess = result.Contains(stp.ABN);
 
-                    if (ok && !assumeSuccess)
+                    if (ok && assumeSuccess)
                     {
                         //submit was successful but has to lodged at somepoint after now...
                         StpSentEvent msg = new StpSentEvent(Guid.NewGuid(), stp.Guid, stp.PayPeriodStart, stp.EmployerName, DateTime.Now, acceptedBy, result);
