@@ -39,6 +39,7 @@ namespace ZensaRix.Payroll
         private Contractor[] allContractors;
         private ObservableCollection<Contractor> contractors;
         private ObservableCollection<EmployeeSuperRecord> superRecords;
+        private int queryVersion;
 
         #endregion
 
@@ -225,6 +226,7 @@ namespace ZensaRix.Payroll
         /// </summary>
         async Task RunQuery(DateTime from, DateTime to, Contractor contractor)
         {
+            var version = ++queryVersion;
             superRecords.Clear();
             messageSubject.OnNext("clear");
 
@@ -235,6 +237,7 @@ namespace ZensaRix.Payroll
             }
 
             var contractorSuper = await superQuery.GetContractorSuperAsync(from, to, contractor.Id);
+            if (version != queryVersion) return;
             if (contractorSuper.Success)
             {
                 // Records are added in employee order, and each record's validation messages are
@@ -269,6 +272,7 @@ namespace ZensaRix.Payroll
         /// </summary>
         async void onPeriodChanged((DateTime from, DateTime to) period)
         {
+            if (allContractors == null) return;
             periodNavigator.IsWorking = true;
             setPeriod(period.from, period.to);
             await RunQuery(period.from, period.to, getContractor());
