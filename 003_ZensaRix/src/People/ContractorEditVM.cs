@@ -279,9 +279,9 @@ namespace ZensaRix.People
         private void ExecuteEnableStp() {
             
             // An employer already enabled for STP is not sent a second enable request.
-            if (StpEnabled)
+            if (StpEnabled || !contractorId.HasValue)
                 return;
-            // Requires a saved contractor, because contractorId!.Value throws when the id is null.
+            // Requires a saved contractor, so nothing is sent while the id is null.
             // CanEnableStp does not check the id.
             enableStpSubject.OnNext(new EnableEmployerSTPCommand(
                 Guid.NewGuid(), 
@@ -426,8 +426,8 @@ namespace ZensaRix.People
             // The command states are refreshed once all fields that CanSave, CanCheckBSB and
             // CanEnableStp read have been assigned.
             SaveCommand.RaiseCanExecuteChanged();
-            CheckBSBCommand.RaiseCanExecuteChanged();
-            EnableStpCommand.RaiseCanExecuteChanged();
+            CheckBSBCommand?.RaiseCanExecuteChanged();
+            EnableStpCommand?.RaiseCanExecuteChanged();
             BSBCheckPassed = false;
             BSBMessage = null;
             this.BSBChecked = false;
@@ -444,16 +444,17 @@ namespace ZensaRix.People
 
         public void Clear()
         {
-            // Each cleared form gets a new CreationGuid. Only the name, phone and ABN fields are
+            // Each cleared form gets a new CreationGuid. Only the id, name, phone and ABN fields are
             // reset here, and other fields keep their previous values.
             this.CreationGuid = Guid.NewGuid();
+            ContractorId = null;
             this.ContractorName = null; 
             this.ContactPhone = null; 
             ContractorName = null; 
             ABN = null;
             SaveCommand.RaiseCanExecuteChanged();
-            CheckBSBCommand.RaiseCanExecuteChanged();
-            EnableStpCommand.RaiseCanExecuteChanged();
+            CheckBSBCommand?.RaiseCanExecuteChanged();
+            EnableStpCommand?.RaiseCanExecuteChanged();
         }
 
         /// <summary>
@@ -522,9 +523,9 @@ namespace ZensaRix.People
                 if (token.IsCancellationRequested)
                     return;
                 BSBMessage = "Verifying...";
-                // The "######" format drops leading zeros, so a BSB stored as 62001 is sent as
-                // "62001".
-                var result   = await bsbQuery.ValidateBSB(BankBSB!.Value.ToString("######")).ConfigureAwait(false);
+                // The "000000" format keeps leading zeros, so a BSB stored as 62001 is sent as
+                // "062001".
+                var result   = await bsbQuery.ValidateBSB(BankBSB!.Value.ToString("000000")).ConfigureAwait(false);
                 // A newer check or a Load replaced this token while the lookup was running. The
                 // result is dropped and the "Verifying..." text is cleared.
                 if (token.IsCancellationRequested) {
