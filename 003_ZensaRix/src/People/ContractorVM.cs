@@ -41,8 +41,8 @@ namespace ZensaRix.People
 
         #region ctors       
         /// <summary>
-        /// Parameterless constructor. contractorList is still null here, so the view wraps a null
-        /// list, and no query, mediator or settings are set, so LoadAsync and saving cannot run
+        /// Parameterless constructor. The view wraps an empty contractorList, and no query,
+        /// mediator or settings are set, so LoadAsync and saving cannot run
         /// from this instance.
         /// </summary>
         public ContractorVM() 
@@ -51,6 +51,7 @@ namespace ZensaRix.People
             this.Title = "Contractor";
             contractorVM = new ContractorEditVM();
             this.CurrentContractor = contractorVM;
+            this.contractorList = new ObservableCollection<Contractor>();
             this.Contractors = new ListCollectionView(this.contractorList);
             
         }
