@@ -24,6 +24,7 @@ namespace ZensaRix.People
         private decimal defaultBond;
         private string message;
         private ObservableCollection<ExtendedDongaOccupancyViewModel> currentDwellers;
+        private int loadVersion;
 
         public int DongaId
         {
@@ -144,7 +145,7 @@ namespace ZensaRix.People
         /// <summary>
         /// This is async void, so callers cannot await it. They learn the outcome only through
         /// DongaLoaded, which emits true on success and false if either query or the occupant
-        /// matching throws.
+        /// matching throws. A load whose queries return after a newer Load started emits nothing.
         /// </summary>
         public async void Load(Donga donga)
         {
@@ -154,6 +155,7 @@ namespace ZensaRix.People
             Notes = donga.Notes;
             WeeklyRentPerOccupant = donga.WeeklyRentPerOccupant;
             DefaultBond = donga.DefaultBond;
+            var version = ++loadVersion;
             try
             {
                 // The existing collection is reused when there is one, so views bound to
@@ -177,6 +179,10 @@ namespace ZensaRix.People
                 var recordsTask = dongasQuery.GetDongaOccupancyRecordsAsync(donga.DongaId);
 
                 var records = await recordsTask;
+                if (version != loadVersion)
+                {
+                    return;
+                }
                 if (records != null)
                 {
                     foreach (var record in records)
@@ -196,7 +202,8 @@ namespace ZensaRix.People
             }
             catch
             {
-                loadedSubject.OnNext(false);
+                if (version == loadVersion)
+                    loadedSubject.OnNext(false);
             }
         }
 
