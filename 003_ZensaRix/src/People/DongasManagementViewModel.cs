@@ -200,9 +200,13 @@ namespace ZensaRix.People
 					Dongas = new ObservableCollection<Donga>(list);
 					// The saved donga is found again by number, because a newly added donga is
 					// sent with id -1 and its real id is only known after the reload. If no row
-					// matches, Load receives null and throws, since Load is async void and does
+					// matches, Load is skipped, since Load is async void and does
 					// not guard against null.
-					CurrentDonga.Load(dongas.FirstOrDefault(a => a.DongaNumber == CurrentDonga.DongaNumber));
+					var saved = dongas.FirstOrDefault(a => a.DongaNumber == CurrentDonga.DongaNumber);
+					if (saved != null)
+					{
+						CurrentDonga.Load(saved);
+					}
 					Message = "Donga info successfully updated";
                 }
                 catch
