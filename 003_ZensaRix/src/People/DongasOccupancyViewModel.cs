@@ -27,6 +27,7 @@ namespace ZensaRix.People
         private bool itemLoaded;
         private string searchSeed;
         private IDisposable[] subscriptions;
+        private int historyVersion;
 
         public ObservableCollection<ExtendedDongaOccupancyViewModel> CurrentHistory
         {
@@ -158,6 +159,7 @@ namespace ZensaRix.People
 
         private async Task<bool> LoadEmployeeHistory(EmployeeSummary employee)
         {
+            var version = ++historyVersion;
             if (CurrentHistory == null)
             {
                 CurrentHistory = new ObservableCollection<ExtendedDongaOccupancyViewModel>();
@@ -174,6 +176,10 @@ namespace ZensaRix.People
                 // empties the whole history.
                 var records = await dongasQuery.GetPreviousOccupancyRecordsAsync(employee.EmployeeId);
                 var donga = await dongasQuery.GetDongasAsync();
+                if (version != historyVersion)
+                {
+                    return true;
+                }
                 foreach (var rec in records)
                 {
                     CurrentHistory.Add(new ExtendedDongaOccupancyViewModel(
@@ -195,7 +201,10 @@ namespace ZensaRix.People
                     return;
                 });
 
-                CurrentHistory.Clear();
+                if (version == historyVersion)
+                {
+                    CurrentHistory.Clear();
+                }
                 return false;
             }
         }
