@@ -115,28 +115,35 @@ namespace ZensaRix.People.Employees
             openFileDialog.Filter = "Pictures|*.jpeg;*.jpg;*.png";
             if (openFileDialog.ShowDialog().GetValueOrDefault())
             {
-                // The file is read and converted before anything is cleared, so a failing read
-                // leaves the current images in place.
-                var imgSource = await ImageTool.GenerateHDPhotoBytesLossless(System.IO.File.ReadAllBytes(openFileDialog.FileName));
-
-                // Clearing first drops any pending face from an earlier photo, so a new HD photo
-                // is never paired with an old face.
-                clearImages();
-
-                await this.CameraVM.SetPhoto(imgSource);
-
-                newHdBytes = CameraVM.PhotoBytes;
-
-                if (CameraVM.HasFace)
+                try
                 {
-                    newFaceBytes = CameraVM.FaceBytes;
-                    setFace(newFaceBytes);
+                    // The file is read and converted before anything is cleared, so a failing read
+                    // leaves the current images in place.
+                    var imgSource = await ImageTool.GenerateHDPhotoBytesLossless(System.IO.File.ReadAllBytes(openFileDialog.FileName));
+
+                    // Clearing first drops any pending face from an earlier photo, so a new HD photo
+                    // is never paired with an old face.
+                    clearImages();
+
+                    await this.CameraVM.SetPhoto(imgSource);
+
+                    newHdBytes = CameraVM.PhotoBytes;
+
+                    if (CameraVM.HasFace)
+                    {
+                        newFaceBytes = CameraVM.FaceBytes;
+                        setFace(newFaceBytes);
+                    }
+                    else
+                    {
+                        // newFaceBytes stays null here, and ExecuteSave then derives the face from the
+                        // HD bytes.
+                        Message = "No face was detected";
+                    }
                 }
-                else
+                catch (Exception e)
                 {
-                    // newFaceBytes stays null here, and ExecuteSave then derives the face from the
-                    // HD bytes.
-                    Message = "No face was detected";
+                    Message = e.Message;
                 }
             }
 
@@ -299,7 +306,10 @@ namespace ZensaRix.People.Employees
                 }
             }
 
-            employeeId = emp.EmployeeId;
+            if (targetLoadId == emp.EmployeeId)
+            {
+                employeeId = emp.EmployeeId;
+            }
             IsLoading = false;
             SaveCommand.RaiseCanExecuteChanged();
         }
