@@ -234,12 +234,13 @@ namespace ZensaRix.People.Employees
             loadingId = e.EmployeeId;
 
             WorkerInfo = null;
-            // Employees without a worker id are ready at once, with no lookup and no change to
-            // IsWorking.
+            // Employees without a worker id are ready at once, with no lookup, and IsWorking is
+            // cleared.
             if (!e.WorkerId.HasValue)
             {
                 employeeId = e.EmployeeId;
                 employee = e;
+                IsWorking = false;
                 return;
             }
 
@@ -256,12 +257,14 @@ namespace ZensaRix.People.Employees
             if (result.FailedOrNull)
             {
                 Message = "load failed. " + result.Message;
+                employeeId = null;
+                employee = null;
                 IsWorking = false;
                 return;
             }
 
-            // The employee is adopted only after a successful lookup. Until then, the commands act
-            // on the previously loaded employee.
+            // The employee is adopted only after a successful lookup. On failure, no employee is
+            // loaded.
             employeeId = e.EmployeeId;
             employee = e;
 
