@@ -162,9 +162,9 @@ namespace ZensaRix.People
                 this.doPassport = value;
                 this.OnPropertyChanged(nameof(DoPassport));
                 // Turning the option off clears the number so a hidden value is never sent. The
-                // field is set directly, so PassportNumber does not raise a change here.
+                // property is set, so PassportNumber raises a change here.
                 if (value == false)
-                    this.passportNumber = null;
+                    this.PassportNumber = null;
             }
         }
 
@@ -288,6 +288,8 @@ namespace ZensaRix.People
         public DelegateCommand CreateCommand { get; private set; }
         public DelegateCommand CancelCommand { get; private set; }
 
+        bool isCreating;
+
         void ExecuteCancel()
         {
             this.Clear();
@@ -308,19 +310,41 @@ namespace ZensaRix.People
                 return;
             }
 
+            if (this.isCreating) return;
+            this.isCreating = true;
             var root = await this.ReadInput();
+            if (root.success != true) this.isCreating = false;
             if (root.success == true)
             {
                 expressList.Insert(0, root.thisVm);
-                // Print subscriptions are kept for the life of the page and are never disposed
-                // here.
+                // Print subscriptions are kept for the life of the page; one is disposed here only
+                // when the creation event fails to send.
                 var printSubscription = root.thisVm.Print.Subscribe(printIdCard);
                 printSubscriptions.Add(printSubscription);
 
                 this.Message = "Saving..";
                 // The creation event must be sent before polling starts, or the query has nothing
                 // to find.
-                await this.mediator.SendAsync(root.message);
+                bool sent;
+                try
+                {
+                    sent = (await this.mediator.SendAsync(root.message)).Success;
+                }
+                catch
+                {
+                    sent = false;
+                }
+                if (!sent)
+                {
+                    printSubscription.Dispose();
+                    printSubscriptions.Remove(printSubscription);
+                    expressList.Remove(root.thisVm);
+                    this.isCreating = false;
+                    this.Message = "Couldn't connect to the server";
+                    await Task.Delay(2000);
+                    this.Message = null;
+                    return;
+                }
                 // Not awaited on purpose. Polling and upload run in the background so the form can
                 // be cleared for the next worker straight away. Exceptions from them are never
                 // observed.
@@ -332,6 +356,7 @@ namespace ZensaRix.People
                 }
                 // Clear makes a new CreationGuid, so the next worker never reuses this row's id.
                 this.Clear();
+                this.isCreating = false;
 
                 await Task.Delay(1000);
                 this.Message = null;
@@ -459,7 +484,7 @@ namespace ZensaRix.People
             if (contractor == null) return (false, null, null, null, null);
 
             // No recruiter selected gives a null id and name.
-            var recruiter = this.Recruiters.CurrentItem as Contractor; // No value is null => null.
+            var recruiter = this.doRecruiter ? this.Recruiters.CurrentItem as Contractor : null; // No value is null => null.
 
             var eeceMessage = new ExpressEmployeeCreatedEvent(
                 this.CreationGuid,
