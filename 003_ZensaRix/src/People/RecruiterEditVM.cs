@@ -252,12 +252,13 @@ namespace ZensaRix.People
             this.SaveCommand.RaiseCanExecuteChanged();
         }
         /// <summary>
-        /// Resets only the name and phone. The other fields and original keep the last loaded
+        /// Resets only the id, name and phone. The other fields and original keep the last loaded
         /// values until the next Load.
         /// </summary>
         public void Clear()
         {
             this.CreationGuid = Guid.NewGuid();
+            this.ContractorId = null;
             this.ContractorName = null;
             this.ContactPhone = null; ;
             this.ContractorName = null;
