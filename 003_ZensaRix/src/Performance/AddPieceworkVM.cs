@@ -158,6 +158,7 @@ namespace ZensaRix.Performance
             {
                 _rate = value;
                 OnPropertyChanged(nameof(Rate));
+                OnPropertyChanged(nameof(RateText));
                 if (SaveWorkCommand != null)
                 {
                     SaveWorkCommand.RaiseCanExecuteChanged();

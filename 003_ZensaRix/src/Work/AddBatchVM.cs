@@ -193,6 +193,7 @@ namespace ZensaRix.Work
             {
                 this._rate = value;
                 OnPropertyChanged(nameof(Rate));
+                OnPropertyChanged(nameof(RateText));
                 this.SaveWorkCommand?.RaiseCanExecuteChanged();
             }
         }
