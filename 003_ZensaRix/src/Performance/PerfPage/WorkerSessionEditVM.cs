@@ -137,6 +137,7 @@ namespace ZensaRix.Performance.PerfPage
                 var records = ts.Where(a => a.SessionId == session.SessionId);
                 var itimes = records.Select(a => ToWorkerTime(a));
                 worker.SetTimes(itimes);
+                WorkTimes.Clear();
                 foreach (var item in ToVMs(records))
                     WorkTimes.Add(item);
                 Message = "";
@@ -185,7 +186,7 @@ namespace ZensaRix.Performance.PerfPage
                 // The saved record is converted back into a worker time so pay figures reflect the
                 // edit.
                 var itime = ToWorkerTime(record.Record);
-                worker.SetTimes(new[] { itime });
+                worker.SetTimes(worker.Perf.Times.Select(a => a.TimesheetConsolidatedId == itime.TimesheetConsolidatedId ? itime : a).ToList());
                 Message = "";
                 if (WorkTimes.Contains(record))
                 {
@@ -287,7 +288,12 @@ namespace ZensaRix.Performance.PerfPage
         {
             Message = "deleting...";
             var evt = record.Delete();
-            await messageStream.SendAsync(evt);
+            var result = await messageStream.SendAsync(evt);
+            if (!result.Success)
+            {
+                Message = "error: " + result.Message;
+                return;
+            }
             if (WorkTimes.Contains(record))
             {
                 var idx = WorkTimes.IndexOf(record);
@@ -301,7 +307,7 @@ namespace ZensaRix.Performance.PerfPage
             // The worker's time with the deleted record's id is removed from a copy of the list,
             // and the copy is then set back on the worker.
             var lst = new List<WorkerTime>(worker.Perf.Times);
-            lst.Remove(lst.First(a => a.TimesheetConsolidatedId == evt.TimesheetRecordId));
+            lst.RemoveAll(a => a.TimesheetConsolidatedId == evt.TimesheetRecordId);
             worker.SetTimes(lst);
             Message = "";
             processStats();
