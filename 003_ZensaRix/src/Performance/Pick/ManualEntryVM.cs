@@ -159,8 +159,8 @@ namespace ZensaRix.Performance.Pick
 		public DelegateCommand SavePicksCommand { get; private set; }
 
 		/// <summary>
-		/// async void: an exception from SendAsync is not returned to any caller, and IsSaving then
-		/// stays true, so Save remains disabled.
+		/// async void: an exception or a failed result from SendAsync is reported here, and IsSaving
+		/// is reset so Save is enabled again.
 		/// </summary>
 		async void ExecuteSavePicks()
 		{
@@ -204,18 +204,32 @@ namespace ZensaRix.Performance.Pick
 
 			// The send is one event covering every row. Its total weight is the sum of net and
 			// empty weights, and empty weight is always zero here.
-			await mediator.SendAsync(pickRecordMsg);
+			ResultMessage sent;
+			try
+			{
+				sent = await mediator.SendAsync(pickRecordMsg);
+			}
+			catch (Exception ex)
+			{
+				sent = ResultMessage.Fail(ex.Message);
+			}
+			if (!sent.Success)
+			{
+				ValidationMessage = "Save failed: " + sent.Message;
+				IsSaving = false;
+				this.SavePicksCommand.RaiseCanExecuteChanged();
+				return;
+			}
 
 			ValidationMessage = "Saved";
+			Clear();
 			// Save stays disabled for this 5-second pause after sending, which stops a second
-			// click from resending the same rows. The rows are cleared only afterwards.
+			// click from resending the same rows. The sent rows are cleared before the pause.
 			await Task.Delay(5000);
 			ValidationMessage = "";
 
 			IsSaving = false;
 			this.SavePicksCommand.RaiseCanExecuteChanged();
-
-			Clear();
 		}
 
 		bool CanSave() => !IsSaving;
