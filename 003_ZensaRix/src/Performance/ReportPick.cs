@@ -65,9 +65,9 @@ namespace ZensaRix.Performance {
 
             // Columns 0 to 2 hold WorkDate, Id and Name, so per-unit columns start at 3.
             var baseColumn = 3;
-            // Each unit takes one column, or two when both Kgs and containers are shown. For
+            // Each unit takes one column for Kgs and one for containers, each only when shown. For
             // example, 3 units with both give 3 + 3*2 = 9, so ClockHrs sits at index 9.
-            var totalColumn = baseColumn + (unitNames.Length * (extraContainers + 1));
+            var totalColumn = baseColumn + (unitNames.Length * ((hasKgs ? 1 : 0) + (hasContainers ? 1 : 0)));
             foreach(var item in results) {
                 int colnum = 0;
                 // Sized from the header so every row has the same column count. Columns not filled

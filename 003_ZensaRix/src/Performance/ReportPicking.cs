@@ -74,10 +74,10 @@ namespace ZensaRix.Performance
             rows.Add(hdr1);
             // Index of the first unit column, after WorkDate, Id and Name.
             var row= 3;
-            // Each unit takes one column, or two when both kgs and containers are shown. For
+            // Each unit takes one column for kgs and one for containers, each only when shown. For
             // example, with 2 units and both shown, workcol = 3 + 2*2 = 7, so ClockHrs is column
             // 7.
-            var workcol = row + (uniqueunits.Length) * (containerColCount + 1);
+            var workcol = row + (uniqueunits.Length) * ((showKgs ? 1 : 0) + (showContainers ? 1 : 0));
             foreach (var res in results)
             {
                 var col = 0;
