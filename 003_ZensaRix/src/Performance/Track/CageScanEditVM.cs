@@ -70,7 +70,7 @@ namespace ZensaRix.Performance.Track
     public DateTime ScannedDate
     {
       get { return scannedDate; }
-      set { scannedDate = value; RaisePropertyChanged(nameof(ScannedDate)); }
+      set { setScannedAt(new DateTimeOffset(value.Year, value.Month, value.Day, scannedAt.Hour, scannedAt.Minute, scannedAt.Second, scannedAt.Millisecond, scannedOffset)); RaisePropertyChanged(nameof(ScannedDate)); }
     }
     private string scannedTime;
     public string ScannedTime
@@ -126,7 +126,7 @@ namespace ZensaRix.Performance.Track
     public int? FillCount
     {
       get { return fillCount; }
-      set { fillCount = value; RaisePropertyChanged(nameof(FillCount)); }
+      set { fillCount = value; RaisePropertyChanged(nameof(FillCount)); processWeight(); }
     }
     private int? fillCapacity;
     public int? FillCapacity
@@ -204,6 +204,7 @@ namespace ZensaRix.Performance.Track
       EmptyTrayWeight = weigh?.EmptyTrayWeight;
       GrossWeight = weigh?.GrossWeight;
       load(weigh);
+      EmptyTrayWeight = weigh?.EmptyTrayWeight ?? EmptyTrayWeight;
 
     }
     private void load(CageScanDisplay scan)
@@ -313,7 +314,9 @@ namespace ZensaRix.Performance.Track
         error = "invalid tray weight";
       else if (!GrossWeight.HasValue)
         error = "invalid gross weight";
-      // trayDefinition has no check of its own and must be non-null here, since only its Id is
+      else if (trayDefinition == null)
+        error = "no tray definition";
+      // trayDefinition is checked above and must be non-null here, since only its Id is
       // read.
       if(error==null) 
         msg = new CageWeighedEvent(Guid.NewGuid(),
