@@ -214,8 +214,10 @@ public class TrackViewModel : NavigationViewModelBase, ILoadByDate
 
     private void ExecuteAdd()
     {
+        if (NewCageScan is null)
+            return;
         IsAdding = true;
-        NewCageScan!.New(workDate, "weigh");
+        NewCageScan.New(workDate, "weigh");
         raise();
     }
 
@@ -233,15 +235,22 @@ public class TrackViewModel : NavigationViewModelBase, ILoadByDate
             Message = msgError;
             return;
         }
-        ResultMessage rm = await messageStream.SendAsync(weighed);
-        if (rm.Success)
+        try
         {
-            // the actual weigh scan event will be broadcast from the server
-            NewCageScan.New(workDate, "weigh");
+            ResultMessage rm = await messageStream.SendAsync(weighed);
+            if (rm.Success)
+            {
+                // the actual weigh scan event will be broadcast from the server
+                NewCageScan.New(workDate, "weigh");
+            }
+            else
+            {
+                Message = rm.Message;
+            }
         }
-        else
+        catch (Exception ex)
         {
-            Message = rm.Message;
+            Message = "ERROR!! " + ex.Message;
         }
         raise();
     }
@@ -356,8 +365,8 @@ public class TrackViewModel : NavigationViewModelBase, ILoadByDate
                 trayDefinitions = await tt;
 
                 // Built only after all lists are loaded, because the editor takes them in its
-                // constructor; if a query throws, NewCageScan stays null and Add or Cancel would
-                // fail on it.
+                // constructor; if a query throws, NewCageScan stays null, Add does nothing and
+                // Cancel would fail on it.
                 NewCageScan = new CageScanEditVM(CageTypes, locations, divisions, trayDefinitions);
                 RaisePropertyChanged(nameof(NewCageScan));
             }
