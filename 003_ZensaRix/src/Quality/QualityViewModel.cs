@@ -133,8 +133,11 @@ public class QualityViewModel : NavigationViewModelBase
         RunQuery();
     }
 
+    int queryRun;
+
     private async void RunQuery()
     {
+        var run = ++queryRun;
         // Clears and recounts first so earlier results and counts vanish while loading.
         pickTrays.Clear();
         IsWorking = true;
@@ -144,6 +147,9 @@ public class QualityViewModel : NavigationViewModelBase
         try {
             var checks = await qualityQuery.GetPickTrayChecks(farmApp.Org.Code,
                                                DateTime.Today.AddDays(-1));
+            if (run != queryRun) {
+                return;
+            }
             if (checks != null) {
                 foreach (var a
                           in checks.OrderByDescending(a => a.TakenAt)) {
@@ -215,15 +221,21 @@ public class QualityViewModel : NavigationViewModelBase
             stream.Dispose();
         }
         Message = "loading photo...";
-        cancel = new CancellationTokenSource();
+        var cts = new CancellationTokenSource();
+        cancel = cts;
         byte[]? photobytes = null;
+        bool failed = false;
         try {
             photobytes = await qualityQuery.GetTrayPhoto(farmApp.Org.Code,
                                                          cur.PhotoUrl,
-                                                         cancel.Token);
+                                                         cts.Token);
         }
         catch (Exception ex) {
             Message = "error loading photo";
+            failed = true;
+        }
+        if (cancel != cts) {
+            return;
         }
         cancel = null;
         if (photobytes != null) {
@@ -232,7 +244,9 @@ public class QualityViewModel : NavigationViewModelBase
             bitmap.Freeze();
             SelectedPhoto = bitmap;
         }
-        Message = null;
+        if (!failed) {
+            Message = null;
+        }
     }
 
 }
