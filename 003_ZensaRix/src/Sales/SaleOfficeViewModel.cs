@@ -247,7 +247,7 @@ namespace ZensaRix.Sales
         /// </summary>
         async void ExecuteAddCharge()
         {
-            if (!currentSale.SaleGuid.HasValue)
+            if (!currentSale.SaleGuid.HasValue || NewCharge == null)
             {
                 return;
             }
@@ -282,7 +282,7 @@ namespace ZensaRix.Sales
         /// </summary>
         async void ExecuteAddPayment()
         {
-            if (!currentSale.SaleGuid.HasValue)
+            if (!currentSale.SaleGuid.HasValue || NewPayment == null)
             {
                 return;
             }
@@ -629,9 +629,11 @@ namespace ZensaRix.Sales
             saleCharges.Clear();
             salePayments.Clear();
             comment = null;
+            originalComment = null;
             NewCharge = null;
             NewPayment = null;
             raise();
+            SaveCommentCommand.RaiseCanExecuteChanged();
         }
 
         /// <summary>
