@@ -41,6 +41,7 @@ public class SummarySheetViewModel : NavigationViewModelBase
     private string? saleType;
     private readonly int seasonStartMonth;
     private YummySeason? season;
+    private int loadVersion;
 
     /// <summary>
     /// Builds only the navigator, with a season start month of 7, and an empty sale list; queries,
@@ -153,7 +154,18 @@ public class SummarySheetViewModel : NavigationViewModelBase
                               (object? sender, PropertyChangedEventArgs e)
     {
         if (e.PropertyName == "SelectedSeason") {
-            Load();
+            LoadAndShowErrors();
+        }
+    }
+
+    private async void LoadAndShowErrors()
+    {
+        try {
+            await Load();
+        }
+        catch (Exception ex) {
+            seasonNavigator.IsWorking = false;
+            Message = ex.Message;
         }
     }
 
@@ -210,6 +222,7 @@ public class SummarySheetViewModel : NavigationViewModelBase
         // Captured before awaiting so the sales and Season always match the season selected when
         // loading began.
         Yummy.Types.YummySeason newSeason = seasonNavigator.SelectedSeason;
+        int version = ++loadVersion;
         seasonNavigator.IsWorking = true;
         season = null;
         seasonSales.Clear();
@@ -227,6 +240,9 @@ public class SummarySheetViewModel : NavigationViewModelBase
                                 .OrderByDescending(a => a.SaleDate)
                                 .ThenByDescending(a => a.GrowerSaleId)
                                 .ToArray();
+        if (version != loadVersion) {
+            return;
+        }
         for (int i = 0; i < saleList.Length; ++i) {
             seasonSales.Add(saleList[i]);
             Sales.Add(saleList[i]);
@@ -253,10 +269,10 @@ public class SummarySheetViewModel : NavigationViewModelBase
     async Task LoadLists(bool reload = false)
     {
         if (reload || punnetTypeList.Count == 0) {
-            punnetTypeList.Clear();
-            cultivarList.Clear();
             var punnetTypes = await punnetQuery.GetAllAsync();
             var cults = await cultivarQuery.GetAllAsync();
+            punnetTypeList.Clear();
+            cultivarList.Clear();
             punnetTypes.ToList().ForEach(a => punnetTypeList.Add(a));
             cults.ToList().ForEach(a => cultivarList.Add(a));
         }
@@ -284,7 +300,7 @@ public class SummarySheetViewModel : NavigationViewModelBase
     {
         base.OnNavigatedTo();
         // Reloads the selected season every time the screen is shown.
-        Load();
+        LoadAndShowErrors();
     }
 
 }
