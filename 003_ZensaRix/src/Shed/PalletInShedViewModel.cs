@@ -245,8 +245,8 @@ namespace ZensaRix.Shed
       // This clears the old collection before the reference is replaced. Anything still holding
       // the previous collection sees it emptied.
       Trays.Clear();
-      // Trays now refers to the display model's own collection. A later Clear() also empties
-      // palletVM.Trays.
+      // Trays now refers to the display model's own collection. A later Clear() swaps in a fresh
+      // collection and leaves palletVM.Trays intact.
       Trays = palletVM.Trays;
       SaleDescription = palletVM.SaleDescription;
       StationName = pallet.StationName;
@@ -293,7 +293,7 @@ namespace ZensaRix.Shed
       StationName = null;
       SaleDescription = null;
       IsShipped = false;
-      Trays.Clear();
+      Trays = new ObservableCollection<PalletTrayViewModel>();
       raise();
     }
 
