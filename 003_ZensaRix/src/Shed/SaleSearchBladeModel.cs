@@ -35,6 +35,7 @@ namespace ZensaRix.Shed
         private string lastQuery;
         private int cutOffDays = 7;
         private bool started = false;
+        private int queryVersion = 0;
         private bool selectingSwitchedOn = true;  // don't trigger ExecuteChosen when selection is just being swapped
         private YummySeason thisSeason;
 
@@ -147,6 +148,7 @@ namespace ZensaRix.Shed
 
         private async void ExecuteSearchCommand()
         {
+            int version = ++queryVersion;
             IsSearching = true;
             
             // Moves currency off the item before clearing; this raises CurrentChanged with null,
@@ -164,7 +166,9 @@ namespace ZensaRix.Shed
             searchString = "";
             OnPropertyChanged(nameof(SearchString));
 
-            (await saleQuery.SearchAsync(ss))
+            var found = await saleQuery.SearchAsync(ss);
+            if (version != queryVersion) return;
+            found
                 .OrderByDescending(s=>s.CreatedAt)
                 .ToList()
                 .ForEach(a=>{sales.Add(a);});
@@ -278,6 +282,7 @@ namespace ZensaRix.Shed
 
         public async Task RunQuery(string query)
         {
+            int version = ++queryVersion;
             IsSearching = true;
             
             Sales.MoveCurrentTo(null);
@@ -309,6 +314,7 @@ namespace ZensaRix.Shed
             };
 
             IEnumerable<Sale> these = await saleQuery.GetSinceAsync(actDate);
+            if (version != queryVersion) return;
             if (query==QueryCurrent)
             {
                 // Current keeps sales dated within the last week that are not yet both posted and
@@ -423,9 +429,9 @@ namespace ZensaRix.Shed
                 selectingSwitchedOn = false;
                 sales.RemoveAt(index);
                 sales.Insert(index, sale);
-                // Restores the item captured before the swap, not the fresh instance, so the
-                // current item stays the object the selection listeners already have.
-                Sales.MoveCurrentTo(currOne);
+                // Restores the item captured before the swap; if that was the replaced sale, its
+                // fresh instance becomes current so the selection is kept.
+                Sales.MoveCurrentTo(ReferenceEquals(currOne, oldSale) ? sale : currOne);
                 selectingSwitchedOn = true;
             }
         }
