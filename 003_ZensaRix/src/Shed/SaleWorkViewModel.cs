@@ -518,10 +518,10 @@ namespace ZensaRix.Shed
                 return;
             }
 
-            // The delivery customer gets mail only when the sale names one and the box is ticked.
-            // Without a named one, deliveryCustomer is the main customer, and mailing it would add
-            // the same addresses twice.
-            bool sendToDelivery = this.HasDeliveryCustomer && this.CheckSendEmailToDelivery;
+            // The delivery customer gets mail only when the sale names one found in the list and
+            // the box is ticked. Without a named one, deliveryCustomer is the main customer, and
+            // mailing it would add the same addresses twice.
+            bool sendToDelivery = this.HasDeliveryCustomer && this.CheckSendEmailToDelivery && this.deliveryCustomer != null;
 
             List<string> tos = new List<string>();
             List<string> ccs = new List<string>();
@@ -843,9 +843,8 @@ namespace ZensaRix.Shed
         /// </summary>
         public void Clear()
         {
-            // Guid.Empty, not null, is used here, so checks against null still pass.
-            // updateLineItems treats Empty separately.
-            this.SaleGuid = Guid.Empty;
+            // null is used here, so checks against null stop actions on the empty form.
+            this.SaleGuid = null;
             this.DisplayNumber = "";
             this.Creator = "";
             this.CreatedAt = null;
@@ -926,8 +925,8 @@ namespace ZensaRix.Shed
 
         private void updateLineItems()
         {
-            // Clear() sets SaleGuid to Guid.Empty rather than null, so Empty is treated here as
-            // "no sale", and the line items are cleared instead of priced.
+            // Guid.Empty is treated here as "no sale", and the line items are cleared instead of
+            // priced.
             if (this.currentSale == null || this.SaleGuid == Guid.Empty)
             {
                 this.LineItems = null;
