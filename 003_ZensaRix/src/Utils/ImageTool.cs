@@ -42,6 +42,7 @@ namespace ZensaRix.Utils
             // InMemoryRandomAccessStream has no way to get back to the underlying memory.
             // Reading back from stream to new array.
             var imageBytes = new byte[(int)stream.Size];
+            stream.Seek(0);
             
             // The size is read after FlushAsync, so the array holds exactly the encoded bytes; the
             // cast to int limits this to images under 2 GB.
@@ -66,6 +67,7 @@ namespace ZensaRix.Utils
             // InMemoryRandomAccessStream has no way to get back to the underlying memory.
             // Reading back from stream to new array.
             var imageBytes = new byte[(int)stream.Size];
+            stream.Seek(0);
 
             await stream.ReadAsync(imageBytes.AsBuffer(), (uint)stream.Size, InputStreamOptions.None);
             return imageBytes;
@@ -105,6 +107,7 @@ namespace ZensaRix.Utils
 
             var imageBytes = new byte[(int)stream.Size];
 
+            stream.Seek(0);
             await stream.ReadAsync(imageBytes.AsBuffer(), (uint)stream.Size, InputStreamOptions.None);
             using (var memoryStream = new MemoryStream(imageBytes))
             {
