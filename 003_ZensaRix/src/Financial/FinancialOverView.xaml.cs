@@ -79,8 +79,7 @@ namespace ZensaRix.Financial
     {
 
         /// <summary>
-        /// Orders payroll reports by ascending ContractorId. Equal ids return 1, so no two items
-        /// are ever reported as equal.
+        /// Orders payroll reports by ascending ContractorId. Equal ids return 0.
         /// </summary>
         public int Compare(object x, object y)
         {
@@ -89,6 +88,8 @@ namespace ZensaRix.Financial
             {
                 if ((vX).ContractorId < ((y as IBusinessPayrollReport).ContractorId))
                     return -1;
+                else if ((vX).ContractorId == ((y as IBusinessPayrollReport).ContractorId))
+                    return 0;
                 else
                     return 1;
 

@@ -18,9 +18,13 @@ namespace ZensaRix.Work
 
             if (px.IsApproved && py.IsApproved || (!px.IsApproved && !py.IsApproved))
             {
-                // Equal dates return -1 rather than 0, so two items with the same date never
-                // compare as equal.
-                if (px.WorkDate <= py.WorkDate)
+                // Equal dates return 0, so two items with the same date compare as equal.
+                if (px.WorkDate == py.WorkDate)
+                {
+                    return 0;
+                }
+
+                if (px.WorkDate < py.WorkDate)
                 {
                     return -1;
                 }
