@@ -645,7 +645,8 @@ namespace ZensaRix.Work
             FinishedAt = _backupToRecoverFrom.FinishedAt;
 
             // Detached while the records are rebuilt from the snapshot, so the clear and each add
-            // do not emit DataChanged or rebuild subscriptions. It is reattached afterwards.
+            // do not emit DataChanged or rebuild subscriptions. It is reattached afterwards and run
+            // once to rebuild the subscriptions for the restored records.
             records.CollectionChanged -= Records_CollectionChanged;
             records.Clear();
             foreach (var rec in _backupToRecoverFrom.Records)
@@ -654,6 +655,7 @@ namespace ZensaRix.Work
             }
             updateRecordRates();
             records.CollectionChanged += Records_CollectionChanged;
+            Records_CollectionChanged(records, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
             OnPropertyChanged("Records");
         }
         #endregion
@@ -715,7 +717,7 @@ namespace ZensaRix.Work
             var isBatchChanged = false;
             // Lunch is compared in hours, the unit the snapshot holds.
             if (_backupToRecoverFrom.ActivityId != Activity.Id
-                || _backupToRecoverFrom.LocationId != Location.Id
+                || _backupToRecoverFrom.LocationId != Location?.Id
                 || _backupToRecoverFrom.Description != Description
                 || _backupToRecoverFrom.FinishedAt != FinishedAt
                 || _backupToRecoverFrom.LunchTime != LunchTimeMinutes / 60m
