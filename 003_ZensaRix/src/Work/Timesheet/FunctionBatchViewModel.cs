@@ -195,8 +195,9 @@ public class FunctionBatchViewModel : BindableBase
 		Message = "Saving...";
 		IsSaving = true;
 
-		// These early returns leave IsSaving true and the "Saving..." message shown. They repeat
-		// the CanSave checks in case state changed between the check and the call.
+		// These early returns, except the employee check, leave IsSaving true and the "Saving..."
+		// message shown. They repeat the CanSave checks in case state changed between the check
+		// and the call.
 		var activity = Activities.CurrentItem as TimesheetActivity;
 		if (activity == null)
 		{
@@ -226,6 +227,9 @@ public class FunctionBatchViewModel : BindableBase
 
 		if (WorkItems.Where(a => a.EmployeeId.HasValue).Count() == 0)
 		{
+			IsSaving = false;
+			Message = null;
+			raise();
 			return;
 		}
 
