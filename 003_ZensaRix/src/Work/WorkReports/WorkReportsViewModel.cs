@@ -713,13 +713,13 @@ namespace ZensaRix.Work.WorkReports
                 // An unknown activity or an absent mapping gives an empty job, never null.
                 var job = this.ActivityMappings.FirstOrDefault(a => a.ActivityId == act?.Id)?.JobMapping.Mapping ?? string.Empty; 
                 
-                // Type 2 dereferences the activity without a check. It must match an entry in
+                // Type 2 uses the piecework template when its activity is not found in
                 // activities, which excludes the clock-off activity. Type 1 and every other type,
                 // including 3, use the hourly template.
                 var template = payitem.PayItemTypeId switch
                 {
                     1 => HourlyDescriptionTemplate,
-                    2=> act!.SystemCode switch
+                    2=> act?.SystemCode switch
                     {
                         "PICKING" => PickingDescriptionTemplate,
                         "PACKING" => PackingDescriptionTemplate,
