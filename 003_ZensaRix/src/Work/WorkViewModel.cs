@@ -37,6 +37,8 @@ namespace ZensaRix.Work
             pages = new ObservableCollection<INavigationAware>();
             pages.Add(timesheetVM);
             pages.Add(packingPunnetIssueVM);
+            PagesCV = new ListCollectionView(pages);
+            PagesCV.CurrentChanged += PagesCV_CurrentChanged;
         }
 
         /// <summary>
