@@ -33,6 +33,7 @@ namespace GalviVan.App
         private Dictionary<string, string> dic;
         private Dictionary<string, string> dicOnFile;
         private bool loaded;
+        private bool unreadable;
         private Dictionary<string, Tuple<object, Type>> observables;
         private AsyncLock mutex = new AsyncLock();
 
@@ -80,6 +81,7 @@ namespace GalviVan.App
             {
                 logger.Warn("LocalConfig.Read problem");
                 logger.Error(ex);
+                unreadable = true;
             }
 
             if (text != "")
@@ -303,6 +305,10 @@ namespace GalviVan.App
 
         public async Task<bool> Save()
         {
+            if (unreadable)
+            {
+                return false;
+            }
             if (EqualDics(dic, dicOnFile))
             {
                 return true;
