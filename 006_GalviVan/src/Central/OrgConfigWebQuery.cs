@@ -27,12 +27,15 @@ public class OrgConfigWebQuery : IOrgConfigQuery
 
     public async Task<decimal> GetGSTRateAsync(DateTime asOfDate)
     {
-        return (await GetCurrentConfig(asOfDate)).GovernmentGST;
+        return (await GetCurrentConfig(asOfDate))?.GovernmentGST
+            ?? throw new InvalidOperationException($"Organisation config could not be retrieved for {asOfDate:yyyy-MM-dd}.");
     }
 
     public async Task<decimal> GetSuperRateAsync(DateTime asOfDate)
     {
         var config = await GetCurrentConfig(asOfDate);
+        if (config == null)
+            throw new InvalidOperationException($"Organisation config could not be retrieved for {asOfDate:yyyy-MM-dd}.");
         return config.SuperRate.GetValueOrDefault();
     }
 }

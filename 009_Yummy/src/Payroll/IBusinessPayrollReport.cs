@@ -143,7 +143,8 @@ public interface IBusinessPayrollReport
 		var startWeek = YummyWeek.FromDate(payrollCosts.Min(a => a.FirstDay));
 		var endWeek = YummyWeek.FromDate(payrollCosts.Max(a => a.LastDay));
 		var week = YummyWeek.FromDate(startWeek.Date);
-		var c = await configQuery.GetCurrentConfig(startWeek.EndDate);
+		var c = await configQuery.GetCurrentConfig(startWeek.EndDate)
+			?? throw new InvalidOperationException($"Organisation config could not be retrieved for {startWeek.EndDate:yyyy-MM-dd}.");
 		var gstRate = c.GovernmentGST;
 		// When the config has no super rate, 11 is used.
 		var superRate = c.SuperRate ?? 11.0M;
@@ -159,7 +160,8 @@ public interface IBusinessPayrollReport
 			// financial year's GST and super rates apply from that week.
 			if (week.EndDate.Month == 7 && month == 6)
 			{
-				c = await configQuery.GetCurrentConfig(week.EndDate);
+				c = await configQuery.GetCurrentConfig(week.EndDate)
+					?? throw new InvalidOperationException($"Organisation config could not be retrieved for {week.EndDate:yyyy-MM-dd}.");
 				gstRate = c.GovernmentGST;
 				// When the new config has no super rate, the previous year's rate carries on.
 				superRate = c.SuperRate ?? superRate;
