@@ -558,9 +558,12 @@ namespace GalviVan.Cloud
                         var rng = new HttpRange(offset, bufflength);
                         var content = await blob.DownloadAsync(rng, null, false, default);
 
-                        // Rewinds the returned content before copying, so the whole chunk is
-                        // written from its start.
-                        content.Value.Content.Seek(0, SeekOrigin.Begin);
+                        // Rewinds the returned content before copying when the stream supports
+                        // seeking, so the whole chunk is written from its start.
+                        if (content.Value.Content.CanSeek)
+                        {
+                            content.Value.Content.Seek(0, SeekOrigin.Begin);
+                        }
                         await content.Value.Content.CopyToAsync(saveStream);
 
                         if (offset + bufflength >= length)
