@@ -29,8 +29,11 @@ namespace GalviVan.DataStore
         /// </summary>
         public T? Get(PK key)
         {
-            if (allThings.TryGetValue(key, out var thing))
-                return thing;
+            lock (lockObj)
+            {
+                if (allThings.TryGetValue(key, out var thing))
+                    return thing;
+            }
 
             return null;
         }
@@ -39,7 +42,8 @@ namespace GalviVan.DataStore
         {
             // Copies the values to an array, so callers can enumerate the result while the store
             // changes.
-            return allThings.Values.ToArray();
+            lock (lockObj)
+                return allThings.Values.ToArray();
         }
 
         public bool LoadAll(IEnumerable<T> newThings)
@@ -69,7 +73,8 @@ namespace GalviVan.DataStore
 
         public bool Clear()
         {
-            allThings.Clear();
+            lock (lockObj)
+                allThings.Clear();
 
             return true;
         }
@@ -78,12 +83,14 @@ namespace GalviVan.DataStore
         {
             PK key = keySelector.Invoke(thing);
 
-            return allThings.Remove(key);
+            lock (lockObj)
+                return allThings.Remove(key);
         }
 
         public bool Delete(PK thingId)
         {
-            return allThings.Remove(thingId);
+            lock (lockObj)
+                return allThings.Remove(thingId);
         }
 
         public bool AddOrUpdate(T thing)
@@ -92,13 +99,16 @@ namespace GalviVan.DataStore
 
             // Replaces the stored value when the key already exists, so the latest value for a key
             // wins.
-            if (allThings.ContainsKey(key))
+            lock (lockObj)
             {
-                allThings[key] = thing;
-            }
-            else
-            {
-                allThings.Add(key, thing);
+                if (allThings.ContainsKey(key))
+                {
+                    allThings[key] = thing;
+                }
+                else
+                {
+                    allThings.Add(key, thing);
+                }
             }
 
             return true;
