@@ -85,10 +85,9 @@ namespace GalviVan.DataStore
                                     Where LocationId = {0} and DivisionCode = {1} and UnitName = {2} and ActivityId = {3}
                                ";
                         // SQL "= NULL" never matches, so a blank title needs "is null". Blank
-                        // includes whitespace-only, which is matched as null here, so a stored "
-                        // " title can never be removed. {4} is only added when a title exists; the
-                        // fifth argument is still passed either way.
-                        cmd += string.IsNullOrWhiteSpace(thing.SessionTitle) ? "\nand SessionTitle is null" : "\nand SessionTitle = {4}";
+                        // includes whitespace-only, so a blank title matches either a null title
+                        // or the same stored blank text. The fifth argument is passed either way.
+                        cmd += string.IsNullOrWhiteSpace(thing.SessionTitle) ? "\nand (SessionTitle is null or SessionTitle = {4})" : "\nand SessionTitle = {4}";
 
                         await db.Database.ExecuteSqlRawAsync(
                                 cmd,
@@ -187,9 +186,9 @@ namespace GalviVan.DataStore
                                         PayBy = {6}
                                     Where LocationId = {0} and DivisionCode = {1} and UnitName = {2} and ActivityId = {3}
                                ";
-                        // Same null rule as RemoveAsync: a blank SessionTitle only matches rows
-                        // whose title is null.
-                        cmd += string.IsNullOrWhiteSpace(thing.SessionTitle) ? "\nand SessionTitle is null" : "\nand SessionTitle = {4}";
+                        // Same null rule as RemoveAsync: a blank SessionTitle matches rows whose
+                        // title is null or the same blank text.
+                        cmd += string.IsNullOrWhiteSpace(thing.SessionTitle) ? "\nand (SessionTitle is null or SessionTitle = {4})" : "\nand SessionTitle = {4}";
 
                         await db.Database.ExecuteSqlRawAsync(
                             cmd,
