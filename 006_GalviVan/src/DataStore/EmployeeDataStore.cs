@@ -388,14 +388,22 @@ namespace GalviVan.DataStore
         }
 
         /// <summary>
-        /// Builds the employee as active. WorkerId is not set here, so an existing row gets the
-        /// SqliteEmployee default in WorkerId on upsert. Runs without taking the mutex itself
-        /// because MergeAsync takes it, and AsyncLock is not reentrant. The bool result of the
-        /// merge is discarded, so a failed merge leaves only a log entry.
+        /// Builds the employee as active. WorkerId is copied from an existing row, if any, so the
+        /// upsert keeps it. Holds the mutex only for that read, because MergeAsync takes it and
+        /// AsyncLock is not reentrant. The bool result of the merge is discarded, so a failed merge
+        /// leaves only a log entry.
         /// </summary>
         public async Task ConsumeAsync(IEnvelope<ExpressEmployeeCreatedOperation> message)
         {
             var emp = message.TBody;
+            SqliteEmployee? existing;
+            using (await mutex.LockAsync())
+            {
+                using (ClientDataStoreContext db = new ClientDataStoreContext(fullPath))
+                {
+                    existing = await db.Employee.AsNoTracking().FirstOrDefaultAsync(a => a.EmployeeId == emp.EmployeeId);
+                }
+            }
             var se = new SqliteEmployee()
             {
                 EmployeeId = emp.EmployeeId,
@@ -406,6 +414,8 @@ namespace GalviVan.DataStore
                 IsActive = true,
                 RecruiterId = emp.RecruiterId
             };
+            if (existing is not null)
+                se.WorkerId = existing.WorkerId;
             await MergeAsync(new EmployeeSummary[] { SqliteEmployee.ToEmployee(se) });
         }
 

@@ -153,6 +153,10 @@ namespace GalviVan.Employees
             // Add-or-update keeps this message safe to replay for an employee already held in
             // memory.
             var emp = message.TBody.GetEmployeeSummary();
+            // A worker link already held is kept, as the data store keeps it.
+            var held = this.mstore.Get(emp.EmployeeId);
+            if (held is not null)
+                emp = new EmployeeSummary(emp.EmployeeId, emp.FirstName, emp.LastName, emp.KnownAs, emp.IsActive, emp.ContractorId, emp.RecruiterId, held.WorkerId);
             this.mstore.AddOrUpdate(emp);
             await this.store.ConsumeAsync(message);
         }
