@@ -49,7 +49,11 @@ where PK : IEquatable<PK>
             return;
         }
 
-        existingGroup.Add(thing);
+        var existingIndex = existingGroup.FindIndex(a => keySelector(a).Equals(keySelector(thing)));
+        if (existingIndex >= 0)
+            existingGroup[existingIndex] = thing;
+        else
+            existingGroup.Add(thing);
     }
 
 

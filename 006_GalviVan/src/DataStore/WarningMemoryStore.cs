@@ -39,8 +39,8 @@ public class WarningMemoryStore<GPK> : SeriousGroupedMemoryStore<Warning, Guid, 
                 var newWarning = new Warning(warning.WarningId, warning.StationName, warning.IssuedAt,
                     warning.IssuedBy, warning.IssuedFor, warning.Tray, warning.WarningType, warning.IsPackerWarning, DateTime.Now, warning.SystemCode);
                 
-                // Delete must come first because AddOrUpdate appends, and skipping it would leave
-                // two copies.
+                // Delete must come first because accepting can move the warning to another group and
+                // AddOrUpdate replaces only within a group, so skipping it would leave two copies.
                 Delete(warningId);
                 AddOrUpdate(newWarning);
             }
