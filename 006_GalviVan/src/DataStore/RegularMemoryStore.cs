@@ -10,8 +10,6 @@ namespace GalviVan.DataStore
         where T : class
         where PK : IEquatable<PK>
     {
-        private object lockObj = new object();
-
         public RegularMemoryStore(Func<T, PK> keySelector,
             Func<T, DateTimeOffset> timeSelector,
             TimeSpan keepWindow,
@@ -23,7 +21,8 @@ namespace GalviVan.DataStore
         {
             // deletePKs is searched once per stored item, so pass a set or array rather than a
             // lazy query.
-            allthings.RemoveAll(a => deletePKs.Contains(keySelector.Invoke(a)));
+            lock (lockObj)
+                allthings.RemoveAll(a => deletePKs.Contains(keySelector.Invoke(a)));
         }
     }
 }

@@ -26,7 +26,7 @@ public abstract class SeriousMemStore<T, PK> : ISeriousMemoryStore<T, PK> where 
     /// </summary>
     public DateTimeOffset WindowStart => DateTimeOffset.Now.Add(-keepWindow);
 
-    private object lockObj = new();
+    protected readonly object lockObj = new();
 
     public SeriousMemStore(Func<T, PK> keySelector, Func<T, DateTimeOffset> timeSelector,
        TimeSpan keepWindow, Func<T, int>? employeeSelector = null)
@@ -41,8 +41,16 @@ public abstract class SeriousMemStore<T, PK> : ISeriousMemoryStore<T, PK> where 
     /// <summary>
     /// Returns null when no record has the key, despite the non-nullable return type.
     /// </summary>
-    public T Get(PK key) => allthings.FirstOrDefault(a => keySelector(a).Equals(key))!;
-    public IEnumerable<T> GetAll() => allthings.ToArray();
+    public T Get(PK key)
+    {
+        lock (lockObj)
+            return allthings.FirstOrDefault(a => keySelector(a).Equals(key))!;
+    }
+    public IEnumerable<T> GetAll()
+    {
+        lock (lockObj)
+            return allthings.ToArray();
+    }
     /// <summary>
     /// Replaces the whole list with a copy of the input instead of merging. A null input throws.
     /// </summary>
@@ -65,17 +73,20 @@ public abstract class SeriousMemStore<T, PK> : ISeriousMemoryStore<T, PK> where 
         T? existingThing = default;
         // Replacing at the found index keeps the record's position in the list. A new key is
         // appended at the end.
-        existingThing = allthings.FirstOrDefault(a => keySelector(a).Equals(keySelector(thing)));
-
-        if (existingThing is not null)
+        lock (lockObj)
         {
-            var location = allthings.IndexOf(existingThing);
-            allthings.RemoveAt(location);
+            existingThing = allthings.FirstOrDefault(a => keySelector(a).Equals(keySelector(thing)));
 
-            allthings.Insert(location, thing);
+            if (existingThing is not null)
+            {
+                var location = allthings.IndexOf(existingThing);
+                allthings.RemoveAt(location);
+
+                allthings.Insert(location, thing);
+            }
+            else
+                allthings.Add(thing);
         }
-        else
-            allthings.Add(thing);
 
         return true;
     }
@@ -84,14 +95,18 @@ public abstract class SeriousMemStore<T, PK> : ISeriousMemoryStore<T, PK> where 
     {
         // Every held record that shares a key with an incoming one is dropped before all incoming
         // records are appended, so incoming records win.
-        allthings.RemoveAll(a => incoming.Any(b => keySelector(a).Equals(keySelector(b))));
-        allthings.AddRange(incoming);
+        lock (lockObj)
+        {
+            allthings.RemoveAll(a => incoming.Any(b => keySelector(a).Equals(keySelector(b))));
+            allthings.AddRange(incoming);
+        }
     }
 
 
     public bool Clear()
     {
-        allthings.Clear();
+        lock (lockObj)
+            allthings.Clear();
         // Clearing marks the store uninitialized, so the next windowed query reloads it from the
         // datastore.
         Initialized = false;
@@ -101,18 +116,22 @@ public abstract class SeriousMemStore<T, PK> : ISeriousMemoryStore<T, PK> where 
     public virtual bool ClearOld()
     {
         // Drops records stamped before the window start at the moment of the call.
-        allthings.RemoveAll(a => timeSelector(a) < WindowStart);
+        lock (lockObj)
+            allthings.RemoveAll(a => timeSelector(a) < WindowStart);
         return true;
     }
 
     public bool Delete(PK key)
     {
-        var existingThing = allthings.FirstOrDefault(a => keySelector(a).Equals(key));
+        lock (lockObj)
+        {
+            var existingThing = allthings.FirstOrDefault(a => keySelector(a).Equals(key));
 
-        if (existingThing != null)
-            return allthings.Remove(existingThing);
-        else
-            return false;
+            if (existingThing != null)
+                return allthings.Remove(existingThing);
+            else
+                return false;
+        }
     }
 
 
@@ -126,10 +145,13 @@ public abstract class SeriousMemStore<T, PK> : ISeriousMemoryStore<T, PK> where 
     {
         // The employee filter applies only when the store has an employee selector. Otherwise
         // employeeId is ignored.
-        if (employeeSelector is not null && employeeId is not null)
-            return allthings.Where(a => timeSelector(a) >= since && employeeId == employeeSelector(a)).ToList();
+        lock (lockObj)
+        {
+            if (employeeSelector is not null && employeeId is not null)
+                return allthings.Where(a => timeSelector(a) >= since && employeeId == employeeSelector(a)).ToList();
 
-        return allthings.Where(a => timeSelector(a) >= since).ToList();
+            return allthings.Where(a => timeSelector(a) >= since).ToList();
+        }
     }
 
     /// <summary>
@@ -137,9 +159,12 @@ public abstract class SeriousMemStore<T, PK> : ISeriousMemoryStore<T, PK> where 
     /// </summary>
     public virtual IEnumerable<T> GetPeriod(DateTimeOffset start, DateTimeOffset end, int? employeeId = null)
     {
-        if (employeeSelector is not null && employeeId is not null)
-            return allthings.Where(a => timeSelector(a) >= start && timeSelector(a) < end && employeeId == employeeSelector(a)).ToList();
+        lock (lockObj)
+        {
+            if (employeeSelector is not null && employeeId is not null)
+                return allthings.Where(a => timeSelector(a) >= start && timeSelector(a) < end && employeeId == employeeSelector(a)).ToList();
 
-        return allthings.Where(a => timeSelector(a) >= start && timeSelector(a) < end).ToList();
+            return allthings.Where(a => timeSelector(a) >= start && timeSelector(a) < end).ToList();
+        }
     }
 }
