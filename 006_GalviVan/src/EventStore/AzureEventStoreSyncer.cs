@@ -71,7 +71,14 @@ public class AzureEventStoreSyncer : IEventSyncer, IAsyncMessageConsumer<IYummyE
         cancelDelay?.Cancel();
         if (currentSyncTask != null)
         {
-            await currentSyncTask;
+            try
+            {
+                await currentSyncTask;
+            }
+            catch (Exception x)
+            {
+                logger.Error(x);
+            }
         }
         logger.Debug("Syncing stopped");
     }
@@ -157,15 +164,22 @@ public class AzureEventStoreSyncer : IEventSyncer, IAsyncMessageConsumer<IYummyE
             // pass it lands in.
             cancelDelay = new CancellationTokenSource();
 
-            // Connections are revalidated at most once every ten minutes, before a sync attempt.
-            if ((DateTime.Now - lastTimeValidatedConnections).TotalMinutes > 10)
+            try
             {
-                await connectionManager.EnsureValidConnections();
-                lastTimeValidatedConnections = DateTime.Now;
-            }
+                // Connections are revalidated at most once every ten minutes, before a sync attempt.
+                if ((DateTime.Now - lastTimeValidatedConnections).TotalMinutes > 10)
+                {
+                    await connectionManager.EnsureValidConnections();
+                    lastTimeValidatedConnections = DateTime.Now;
+                }
 
-            currentSyncTask = syncNow(cancellationToken);
-            await currentSyncTask.ConfigureAwait(false);
+                currentSyncTask = syncNow(cancellationToken);
+                await currentSyncTask.ConfigureAwait(false);
+            }
+            catch (Exception x)
+            {
+                logger.Error(x);
+            }
             if(cancellationToken.IsCancellationRequested)
             {
                 break;
