@@ -81,7 +81,7 @@ namespace GalviVan.Migrations
                 BatchId = table.Column<Guid>(nullable: false),
                 EmployeeId = table.Column<int>(nullable: false),
                 Quantity = table.Column<decimal>(nullable: false),
-                LunchTime = table.Column<decimal>(nullable: false)
+                LunchTime = table.Column<decimal>(nullable: true)
             },constraints: table =>
             {
                 table.PrimaryKey("PK_PiecemealRecord", x => x.RecordId);
