@@ -19,8 +19,8 @@ namespace GalviVan.Migrations
                 {
                     Id = table.Column<int>(nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
-                    EndedAt = table.Column<DateTime>(),
-                    EndReason = table.Column<int>(),
+                    EndedAt = table.Column<DateTime>(nullable: true),
+                    EndReason = table.Column<int>(nullable: true),
                     ReceivedSyncSetEntities = table.Column<int>(nullable: false),
                     StartedAt = table.Column<DateTime>(nullable: false),
                     UpdatedEntities = table.Column<int>(nullable: false)
