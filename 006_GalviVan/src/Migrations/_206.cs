@@ -17,9 +17,9 @@ namespace GalviVan.Migrations
         /// </summary>
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // SQLite's ALTER TABLE cannot change a column's nullability, so PickBox is dropped and
-            // created again. Its indexes are dropped first so the drop-and-create runs against a
-            // table with no indexes attached.
+            // SQLite's ALTER TABLE cannot change a column's nullability, so PickBox is renamed,
+            // created again and refilled from the renamed copy, which is then dropped. Its indexes
+            // are dropped first so the rebuild runs against a table with no indexes attached.
             migrationBuilder.DropIndex(
                 name: "IX_PickBox_PickBoxId",
                 table: "PickBox");
@@ -30,8 +30,9 @@ namespace GalviVan.Migrations
 
             // The CreateTable below must list every PickBox column, not just the changed one. Any
             // column left out would not exist after this step.
-            migrationBuilder.DropTable(
-                name: "PickBox");
+            migrationBuilder.RenameTable(
+                name: "PickBox",
+                newName: "PickBox_206");
 
             // This column list must match the PickBox entity in BuildTargetModel. SequenceNumber
             // is the only column whose nullability differs from Down.
@@ -61,6 +62,13 @@ namespace GalviVan.Migrations
                     table.PrimaryKey("PK_PickBox", x => x.PickBoxGuid);
                 });
 
+            migrationBuilder.Sql(
+                "INSERT INTO \"PickBox\" (\"PickBoxGuid\", \"PickBoxId\", \"EmployeeId\", \"SequenceNumber\", \"PickedAt\", \"FieldNumber\", \"FillFactorDenominator\", \"FillFactorNumerator\", \"EmptyWeight\", \"NetWeight\", \"TrayNumber\", \"StationName\", \"PayslipId\", \"BatchUnitNumber\") " +
+                "SELECT \"PickBoxGuid\", \"PickBoxId\", \"EmployeeId\", \"SequenceNumber\", \"PickedAt\", \"FieldNumber\", \"FillFactorDenominator\", \"FillFactorNumerator\", \"EmptyWeight\", \"NetWeight\", \"TrayNumber\", \"StationName\", \"PayslipId\", \"BatchUnitNumber\" FROM \"PickBox_206\";");
+
+            migrationBuilder.DropTable(
+                name: "PickBox_206");
+
             // Indexes can only be created once the table exists, so this step must follow
             // CreateTable. The names match the ones dropped above, so Up and Down stay symmetric.
             migrationBuilder.CreateIndex(
@@ -77,9 +85,10 @@ namespace GalviVan.Migrations
         }
 
         /// <summary>
-        /// Reverses Up with the same drop-and-create, restoring SequenceNumber as a required
-        /// column. The only difference from Up is nullable: false on SequenceNumber. The indexes
-        /// are again dropped before the table and recreated after it.
+        /// Reverses Up with the same rebuild, restoring SequenceNumber as a required column. The
+        /// only difference from Up is nullable: false on SequenceNumber, so a null SequenceNumber
+        /// is copied back as 0. The indexes are again dropped before the table and recreated after
+        /// it.
         /// </summary>
         protected override void Down(MigrationBuilder migrationBuilder)
         {
@@ -91,8 +100,9 @@ namespace GalviVan.Migrations
                 name: "IX_PickBox_PickedAt",
                 table: "PickBox");
 
-            migrationBuilder.DropTable(
-                name: "PickBox");
+            migrationBuilder.RenameTable(
+                name: "PickBox",
+                newName: "PickBox_206");
 
             // Apart from SequenceNumber, this must stay column-for-column identical to the table
             // in Up, so stepping down and back up gives the same schema.
@@ -119,6 +129,13 @@ namespace GalviVan.Migrations
                 {
                     table.PrimaryKey("PK_PickBox", x => x.PickBoxGuid);
                 });
+
+            migrationBuilder.Sql(
+                "INSERT INTO \"PickBox\" (\"PickBoxGuid\", \"PickBoxId\", \"EmployeeId\", \"SequenceNumber\", \"PickedAt\", \"FieldNumber\", \"FillFactorDenominator\", \"FillFactorNumerator\", \"EmptyWeight\", \"NetWeight\", \"TrayNumber\", \"StationName\", \"PayslipId\", \"BatchUnitNumber\") " +
+                "SELECT \"PickBoxGuid\", \"PickBoxId\", \"EmployeeId\", IfNull(\"SequenceNumber\", 0), \"PickedAt\", \"FieldNumber\", \"FillFactorDenominator\", \"FillFactorNumerator\", \"EmptyWeight\", \"NetWeight\", \"TrayNumber\", \"StationName\", \"PayslipId\", \"BatchUnitNumber\" FROM \"PickBox_206\";");
+
+            migrationBuilder.DropTable(
+                name: "PickBox_206");
 
             // Recreated after the table in the same order as Up, so both directions leave the same
             // pair of indexes.
