@@ -617,10 +617,12 @@ namespace ZensaRix.Shed
 			string str;
 			if (numberResult.Success)
 			{
-				// After a successful top-up the pool is assumed not empty, so palletNo.Value is
-				// read without a null check.
+				// A full pool can still give no number when the skip rule leaves nothing above
+				// the last one assigned.
 				int? palletNo = centralNumberStore.GrabNextCentralPalletNumber();
-				str = $"Next pallet number: {palletNo.Value} (pool size: {centralNumberStore.Pool.Count()})";
+				str = palletNo.HasValue
+					? $"Next pallet number: {palletNo.Value} (pool size: {centralNumberStore.Pool.Count()})"
+					: "Pallet Number PROBLEM! Contact Support.";
 			} else
 			{
 				str = numberResult.Message;

@@ -50,19 +50,20 @@ namespace GalviVan.Packing
             if (pool.Count == 0)
                 return null;
 
-            // Returns null only when the pool is empty. A number stays in the pool until its
-            // packed event is consumed, so repeated calls can hand back the same number.
+            // Returns null when the pool is empty or the skip rule leaves nothing. A number stays in
+            // the pool until its packed event is consumed, so repeated calls can hand back the same
+            // number.
             var lastAssigned = farmApp.LocalConfig.GetInt32(LastPalletPoolNumberAssigned);
 
             // if the last assignment is newer than the last synced event, skip numbers up to the last one assigned
             var lastAssignTime = farmApp.LocalConfig.GetDateTimeOffset(LastPalletPoolNumberAssignTime);
             // A missing assign time gives false on the comparison, so the skip rule applies.
             // Example: if 105 was last assigned and not yet synced, a pool of 101, 106 and 107
-            // yields 106. FirstOrDefault yields 0, not null, when nothing is above the last one.
+            // yields 106. The result is null when nothing is above the last one.
             if (lastAssigned.HasValue && !(lastAssignTime <= eventSyncer().EventTimeOfLastSyncedEvent))
             {
                 return pool.Where(a => a > lastAssigned).OrderBy(a => a)
-                    .FirstOrDefault();
+                    .Select(a => (int?)a).FirstOrDefault();
             }
             else
             {
