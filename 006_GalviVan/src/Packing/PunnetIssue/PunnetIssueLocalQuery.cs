@@ -149,7 +149,7 @@ namespace GalviVan.Packing.PunnetIssue
             {
                 dels.AddRange(all.Where(a => a.IsBalance).Select(a => a.PackingPunnetsId));
 
-                var issues = all.Where(a => a.IsIssue());
+                var issues = all.Where(a => a.IsIssue()).ToList();
                 foreach (var iss in issues)
                     iss.SwitchPunnetType(msg.TargetPunnetTypeId.Value);
                 // Issues are merged into both stores before the deletions, and all is a deferred
