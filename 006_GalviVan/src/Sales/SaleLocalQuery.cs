@@ -60,6 +60,7 @@ public class SaleLocalQuery : SeriousLocalQuery<Sale, int>,
 
     public async Task<IEnumerable<Sale>> SearchAsync(string searchString)
     {
+        await initMemstore();
         var result = mstore.Search(searchString);
         await nameCustomers(result);
         return result;
