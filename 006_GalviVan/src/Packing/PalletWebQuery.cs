@@ -70,9 +70,9 @@ namespace GalviVan.Packing
 
         public Task<ResultMessage<IEnumerable<Pallet>>> PullSinceAsync(DateTimeOffset since)
         {
-            // Only the wall-clock part of since is used, its offset is dropped; the end is one day
-            // past now.
-            return GetPeriodAsync(since.DateTime, DateTime.Now.AddDays(1));
+            // since is converted to local time so that it matches the end, which is one day past
+            // now.
+            return GetPeriodAsync(since.LocalDateTime, DateTime.Now.AddDays(1));
         }
 
         public async Task<ResultMessage<IEnumerable<Pallet>>> GetPeriodAsync(DateTime start, DateTime end)

@@ -65,9 +65,9 @@ public class SaleWebQuery : ITimeframeQuery<Sale>, IRegularQuery<Sale, int>
 
     public Task<ResultMessage<IEnumerable<Sale>>> PullSinceAsync(DateTimeOffset since)
     {
-        // The end is one year ahead of now, to take in sales dated in the future. The DateTime
-        // property drops the offset of since.
-        return GetPeriodAsync(since.DateTime, DateTime.Now.AddYears(1));
+        // The end is one year ahead of now, to take in sales dated in the future. The start is
+        // converted to local time so that it matches the end.
+        return GetPeriodAsync(since.LocalDateTime, DateTime.Now.AddYears(1));
     }
 
     public async Task<ResultMessage<IEnumerable<Sale>>> GetPeriodAsync(DateTime start, DateTime end)

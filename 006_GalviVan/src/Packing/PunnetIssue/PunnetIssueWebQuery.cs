@@ -98,9 +98,8 @@ public class PunnetIssueWebQuery : IPunnetIssueQuery, IRegularQuery<PackingPunne
 
     public Task<ResultMessage<IEnumerable<PackingPunnet>>> PullSinceAsync(DateTimeOffset since)
     {
-        // Uses only the date part of since, local clock: the range runs from since.DateTime to one
-        // day past now, so records stamped later today are still included; the offset of since is
-        // dropped.
-        return GetPeriodAsync(since.DateTime, DateTime.Now.AddDays(1));
+        // Uses only the date part of since, local clock: the range runs from since.LocalDateTime to
+        // one day past now, so records stamped later today are still included.
+        return GetPeriodAsync(since.LocalDateTime, DateTime.Now.AddDays(1));
     }
 }
