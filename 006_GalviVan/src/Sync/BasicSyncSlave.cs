@@ -135,9 +135,10 @@ namespace GalviVan.Sync
             IEnumerable<T> things = null;
             // Server time is taken before the pull, so records changing during the download fall
             // after the stored sync time rather than being skipped.
-            DateTimeOffset serverTime = await SyncUtil.GetCurrentServerTime(webapi);
+            DateTimeOffset serverTime;
             try
             {
+                serverTime = await SyncUtil.GetCurrentServerTime(webapi);
                 var t = query.PullAllAsync();
                 // Awaiting the same task twice just yields the finished result; the second await
                 // returns it.
