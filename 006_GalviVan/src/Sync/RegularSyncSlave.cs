@@ -153,8 +153,10 @@ namespace GalviVan.Sync
             {
                 // The store is emptied only after the whole pull has succeeded, so a failed
                 // download keeps the old local data. If the insert fails after the clear, the
-                // store stays empty and no sync time is written, while the in-memory cache still
-                // holds its previous contents.
+                // store stays empty with its sync info cleared, so the next pull is a full one,
+                // while the in-memory cache still holds its previous contents.
+                this.lastSyncTime = null;
+                await this.store.ClearSyncInfo();
                 await this.store.ClearAsync(); // clear the collection in the datastore
                 if (!await this.store.InsertManyAsync(entities)) throw new Exception("Datastore insert failed");
 
