@@ -161,8 +161,10 @@ namespace GalviVan.Sync
 
             try
             {
-                // The store is emptied before the insert, so a failed insert leaves it empty with
-                // the old sync point, and the next PullChanges resumes from that point.
+                // The store and its sync point are emptied before the insert, so a failed insert
+                // leaves no sync point, and the next PullChanges falls back to PullAll.
+                lastSyncTime = null;
+                await store.ClearSyncInfo();
                 await store.ClearAsync();
 
                 // save to datastore
@@ -247,6 +249,7 @@ namespace GalviVan.Sync
                     }
 
                     await store.SetSyncVersionAsync(serverTime, maxSeqId);
+                    this.lastSyncTime = null;
 
                     // An uninitialised memory store is left alone; merging would make it look
                     // loaded with only a partial set.
