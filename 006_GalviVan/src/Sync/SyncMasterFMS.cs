@@ -135,21 +135,30 @@ namespace GalviVan.Sync
                 // later callers await the same result.
                 if (hardResetTask == null)
                 {
+                    var pendingPull = pullChangesTask;
                     hardResetTask = Task.Run(async () => 
                     {
-                        // An exception from a syncer is not caught here, so it leaves
-                        // hardResetTask set and every later call rethrows the same fault.
-                        var results = await Task.WhenAll(syncers.Select(a => a.HardReset()));
-                        var fail = results.FirstOrDefault(a => !a.Success);
-                        // Clearing the field under the lock lets the next HardReset start a fresh
-                        // reset instead of reusing this finished task.
-                        using (await mutex.LockAsync())
-                            hardResetTask = null;
-                        if (fail != null)
-                            return fail;
-                        // With an empty syncer list First throws; otherwise, when all succeed, the
-                        // first syncer's result stands for the whole run.
-                        return results.First();
+                        try
+                        {
+                            if (pendingPull != null)
+                                await pendingPull;
+                            // An exception from a syncer is not caught here, so it reaches the
+                            // callers awaiting this reset.
+                            var results = await Task.WhenAll(syncers.Select(a => a.HardReset()));
+                            var fail = results.FirstOrDefault(a => !a.Success);
+                            if (fail != null)
+                                return fail;
+                            // With an empty syncer list First throws; otherwise, when all succeed, the
+                            // first syncer's result stands for the whole run.
+                            return results.First();
+                        }
+                        finally
+                        {
+                            // Clearing the field under the lock lets the next HardReset start a fresh
+                            // reset instead of reusing this finished task.
+                            using (await mutex.LockAsync())
+                                hardResetTask = null;
+                        }
                     });
                 }
                 action = hardResetTask;
@@ -202,8 +211,11 @@ namespace GalviVan.Sync
 
         async Task<ResultMessage> doPullChangesAsync()
         {
+            var pendingReset = hardResetTask;
             try
             {
+                if (pendingReset != null)
+                    await pendingReset;
                 // All syncers pull in parallel; the first failing result is returned, and
                 // exceptions become a Fail result instead of propagating.
                 var results = await Task.WhenAll(syncers.Select(a => a.PullChanges()));
