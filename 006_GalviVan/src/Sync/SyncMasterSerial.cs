@@ -121,9 +121,17 @@ namespace GalviVan.Sync
                     return results.First();
                 });
             }
-            // The field is never cleared, so every call after the first returns the first reset's
-            // stored result without resetting again.
-            return await hardResetTask;
+            // The field is cleared once the reset finishes, so a later call starts a new reset.
+            var task = hardResetTask;
+            try
+            {
+                return await task;
+            }
+            finally
+            {
+                if (hardResetTask == task)
+                    hardResetTask = null;
+            }
         }
 
         public async Task<ResultMessage> PullAll()
