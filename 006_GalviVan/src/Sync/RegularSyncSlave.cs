@@ -144,7 +144,7 @@ namespace GalviVan.Sync
             }
             catch (Exception ex)
             {
-                var status = await SyncUtil.WotsMyStatus(this, this.webapi);
+                var status = await SyncUtil.WotsMyStatus(this, this.webapi, ex);
                 this.UpdateSyncStatus(status, ex.Message);
                 this.logger.Error(ex);
                 return ResultMessage.Fail(ex.Message);
@@ -267,7 +267,7 @@ namespace GalviVan.Sync
                 }
                 catch (Exception ex)
                 {
-                    var status = await SyncUtil.WotsMyStatus(this, this.webapi);
+                    var status = await SyncUtil.WotsMyStatus(this, this.webapi, ex);
                     this.UpdateSyncStatus(status, ex.Message);
                     this.logger.LogError(ex);
                     ResultMessage result = ResultMessage.Fail($"Failed to sync {typeof(T).FullName}: {ex.Message}");

@@ -259,7 +259,7 @@ namespace GalviVan.Sync
             }
             catch (Exception ex)
             {
-                var state = await SyncUtil.WotsMyStatus(this, webapi);
+                var state = await SyncUtil.WotsMyStatus(this, webapi, ex);
                 UpdateSyncStatus(state, ex.Message);
 
                 logger.LogError(ex);

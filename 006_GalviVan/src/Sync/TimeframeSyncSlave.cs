@@ -166,7 +166,7 @@ namespace GalviVan.Sync
             catch (Exception e)
             {
                 //Determine the remote status
-                var status = await SyncUtil.WotsMyStatus(this, webapi, null);
+                var status = await SyncUtil.WotsMyStatus(this, webapi, e);
                 UpdateSyncStatus(status, e.Message);
                 logger.Error(e);
                 return ResultMessage.Fail(e.Message);
