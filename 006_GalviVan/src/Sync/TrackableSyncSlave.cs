@@ -140,6 +140,8 @@ namespace GalviVan.Sync
                 {
                     // Both stores are emptied before the merge so a full pull replaces rather than
                     // adds to local data.
+                    await store.ClearSyncInfo();
+                    lastSyncTime = null;
                     await store.ClearAsync();
                     memstore.Clear();
 
@@ -151,6 +153,7 @@ namespace GalviVan.Sync
                         throw new Exception($"Merging records to datastore failed");
                     }
                     await store.SetSyncVersionAsync(serverTime, maxSeqId);
+                    lastSyncTime = serverTime;
 
                     memstore.LoadAll(things.Where(a => "IU".Contains(a.Operation)).Select(b => b.Value));
                 }
@@ -230,6 +233,7 @@ namespace GalviVan.Sync
                         throw new Exception($"Merging records to datastore failed");
                     }
                     await store.SetSyncVersionAsync(serverTime, maxSeqId);
+                    lastSyncTime = serverTime;
 
                     // An uninitialised memory store will load from the datastore later, so merging
                     // into it now is unnecessary.
