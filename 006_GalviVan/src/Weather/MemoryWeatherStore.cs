@@ -55,14 +55,13 @@ namespace GalviVan.Weather
         }
 
         /// <summary>
-        /// ISO-style weeks. Matching on Timestamp.Year means days near New Year whose week belongs
-        /// to the neighbouring year get missed. For example, 2021-01-01 is week 53 but has year
-        /// 2021.
+        /// ISO 8601 weeks. The year is the ISO week-numbering year, so days near New Year are
+        /// matched to the week they belong to. For example, 2021-01-01 is in week 53 of 2020.
         /// </summary>
         public IEnumerable<WeatherRecord> GetAllForWeek(int week, int year)
         {
-            return allRecords.Where(a => a.Timestamp.Year == year
-            && System.Globalization.CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(a.Timestamp, System.Globalization.CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday) == week);
+            return allRecords.Where(a => System.Globalization.ISOWeek.GetYear(a.Timestamp) == year
+            && System.Globalization.ISOWeek.GetWeekOfYear(a.Timestamp) == week);
         }
 
         public IEnumerable<WeatherRecord> GetAllForMonth(int month, int year)
