@@ -137,7 +137,7 @@ namespace GalviVan.Weather
 					}
 					else
 					{
-						var zero = prev.recordsList.Single(a => a.Timestamp.Minute == 0).Rain;
+						var zero = prev.recordsList.OrderBy(a => a.Timestamp).First(a => a.Timestamp.Minute == 0).Rain;
 						var last = group.recordsList.OrderBy(a => a.Timestamp).First().Rain; ;
 						averageRain = zero - last;
 					}
@@ -172,7 +172,7 @@ namespace GalviVan.Weather
 				var averages = new List<WeatherRecord>();
 				// Month and day are keyed together so that a week crossing a month boundary keeps
 				// its days apart.
-				var groups = lst.GroupBy(u => new { u.StationId, u.Timestamp.Month, u.Timestamp.Day })
+				var groups = lst.GroupBy(u => new { u.StationId, u.Timestamp.Year, u.Timestamp.Month, u.Timestamp.Day })
 								.Select(grp => new
 								{
 									GroupID = grp.Key,
@@ -183,8 +183,8 @@ namespace GalviVan.Weather
 				foreach (var group in groups)
 				{
 					var stationId = group.GroupID.StationId;
-					// The record's date uses the passed year with each group's month and day.
-					var timestamp = new DateTime(year, group.GroupID.Month, group.GroupID.Day, 0, 0, 0); // Same year as passed
+					// The record's date uses each group's own year, month and day.
+					var timestamp = new DateTime(group.GroupID.Year, group.GroupID.Month, group.GroupID.Day, 0, 0, 0); // Year from the group
 					var averageOutdoorTemperature = group.recordsList.Average(a => a.OutdoorTemperature);
 					var averageOutdoorHumidity = group.recordsList.Average(a => a.OutdoorHumidity);
 					var averageDewPoint = group.recordsList.Average(a => a.DewPoint);
