@@ -455,7 +455,6 @@ public class YummyWebApiClient
     /// </summary>
     public async Task<ResultMessage> DownloadFile(string path, CancellationToken token, IProgress<double> progress)
     {
-        var tempFileName = Path.GetTempFileName();
         using var client = CreateHttpClient(baseAddress, tokenService.GetToken );
 
         // ResponseHeadersRead lets the body be streamed without buffering it all in memory, which
@@ -483,6 +482,7 @@ public class YummyWebApiClient
         var canReportProgress = total != -1 && progress != null;
 
         using var contentStream = await response.Content.ReadAsStreamAsync();
+        var tempFileName = Path.GetTempFileName();
         using Stream fileStream = new FileStream(tempFileName, FileMode.Create, FileAccess.Write, FileShare.None, 8192,
             useAsync: true);
         {
@@ -561,7 +561,7 @@ public class YummyWebApiClient
         var itemCount = 1;
         var message = "OK";
 
-        using (var stream = File.OpenRead(r.Message))
+        using (var stream = new FileStream(r.Message, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose))
         {
             var position = 0L;
                 try
@@ -630,7 +630,7 @@ public class YummyWebApiClient
         }
         var serializer = Utils.GetSerializer(method);
         var newRows = new List<T>();
-        using (var stream = File.OpenRead(r.Message))
+        using (var stream = new FileStream(r.Message, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose))
         {
                 try
                 {
