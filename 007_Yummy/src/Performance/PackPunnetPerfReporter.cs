@@ -150,7 +150,7 @@ namespace Yummy.Performance
 				return new { s.DivisionCode, s.DivisionName, s.LocationId, s.LocationName, s.ActivityId, s.ActivityName };
 			}).ToList().Select(a => new TimelessHighLevelSession(a.Key.DivisionCode, a.Key.DivisionName, a.Key.LocationId, a.Key.LocationName, a.Key.ActivityId, a.Key.ActivityName, a)).SelectMany(s => {
 				return s.PerfWorkers.SelectMany(p => p.WorkUnits).GroupBy(u => new UnitRecord(s.DivisionCode, s.DivisionName, s.ActivityId, s.ActivityName, u.UnitName, u.PayableVariantName)).Select(a => a.Key);
-			});
+			}).Distinct();
 
 			var csv = new Dictionary<string, object>();
 
@@ -313,6 +313,7 @@ namespace Yummy.Performance
 				"Unit",
 				"Unit Detail",
 				"Count",
+				"Measurement",
 				"Type",
 				"Employer"
 			]);
