@@ -205,9 +205,10 @@ namespace Yummy.Performance
 				csvRow.Add(Math.Round(lPacker.InnersPerHour, 2));
 				foreach (var unit in divUnit)
 				{
-					// Each per-unit cell sums PayableQty over the packer's matching units. It is 0
-					// when the packer has none of that unit.
-					var units = lPacker.WorkUnits.Where(pu => pu.UnitName == unit.UnitName && pu.PayableVariantName == unit.PayableVariantName);
+					// Each per-unit cell sums PayableQty over the packer's matching units in the
+					// column's division and activity. It is 0 when the packer has none of that unit.
+					var packSession = lPacker.GetSession();
+					var units = lPacker.WorkUnits.Where(pu => packSession.DivisionCode == unit.DivisionCode && packSession.ActivityId == unit.ActivityId && pu.UnitName == unit.UnitName && pu.PayableVariantName == unit.PayableVariantName);
 					csvRow.Add(units.Sum(f => f.PayableQty));
 				}
 				if (doPay) csvRow.Add(Math.Round(record.TopUp, 2));

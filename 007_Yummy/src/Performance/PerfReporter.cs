@@ -204,13 +204,15 @@ public class PerfReporter : IPerfReporter
                 }
             }
             // Data cells follow the same order as the headers built from variants, so each row
-            // stays aligned with its columns. Matching is on unit name and variant name only, so
-            // duplicated variant columns show the same totals.
+            // stays aligned with its columns. Matching is on division, activity, unit name and
+            // variant name, so each column counts only work done in its own group.
+            var perfSession = perf.GetSession();
             foreach (var variant in variants)
             {
                 // A worker with no units of this variant gets zero for both quantity and pay,
                 // because Sum over an empty sequence returns zero.
-                var slices = perf.WorkUnits.Where(pu => pu.UnitName == variant.UnitName && pu.PayableVariantName == variant.PayableVariantName);
+                var inGroup = perfSession.DivisionCode == variant.DivisionCode && perfSession.ActivityId == variant.ActivityId;
+                var slices = perf.WorkUnits.Where(pu => inGroup && pu.UnitName == variant.UnitName && pu.PayableVariantName == variant.PayableVariantName);
                 row.Add(slices.Sum(f => f.PayableQty));
                 row.Add(slices.Sum(f => f.Pay));
             }
