@@ -119,10 +119,9 @@ public class PerfReporter : IPerfReporter
     public static IDictionary<string, object> ToCsvTotals(IEnumerable<PerfWorkerPay> records)
     {
 #pragma warning disable IDE0305 // Simplify collection initialization
-        // Builds the produce columns: one per distinct unit name and payable variant within each
-        // division, location and activity group. The same unit and variant can therefore appear
-        // more than once when it occurs in several groups, and each copy gets its own pair of
-        // columns.
+        // Builds the produce columns: one per distinct division, activity, unit name and payable
+        // variant across all division, location and activity groups, so the same unit worked at
+        // two locations of one division and activity gets one pair of columns.
         var variants = records
             .Select(r => r.Perf)
             .GroupBy(p => {
@@ -143,7 +142,8 @@ public class PerfReporter : IPerfReporter
                     .SelectMany(p => p.WorkUnits)
                     .GroupBy(u => new UnitRecord(s.DivisionCode, s.DivisionName, s.ActivityId, s.ActivityName, u.UnitName, u.PayableVariantName))
                     .Select(a => a.Key);
-            });
+            })
+            .Distinct();
         // headers
         var headers = new List<object?>();
         headers.Add("Date");

@@ -157,7 +157,8 @@ public class PeriodPerfReporter : IPerfReporter
                     .SelectMany(p => p.WorkUnits)
                     .GroupBy(u => new UnitRecord(s.DivisionCode, s.DivisionName, s.ActivityId, s.ActivityName, u.UnitName, u.PayableVariantName))
                     .Select(a => a.Key);
-            });
+            })
+            .Distinct();
         var returnval = new Dictionary<string, object>();
         var rows = new List<object>();
         var header = new List<object>();
@@ -339,7 +340,8 @@ public class PeriodPerfReporter : IPerfReporter
                     .Select(a => a.Key)
                     .OrderBy(a => a.DivisionName)
                     .ThenBy(a => a.UnitName);
-            });
+            })
+            .Distinct();
         var returnval = new Dictionary<string, object>();
         var rows = new List<object>();
         var header = new List<object>();
