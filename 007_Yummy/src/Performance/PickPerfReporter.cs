@@ -429,10 +429,10 @@ namespace Yummy.Performance
 				}
 				foreach (var unit in units)
 				{
-					// A worker's units are matched on name, variant and rate only, not on context,
-					// so identical units from different locations are summed into every matching
-					// column.
-					var thisEmpUnits = p.WorkUnits.Where(pu => pu.UnitName == unit.UnitName && pu.PayableVariantName == unit.PayableVariantName && (pu.Rate == unit.Rate));
+					// A worker's units are matched on context as well as name, variant and rate,
+					// so identical units from different locations land only in their own column.
+					var ctx = p.GetSession();
+					var thisEmpUnits = p.WorkUnits.Where(pu => ctx.DivisionCode == unit.DivisionCode && ctx.LocationId == unit.LocationId && ctx.ActivityId == unit.ActivityId && pu.UnitName == unit.UnitName && pu.PayableVariantName == unit.PayableVariantName && (pu.Rate == unit.Rate));
 					values.Add(thisEmpUnits.Sum(f => f.PayableQty));
 					values.Add(thisEmpUnits.Sum(f => f.Pay));
 				}
@@ -554,7 +554,7 @@ namespace Yummy.Performance
 					PunnetType.Pluralise((r.OuterName)),
 					Math.Round(r.InnerCount, 2),
 					PunnetType.Pluralise((r.InnerName)),
-					Math.Round(r.KgsPicked / r.OuterCount, 2),
+					r.OuterCount != 0 ? Math.Round(r.KgsPicked / r.OuterCount, 2) : (decimal?)null,
 					r.ContractorName
 				};
 				rows.Add(items);
