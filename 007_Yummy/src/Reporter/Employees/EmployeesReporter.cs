@@ -99,7 +99,7 @@ namespace Yummy.Reporter.Employees
             data["ws"] = ws;
 
             var path = FileTool.PrepareOutputFilePath($"SecondVisaForm-{employee.EmployeeId}-{employee.GetDisplayName()}.pdf", this.outfolder);
-            FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write);
+            using FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write);
             await this.reportingService.GenerateReportAsync(REPORTNAME_SecondVisaReportPDF, data, fs, null, true);
             return path;
         }
@@ -149,7 +149,7 @@ namespace Yummy.Reporter.Employees
 
             // Fixed name, so each blank form replaces the previous one in the output folder.
             var path = FileTool.PrepareOutputFilePath($"SecondVisaForm-blank.pdf", this.outfolder);
-            FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write);
+            using FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write);
             await this.reportingService.GenerateReportAsync(REPORTNAME_SecondVisaReportPDF, data, fs, null, true);
             return path;
         }
@@ -251,7 +251,7 @@ namespace Yummy.Reporter.Employees
             // within one minute get the same path.
             string filepath = FileTool.PrepareOutputFilePath($"{filename}-{DateTime.Now:yyyy-MM-dd HH:mm}.pdf", this.outfolder);
 
-            var output = new FileStream(filepath, FileMode.Create, FileAccess.Write);
+            using var output = new FileStream(filepath, FileMode.Create, FileAccess.Write);
             // Captures the renderer's console output so it can be written to the log as UTF-8 text
             // after generation.
             var stdout = new MemoryStream();
