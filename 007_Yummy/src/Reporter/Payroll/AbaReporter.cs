@@ -110,7 +110,13 @@ public class AbaReporter
         // FileMode.Create overwrites any file of the same name.
         using var output = new FileStream(filePath, FileMode.Create, FileAccess.Write);
 
-        await reportingService.GenerateReportAsync(REPORTNAME_Aba, reportVariables, output);
+        var generated = await reportingService.GenerateReportAsync(REPORTNAME_Aba, reportVariables, output);
+        if (!generated)
+        {
+            output.Dispose();
+            File.Delete(filePath);
+            throw new InvalidOperationException("ABA file generation failed.");
+        }
         return filePath;
     }
 
