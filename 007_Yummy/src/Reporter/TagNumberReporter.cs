@@ -76,6 +76,7 @@ public class TagNumberReporter
          // whether or not generation succeeded.
          string stdout = System.Text.Encoding.UTF8.GetString(standardOutput.ToArray());
          logger.Log(stdout, Category.Info, Priority.Medium);
+         if (!result) throw new InvalidOperationException("Tag card report generation failed.");
          return filePath;
      }
 
