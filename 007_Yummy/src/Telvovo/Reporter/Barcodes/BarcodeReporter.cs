@@ -81,9 +81,9 @@ public class BarcodeReporter
         // map to the same name. FileMode.Create then overwrites the earlier file unless
         // PrepareOutputFilePath changes the path.
         var path = FileTool.PrepareOutputFilePath(filename + "-" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm") + ".pdf", this.outfolder);
-        // The renderer writes the PDF straight into this stream. Nothing here disposes it, so the
-        // file handle stays open until the stream is collected or the callee closes it.
-        var fs = new System.IO.FileStream(path,
+        // The renderer writes the PDF straight into this stream, which is disposed when the
+        // method returns or throws.
+        using var fs = new System.IO.FileStream(path,
             System.IO.FileMode.Create,
             System.IO.FileAccess.Write
         );
@@ -128,7 +128,7 @@ public class BarcodeReporter
         }
         vm["rows"] = barcodes30;
         var path = FileTool.PrepareOutputFilePath(filename + "-" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm") + ".pdf", this.outfolder);
-        var fs = new System.IO.FileStream(path,
+        using var fs = new System.IO.FileStream(path,
             System.IO.FileMode.Create,
             System.IO.FileAccess.Write
         );
@@ -174,7 +174,7 @@ public class BarcodeReporter
         }
         vm["rows"] = barcodes30;
         var path = FileTool.PrepareOutputFilePath(filename + "-" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm") + ".pdf", this.outfolder);
-        var fs = new System.IO.FileStream(path,
+        using var fs = new System.IO.FileStream(path,
             System.IO.FileMode.Create,
             System.IO.FileAccess.Write
         );
@@ -208,7 +208,7 @@ public class BarcodeReporter
         }
         vm["rows"] = barcodes30;
         var path = FileTool.PrepareOutputFilePath(filename + "-" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm") + ".pdf", this.outfolder);
-        var fs = new System.IO.FileStream(path,
+        using var fs = new System.IO.FileStream(path,
             System.IO.FileMode.Create,
             System.IO.FileAccess.Write
         );
@@ -244,7 +244,7 @@ public class BarcodeReporter
         }
         vm["rows"] = barcodes30;
         var path = FileTool.PrepareOutputFilePath(filename + "-" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm") + ".pdf", this.outfolder);
-        var fs = new System.IO.FileStream(path,
+        using var fs = new System.IO.FileStream(path,
             System.IO.FileMode.Create,
             System.IO.FileAccess.Write
         );
@@ -283,7 +283,7 @@ public class BarcodeReporter
         }
         vm["rows"] = barcodeRows;
         var path = FileTool.PrepareOutputFilePath(filename + "-" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm") + ".pdf", this.outfolder);
-        var fs = new System.IO.FileStream(path,
+        using var fs = new System.IO.FileStream(path,
             System.IO.FileMode.Create,
             System.IO.FileAccess.Write
         );
@@ -323,7 +323,7 @@ public class BarcodeReporter
         }
         vm["rows"] = barcodeRows;
         var path = FileTool.PrepareOutputFilePath(filename + "-" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm") + ".pdf", this.outfolder);
-        var fs = new System.IO.FileStream(path,
+        using var fs = new System.IO.FileStream(path,
             System.IO.FileMode.Create,
             System.IO.FileAccess.Write
         );
