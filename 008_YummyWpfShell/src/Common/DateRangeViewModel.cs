@@ -19,9 +19,19 @@ namespace Yummy.WpfShell.Common
             this.NextCommand = new DelegateCommand(ExecuteNext);
             this.ChangeModeCommand = new DelegateCommand<String>(ExecuteChangeMode);
 
-            // Every instance begins on the current week whatever mode is passed; the range moves
-            // to the mode's span only when ChangeModeCommand runs.
-            SetToCurrentWeek();
+            // Every instance begins on the current week, month or year, following the mode passed.
+            switch (this.mode)
+            {
+                case DateRangeMode.Month:
+                    SetToCurrentMonth();
+                    break;
+                case DateRangeMode.Year:
+                    SetToCurrentYear();
+                    break;
+                default:
+                    SetToCurrentWeek();
+                    break;
+            }
         }
 
         public DateRangeMode Mode
