@@ -179,7 +179,7 @@ namespace Yummy.WpfShell
 
         private void ExecuteShowScreen(IScreen screen)
         {
-            if (selectedScreen != null && isInitialised)
+            if (selectedScreen != null && isInitialised && screen != selectedScreen)
             {
                 selectedScreen.ScreenViewModel.OnNavigatedFrom();
             }
