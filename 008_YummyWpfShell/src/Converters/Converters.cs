@@ -150,9 +150,9 @@ namespace Yummy.WpfShell.Converters
         public object InternalConvertBack(object value, Type targetType, object parameter)
         {
             bool flag = value is Visibility && (Visibility)value == Visibility.Visible;
-            // In the back direction the parameter must be a boxed bool, unlike the string
-            // parameter used going forward.
-            if (parameter != null && (bool)parameter)
+            // The parameter is read as in the forward direction, so a "False" parameter inverts
+            // here too.
+            if (parameter != null && bool.TryParse(parameter.ToString(), out bool keep) && !keep)
             {
                 flag = !flag;
             }
@@ -220,7 +220,7 @@ namespace Yummy.WpfShell.Converters
         public object InternalConvertBack(object value, Type targetType, object parameter)
         {
             bool flag = value is Visibility && (Visibility)value == Visibility.Visible;
-            if (parameter != null && (bool)parameter)
+            if (parameter != null && bool.TryParse(parameter.ToString(), out bool keep) && !keep)
             {
                 flag = !flag;
             }
@@ -247,17 +247,16 @@ namespace Yummy.WpfShell.Converters
                 if (maskparam == "easylong")
                 {
 
-                    // The bounds are strict, so exactly midnight matches none of these ranges and
-                    // falls through to the year checks.
-                    if (date > DateTime.Today && date < DateTime.Today.AddDays(1))
+                    // Each day range includes its own midnight, so a date-only value still matches.
+                    if (date >= DateTime.Today && date < DateTime.Today.AddDays(1))
                     {
                         return "Today " + date.ToString("hh:mm tt");
                     }
-                    else if (date > DateTime.Today.AddDays(-1) && date < DateTime.Today)
+                    else if (date >= DateTime.Today.AddDays(-1) && date < DateTime.Today)
                     {
                         return "Yesterday " + date.ToString("hh:mm tt");
                     }
-                    else if (date > DateTime.Today.AddDays(1) && date < DateTime.Today.AddDays(2))
+                    else if (date >= DateTime.Today.AddDays(1) && date < DateTime.Today.AddDays(2))
                     {
                         return "Tomorrow " + date.ToString("hh:mm tt");
                     }
@@ -276,15 +275,15 @@ namespace Yummy.WpfShell.Converters
                 if (maskparam == "easy")
                 {
 
-                    if (date > DateTime.Today && date < DateTime.Today.AddDays(1))
+                    if (date >= DateTime.Today && date < DateTime.Today.AddDays(1))
                     {
                         return "Today " + date.ToString("h:mm tt");
                     }
-                    else if (date > DateTime.Today.AddDays(-1) && date < DateTime.Today)
+                    else if (date >= DateTime.Today.AddDays(-1) && date < DateTime.Today)
                     {
                         return "Yesterday " + date.ToString("h:mm tt");
                     }
-                    else if (date > DateTime.Today.AddDays(1) && date < DateTime.Today.AddDays(2))
+                    else if (date >= DateTime.Today.AddDays(1) && date < DateTime.Today.AddDays(2))
                     {
                         return "Tomorrow " + date.ToString("h:mm tt");
                     }
@@ -369,15 +368,15 @@ namespace Yummy.WpfShell.Converters
                 if (maskparam == "easylong")
                 {
 
-                    if (d > DateTime.Today && d < DateTime.Today.AddDays(1))
+                    if (d >= DateTime.Today && d < DateTime.Today.AddDays(1))
                     {
                         return "Today";
                     }
-                    else if (d > DateTime.Today.AddDays(-1) && d < DateTime.Today)
+                    else if (d >= DateTime.Today.AddDays(-1) && d < DateTime.Today)
                     {
                         return "Yesterday";
                     }
-                    else if (d > DateTime.Today.AddDays(1) && d < DateTime.Today.AddDays(2))
+                    else if (d >= DateTime.Today.AddDays(1) && d < DateTime.Today.AddDays(2))
                     {
                         return "Tomorrow";
                     }
@@ -396,15 +395,15 @@ namespace Yummy.WpfShell.Converters
                 if (maskparam == "easy")
                 {
 
-                    if (d > DateTime.Today && d < DateTime.Today.AddDays(1))
+                    if (d >= DateTime.Today && d < DateTime.Today.AddDays(1))
                     {
                         return "Today";
                     }
-                    else if (d > DateTime.Today.AddDays(-1) && d < DateTime.Today)
+                    else if (d >= DateTime.Today.AddDays(-1) && d < DateTime.Today)
                     {
                         return "Yesterday";
                     }
-                    else if (d > DateTime.Today.AddDays(1) && d < DateTime.Today.AddDays(2))
+                    else if (d >= DateTime.Today.AddDays(1) && d < DateTime.Today.AddDays(2))
                     {
                         return "Tomorrow";
                     }
