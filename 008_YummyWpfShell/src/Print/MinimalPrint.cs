@@ -149,6 +149,10 @@ namespace Yummy.WpfShell.Print
             control.LayoutTransform = transformRotate;
             containerVisual.RenderTransform = transformGroup;
 
+            if (control.Parent is ContentControl previousContainer)
+            {
+                previousContainer.Content = null;
+            }
             containerVisual.Content = control;
             return containerVisual;
         }//PerformTransform
@@ -239,11 +243,17 @@ namespace Yummy.WpfShell.Print
             double? innerHeight = null;
             double rotation = 0;
 
-            // TryParse sets width to 0 on failure, so unparseable text gives 0, not the 80
-            // default; the same holds for height, offsets and rotation.
-            _ = double.TryParse(outerWidthInput, out width);
+            // TryParse sets its output to 0 on failure, so width and height are reset to the 80
+            // default; offsets and rotation fall back to 0.
+            if (!double.TryParse(outerWidthInput, out width))
+            {
+                width = 80;
+            }
 
-            _ = double.TryParse(outerHeightInput, out height);
+            if (!double.TryParse(outerHeightInput, out height))
+            {
+                height = 80;
+            }
 
             _ = double.TryParse(outerOffsetXInput, out offsetX);
 
