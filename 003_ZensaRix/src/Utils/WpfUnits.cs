@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 
 namespace ZensaRix.Utils
@@ -67,8 +68,8 @@ namespace ZensaRix.Utils
         // Parse Thickness from a string in mm
         public static Thickness ParseThickness(string input)
         {
-            // This parses with the current culture, so a comma decimal separator is split as a
-            // delimiter and "1,5" reads as two values.
+            // This parses with the invariant culture, so a point is the decimal separator and a
+            // comma is split as a delimiter: "1,5" reads as two values.
             double left, top, right, bottom;
             
             // Split the input string by commas or spaces
@@ -79,33 +80,33 @@ namespace ZensaRix.Utils
             if (values.Length == 1)
             {
                 // If only one value, use it for all sides
-                if (!double.TryParse(values[0], out left))
+                if (!double.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out left))
                     left = 0;
                 top = right = bottom = left;
             }
             else if (values.Length == 2)
             {
                 // If two values, use for left/right and top/bottom
-                if (!double.TryParse(values[0], out left))
+                if (!double.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out left))
                     left = 0;
                 // With two values, the first is horizontal (left and right) and the second is
                 // vertical (top and bottom).
                 right = left;
 
-                if (!double.TryParse(values[1], out top))
+                if (!double.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out top))
                     top = 0;
                 bottom = top;
             }
             else if (values.Length == 4)
             {
                 // If four values, assign them directly
-                if (!double.TryParse(values[0], out left))
+                if (!double.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out left))
                     left = 0;
-                if (!double.TryParse(values[1], out top))
+                if (!double.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out top))
                     top = 0;
-                if (!double.TryParse(values[2], out right))
+                if (!double.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out right))
                     right = 0;
-                if (!double.TryParse(values[3], out bottom))
+                if (!double.TryParse(values[3], NumberStyles.Float, CultureInfo.InvariantCulture, out bottom))
                     bottom = 0;
             }
             else

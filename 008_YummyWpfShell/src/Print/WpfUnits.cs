@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 
 namespace Yummy.WpfShell.Print
@@ -74,24 +75,24 @@ namespace Yummy.WpfShell.Print
             if (parts?.Length == 1)
             {
                 // All sides equal
-                if (!double.TryParse(parts[0], out double all)) all = 0;
+                if (!double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double all)) all = 0;
                 left = top = right = bottom = all;
             }
             else if (parts?.Length == 2)
             {
                 // Horizontal and Vertical
-                if (!double.TryParse(parts[0], out double horizontal)) horizontal = 0;
-                if (!double.TryParse(parts[1], out double vertical)) vertical = 0;
+                if (!double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double horizontal)) horizontal = 0;
+                if (!double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double vertical)) vertical = 0;
                 left = right = horizontal;
                 top = bottom = vertical;
             }
             else if (parts?.Length == 4)
             {
                 // Four values are read in left, top, right, bottom order.
-                if (!double.TryParse(parts[0], out left)) left = 0;
-                if (!double.TryParse(parts[1], out top)) top = 0;
-                if (!double.TryParse(parts[2], out right)) right = 0;
-                if (!double.TryParse(parts[3], out bottom)) bottom = 0;
+                if (!double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out left)) left = 0;
+                if (!double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out top)) top = 0;
+                if (!double.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out right)) right = 0;
+                if (!double.TryParse(parts[3], NumberStyles.Float, CultureInfo.InvariantCulture, out bottom)) bottom = 0;
             }
 
             return new Thickness(left, top, right, bottom);
