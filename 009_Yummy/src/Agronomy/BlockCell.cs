@@ -120,11 +120,11 @@ public class BlockCell
 
     public static IEnumerable<(BlockCell Row, DateTime? ExpiryDate)> MatchExpiry(IEnumerable<BlockCell> blockCells)
     {
-        // Versions of a cell are grouped by CellNumber alone, so cells with the same number on
-        // different rows fall in one group.
+        // Versions of a cell are grouped by RowId and CellNumber, so cells with the same number on
+        // different rows fall in separate groups.
         return YummyEffectiveDateUtil.MatchExpiryDates(blockCells,
                                                        a => a.EffectiveDate,
-                                                       a => a.CellNumber,
+                                                       a => (a.RowId, a.CellNumber),
                                                        a => a.ExpiryDate);
     }
 
@@ -133,7 +133,7 @@ public class BlockCell
         return YummyEffectiveDateUtil.FindItemsEffectiveOnDate(blockCells,
                                                                asOfDate,
                                                                a => a.EffectiveDate,
-                                                               a => a.CellNumber,
+                                                               a => (a.RowId, a.CellNumber),
                                                                a => a.ExpiryDate);
     }
 
@@ -143,7 +143,7 @@ public class BlockCell
                                                                   periodStart,
                                                                   periodEnd,
                                                                   a => a.EffectiveDate,
-                                                                  a => a.CellNumber,
+                                                                  a => (a.RowId, a.CellNumber),
                                                                   a => a.ExpiryDate);
     }
 
@@ -152,7 +152,7 @@ public class BlockCell
         return YummyEffectiveDateUtil.FindItemsActiveSince(blockCells,
                                                            since,
                                                            a => a.EffectiveDate,
-                                                           a => a.CellNumber,
+                                                           a => (a.RowId, a.CellNumber),
                                                            a => a.ExpiryDate);
     }
 }
