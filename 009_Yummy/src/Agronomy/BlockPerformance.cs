@@ -63,14 +63,14 @@ public record BlockPerformance(
 
             return new BlockPerformance(
                 BlockId: p.BlockId,
-                BlockName: block.DisplayName,
-                CultivarGuid: block.CultivarGuid,
-                CultivarName: block.CultivarName,
-                LocationName: location.LocationName,
+                BlockName: block?.DisplayName,
+                CultivarGuid: block?.CultivarGuid ?? Guid.Empty,
+                CultivarName: block?.CultivarName,
+                LocationName: location?.LocationName,
                 Weight: p.TotalKgs,
                 RubbishWeight: p.RubbishKgs,
-                PlantCount: block.PlantCount,
-                DivisionCode: cultivar.DivisionCode,
+                PlantCount: block?.PlantCount,
+                DivisionCode: cultivar?.DivisionCode,
                 WorkerCount: cost.WorkerCount,
                 TotalWorkHours: cost.Hours,
                 Cost: cost.Cost
