@@ -114,9 +114,8 @@ namespace Yummy.App
             };
 
             var cts = new CancellationTokenSource();
-            // Always reads as protobuf whatever the serializer's method is, so this pairs with
-            // SetManyAsync only under a protobuf serializer.
-            await Serialisation.Utils.ProcessFile<T>(fname, SerializationMethod.Protobuf, batchHandler, cts.Token);
+            // Reads with the serializer's own method, so this pairs with SetManyAsync.
+            await Serialisation.Utils.ProcessFile<T>(fname, sz.SerializationMethod, batchHandler, cts.Token);
 
             return list;
         }
