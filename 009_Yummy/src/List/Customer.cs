@@ -154,7 +154,7 @@ namespace Yummy.List
             {
                 return [];
             }
-            return Email.Split(',',';',' ');
+            return Email.Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         public string[] GetEmailCcs()
@@ -163,7 +163,7 @@ namespace Yummy.List
             {
                 return [];
             }
-            return EmailCC.Split(',', ';', ' ');
+            return EmailCC.Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         public string[] GetEmailBccs()
@@ -172,7 +172,7 @@ namespace Yummy.List
             {
                 return [];
             }
-            return EmailBCC.Split(',', ';', ' ');
+            return EmailBCC.Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>
