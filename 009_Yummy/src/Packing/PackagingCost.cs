@@ -16,8 +16,8 @@ public class PackagingCost(DateTime effectiveDate, int punnetTypeId, decimal out
 
     /// <summary>
     /// Returns null when the type has no entries. A date on or before the earliest entry gets that
-    /// entry's cost. Example: entries on day 1 and day 10, asked for day 10, gives day 1's cost,
-    /// because only strictly earlier dates are taken.
+    /// entry's cost. Example: entries on day 1 and day 10, asked for day 10, gives day 10's cost,
+    /// because entries dated on or before the asked date are taken.
     /// </summary>
     public static decimal? GetOuterCost(int trayTypeId, DateTime asOfDate,
         IEnumerable<PackagingCost> allCosts)
@@ -30,7 +30,7 @@ public class PackagingCost(DateTime effectiveDate, int punnetTypeId, decimal out
         if (asOfDate <= sorted.First().EffectiveDate)
             return sorted.First().OuterCost;
         // Entries sharing the same date keep their input order, so the last one in the input wins.
-        var c = sorted.Where(a => a.EffectiveDate < asOfDate).Last().OuterCost;
+        var c = sorted.Where(a => a.EffectiveDate <= asOfDate).Last().OuterCost;
         return c;
     }
 
@@ -46,7 +46,7 @@ public class PackagingCost(DateTime effectiveDate, int punnetTypeId, decimal out
 
         if (asOfDate <= sorted.First().EffectiveDate)
             return sorted.First().InnerCost!;
-        var c = sorted.Where(a => a.EffectiveDate < asOfDate).Last().InnerCost!;
+        var c = sorted.Where(a => a.EffectiveDate <= asOfDate).Last().InnerCost!;
         return c;
     }
 }
