@@ -188,7 +188,9 @@ public class PalletDto
         this.PalletGuid = p.PalletGuid;        
         this.PackedAt = p.PackedAt;
         this.StationName = p.StationName;
+        this.Creator = p.Creator;
         this.SaleId = p.SaleId;
+        this.SaleGuid = p.SaleGuid;
         this.GrowerId = growerId;
         this.EstimatedDeliveryDate = p.EstimatedDeliveryDate;
         this.DateShipped = p.DateShipped;
