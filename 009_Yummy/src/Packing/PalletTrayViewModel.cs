@@ -92,7 +92,7 @@ public class PalletTrayViewModel : BindableBase
             var ptd = punnets.Where(a => a.PunnetTypeId == t.PunnetTypeId).Select(b => b.Description).FirstOrDefault();
             // Strips a trailing " (…)" suffix, but only when it starts after index 4, so very
             // short descriptions keep it.
-            int e = ptd.LastIndexOf(" (");
+            int e = ptd?.LastIndexOf(" (") ?? -1;
             if (e > 4)
             {
                 ptd = ptd.Substring(0, e);
