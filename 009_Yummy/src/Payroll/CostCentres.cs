@@ -45,7 +45,7 @@ namespace Yummy.Payroll
                         {
                             // Only types below 91 take super, and those costs make up
                             // superableTotal.
-                            var super = c.CostTypeId < 91 ? c.Cost / superableTotal * s.SuperGuarantee : 0;
+                            var super = c.CostTypeId < 91 && superableTotal != 0 ? c.Cost / superableTotal * s.SuperGuarantee : 0;
                             var commission = c.Cost / grossPay * s.Commission;
                             var workcover = c.Cost / grossPay * s.Workcover;
                             var payrollTax = c.Cost / grossPay * s.PayrollTax;
