@@ -98,7 +98,7 @@ namespace Yummy.Payroll
             CostCentres allCostCentres = null;
 
             // When there are no cost-centre rows, totals come straight from the PayrollCosts and
-            // CostCentres stays null.
+            // the report receives an empty cost-centre breakdown.
             if ((costs.CostCentreCosts != null) && (costs.CostCentreCosts.Count() > 0))
             {
                 // Copied so that appending business costs leaves costs.CostCentreCosts untouched.
@@ -108,7 +108,7 @@ namespace Yummy.Payroll
                 payCosts = allCostCentres;
             }
 
-            return Create(costs.FirstDay, costs.LastDay, payCosts, allCostCentres, employer, gstRate);
+            return Create(costs.FirstDay, costs.LastDay, payCosts, allCostCentres ?? new CostCentres(new List<CostCentreCost>()), employer, gstRate);
         }
 
         /// <summary>

@@ -174,8 +174,7 @@ public class InHousePayrollReport : IBusinessPayrollReport
         CostCentres? cc = null;
 
         // With no cost-centre rows, the totals come from costs itself, nothing is appended and cc
-        // stays null. The null-forgiving operator below only silences the compiler; CostCentres is
-        // then null.
+        // stays null. The report then receives an empty cost-centre breakdown.
         if (costs.CostCentreCosts != null && costs.CostCentreCosts.Count() > 0)
         {
             // Copying into a new list keeps the appends from altering costs.CostCentreCosts.
@@ -185,7 +184,7 @@ public class InHousePayrollReport : IBusinessPayrollReport
             s = cc;
         }
 
-        return Create(costs.FirstDay, costs.LastDay, s, cc!, employer);
+        return Create(costs.FirstDay, costs.LastDay, s, cc ?? new CostCentres(new List<CostCentreCost>()), employer);
     }
 
     /// <summary>

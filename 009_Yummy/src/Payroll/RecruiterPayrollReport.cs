@@ -137,7 +137,7 @@ public class RecruiterPayrollReport : IBusinessPayrollReport
             recruiter.Commission,
             gstRate,
             commission,
-            null);
+            new CostCentres(new List<Financial.CostCentreCost>()));
     }
 
     /// <summary>
