@@ -37,9 +37,12 @@ namespace Yummy.Payroll
 				var piecemealCostsForExpense = piecemealCosts.Where(a => a.Expense == piecemealExpense);
 				var piecemealSum = piecemealCostsForExpense.Sum(a => a.Cost);
 
-				// With no positive payslip amount the expense is dropped, which also keeps the
-				// split from dividing by a zero piece work sum.
-				if (piecemealPayslipCost > 0) {
+				// With no positive payslip amount the expense is dropped. A zero piece work sum gives
+				// no shares to split by, so the payslip total goes in unsplit under location 0.
+				if (piecemealPayslipCost > 0 && piecemealSum == 0) {
+					results.Add(new LocationCost(piecemealExpense, 0, piecemealPayslipCost));
+				}
+				else if (piecemealPayslipCost > 0) {
 					foreach (var cost in piecemealCostsForExpense)
 					{
 						var fac = cost.Cost / piecemealSum;
