@@ -111,8 +111,8 @@ public class RecruiterPayrollReport : IBusinessPayrollReport
     }
 
     /// <summary>
-    /// Here the GST comes from the stored costs, so the rate is worked back as GST over gross plus
-    /// commission; a zero gross gives a rate of 0 to avoid dividing by zero.
+    /// Here the GST comes from the stored costs, so the rate is worked back as GST over the
+    /// commission; a zero commission gives a rate of 0 to avoid dividing by zero.
     /// </summary>
     public static RecruiterPayrollReport FromCosts(PayrollCosts pcosts, Contractors.Contractor recruiter)
     {
@@ -121,9 +121,9 @@ public class RecruiterPayrollReport : IBusinessPayrollReport
         var grossWage = payCosts.GrossPay;
         var commission = recruiter.Commission * grossWage;
         var gst = payCosts.GST;
-        // For example, a gross of 1000, a commission rate of 0.1 and GST of 110 give a commission
-        // of 100 and a rate of 110 / 1100 = 0.1.
-        decimal gstRate = grossWage == 0 ? 0m : gst / (grossWage + commission);
+        // For example, a gross of 1000, a commission rate of 0.1 and GST of 10 give a commission
+        // of 100 and a rate of 10 / 100 = 0.1.
+        decimal gstRate = commission == 0 ? 0m : gst / commission;
 
         return new RecruiterPayrollReport(
             pcosts.FirstDay,
