@@ -67,7 +67,7 @@ public class Stp2EventPayee : IStpPayeeEvent
 
 	public decimal GetTax()
 	{
-		return this.IncomeStreams.Sum(a => a.PAYGWAmount);
+		return this.IncomeStreams.Sum(a => a.PAYGWAmount + a.TerminationPayments.Sum(x => x.PayeeTotalETPPAYGWAmount));
 	}
 
 	public string? GetTaxTypeDescription()

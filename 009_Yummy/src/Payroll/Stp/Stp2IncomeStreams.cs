@@ -74,11 +74,11 @@ public class Stp2IncomeStream
 	public decimal GetGrossPay()
 	{
 		// Gross pay adds every stream amount, leave and allowance, then takes salary sacrifice
-		// off. Termination payments count their withheld amount, not their taxable or tax-free
-		// components. For example, 1000 gross, 200 leave and 50 sacrifice gives 1150.
+		// off. Termination payments count their taxable and tax-free components, not their
+		// withheld amount. For example, 1000 gross, 200 leave and 50 sacrifice gives 1150.
 		return GrossAmount + OvertimeAmount + BonusesandCommissionsAmount + DirectorsFeesAmount + CDEPAmount +
 			PaidLeave.Sum(x => x.Amount) + PayeeAllowances.Sum(x => x.Amount) - SalarySacrifice.Sum(x => x.Amount) +
-			LumpSumPayments.Sum(x => x.Amount) + TerminationPayments.Sum(x => x.PayeeTotalETPPAYGWAmount);
+			LumpSumPayments.Sum(x => x.Amount) + TerminationPayments.Sum(x => x.PayeeTerminationTaxableComponent + x.PayeeTerminationPaymentTaxFreeComponent);
 	}
 }
 
@@ -109,7 +109,7 @@ public class Stp2LumpSumItem
 }
 
 /// <summary>
-/// PayeeTotalETPPAYGWAmount is the only field of this item that GetGrossPay reads.
+/// The taxable and tax-free components are the only fields of this item that GetGrossPay reads.
 /// </summary>
 public class Stp2TerminationPaymentItem
 {

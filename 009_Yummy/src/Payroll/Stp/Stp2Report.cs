@@ -72,9 +72,9 @@ namespace Yummy.Payroll.Stp
 		}
 		public decimal GetTax()
 		{
-			// Tax is the PAYGWAmount of the streams alone, with no termination payment withholding
-			// added.
-			return EventRecords.Sum(a => a.IncomeStreams.Sum(b => b.PAYGWAmount));
+			// Tax is the PAYGWAmount of the streams plus the withholding on their termination
+			// payments.
+			return EventRecords.Sum(a => a.IncomeStreams.Sum(b => b.PAYGWAmount + b.TerminationPayments.Sum(x => x.PayeeTotalETPPAYGWAmount)));
 		}
 
 		public bool IsEOFYFinal()
