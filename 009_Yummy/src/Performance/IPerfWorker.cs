@@ -39,9 +39,9 @@ namespace Yummy.Performance
         decimal? PieceValuePerHour => HoursWorked > 0 ? PayIfPieceRate / (decimal)HoursWorked : null;
         /// <summary>
         /// Piece pay as a multiple of hourly pay; above 1 means piece rate would pay more. A zero
-        /// hourly rate with units above zero makes this divide by zero.
+        /// hourly rate gives null.
         /// </summary>
-        decimal? ProductivityScore => UnitsPerHour > 0 ? PayIfPieceRate / PayIfHourly : null;
+        decimal? ProductivityScore => UnitsPerHour > 0 && PayIfHourly != 0 ? PayIfPieceRate / PayIfHourly : null;
         int? NumWarnings { get; }
         int? Experience { get; }
         bool CanPieceWork { get; }
