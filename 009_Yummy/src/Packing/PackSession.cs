@@ -210,16 +210,17 @@ public class PackSessionStatsUnit : ISessionStatsUnit
     public void TogglePayBy(int rounding)
     {
         var payBy = PayBy;
-        // Wraps to basis 0 when the current basis is the last variant or has no variant at all,
-        // because FindIndex returns -1 for an empty array. Otherwise it steps to PayBy + 1, which
-        // assumes variant ids run 0, 1, 2 without gaps.
-        if (Array.FindIndex(PayVariants, a => a.PayById == PayBy) >= PayVariants.Length - 1)
+        // Wraps to the first variant's basis when the current basis is the last variant, and to
+        // basis 0 when there is no variant at all, because FindIndex returns -1 for an empty
+        // array. Otherwise it steps to the next variant's basis.
+        var index = Array.FindIndex(PayVariants, a => a.PayById == PayBy);
+        if (index >= PayVariants.Length - 1)
         {
-            payBy = 0;
+            payBy = PayVariants.Length > 0 ? PayVariants[0].PayById : 0;
         }
         else
         {
-            ++payBy;
+            payBy = PayVariants[index + 1].PayById;
         }
 
         SetPayBy(payBy, rounding);

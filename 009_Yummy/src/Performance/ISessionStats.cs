@@ -229,13 +229,14 @@ namespace Yummy.Performance
         public void TogglePayBy(int rounding)
         {
             int nextById = PayBy;
-            if (Array.FindIndex(PayVariants, a => a.PayById == PayBy) >= PayVariants.Length - 1)
+            int index = Array.FindIndex(PayVariants, a => a.PayById == PayBy);
+            if (index >= PayVariants.Length - 1)
             {
-                nextById = 0;
+                nextById = PayVariants.Length > 0 ? PayVariants[0].PayById : 0;
             }
             else
             {
-                nextById++;
+                nextById = PayVariants[index + 1].PayById;
             }
             
             SetPayBy(nextById, rounding);

@@ -61,12 +61,14 @@ namespace Yummy.Picking
 		{
 			var nextPayBy = PayBy;
 
-			// Moves to the next basis id and wraps back to 0 from the last array slot, or when
-			// PayBy matches no variant at all.
-			if (Array.FindIndex(PayVariants, a => a.PayById == PayBy) >= PayVariants.Length - 1)
-				nextPayBy = 0;
+			// Moves to the next variant's basis id and wraps back to the first variant's from the
+			// last array slot; a PayBy matching no variant starts at the first variant, or at 0
+			// when there are no variants.
+			var index = Array.FindIndex(PayVariants, a => a.PayById == PayBy);
+			if (index >= PayVariants.Length - 1)
+				nextPayBy = PayVariants.Length > 0 ? PayVariants[0].PayById : 0;
 			else
-				nextPayBy++;
+				nextPayBy = PayVariants[index + 1].PayById;
 
 			SetPayBy(nextPayBy, rounding);
 		}
