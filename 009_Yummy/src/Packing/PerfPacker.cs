@@ -146,7 +146,7 @@ public class PerfPacker:IPerfWorker
     /// 1 = equal
     /// 0 or less from an error
     /// </summary>
-    public decimal? ProductivityScore => UnitsPerHour > 0 ? PayIfPieceRate / PayIfHourly : null;
+    public decimal? ProductivityScore => UnitsPerHour > 0 && PayIfHourly != 0 ? PayIfPieceRate / PayIfHourly : null;
 
     /// <summary>
     /// Total hours across the time records: zero with none, the outer span when records overlap,

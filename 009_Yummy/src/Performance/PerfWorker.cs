@@ -168,7 +168,7 @@ namespace Yummy.Performance
             {
                 // Checks output rate rather than hours, so zero output yields null instead of a
                 // score of 0.
-                if (UnitsPerHour > 0)
+                if (UnitsPerHour > 0 && PayIfHourly != 0)
                 {
                     // Piece pay as a multiple of hourly pay; 270 against 180 scores 1.5.
                     return PayIfPieceRate / PayIfHourly;

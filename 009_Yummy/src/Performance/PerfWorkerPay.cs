@@ -46,7 +46,7 @@ namespace Yummy.Performance
         {
             get
             {
-                if (perf.UnitsPerHour > 0)
+                if (perf.UnitsPerHour > 0 && perf.PayIfHourly != 0)
                 {
                     return perf.PayIfPieceRate / perf.PayIfHourly;
                 }

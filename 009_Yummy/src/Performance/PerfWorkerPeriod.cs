@@ -109,7 +109,7 @@ namespace Yummy.Performance
         {
             get
             {
-                if (UnitsPerHour > 0)
+                if (UnitsPerHour > 0 && PayIfHourly != 0)
                 {
                     return PayIfPieceRate / PayIfHourly;
                 }

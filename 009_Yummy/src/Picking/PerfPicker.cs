@@ -130,9 +130,10 @@ namespace Yummy.Picking
         public decimal? PieceValuePerHour{ get { return HoursWorked <= 0 ? null : (decimal?)PayIfPieceRate / (decimal)HoursWorked; }}
 
         /// <summary>
-        /// Ratio of piece-rate pay to hourly pay; null when no payable units were logged.
+        /// Ratio of piece-rate pay to hourly pay; null when no payable units were logged or the
+        /// hourly pay is zero.
         /// </summary>
-        public decimal? ProductivityScore{ get { return UnitsPerHour <= 0 ? null : (decimal?)PayIfPieceRate / PayIfHourly; } }
+        public decimal? ProductivityScore{ get { return UnitsPerHour <= 0 || PayIfHourly == 0 ? null : (decimal?)PayIfPieceRate / PayIfHourly; } }
 
         protected double calculateHoursClocked()
         {
