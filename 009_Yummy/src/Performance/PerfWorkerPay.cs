@@ -101,7 +101,7 @@ namespace Yummy.Performance
         public void SetTimes(IEnumerable<WorkerTime> times)
         {
             this.Perf.SetTimes(times);
-            this.raise();
+            this.SetPayScore();
         }
 
         public IEnumerable<Yummy.Picking.PickEventPerformance> GetPickPayEvents()
@@ -132,17 +132,17 @@ namespace Yummy.Performance
         public void Apply(SnappedOnEvent e)
         {
             this.Perf.Apply(e);
-            this.raise();
+            this.SetPayScore();
         }
         public void Apply(SnappedOffEvent e)
         {
             this.Perf.Apply(e);
-            this.raise();
+            this.SetPayScore();
         }
         public void Apply(LunchSetEvent e)
         {
             this.Perf.Apply(e);
-            this.raise();
+            this.SetPayScore();
         }
         public void Apply(Employees.EmployeeActivatedEvent e)
         {
