@@ -185,7 +185,7 @@ public class PerfPacker:IPerfWorker
 	public decimal GetQty(int qtyVariant)
 	{
 		return WorkUnits.Sum(a=>
-			a.PayVariants.Where(pv=>pv.PayById==qtyVariant).Sum(v => v.Quantity));
+			a.PayVariants?.Where(pv=>pv.PayById==qtyVariant).Sum(v => v.Quantity) ?? 0);
 	}
 
 	/// <summary>

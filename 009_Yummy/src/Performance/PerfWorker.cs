@@ -212,7 +212,7 @@ namespace Yummy.Performance
         {
             // Sums a given variant's quantity across all units, independent of each unit's pay-by
             // choice.
-            return this.WorkUnits.Sum(a => a.PayVariants.Where(pv => pv.PayById == qtyVariant).Sum(v => v.Quantity));
+            return this.WorkUnits.Sum(a => a.PayVariants?.Where(pv => pv.PayById == qtyVariant).Sum(v => v.Quantity) ?? 0);
         }
 
         public void TrimEvents()

@@ -128,7 +128,7 @@ namespace Yummy.Performance
 
         public decimal GetQty(int qtyVariant)
         {
-            return this.WorkUnits.Sum(a => a.PayVariants.Where(pv => pv.PayById == qtyVariant).Sum(v => v.Quantity));
+            return this.WorkUnits.Sum(a => a.PayVariants?.Where(pv => pv.PayById == qtyVariant).Sum(v => v.Quantity) ?? 0);
         }
 
         public bool DoTimesOverlap()

@@ -36,9 +36,9 @@ namespace Yummy.Performance
 
 
         [ProtoIgnore]
-        public decimal PayableQty => this.PayVariants.FirstOrDefault(a => a.PayById == this.PayBy)?.Quantity ?? 0;
+        public decimal PayableQty => this.PayVariants?.FirstOrDefault(a => a.PayById == this.PayBy)?.Quantity ?? 0;
         [ProtoIgnore]
-        public string PayableVariantName => this.PayVariants.FirstOrDefault(a => a.PayById == this.PayBy)?.Name;
+        public string PayableVariantName => this.PayVariants?.FirstOrDefault(a => a.PayById == this.PayBy)?.Name;
 
         [ProtoIgnore]
         public decimal Pay => (this.PayableQty * this.Rate) ?? 0;

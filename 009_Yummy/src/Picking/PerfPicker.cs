@@ -164,7 +164,7 @@ namespace Yummy.Picking
         public decimal GetQty(int qtyVariant)
         {
             // Pay variant ids 0, 1 and 2 feed Kgs, OuterCount and InnerCount respectively.
-            return this.WorkUnits.Sum(a=> a.PayVariants.Where(pv=>pv.PayById == qtyVariant).Sum(v=>v.Quantity));
+            return this.WorkUnits.Sum(a=> a.PayVariants?.Where(pv=>pv.PayById == qtyVariant).Sum(v=>v.Quantity) ?? 0);
         }
 
         
