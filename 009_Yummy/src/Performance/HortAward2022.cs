@@ -60,7 +60,7 @@ public class HortAward2022: IPayCalculator {
                 decimal? minWage = g.Key;
                 decimal? maxWage = g.Key * PieceRateFactor;
                 decimal? minUnitRateNtd = g.Key * PieceRateFactor;
-                decimal? minUnitRate = AvgUnitsPerHour == null ? null : minUnitRateNtd / (AvgUnitsPerHour.Value);
+                decimal? minUnitRate = AvgUnitsPerHour == null || AvgUnitsPerHour == 0 ? null : minUnitRateNtd / (AvgUnitsPerHour.Value);
                 return new PieceRatePayGroup(nPaidMin, minWage, maxWage, minUnitRate);
             });
 

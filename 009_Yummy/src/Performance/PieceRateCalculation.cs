@@ -20,13 +20,13 @@ public record PieceRateCalculation(
     public decimal? UnitsPerHour => Hours > 0 ? Quantity / Hours : null;
 
     /// <summary>Average hours per worker (Hours ÷ WorkerCount).</summary>
-    public decimal? AvgHours => Hours > 0 ? Hours / WorkerCount : null;
+    public decimal? AvgHours => Hours > 0 && WorkerCount != 0 ? Hours / WorkerCount : null;
 
     /// <summary>
     /// Calculate price per unit needed to achieve target hourly rate.
     /// </summary>
     /// <param name="targetHourlyRate">Target hourly pay rate</param>
-    /// <returns>Price per unit, or null if hours invalid</returns>
+    /// <returns>Price per unit, or null if hours invalid or no units</returns>
     public decimal? GetPricePerUnit(decimal targetHourlyRate)
     {
         // UnitsPerHour is null when Hours is zero or negative, and that null is returned as the
@@ -34,6 +34,6 @@ public record PieceRateCalculation(
         var unitsPerHour = UnitsPerHour;
         // For example, 120 units in 8 hours is 15 units per hour, so a target rate of 22.50 per
         // hour needs 1.50 per unit.
-        return unitsPerHour.HasValue ? targetHourlyRate / unitsPerHour.Value : null;
+        return unitsPerHour.HasValue && unitsPerHour.Value != 0 ? targetHourlyRate / unitsPerHour.Value : null;
     }
 }
