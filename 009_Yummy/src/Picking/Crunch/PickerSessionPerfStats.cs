@@ -58,7 +58,8 @@ public record PickerSessionPerfStats(
         var hoursWorked = pickEvents.Sum(p => p.HoursWorked);
         var avgKgsPerHour = hoursWorked > 0 ? kgsPicked / hoursWorked : 0;
         var kgsPerHourArr = gpickers.Select(p => p.KgsPerHour).ToArray();
-        // With no pick events the array is empty and Min throws.
+        // With no pick events the array is empty and there are no pickers to report.
+        if (kgsPerHourArr.Length == 0) return new List<PickerSessionPerfStats>();
         var minKgsPerHour = kgsPerHourArr.Min();
         var maxKgsPerHour = kgsPerHourArr.Max();
         var avg = avgKgsPerHour;
