@@ -81,12 +81,13 @@ public class DailyPickingStatsVM
             foreach (var unit in s.UnitStats)
             {
                 var payBy = unit.PayBy;
+                // First throws when a crew has no entry in ratios, which also leads to the
+                // flat-rate fallback.
+                var unitRatio = ratios.First(r => r.UnitName == unit.UnitName).Ratio;
                 // The pay basis is switched to 0 while the rate is set, then the previous basis is
                 // put back.
                 unit.SetPayBy(0, 2);  // hack to circumvent input restriction
-                // First throws when a crew has no entry in ratios, which also leads to the
-                // flat-rate fallback.
-                unit.Rate = Math.Round(rate * ratios.First(r => r.UnitName == unit.UnitName).Ratio, 2);
+                unit.Rate = Math.Round(rate * unitRatio, 2);
                 unit.SetPayBy(payBy, 2);
             }
             foreach (var a in s.UnitStats)
