@@ -304,7 +304,7 @@ namespace Yummy.Picking
 
             // Segment durations are measured from the estimated start time, then from the end of
             // the previous segment.
-            var lastDateTime = GuessStartTime();
+            var lastDateTime = rawevents.Count == 0 ? default(DateTime) : GuessStartTime();
 
             for(int i=0;i<rawevents.Count;i++)
             {
@@ -457,7 +457,7 @@ namespace Yummy.Picking
 
             var safestKgsPerHour = this.SafestKgsPerHour();
 
-            if(safestKgsPerHour == null){
+            if(safestKgsPerHour == null || safestKgsPerHour.Value == 0){
                 // Without a usable rate, the start is put 30 minutes before the first event.
                 return eventStart.AddMinutes(-30);
             }
