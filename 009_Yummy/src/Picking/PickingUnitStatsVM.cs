@@ -47,6 +47,11 @@ public class PickingUnitStatsVM : Yummy.Types.BindableBase
             OnPropertyChanged(nameof(Rate));
             OnPropertyChanged(nameof(RateInput));
             OnPropertyChanged(nameof(PercentageOfPrimaryRate));
+            OnPropertyChanged(nameof(Cost));
+            OnPropertyChanged(nameof(KgRate));
+            OnPropertyChanged(nameof(OuterRate));
+            OnPropertyChanged(nameof(InnerRate));
+            OnPropertyChanged(nameof(IsPrimaryRate));
         }
     }
 
