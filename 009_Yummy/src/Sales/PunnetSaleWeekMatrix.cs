@@ -23,6 +23,8 @@ public class PunnetSaleWeekMatrix(YummyWeek week, PunnetType[] punnetTypes, int[
     {
         for (int i = 0; i < PunnetTypes.Length; i++)
         {
+            if (TraysSold[i] == TraysUnpriced[i])
+                continue;
             var ave = Sales[i] / (TraysSold[i] - TraysUnpriced[i]);
             yield return Tuple.Create(PunnetTypes[i], ave);
         }
