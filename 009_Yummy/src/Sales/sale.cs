@@ -474,8 +474,10 @@ namespace Yummy.Sales
                 {
                     PunnetType? pt = punnetTypes.FirstOrDefault(pt => pt.PunnetTypeId == punnetTypeId);
 
-                    // A punnet type id with no matching PunnetType gives a null pt. In that case
-                    // both price helpers return null and the price falls to 0.
+                    // A punnet type id with no matching PunnetType gives a null pt, and no
+                    // estimate is added for it.
+                    if (pt == null)
+                        continue;
                     var avgPrice = Sale.GetAvgPrice(trays, pt);
                     // If this week has no priced trays of this type, the last earlier estimate for
                     // the type is carried forward, and failing that 0. Estimates are added in week
@@ -536,12 +538,12 @@ namespace Yummy.Sales
             Dictionary<Guid, decimal> exportTrays = new Dictionary<Guid, decimal>();
             Dictionary<Guid, decimal> exportWeights = new Dictionary<Guid, decimal>();
 
-            // A cultivar id with no match in cultivars gives a null entry. That null entry would
-            // fail on CultivarGuid in the loop below.
+            // A cultivar id with no match in cultivars gives a null entry, which is left out.
             var inUseCultivars = sales.ToList().SelectMany(s => s.Pallets.SelectMany(p => p.Trays))
                                                .Select(t => t.CultivarId)
                                                .Distinct()
                                                .Select(cultId => cultivars.FirstOrDefault(c => c.CultivarGuid == cultId))
+                                               .OfType<Cultivar>()
                                                .ToArray();
 
             foreach (Cultivar cultivar in inUseCultivars)
@@ -550,8 +552,10 @@ namespace Yummy.Sales
                 exportWeights.Add(cultivar.CultivarGuid, 0);
             }
 
-            // Unlike EstimateWeeklyPrices, there is no empty check here, so an empty sales array
-            // makes Min throw.
+            // With no sales there is no min or max date to take, so the result is empty.
+            if (sales.Length == 0)
+                return new List<(Cultivar cultivar, decimal milkTrays, decimal weightInTonnes)>();
+
             var minWeek = YummyWeek.FromDate(sales.Min(s => s.SaleDate));
             var maxWeek = YummyWeek.FromDate(sales.Max(s => s.SaleDate));
 
@@ -602,8 +606,7 @@ namespace Yummy.Sales
             {
                 PalletTray tray = trays[j];
                 // FirstOrDefault on a tuple sequence never returns null. When nothing matches it
-                // returns a tuple with a null variety, and the weight line below dereferences that
-                // variety.
+                // returns a tuple with a null variety, and the weight line below skips that tray.
                 var punnetType = estiMatrix.FirstOrDefault(a => a.variety.PunnetTypeId == tray.PunnetTypeId).variety;
 
                 decimal price;
@@ -620,8 +623,9 @@ namespace Yummy.Sales
                 // Weight is tray count times the punnet type's default tray count times its
                 // weight, divided by 1000. For example 10 trays × 8 × 250 = 20000, which gives 20
                 // here. The punnet type comes from the estimate list, so a punnet type missing
-                // from that list gives a default tuple whose variety is null.
-                weightInKgs += (decimal)(tray.TrayCount * punnetType.DefaultTrayCount * punnetType.Weight) / 1000m;
+                // from that list gives a default tuple whose variety is null and adds no weight.
+                if (punnetType != null)
+                    weightInKgs += (decimal)(tray.TrayCount * punnetType.DefaultTrayCount * punnetType.Weight) / 1000m;
             }
 
             return (trayMilkValue, weightInKgs);
