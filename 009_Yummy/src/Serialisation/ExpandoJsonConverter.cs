@@ -24,6 +24,11 @@ namespace Yummy.Serialisation
             // Keys come back as written, so camel-cased names from the camel-case resolver are
             // re-capitalised below.
             var item = serializer.Deserialize<Dictionary<string, dynamic>>(reader);
+            if (item == null)
+            {
+                return null;
+            }
+
             dynamic expando = new ExpandoObject();
 
             foreach (var keyPair in item)
