@@ -129,8 +129,7 @@ namespace Yummy.Serialisation
                     try
                     {
                         // Only protobuf implements stream reads; with the JSON serializers every
-                        // call throws, each record is reported as failed and the loop never moves
-                        // forward.
+                        // call throws and the first record is reported as failed.
                         var item = sz.Deserialize<T>(stream);
                         batch.Add(item);
                     }
@@ -141,6 +140,11 @@ namespace Yummy.Serialisation
                         message = string.Format("sz error for {0} item {1} position {2}"
                         , typeof(T).Name
                         , itemCount, itemPos);
+                        // A read that consumed nothing cannot make progress, so reading stops.
+                        if (stream.Position == itemPos)
+                        {
+                            break;
+                        }
                     }
                     // The same list is passed each time and cleared after the await, so processor
                     // must finish with it or copy it before returning.
