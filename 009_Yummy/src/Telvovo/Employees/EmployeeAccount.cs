@@ -110,7 +110,7 @@ public record EmployeeAccount
         // allocated one also counts as allocated.
         var additionalAccounts = transactions.Where(t => !allocatedTransactions.Contains(t)).ToList()
             .GroupBy(t => t.PayItemType).Select(g=>
-            new EmployeeAccount(null, employeeId, g.Last().TransactionDate, payTypes.FirstOrDefault(a=>a.Id == g.Key)?.Description ?? g.First().Description,
+            new EmployeeAccount(null, employeeId, g.Min(t => t.TransactionDate), payTypes.FirstOrDefault(a=>a.Id == g.Key)?.Description ?? g.First().Description,
                 null, 0, null, g.Key, null, false, DateTimeOffset.Now, null, g.ToList()));
         
         accountsWithTransactions.AddRange(additionalAccounts);
