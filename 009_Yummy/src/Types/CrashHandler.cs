@@ -41,7 +41,14 @@ public class CrashHandler
 
       if (crashes.Count > 0)
       {
-        sendOneEmail(crashes);
+        try
+        {
+          sendOneEmail(crashes);
+        }
+        catch (Exception)
+        {
+          // keep the digest loop running when one send fails
+        }
       }
 
       await Task.Delay(digestSpan).ConfigureAwait(false);
