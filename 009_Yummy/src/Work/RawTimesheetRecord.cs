@@ -71,10 +71,10 @@ public class RawTimesheetRecord
         // Every record that is not a clock-off counts as a clock-on, grouped per employee and
         // sorted by timestamp.
         var unmatchedbyemployee =
-            from a in clocks.Where(a => a.ActivityId != clockOffActivityId).ToList()
+            from a in clocks.ToList()
             group a by a.EmployeeId into g
             orderby g.Key
-            select new { EmployeeId = g.Key, ClockOns = g.OrderBy(a => a.Timestamp).ToArray() };
+            select new { EmployeeId = g.Key, ClockOns = g.Where(a => a.ActivityId != clockOffActivityId).OrderBy(a => a.Timestamp).ToArray() };
         var summaries = new List<TimesheetRecordSummary>();
         foreach (var emp in unmatchedbyemployee)
         {
