@@ -18,7 +18,7 @@ namespace Yummy.Work
 
             locRegionMap = new Dictionary<int, TagNumberRegion>();
 
-            foreach(var tr in tagNumberRegions)
+            foreach(var tr in this.TagNumberRegions)
             {
                 foreach(var loc in tr.Locations)
                 {
@@ -60,9 +60,9 @@ namespace Yummy.Work
 
         public void Apply(TagAssignedEvent msg)
         {
-            // Region match is exact and case-sensitive; an unmatched region leaves reg null and
-            // the next line throws.
-            var reg = TagNumberRegions.FirstOrDefault(a => a.Region == msg.Region);
+            // A null or empty region is the Default region. Region match is exact and
+            // case-sensitive; an unmatched region leaves reg null and the next line throws.
+            var reg = TagNumberRegions.FirstOrDefault(a => a.Region == (string.IsNullOrEmpty(msg.Region) ? Work.TagNumber.RegionUnspecified : msg.Region));
 
             var tag = reg.Tags.FirstOrDefault(t => t.Number == msg.TagNumber);
 
@@ -83,7 +83,7 @@ namespace Yummy.Work
         {
             // The same exact match applies; an unknown region throws, while a missing tag makes
             // Remove a no-op.
-            var reg = TagNumberRegions.FirstOrDefault(a => a.Region == msg.TagNumber.Region);
+            var reg = TagNumberRegions.FirstOrDefault(a => a.Region == (string.IsNullOrEmpty(msg.TagNumber.Region) ? Work.TagNumber.RegionUnspecified : msg.TagNumber.Region));
             var tag = reg.Tags.FirstOrDefault(t => t.Id == msg.TagNumber.Id);
             reg.Tags.Remove(tag);
         }
