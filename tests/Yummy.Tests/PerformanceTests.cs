@@ -1,7 +1,12 @@
+using System.Reflection;
+using Yummy.List;
 using Yummy.Performance;
 using Yummy.Picking;
 using Yummy.Picking.Crunch;
+using Yummy.Types;
 using Yummy.Work;
+using ZensaRix.Performance.PerfPage;
+using ZensaRix.Performance.Track;
 
 namespace Yummy.Tests;
 
@@ -91,5 +96,70 @@ public class PerformanceTests
         // gross 120 less the 15 kg cage and 10 trays at 0.5
         Assert.Equal(100m, orbits[0].NetWeight);
         Assert.Equal(1, orbits[1].ScanCount);
+    }
+
+    [Fact]
+    public void Cage_weigh_editor_keeps_net_weight_and_scan_time_in_step_with_its_inputs()
+    {
+        var tray = new TrayDefinition(3, 1, 99, "Tray", "tray", 0.4f, false, null, null, null, null, "STRW", "tray", false);
+        var editor = new CageScanEditVM([new CageType(1, 1, 9, "Bin", 3, 20, 15m, null, "bin", default, "pat")],
+            [new Location(1, "North", null, null, null, null, null, false)], [new Division("STRW", "Strawberries", true, false, "")], [tray]);
+
+        editor.New(Day);
+        editor.CageNumber = 5;
+        editor.ScannedTime = "10:30";
+        editor.ScannedDate = Day.AddDays(1);
+        editor.GrossWeight = 120m;
+        editor.FillCount = 10;
+
+        Assert.Equal(Day.AddDays(1).AddHours(10.5), editor.ScannedAt.DateTime);
+        // gross 120 less the 15 kg cage and 10 trays at 0.4
+        Assert.Equal(101m, editor.NetWeight);
+
+        // a stored weighing keeps its own tray weight over the tray definition's
+        editor.Load(new CageWeighDisplay(2, Guid.NewGuid(), 5, "", 1, "Bin", new(Day.AddHours(10)), "S2", "North", "", "weigh", "Tray", "tray", "STRW", "Strawberries", 10, 20, 15m, null, "bin", 0.5m, 120m, new(Day.AddHours(10)), "pat"));
+
+        Assert.Equal(0.5m, editor.EmptyTrayWeight);
+        Assert.Equal(100m, editor.NetWeight);
+    }
+
+    public class Stub<T> : DispatchProxy
+    {
+        Func<MethodInfo, object?> answer = _ => null;
+        public static T With(Func<MethodInfo, object?> answer)
+        {
+            var stub = Create<T, Stub<T>>();
+            ((Stub<T>)(object)stub!).answer = answer;
+            return stub;
+        }
+        protected override object? Invoke(MethodInfo? method, object?[]? args) => answer(method!);
+    }
+
+    [Fact]
+    public void Worker_session_edits_keep_the_workers_other_times_and_list_each_time_once()
+    {
+        // two 4 hour times in session 5: 8 hours worked
+        var pay = new PerfWorkerPay(new PerfWorker(7, "Pat", 1, null, "Farm", [], [],
+            [new WorkerTime(7, 10, Day.AddHours(8), true, Day.AddHours(12), true, 0m, 1, "STRW", 1, true),
+             new WorkerTime(7, 10, Day.AddHours(13), true, Day.AddHours(17), true, 0m, 2, "STRW", 1, true)],
+            25m, null, 100, true, true), new HortAward2022());
+        var stored = pay.Perf.Times.Select(t => new TimesheetRecord(t.TimesheetConsolidatedId!.Value, 7, 10, new DateTimeOffset(t.StartedAt), new DateTimeOffset(t.FinishedAt), 0f, true, null, null, null, null, false, null, 1, 5)).ToArray();
+        var editor = new WorkerSessionEditVM(
+            Stub<IMessageStream>.With(_ => Task.FromResult(ResultMessage.EmptySuccess)),
+            Stub<IActivityQuery>.With(_ => Task.FromResult<IEnumerable<TimesheetActivity>>([new TimesheetActivity(10, "PICKING", "Picking", 1, "STRW", "", true, false, "", false, "ORG")])),
+            Stub<ILocationQuery>.With(_ => Task.FromResult<IEnumerable<Location>>([new Location(1, "North", null, null, null, null, null, false)])),
+            Stub<IWorkQuery>.With(_ => Task.FromResult<IEnumerable<TimesheetRecord>>(stored)));
+        editor.Load(new WorkSession(5, null, Day, "STRW", "Strawberries", 1, "North", 10, "Picking", 1, "Farm", [], 1, Day.AddHours(8), Day.AddHours(17), false, WorkSourceTable.Timesheet), pay).Wait();
+
+        var first = editor.WorkTimes.First(a => a.TimesheetConsolidatedId == 1);
+        first.FinishTime = Day.AddHours(11);
+        ((System.Windows.Input.ICommand)editor.SaveTimeCommand).Execute(first);
+
+        Assert.Equal(2, pay.Perf.Times.Count());
+        Assert.Equal(7, pay.Perf.HoursWorked);
+
+        editor.CreateTimeCommand.Execute();
+
+        Assert.Equal(2, editor.WorkTimes.Count);
     }
 }
