@@ -4,6 +4,7 @@ using GalviVan.Central;
 using GalviVan.DataStore;
 using GalviVan.EventStore;
 using GalviVan.Lists;
+using GalviVan.Packing;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Yummy.App;
@@ -101,5 +102,21 @@ public class CentralTests : IAsyncLifetime
         var (query, slave) = new PunnetTypeDataFactory(dbPath, api, logger, TimeSpan.FromDays(1), TimeSpan.FromMinutes(5)).Create();
         Assert.True((await slave.PullAll()).Success);
         Assert.Equal("Strawberry 500g", (await query.GetAsync(42)).Description);
+    }
+
+    [Fact]
+    public async Task PalletsPulledThroughAFileDownload_LeaveNoTempFileBehind()
+    {
+        var station = "Shed-" + Guid.NewGuid().ToString("N");
+        server.State.Lists["pallet"].Upsert(new PalletProto(null, null, Guid.NewGuid(), DateTimeOffset.Now, station, "manager", null, null, "GRO", DateTime.Today, null, null, null, "", []), 1);
+        var tempFiles = () => Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp");
+        var before = tempFiles().ToHashSet();
+
+        var pulled = await new PalletWebQuery(api).PullSinceAsync(DateTimeOffset.Now.AddDays(-1));
+
+        Assert.True(pulled.Success, pulled.Message);
+        Assert.Equal(station, Assert.Single(pulled.Result).StationName);
+        // Temp files of other programs may come and go meanwhile; only the download holds the station name.
+        Assert.DoesNotContain(tempFiles().Except(before), f => { try { return File.ReadAllText(f).Contains(station); } catch (IOException) { return false; } });
     }
 }

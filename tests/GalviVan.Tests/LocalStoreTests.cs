@@ -1,3 +1,4 @@
+using GalviVan.App;
 using GalviVan.DataStore;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
@@ -180,5 +181,22 @@ public class LocalStoreTests : IDisposable
         Assert.True(await store.RemoveAsync(yesterday));
 
         Assert.Equal(today.PalletGuid, Assert.Single(await store.GetAllAsync()).PalletGuid);
+    }
+
+    [Fact]
+    public async Task UserConfig_ThatCannotBeRead_IsNotOverwrittenBySave()
+    {
+        var file = Path.Combine(folder, LocalConfig.UserConfigFile + ".json");
+        const string saved = "{\"username\":\"manager\",\"OrgCodeKey\":\"HF\"}";
+        await File.WriteAllTextAsync(file, saved);
+        var config = new LocalConfig(folder, LocalConfig.UserConfigFile, logger);
+
+        // Another program holds the file open, so it cannot be read.
+        using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            await config.LoadAsync();
+        config.Set("username", "other");
+        Assert.False(await config.Save());
+
+        Assert.Equal(saved, await File.ReadAllTextAsync(file));
     }
 }

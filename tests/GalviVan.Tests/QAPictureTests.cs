@@ -35,4 +35,30 @@ public class QAPictureTests(AzuriteFixture azurite) : IClassFixture<AzuriteFixtu
             Directory.Delete(folder, true);
         }
     }
+
+    [Fact]
+    public async Task TrayPhoto_DownloadedInChunksWithTracking_IsWrittenWholeToTheFile()
+    {
+        var folder = Directory.CreateTempSubdirectory("qa").FullName;
+        try
+        {
+            var photo = Path.Combine(folder, "tray-18.jpg");
+            var bytes = new byte[1_500_000];
+            new Random(18).NextBytes(bytes);
+            await File.WriteAllBytesAsync(photo, bytes);
+            var uploader = new QAPicturesUploader(azurite.ConnectionString, "farmx", new EmptyLogger());
+            var upload = await uploader.UploadQAPicture(photo, new DateTime(2024, 3, 4));
+            Assert.True(upload.Success, upload.Message);
+
+            var copy = Path.Combine(folder, "copy.jpg");
+            var download = await uploader.DownloadToFileWithTrackingAsync(copy, upload.Result, _ => { });
+
+            Assert.True(download.Success, download.Message);
+            Assert.Equal(bytes, await File.ReadAllBytesAsync(copy));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
 }
