@@ -86,6 +86,17 @@ public class SerialisationTests
     }
 
     [Fact]
+    public void Json_ReadsBackANullExpandoObject()
+    {
+        var sz = Utils.GetSerializer(SerializationMethod.JSON);
+
+        var rows = sz.Deserialize<System.Dynamic.ExpandoObject?[]>("[{\"name\":\"a\"},null]");
+
+        Assert.Equal("a", ((IDictionary<string, object?>)rows[0]!)["Name"]);
+        Assert.Null(rows[1]);
+    }
+
+    [Fact]
     public async Task Rehydrate_UnknownCommandType_Fails()
     {
         var record = new CommandRecord(null, Guid.NewGuid(), null, "NoSuchCommand", "{}", false, false, false, null,
