@@ -94,4 +94,35 @@ public class PayrollTests
         Assert.Equal(80m, ytd.Commission);
         Assert.Equal(weeks.Sum(a => a.TotalCalculated), ytd.Total);
     }
+
+    [Fact]
+    public void Reports_from_stored_costs_charge_recruiter_gst_on_the_commission_and_keep_a_breakdown()
+    {
+        var employer = new Yummy.Contractors.Contractor(7, "Berry Labour", null, 0.05m, 0.02m, false, null,
+            "Jo Boss", "0400000000", 12345678901, "Berry Labour Pty Ltd", "1 Farm Rd", "Stanthorpe", "QLD", 4380, "0746000000",
+            "pay@berry.example", "CBA", 301500m, 62001m, "87654321", null, null, false, false, true, null, null, true, null,
+            "Berry Labour", false, null);
+        // 1000 gross at 5% commission is 50, and the stored GST of 5 is 10% of that
+        Yummy.Financial.BasicCost[] stored = [new("Wages", (int)PayslipItemTypes.HourlyWage, 1, "STRW", 1000m), new("GST", (int)PayslipItemTypes.GST, 1, "STRW", 5m)];
+        PayrollCosts Costs(string type) => new(type, 7, DateTime.Today.AddDays(-6), DateTime.Today, stored, null);
+
+        var recruiter = (RecruiterPayrollReport)PayrollCosts.ToBusinessReport(Costs(PayrollCosts.ReportTypeRecruiter), employer, 0.1m, 0.115m);
+
+        Assert.Equal((0.1m, 5m, 55m), (recruiter.GSTRate, recruiter.GstAmount, recruiter.TotalCalculated));
+        foreach (var type in new[] { PayrollCosts.ReportTypeInHouse, PayrollCosts.ReportTypeRecruiter, PayrollCosts.ReportTypeContractor })
+            Assert.Empty(PayrollCosts.ToBusinessReport(Costs(type), employer, 0.1m, 0.115m).CostCentres.GetAllocations());
+    }
+
+    [Fact]
+    public void Cost_allocation_spreads_on_costs_when_no_line_takes_super()
+    {
+        var costs = new CostCentres([
+            Yummy.Financial.CostCentreCost.Basic((int)PayslipItemTypes.HourlyWage, "Hourly", 0m),
+            Yummy.Financial.CostCentreCost.Basic((int)PayslipItemTypes.OvertimeWage, "Overtime", 400m),
+            Yummy.Financial.CostCentreCost.Basic(1051, "Commission", 40m)]);
+
+        var allocations = costs.GetAllocations().ToArray();
+
+        Assert.Equal([(0m, 0m), (0m, 40m)], allocations.Select(a => (a.Super, a.Commission)));
+    }
 }

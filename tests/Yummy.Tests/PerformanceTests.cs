@@ -162,4 +162,34 @@ public class PerformanceTests
 
         Assert.Equal(2, editor.WorkTimes.Count);
     }
+
+    [Fact]
+    public void Toggling_the_pay_basis_steps_through_the_units_own_variants_and_keeps_the_cost()
+    {
+        // a packing unit paid by outers (id 1) or inners (id 2), with no kg variant
+        var unit = new WorkSessionUnit(1, "Punnet", [new PayVariantQuantity(PayBy.OuterContainers, "tray", 10m), new PayVariantQuantity(PayBy.InnerContainers, "punnet", 80m)], PayBy.InnerContainers, 0.5m);
+
+        unit.TogglePayBy(2);
+
+        Assert.Equal((PayBy.OuterContainers, (decimal?)4m, 40m), (unit.PayBy, unit.Rate, unit.Cost));
+    }
+
+    [Fact]
+    public void Pick_crunch_of_a_session_with_hours_but_no_picks_yet_has_no_picker_stats()
+    {
+        var session = new PickSession(5, null, Day, "STRW", "Strawberries", 1, "North", 2, "Picking", 1, "Farm", [], 1, Day.AddHours(8), null, true, WorkSourceTable.PickRecord);
+        // clocked on for the morning and again after a break
+        var picker = new PerfPicker(7, "Pat", 1, null, "Farm", [], [],
+            [new WorkerTime(7, 10, Day.AddHours(8), true, Day.AddHours(10), true, 0m, 1, "STRW", 1, true),
+             new WorkerTime(7, 11, Day.AddHours(10.5), true, Day.AddHours(12), false, 0m, 1, "STRW", 1, true)],
+            25m, null, 0, null, true, true);
+        picker.SetSession(new WorkSessionVM([session]));
+        var org = new Yummy.Central.Organisation("BF", "BF", null, "Berry Farms", new Yummy.Types.SemVersion(1, 0, 0), new Yummy.Types.SemVersion(1, 0, 0),
+            new Yummy.Types.SemVersion(1, 0, 0), "http://127.0.0.1", 7, new Yummy.Central.FeatureSet(true, true, true, true), [], null);
+
+        var result = PickSessionCruncher.LoadSession(org, session, [new PerfWorkerPay(picker, new HortAward2022())], [], [], [], [], [], DateTimeOffset.Now);
+
+        Assert.True(result.Success, result.Message);
+        Assert.Empty(result.Result.PickerSessionPerfStats);
+    }
 }

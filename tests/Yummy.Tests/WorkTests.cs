@@ -72,4 +72,14 @@ public class WorkTests
         row.FinishTime = null;
         Assert.Equal((false, null), row.Save());
     }
+
+    [Fact]
+    public void An_employee_with_only_a_clock_off_keeps_it_as_a_record_with_no_start()
+    {
+        // employee 2 clocked on before the period that was read
+        var recs = Consolidate(Clock(1, 8, Picking), Clock(2, 12, ClockOff));
+
+        Assert.Equal(2, recs.Length);
+        Assert.Equal(((DateTime?)null, (DateTime?)Day.AddHours(12)), (recs[1].ClockOn, recs[1].ClockOff));
+    }
 }
