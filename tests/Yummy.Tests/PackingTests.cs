@@ -87,4 +87,25 @@ public class PackingTests
         var week = Assert.Single(Yummy.Packing.PunnetIssue.EmployeePunnetIssueWeek.FromEvents(config, events, [], "user", "station", "org"));
         Assert.Equal(0, week.Openings[0].Count);
     }
+
+    [Fact]
+    public void A_new_packaging_cost_applies_on_its_own_effective_date()
+    {
+        var costs = new[] { new PackagingCost(new DateTime(2024, 3, 1), 3, 1.00m, 0.10m), new PackagingCost(new DateTime(2024, 3, 10), 3, 1.50m, 0.20m) };
+        var day10 = new DateTime(2024, 3, 10);
+
+        Assert.Equal(((decimal?)1.50m, (decimal?)0.20m), (PackagingCost.GetOuterCost(3, day10, costs), PackagingCost.GetInnerCost(3, day10, costs)));
+    }
+
+    [Fact]
+    public void A_pallet_tray_of_a_punnet_type_not_in_the_list_still_makes_its_line()
+    {
+        var pun = new Yummy.List.PunnetType(3, "Punnet 250g (old)", "P250", 250, 10, false, 1, null, "", "", false, "punnet", "tray", "STRW");
+        var pallet = new Pallet(null, null, Guid.NewGuid(), DateTimeOffset.Now, "Shed1", "user", null, null, "GRO", DateTime.Today, null, null, null, "", []);
+        var tray = new PalletTray(null, Guid.NewGuid(), 9, Guid.NewGuid(), "XL", "Firsts", 36, null, null);
+
+        var line = PalletTrayViewModel.FromPalletTray(pallet, tray, [pun], []);
+
+        Assert.Equal(((string?)null, (int?)36), (line.PunnetTypeDescription, line.TrayCount));
+    }
 }
