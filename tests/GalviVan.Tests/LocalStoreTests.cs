@@ -199,4 +199,54 @@ public class LocalStoreTests : IDisposable
 
         Assert.Equal(saved, await File.ReadAllTextAsync(file));
     }
+
+    [Fact]
+    public async Task PayRateWithABlankSessionTitle_CanBeUpdatedAndRemoved()
+    {
+        await ensureFarmDbCreatedAsync();
+        var store = new ClientUnitPayRateDatastore(dbPath, logger);
+        var rate = new Yummy.Performance.ClientUnitPayRate(3, "STRAW", "tray", 12, "", 1.25, 1);
+        Assert.True(await store.InsertManyAsync([rate]));
+
+        Assert.True(await store.UpdateAsync(rate with { Rate = 1.40 }));
+        Assert.Equal(1.40, Assert.Single(await store.GetAllAsync()).Rate);
+
+        Assert.True(await store.RemoveAsync(rate));
+        Assert.Empty(await store.GetAllAsync());
+    }
+
+    [Fact]
+    public async Task ExpressCreationOfAnEmployeeAlreadyHeld_KeepsTheWorkerLink()
+    {
+        await ensureFarmDbCreatedAsync();
+        var store = new EmployeeDataStore(dbPath, logger);
+        Assert.True(await store.MergeAsync([new EmployeeSummary(5, "Ann", "Lee", null, true, 7, null, 900)]));
+        var query = new GalviVan.Employees.EmployeeLocalQuery(store, new EmployeeMemoryStore(), null, null);
+        await query.GetAllAsync();
+        var created = new ExpressEmployeeCreatedOperation(Guid.NewGuid(), 5, "Ann", "Lee", "Annie", 7, null);
+
+        await query.ConsumeAsync(Envelope<ExpressEmployeeCreatedOperation>.Create(created, "ORG", "user", "Shed1"));
+
+        Assert.Equal(((long?)900, (long?)900), ((await store.Get(5)).WorkerId, (await query.GetAsync(5)).WorkerId));
+    }
+
+    [Fact]
+    public async Task PickBoxRows_OfAnOlderDatabase_SurviveTheUpgrade()
+    {
+        using (var db = new ClientDataStoreContext(dbPath))
+        {
+            await db.Database.MigrateAsync("20191205141035_1.0.21");
+            await db.Database.ExecuteSqlRawAsync(
+                "INSERT INTO PickBox (PickBoxGuid, EmployeeId, SequenceNumber, PickedAt, FieldNumber, FillFactorDenominator, FillFactorNumerator, EmptyWeight, NetWeight, TrayNumber) VALUES ({0}, 7, 3, 0, 5, 1, 1, 0.5, 2.5, 101)",
+                Guid.NewGuid().ToString());
+        }
+
+        await ensureFarmDbCreatedAsync();
+
+        using var conn = new SqliteConnection("Filename=" + dbPath);
+        conn.Open();
+        using var cmd = conn.CreateCommand();
+        cmd.CommandText = "SELECT count(*) FROM PickBox";
+        Assert.Equal(1L, cmd.ExecuteScalar());
+    }
 }
