@@ -1,54 +1,32 @@
+
 namespace Yummy.Types;
 
-/// <summary>
-/// Outcome of an operation, with an optional value.
-/// </summary>
-public class ResultMessage<T>
+public class ResultMessage
 {
+    /// <summary>
+    /// Shared instance with an empty message and Success true.
+    /// </summary>
+    public static ResultMessage EmptySuccess = new ResultMessage(true, string.Empty);
+
     private readonly bool success;
     private readonly string message;
-    private readonly T result;
-
-    public ResultMessage(bool success, string message, T result)
+    public ResultMessage(bool success, string message)
     {
         this.success = success;
         this.message = message;
-        this.result = result;
     }
 
-    public bool Success
-    {
-        get { return success; }
-    }
-
+    public bool Success => success;
+    public string Message => message;
+    public static ResultMessage Succeed(string msg) => new ResultMessage(true, msg);
+    public static ResultMessage Fail(string msg) => new ResultMessage(false, msg);
+    public static ResultMessage<T> Succeed<T>(T result, string message = "") => new ResultMessage<T>(true, message, result);
     /// <summary>
-    /// A successful result whose value is null counts as failed here. This is the exact inverse of
-    /// SuccessWithValue and HasValue.
+    /// A null value yields a failed result carrying the same message; message defaults to null here
+    /// but to an empty string in Succeed.
     /// </summary>
-    public bool FailedOrNull => !Success || Result is null;
-    public bool SuccessWithValue => Success && Result is not null;
+    public static ResultMessage<T> Create<T>(T value, string message = null)
+            => value is null ? ResultMessage<T>.Fail(message) : ResultMessage<T>.Succeed(value, message);
 
-    public string Message
-    {
-        get { return message; }
-    }
 
-    public bool HasValue => success && result != null;
-
-    public T Result
-    {
-        get { return result; }
-    }
-
-    public static ResultMessage<T> Succeed(T result, string message = "")
-    {
-        return new ResultMessage<T>(true, message, result);
-    }
-
-    public static ResultMessage<T> Fail(string message)
-    {
-        // A failure always carries default(T), so Result is null for reference types and zero-like
-        // for value types.
-        return new ResultMessage<T>(false, message, default(T));
-    }
 }
