@@ -12,7 +12,7 @@
 //   html.escape. The output is written as UTF-8 without a byte order mark. XSL-FO draws Code-128
 //   barcodes in font-family="Libre Barcode 128".
 // - csv: a report without a template writes data["rows"] (lists of cells, header first) itself.
-// 007_Yummy/Templates holds worked examples of csv, xml and ibexfo templates.
+// Yummy.Reporter/Templates holds worked examples of csv, xml and ibexfo templates.
 using System.Reflection;
 using Dorrafen.Report.Utils;
 

@@ -1,5 +1,5 @@
 // Stand-in for Imageflow.Fluent (Imageflow.Net is native and not served here): decode, crop, constrain
-// and encode, done with WPF imaging. Only the members 003_ZensaRix calls.
+// and encode, done with WPF imaging. Only the members ZensaRix calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
