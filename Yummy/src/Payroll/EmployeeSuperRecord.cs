@@ -100,13 +100,13 @@ namespace Yummy.Payroll
 			else if (string.IsNullOrEmpty(SuperFundName)) { noDefaultFund = false; errors.Add("Missing fund"); }
 			else if (string.IsNullOrEmpty(FundIdentifier)) { noDefaultFund = false; errors.Add("Missing fund USI"); }
 			else if (string.IsNullOrEmpty(SuperFundMemberNumber)) { noDefaultFund = false; errors.Add("Missing fund member number"); }
-			var stuff = true;
-			if (Title.EndsWith(".")) { stuff = false; errors.Add("Bad title"); }
+			var titleAndCountryValid = true;
+			if (Title.EndsWith(".")) { titleAndCountryValid = false; errors.Add("Bad title"); }
 			// Catches countries longer or shorter than two letters that the constructor left as
 			// they were.
-			if (AddrHomeCountry.Length != 2) { stuff = false; errors.Add("Hit fix."); }
+			if (AddrHomeCountry.Length != 2) { titleAndCountryValid = false; errors.Add("Hit fix."); }
 
-			return (tfnPass.IsValid && dobPass.IsValid && countryPostCode.IsValid && noDefaultFund && stuff, errors.ToArray());
+			return (tfnPass.IsValid && dobPass.IsValid && countryPostCode.IsValid && noDefaultFund && titleAndCountryValid, errors.ToArray());
 		}
 
 		/// <summary>
