@@ -114,7 +114,7 @@ namespace Yummy.Payroll
 		/// fallback uses the country as it was before this call. Null farm fields can leave the
 		/// address parts null, and then the later StartsWith calls throw.
 		/// </summary>
-		public void FixMe(Contractor farm, string defaultFundName, string defaultFundId)
+		public void FixInvalidDetails(Contractor farm, string defaultFundName, string defaultFundId)
 		{
 			// there are lots of spotty validation errors, workaround until data is fixed
 			if (!Employee.ValidateTFN(TaxFileNumber).IsValid) { TaxFileNumber = "111111111"; }

@@ -173,7 +173,7 @@ namespace ZensaRix.Payroll
                 // succeeded.
                 if (supe.Validate(defaultFund.SuperFundName, defaultFund.USI).pass == false)
                 {
-                    supe.FixMe(contractor, defaultFund.SuperFundName, defaultFund.USI);
+                    supe.FixInvalidDetails(contractor, defaultFund.SuperFundName, defaultFund.USI);
                 }
                 fixedSupers.Add(supe);
             }
