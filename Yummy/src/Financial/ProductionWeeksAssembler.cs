@@ -260,17 +260,17 @@ public class ProductionWeeksAssembler {
 			// Good old LINQ, to pull the right costs: wages/picking, wages/packing, staff/getting
 			var payrollWage = payrollReports.Where(a => a.PeriodStart >= week.StartDate && a.PeriodStart <= week.EndDate).ToList();
 			// An empty location or division filter keeps every allocation.
-			var cost4 = payrollWage.SelectMany(a => a.CostCentres.GetAllocations()).Where(a => locIds.Length == 0 || (locIds.Contains(a.LocationId))).Where(a => divs.Length == 0 || (divs.Contains(a.DivisionCode))).ToList();
+			var allocations = payrollWage.SelectMany(a => a.CostCentres.GetAllocations()).Where(a => locIds.Length == 0 || (locIds.Contains(a.LocationId))).Where(a => divs.Length == 0 || (divs.Contains(a.DivisionCode))).ToList();
 			// Picking means the activity name is exactly "Picking", or it contains a picking
 			// keyword and no non-picking keyword, ignoring case. Null activity names never count.
-			var totalPickingCosts = cost4.Where(a => a.ActivityName != null && (a.ActivityName == "Picking" || (Yummy.Payroll.PayrollCostConstants.PickingActivities.Any(b => a.ActivityName.ToLower().Contains(b.ToLower())) && !Yummy.Payroll.PayrollCostConstants.NonPickingActivities.Any(b => a.ActivityName.ToLower().Contains(b.ToLower())))))
+			var totalPickingCosts = allocations.Where(a => a.ActivityName != null && (a.ActivityName == "Picking" || (Yummy.Payroll.PayrollCostConstants.PickingActivities.Any(b => a.ActivityName.ToLower().Contains(b.ToLower())) && !Yummy.Payroll.PayrollCostConstants.NonPickingActivities.Any(b => a.ActivityName.ToLower().Contains(b.ToLower())))))
 				.Sum(a => a.Subtotal);
 			// Packing follows the same rule, using the packing keyword lists.
-			var totalPackingCosts = cost4.Where(a => a.ActivityName != null && (a.ActivityName == "Packing" || (Yummy.Payroll.PayrollCostConstants.WageAreasPacking.Any(b => a.ActivityName.ToLower().Contains(b.ToLower())) && !Yummy.Payroll.PayrollCostConstants.NonPackingActivities.Any(b => a.ActivityName.ToLower().Contains(b.ToLower())))))
+			var totalPackingCosts = allocations.Where(a => a.ActivityName != null && (a.ActivityName == "Packing" || (Yummy.Payroll.PayrollCostConstants.WageAreasPacking.Any(b => a.ActivityName.ToLower().Contains(b.ToLower())) && !Yummy.Payroll.PayrollCostConstants.NonPackingActivities.Any(b => a.ActivityName.ToLower().Contains(b.ToLower())))))
 				.Sum(a => a.Subtotal);
 			// This is the sum of every filtered allocation, not only the ones outside picking and
 			// packing.
-			var totalOtherCosts = cost4.Sum(a => a.Subtotal);
+			var totalOtherCosts = allocations.Sum(a => a.Subtotal);
 
 			// foreach punnet type, check how many trays were packed in each week, and find the packaging cost for those trays
             decimal packagingCost = psw == null ? 0.00M : psw.GetPackagingCost(allPackagingCosts, 0.1M, 1.00M);
