@@ -183,10 +183,10 @@ public class ProductionWeeksAssembler {
 			var payrunComplete = await payrunQuery.IsPayrunDoneAsync(lastweek);
 			var stableWeek = payrunComplete ? lastweek : lastweek.GetLastWeek();
 
-			IEnumerable<PayrollCosts> payrollCosts1 = await payrollCostQuery.GetPayPeriodsAsync(startWeek.StartDate, stableWeek.EndDate);
-			IEnumerable<PayrollCosts> payrollCosts2 = await liveWageCostQuery.GetPayPeriodsAsync(stableWeek.GetNextWeek().StartDate, endWeek.EndDate);
-			payrollCosts.AddRange(payrollCosts1);
-			payrollCosts.AddRange(payrollCosts2);
+			IEnumerable<PayrollCosts> finalisedPayrollCosts = await payrollCostQuery.GetPayPeriodsAsync(startWeek.StartDate, stableWeek.EndDate);
+			IEnumerable<PayrollCosts> livePayrollCosts = await liveWageCostQuery.GetPayPeriodsAsync(stableWeek.GetNextWeek().StartDate, endWeek.EndDate);
+			payrollCosts.AddRange(finalisedPayrollCosts);
+			payrollCosts.AddRange(livePayrollCosts);
 		} else {  // just gather the post-season set
 			var otherset = await payrollCostQuery.GetPayPeriodsAsync(startWeek.StartDate, endWeek.EndDate);
 			payrollCosts.AddRange(otherset);
