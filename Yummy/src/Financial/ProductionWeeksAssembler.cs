@@ -97,7 +97,7 @@ public class ProductionWeeksAssembler {
 	/// Builds one ProductionData row per week from the season start to today, or to the next
 	/// season's start if that comes first. Null division or location arrays throw, while empty
 	/// arrays mean no filtering. The overfill factor is stored on the instance and read later by
-	/// Collate2, so calls on one instance should not overlap.
+	/// Collate, so calls on one instance should not overlap.
 	/// </summary>
 	public async Task<List<ProductionData>> Assemble2(YummySeason season, double overfillFactor, string[] divisionCodes, int[] locationIds) {
 		// validation
@@ -118,7 +118,7 @@ public class ProductionWeeksAssembler {
 		var assemblyParts = await Gather(season, endWeek, divisionCodes, locationIds);
 
 		// assemble the fairly/nearly complete data
-		List<ProductionData> assembled = Collate2(
+		List<ProductionData> assembled = Collate(
 			startWeek,
 			endWeek,
 			assemblyParts.Item1,
@@ -134,8 +134,8 @@ public class ProductionWeeksAssembler {
 	}
 
 	/// <summary>
-	/// Must run before Collate2, because it fills allPunnetTypes, allPackagingCosts and
-	/// allcontractors, which Collate2 reads. Returns the field and punnet matrices, payroll
+	/// Must run before Collate, because it fills allPunnetTypes, allPackagingCosts and
+	/// allcontractors, which Collate reads. Returns the field and punnet matrices, payroll
 	/// reports, weekly packout and weekly charges.
 	/// </summary>
 	private async Task<Tuple<IEnumerable<FieldProductionWeekMatrix>, IEnumerable<PunnetSaleWeekMatrix>, List<IBusinessPayrollReport>, IEnumerable<Tuple<YummyWeek, IEnumerable<PalletTray>, IEnumerable<PalletTray>, IEnumerable<PalletTray>>>, IEnumerable<Tuple<YummyWeek, decimal, decimal, decimal>>>> Gather(
@@ -200,7 +200,7 @@ public class ProductionWeeksAssembler {
 		// construct each period/week
 		List<YummyWeek> weeks = new List<YummyWeek>();
 		// The week list includes endWeek. Charges and packout are keyed on it, so it must match
-		// the weeks Collate2 walks.
+		// the weeks Collate walks.
 		for (var week = YummyWeek.FromDate(startWeek.Date); week.Date <= endWeek.Date; week = week.GetNextWeek()) {
 			weeks.Add(week);
 		}
@@ -222,7 +222,7 @@ public class ProductionWeeksAssembler {
 		return Tuple.Create(fieldProductionWeekMatrices, punnetSaleWeekMatrices, payrollReports, packout, weeklyCharges);
 	}
 
-	private List<ProductionData> Collate2(
+	private List<ProductionData> Collate(
 		YummyWeek startWeek,
 		YummyWeek endWeek,
 		IEnumerable<FieldProductionWeekMatrix> fieldProductionWeekMatrices,
