@@ -99,7 +99,7 @@ public class ProductionWeeksAssembler {
 	/// arrays mean no filtering. The overfill factor is stored on the instance and read later by
 	/// Collate, so calls on one instance should not overlap.
 	/// </summary>
-	public async Task<List<ProductionData>> Assemble2(YummySeason season, double overfillFactor, string[] divisionCodes, int[] locationIds) {
+	public async Task<List<ProductionData>> Assemble(YummySeason season, double overfillFactor, string[] divisionCodes, int[] locationIds) {
 		// validation
 		if (divisionCodes == null) throw new ArgumentNullException(nameof(divisionCodes));
 		if (locationIds == null) throw new ArgumentNullException(nameof(locationIds));

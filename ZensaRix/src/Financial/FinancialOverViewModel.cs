@@ -139,7 +139,7 @@ namespace ZensaRix.Financial
             Message = $"Assembling {Season}...";
             try
             {
-                var weeks = await assembler.Assemble2(Season, OverfillFactor,
+                var weeks = await assembler.Assemble(Season, OverfillFactor,
                                                       selectedDivisions.Select(d => d.DivisionCode).ToArray(),
                                                       selectedLocations.Select(l => l.Id).ToArray());
                 foreach (var w in weeks)
