@@ -118,7 +118,7 @@ public class ProductionWeeksAssembler {
 		var assemblyParts = await Gather(season, endWeek, divisionCodes, locationIds);
 
 		// assemble the fairly/nearly complete data
-		List<ProductionData> assembled = Collate(
+		return Collate(
 			startWeek,
 			endWeek,
 			assemblyParts.Item1,
@@ -128,9 +128,6 @@ public class ProductionWeeksAssembler {
 			assemblyParts.Item5,
 			divisionCodes,
 			locationIds);
-
-		// return the assembled data
-		return assembled;
 	}
 
 	/// <summary>
