@@ -149,16 +149,16 @@ public class PaymentSummaryYtd : IPayCosts
     /// </summary>
     public static List<PaymentSummaryYtd> ToReal(IEnumerable<PaymentSummaryYtd> records, IEnumerable<PayeeItemTotalRecord> itemsYtd, IEnumerable<PayeeAccrualRecord> entitlementTotals)
     {
-        var x = new List<PaymentSummaryYtd>();
+        var summaries = new List<PaymentSummaryYtd>();
         foreach(var p in records)
         {
             // The Select projections are lazy, so they are enumerated again each time the totals
             // are computed.
-            x.Add(p.ToReal(
+            summaries.Add(p.ToReal(
                 itemsYtd.Where(a => a.EmployeeId == p.EmployeeId && a.ContractorId == p.ContractorId).Select(a => new PayeeItemTotal(a.PayslipItemTypeId, a.Quantity, a.Amount, a.HoursWorked)),
                 entitlementTotals.Where(a => a.EmployeeId == p.EmployeeId && a.ContractorId == p.ContractorId).Select(a => new PayeeAccrual(a.EmployeeId, a.ContractorId, a.EntitlementTypeId, a.Quantity))
             ));
         }
-        return x;
+        return summaries;
     }
 }
