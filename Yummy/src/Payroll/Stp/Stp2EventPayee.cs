@@ -270,10 +270,10 @@ public class Stp2EventPayee : IStpPayeeEvent
 		// the whole record with an exception naming the employee.
 		if (payslip.TaxType == "whm")
 		{
-			var x = CountryCode.Parse(employee.Nationality);
-			if (!x.Item1)
-				throw new Exception($"{employee.EmployeeId} WHM home country: {x.Item3}");
-			visacountryCode = x.Item2.Alpha2Code.ToLower();
+			var nationality = CountryCode.Parse(employee.Nationality);
+			if (!nationality.Item1)
+				throw new Exception($"{employee.EmployeeId} WHM home country: {nationality.Item3}");
+			visacountryCode = nationality.Item2.Alpha2Code.ToLower();
 		}
 
 		var dob = employee.DateOfBirth;
@@ -371,9 +371,9 @@ public class Stp2EventPayee : IStpPayeeEvent
 			}
 
 
-			foreach (var xx in payCosts.GetStpAllowances())
+			foreach (var allowance in payCosts.GetStpAllowances())
 			{
-				income.AddAllowance(xx.Item1, xx.Item2, xx.Item3);
+				income.AddAllowance(allowance.Item1, allowance.Item2, allowance.Item3);
 			}
 
 			// The SG liability is added even when zero, unlike the other entries, which are
@@ -419,10 +419,10 @@ public class Stp2EventPayee : IStpPayeeEvent
 		string? visacountryCode = null;
 		if (payslip.TaxType == "whm")
 		{
-			var x = CountryCode.Parse(employee.Nationality);
-			if (!x.Item1)
-				throw new Exception($"{employee.EmployeeId} WHM home country: {x.Item3}");
-			visacountryCode = x.Item2.Alpha2Code.ToLower();
+			var nationality = CountryCode.Parse(employee.Nationality);
+			if (!nationality.Item1)
+				throw new Exception($"{employee.EmployeeId} WHM home country: {nationality.Item3}");
+			visacountryCode = nationality.Item2.Alpha2Code.ToLower();
 		}
 
 		var dob = employee.DateOfBirth;
@@ -514,9 +514,9 @@ public class Stp2EventPayee : IStpPayeeEvent
 			}
 
 
-			foreach (var xx in payCosts.GetStpAllowances())
+			foreach (var allowance in payCosts.GetStpAllowances())
 			{
-				income.AddAllowance(xx.Item1, xx.Item2, xx.Item3);
+				income.AddAllowance(allowance.Item1, allowance.Item2, allowance.Item3);
 			}
 
 			pe.AddSuperSGLiability(payCosts.SuperGuarantee);
@@ -536,8 +536,8 @@ public class Stp2EventPayee : IStpPayeeEvent
 	{
 		// An unrecognised country falls back to defaultCode, so FromPayg and FromPayslip report
 		// "au" for blank or unknown countries.
-		if (CountryCode.Parse(country, out var x))
-			return x.Alpha2Code.ToLower();
+		if (CountryCode.Parse(country, out var countryCode))
+			return countryCode.Alpha2Code.ToLower();
 		return defaultCode;
 	}
 
@@ -546,9 +546,9 @@ public class Stp2EventPayee : IStpPayeeEvent
 		// An empty state stays empty, but a non-empty state that does not parse becomes "QLD".
 		if (string.IsNullOrEmpty(state))
 			return "";
-		var x = Yummy.Employees.Employee.ParseState(state);
-		if (x.Item1)
-			return x.Item2;
+		var parsedState = Yummy.Employees.Employee.ParseState(state);
+		if (parsedState.Item1)
+			return parsedState.Item2;
 		return "QLD";
 	}
 
