@@ -23,7 +23,7 @@ public record BusinessCostAllocation(string DivisionCode, string DivisionName, s
     public static string GetCostCentreCodeDefault(BusinessCostAllocation c)
     {
         // Rows with no location, or with a cost type above 99, get a null code.
-        if (c.LocationName == null || c.CostTypeId > 99)
+        if (c.LocationName == null || c.CostTypeId > (int)PayslipItemTypes.MaxGross)
         {
             return null;
         }
@@ -39,7 +39,7 @@ public record BusinessCostAllocation(string DivisionCode, string DivisionName, s
 
     public static string GetCostCentreCode_Dalrevio(BusinessCostAllocation c)
     {
-        if (c.LocationName == null || c.CostTypeId > 99)
+        if (c.LocationName == null || c.CostTypeId > (int)PayslipItemTypes.MaxGross)
         {
             return null;
         }

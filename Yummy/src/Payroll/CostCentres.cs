@@ -27,7 +27,7 @@ namespace Yummy.Payroll
             var s = (IPayrollCostSource)this;
             // Keeps cost types up to 99 and 141 to 156; all other types get no allocation. ToList
             // stops the filter running again for both the Sum and the Select.
-            var filtered = Costs.Where(a => a.CostTypeId <= 99 || (a.CostTypeId >= 141 && a.CostTypeId <= 156)).ToList();
+            var filtered = Costs.Where(a => a.CostTypeId <= (int)PayslipItemTypes.MaxGross || (a.CostTypeId >= 141 && a.CostTypeId <= 156)).ToList();
             // Super is spread only over types below 91, so its base is a separate total from
             // grossPay.
             var superableTotal = Costs.Where(a => a.CostTypeId < 91).Sum(a => a.Cost);
@@ -41,7 +41,7 @@ namespace Yummy.Payroll
             return grossPay == 0 ? [] :
                     filtered.Select(c =>
                     {
-                        if (c.CostTypeId <= 99)
+                        if (c.CostTypeId <= (int)PayslipItemTypes.MaxGross)
                         {
                             // Only types below 91 take super, and those costs make up
                             // superableTotal.

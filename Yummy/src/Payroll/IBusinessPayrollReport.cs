@@ -24,7 +24,7 @@ public interface IBusinessPayrollReport
 	/// </summary>
 	IEnumerable<CostCentreCost> GetGrossCostBreakdown()
 	{
-		return CostCentres.Costs.Where(a => a.CostTypeId <= 99);
+		return CostCentres.Costs.Where(a => a.CostTypeId <= (int)PayslipItemTypes.MaxGross);
 	}
 
 	/// <summary>
@@ -32,7 +32,7 @@ public interface IBusinessPayrollReport
 	/// </summary>
 	IEnumerable<BasicCost> GetFullCostBreakdown()
 	{
-		var grossCosts = CostCentres.Costs.Where(a => a.CostTypeId <= 99);
+		var grossCosts = CostCentres.Costs.Where(a => a.CostTypeId <= (int)PayslipItemTypes.MaxGross);
 		var grossTotal = grossCosts.Sum(a => a.Cost);
 		// Example: costs of 600 and 400 with CostExGst 1500 split into 900 and 600.
 		var total = CostExGst;

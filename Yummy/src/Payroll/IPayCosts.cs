@@ -21,7 +21,7 @@ public interface IPayCosts
         // becomes 0.14.
         get => Math.Round(
             this.GetCosts()
-            .Where(a => a.CostTypeId <= 99 || (a.CostTypeId >= (int)PayslipItemTypes.AllowanceFirst && a.CostTypeId <= 156))
+            .Where(a => a.CostTypeId <= (int)PayslipItemTypes.MaxGross || (a.CostTypeId >= (int)PayslipItemTypes.AllowanceFirst && a.CostTypeId <= 156))
             .Sum(a => a.Cost) +
             this.SuperSalarySacrifice, 2);
     }
@@ -32,7 +32,7 @@ public interface IPayCosts
         // Same as GrossPay but without allowances or salary sacrifice.
         get => Math.Round(
             this.GetCosts()
-            .Where(a => a.CostTypeId <= 99)
+            .Where(a => a.CostTypeId <= (int)PayslipItemTypes.MaxGross)
             .Sum(a => a.Cost), 2);
     }
 

@@ -52,7 +52,7 @@ namespace Yummy.Payroll
 		{
 			// Cost types 0 to 99 count as gross. Rows whose division and label are equal are
 			// summed into one "[division] label" line.
-			return this.Costs.Where(c => c.CostTypeId <= 99).Select(c => new Financial.ExpenseCost(
+			return this.Costs.Where(c => c.CostTypeId <= (int)PayslipItemTypes.MaxGross).Select(c => new Financial.ExpenseCost(
 				$"[{c.DivisionCode}] {c.Label}",
 				c.Cost))
 				.GroupBy(c => c.Expense).Select(g => new Financial.ExpenseCost(g.Key, g.Sum(a => a.Cost))).ToList();
@@ -64,7 +64,7 @@ namespace Yummy.Payroll
 		/// </summary>
 		public IEnumerable<Financial.LocationCost> GetGrossCostsByLocation()
 		{
-			return this.Costs.Where(c => c.CostTypeId <= 99).Select(c => new Financial.LocationCost(
+			return this.Costs.Where(c => c.CostTypeId <= (int)PayslipItemTypes.MaxGross).Select(c => new Financial.LocationCost(
 				$"[{c.DivisionCode}] {c.Label}",
 				c.LocationId,
 				c.Cost))
@@ -78,7 +78,7 @@ namespace Yummy.Payroll
 		/// </summary>
 		public IEnumerable<Financial.ExpenseCost> GetNonGrossCosts()
 		{
-			return this.Costs.Where(c => c.CostTypeId > 99 && c.CostTypeId <= 999).Select(c => new Financial.ExpenseCost(
+			return this.Costs.Where(c => c.CostTypeId > (int)PayslipItemTypes.MaxGross && c.CostTypeId <= 999).Select(c => new Financial.ExpenseCost(
 				c.Label,
 				c.Cost))
 				.GroupBy(c => c.Expense).Select(g => new Financial.ExpenseCost(g.Key, g.Sum(a => a.Cost))).ToList();

@@ -118,7 +118,7 @@ public class Payslip : IPayrollCostSource, IPayCosts {
     /// </summary>
     public static decimal GetWorkedHours(IEnumerable<PayslipItem> payslipItems) {
         return Math.Round(payslipItems
-            .Where(a => a.PayslipItemTypeId <= 99)
+            .Where(a => a.PayslipItemTypeId <= (int)PayslipItemTypes.MaxGross)
             .Sum(b => b.HoursWorked ?? 0.00m), 2);
     }
 

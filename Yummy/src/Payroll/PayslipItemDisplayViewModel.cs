@@ -70,7 +70,7 @@ public class PayslipItemDisplayViewModel : IPayCost {
     public BasicCost ToBasicCost() {
         // For type ids up to 99 the label is the activity description, so Activity must be set.
         // Above 99 the item type description is used. A missing location is reported as 0.
-        return ItemType!.Id <= 99 ?
+        return ItemType!.Id <= (int)PayslipItemTypes.MaxGross ?
             new BasicCost(
                 Activity!.Description,
                 ItemType!.Id,
