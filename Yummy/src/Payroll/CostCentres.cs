@@ -27,7 +27,7 @@ namespace Yummy.Payroll
             var s = (IPayrollCostSource)this;
             // Keeps cost types up to 99 and 141 to 156; all other types get no allocation. ToList
             // stops the filter running again for both the Sum and the Select.
-            var filtered = Costs.Where(a => a.CostTypeId <= (int)PayslipItemTypes.MaxGross || (a.CostTypeId >= 141 && a.CostTypeId <= 156)).ToList();
+            var filtered = Costs.Where(a => a.CostTypeId <= (int)PayslipItemTypes.MaxGross || (a.CostTypeId >= (int)PayslipItemTypes.AllowanceFirst && a.CostTypeId <= (int)PayslipItemTypes.AllowanceDeductableNonOTEMax)).ToList();
             // Super is spread only over types below 91, so its base is a separate total from
             // grossPay.
             var superableTotal = Costs.Where(a => a.CostTypeId < 91).Sum(a => a.Cost);

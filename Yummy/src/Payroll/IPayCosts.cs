@@ -21,7 +21,7 @@ public interface IPayCosts
         // becomes 0.14.
         get => Math.Round(
             this.GetCosts()
-            .Where(a => a.CostTypeId <= (int)PayslipItemTypes.MaxGross || (a.CostTypeId >= (int)PayslipItemTypes.AllowanceFirst && a.CostTypeId <= 156))
+            .Where(a => a.CostTypeId <= (int)PayslipItemTypes.MaxGross || (a.CostTypeId >= (int)PayslipItemTypes.AllowanceFirst && a.CostTypeId <= (int)PayslipItemTypes.AllowanceDeductableNonOTEMax))
             .Sum(a => a.Cost) +
             this.SuperSalarySacrifice, 2);
     }
