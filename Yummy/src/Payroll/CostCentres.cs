@@ -30,7 +30,7 @@ namespace Yummy.Payroll
             var filtered = Costs.Where(a => a.CostTypeId <= (int)PayslipItemTypes.MaxGross || (a.CostTypeId >= (int)PayslipItemTypes.AllowanceFirst && a.CostTypeId <= (int)PayslipItemTypes.AllowanceDeductableNonOTEMax)).ToList();
             // Super is spread only over types below 91, so its base is a separate total from
             // grossPay.
-            var superableTotal = Costs.Where(a => a.CostTypeId < 91).Sum(a => a.Cost);
+            var superableTotal = Costs.Where(a => a.CostTypeId < (int)PayslipItemTypes.NonSuperPayment).Sum(a => a.Cost);
             // Commission, workcover, payroll tax and GST are spread in proportion to each line's
             // share of this total. Example: lines of 600 (type 10) and 400 (type 145) give
             // grossPay 1000 and superableTotal 600. SuperGuarantee 66 puts 66 on the first line.
@@ -45,7 +45,7 @@ namespace Yummy.Payroll
                         {
                             // Only types below 91 take super, and those costs make up
                             // superableTotal.
-                            var super = c.CostTypeId < 91 && superableTotal != 0 ? c.Cost / superableTotal * s.SuperGuarantee : 0;
+                            var super = c.CostTypeId < (int)PayslipItemTypes.NonSuperPayment && superableTotal != 0 ? c.Cost / superableTotal * s.SuperGuarantee : 0;
                             var commission = c.Cost / grossPay * s.Commission;
                             var workcover = c.Cost / grossPay * s.Workcover;
                             var payrollTax = c.Cost / grossPay * s.PayrollTax;
@@ -82,7 +82,7 @@ namespace Yummy.Payroll
                         }
                         else if (c.CostTypeId <= 121)
                         {
-                            var super = c.CostTypeId < 91 ? c.Cost / superableTotal * s.SuperGuarantee : 0;
+                            var super = c.CostTypeId < (int)PayslipItemTypes.NonSuperPayment ? c.Cost / superableTotal * s.SuperGuarantee : 0;
                             var commission = c.Cost / grossPay * s.Commission;
                             var workcover = c.Cost / grossPay * s.Workcover;
                             var payrollTax = c.Cost / grossPay * s.PayrollTax;
@@ -119,7 +119,7 @@ namespace Yummy.Payroll
                         {
                             // Types 141 to 156 are 91 or above, so super here is always 0 and
                             // SuperGuarantee is set to 0 to match.
-                            var super = c.CostTypeId < 91 ? c.Cost / superableTotal * s.SuperGuarantee : 0;
+                            var super = c.CostTypeId < (int)PayslipItemTypes.NonSuperPayment ? c.Cost / superableTotal * s.SuperGuarantee : 0;
                             var commission = c.Cost / grossPay * s.Commission;
                             var workcover = c.Cost / grossPay * s.Workcover;
                             var payrollTax = c.Cost / grossPay * s.PayrollTax;
