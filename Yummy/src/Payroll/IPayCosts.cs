@@ -53,7 +53,7 @@ public interface IPayCosts
         // Only ids up to 20 count as STP gross, which is narrower than GrossWages at 99.
         get => Math.Round(
             this.GetCosts()
-            .Where(a => a.CostTypeId <= 20)
+            .Where(a => a.CostTypeId <= (int)PayslipItemTypes.MaxSTPGross)
             .Sum(a => a.Cost), 2);
     }
 
