@@ -87,14 +87,13 @@ public interface IPayCosts
     /// <summary>Gets the STP paid leave type o.</summary>
     public decimal StpPaidLeaveTypeO
     {
-        // Type 23 is matched by its raw number, not by a named type.
         get => Math.Round(
             this.GetCosts()
             .Where(
                 a => a.CostTypeId == (int)PayslipItemTypes.AnnualLeaveAccrued ||
                     a.CostTypeId == (int)PayslipItemTypes.AnnualLeaveLoading ||
                     a.CostTypeId == (int)PayslipItemTypes.PersonalLeaveAccrued ||
-                    a.CostTypeId == 23)
+                    a.CostTypeId == (int)PayslipItemTypes.ToilOte)
             .Sum(a => a.Cost), 2);
     }
 
