@@ -331,7 +331,7 @@ public interface IPayCosts
         // Sums every id below 999 with its stored sign, then subtracts the super guarantee and the
         // employer contribution. Salary sacrifice stays in.
         get => this.GetCosts()
-            .Where(a => a.CostTypeId < 999)
+            .Where(a => a.CostTypeId < (int)PayslipItemTypes.MaxPayId)
             .Sum(a => a.Cost) - this.SuperGuarantee - this.SuperEmployerContribution;
     }
 

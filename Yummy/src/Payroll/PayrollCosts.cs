@@ -78,7 +78,7 @@ namespace Yummy.Payroll
 		/// </summary>
 		public IEnumerable<Financial.ExpenseCost> GetNonGrossCosts()
 		{
-			return this.Costs.Where(c => c.CostTypeId > (int)PayslipItemTypes.MaxGross && c.CostTypeId <= 999).Select(c => new Financial.ExpenseCost(
+			return this.Costs.Where(c => c.CostTypeId > (int)PayslipItemTypes.MaxGross && c.CostTypeId <= (int)PayslipItemTypes.MaxPayId).Select(c => new Financial.ExpenseCost(
 				c.Label,
 				c.Cost))
 				.GroupBy(c => c.Expense).Select(g => new Financial.ExpenseCost(g.Key, g.Sum(a => a.Cost))).ToList();
