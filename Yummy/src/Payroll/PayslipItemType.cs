@@ -28,7 +28,7 @@ public class PayslipItemType {
     /// Pay type ids below 81 count toward ordinary earnings; 81 and above do not.
     /// </summary>
     public static bool IsOTE(int itemTypeId) {
-	if(itemTypeId < 81) {return true;}
+	if(itemTypeId < (int)PayslipItemTypes.MinimumNonOTE) {return true;}
 	return false;
     }
 }
