@@ -131,7 +131,7 @@ namespace Yummy.Payroll
 
             // Cost type 120 marks super. If it is already present its amount is used; otherwise
             // super is computed from ordinary-time earnings and a row is added.
-            var hasSuper = costs.Any(c => c.CostTypeId == 120);
+            var hasSuper = costs.Any(c => c.CostTypeId == (int)PayslipItemTypes.SuperGuarantee);
             decimal super;
             
             if(hasSuper)
