@@ -106,8 +106,8 @@ public class Payslip : IPayrollCostSource, IPayCosts {
             payslipItems
                 .Where(a => a.Amount > 0.00m)
                 .Where(a => a.PayslipItemTypeId < 30
-                    || a.PayslipItemTypeId == 92)
-                .Where(a => a.PayslipItemTypeId != 2)
+                    || a.PayslipItemTypeId == (int)PayslipItemTypes.OvertimeWage)
+                .Where(a => a.PayslipItemTypeId != (int)PayslipItemTypes.PieceRateWage)
                 .Sum(b => b.Quantity ?? 0.00m)
             , 2);
     }
