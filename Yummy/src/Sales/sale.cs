@@ -136,17 +136,17 @@ namespace Yummy.Sales
         /// <summary>
         /// this was in f introw
         /// </summary>
-        public decimal Freight => this.charges.Where(c => c.ChargeTypeId == 1).Sum(c => c.Amount);
+        public decimal Freight => this.charges.Where(c => c.ChargeTypeId == SaleCharge.CHARGETYPE_FREIGHT).Sum(c => c.Amount);
 
         /// <summary>
         /// this was in f introw
         /// </summary>
-        public decimal Royalties => this.charges.Where(c => c.ChargeTypeId == 2).Sum(c => c.Amount);
+        public decimal Royalties => this.charges.Where(c => c.ChargeTypeId == SaleCharge.CHARGETYPE_ROYALTIES).Sum(c => c.Amount);
 
         /// <summary>
         /// this was in f introw
         /// </summary>
-        public decimal GstCharged => this.charges.Where(c => c.ChargeTypeId == 3).Sum(c => c.Amount);
+        public decimal GstCharged => this.charges.Where(c => c.ChargeTypeId == SaleCharge.CHARGETYPE_GST).Sum(c => c.Amount);
 
         /// <summary>
         /// this was in f introw
