@@ -123,7 +123,7 @@ namespace Yummy.Work
         }
 
         /// <summary>
-        /// No range check. TimesheetRecordGead depends on setting 0 here to clear lunch on other
+        /// No range check. TimesheetRecordGroup depends on setting 0 here to clear lunch on other
         /// records.
         /// </summary>
         public void SetLunch(float lunchTime) { this.LunchTime = lunchTime; }

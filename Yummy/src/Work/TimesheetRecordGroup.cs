@@ -8,7 +8,7 @@ namespace Yummy.Work
     /// Aggregate of one employee's records for one activity and work date. It holds the same record
     /// objects, so SetLunch changes them directly.
     /// </summary>
-    public class TimesheetRecordGead : ITimesheetRecord
+    public class TimesheetRecordGroup : ITimesheetRecord
     {
         readonly TimesheetRecord[] records;
         readonly DateTime workDate;
@@ -17,7 +17,7 @@ namespace Yummy.Work
         readonly double hoursClocked;
         float lunchTime;
 
-        public TimesheetRecordGead(TimesheetRecord[] records, DateTime workDate, int employeeId, int activityId, double hoursClocked, float lunchTime)
+        public TimesheetRecordGroup(TimesheetRecord[] records, DateTime workDate, int employeeId, int activityId, double hoursClocked, float lunchTime)
         {
             this.records = records;
             this.workDate = workDate;
@@ -78,7 +78,7 @@ namespace Yummy.Work
             }
         }
 
-        public static TimesheetRecordGead[] GroupTimesheetRecords(IEnumerable<TimesheetRecord> records)
+        public static TimesheetRecordGroup[] GroupTimesheetRecords(IEnumerable<TimesheetRecord> records)
         {
             // Records with neither time set group under DateTime.MinValue.
             return records.GroupBy(r => new
@@ -87,7 +87,7 @@ namespace Yummy.Work
                 EmployeeId = r.EmployeeId,
                 ActivityId = r.ActivityId
             })
-            .Select(grp => new TimesheetRecordGead(grp.ToArray(), grp.Key.WorkDate, grp.Key.EmployeeId, grp.Key.ActivityId, grp.Sum(a=> a.HoursClocked), grp.Sum(a=> a.LunchTime))).ToArray();
+            .Select(grp => new TimesheetRecordGroup(grp.ToArray(), grp.Key.WorkDate, grp.Key.EmployeeId, grp.Key.ActivityId, grp.Sum(a=> a.HoursClocked), grp.Sum(a=> a.LunchTime))).ToArray();
         }
     }
 }
