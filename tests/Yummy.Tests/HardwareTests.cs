@@ -30,7 +30,7 @@ public class HardwareTests
     [Fact]
     public void BoxLabel_UsesTrayLabelDigits_OneAsZero_ZForO()
     {
-        var label = new BoxLabelz(5, 12, 100).MakeABoxLabel();
+        var label = new BoxLabel(5, 12, 100).MakeABoxLabel();
 
         Assert.Equal("161D13X", label.Value);
         Assert.True(Base36.Int32TryParseWithBase(label.Value[4..], 34, 1, out var seq));

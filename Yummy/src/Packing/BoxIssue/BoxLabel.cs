@@ -9,9 +9,9 @@ namespace Yummy.Packing.BoxIssue
     /// <summary>
     /// Label data for one packed box. Sequence is optional.
     /// </summary>
-    public class BoxLabelz
+    public class BoxLabel
     {
-        public BoxLabelz(int punnetTypeId, int qty, int? sequence)
+        public BoxLabel(int punnetTypeId, int qty, int? sequence)
         {
             PunnetTypeId = punnetTypeId;
             Qty = qty;
@@ -27,10 +27,10 @@ namespace Yummy.Packing.BoxIssue
         /// <summary>
         /// Punnet name comes from Description and is null when no type in punnets matches.
         /// </summary>
-        public BoxLabelInfoz GetInfo(IEnumerable<PunnetType> punnets)
+        public BoxLabelInfo GetInfo(IEnumerable<PunnetType> punnets)
         {
             var punnetName = punnets.Where(p => p.PunnetTypeId == PunnetTypeId).Select(p => p.Description).FirstOrDefault();
-            return new BoxLabelInfoz(PunnetTypeId, punnetName, Qty, Sequence);
+            return new BoxLabelInfo(PunnetTypeId, punnetName, Qty, Sequence);
         }
 
         /// <summary>
@@ -57,9 +57,9 @@ namespace Yummy.Packing.BoxIssue
         }
     }
 
-    public class BoxLabelInfoz
+    public class BoxLabelInfo
     {
-        public BoxLabelInfoz(int punnetTypeId, string punnetName, int qty, int? sequence)
+        public BoxLabelInfo(int punnetTypeId, string punnetName, int qty, int? sequence)
         {
             PunnetTypeId = punnetTypeId;
             PunnetName = punnetName;
