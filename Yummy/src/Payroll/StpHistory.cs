@@ -428,13 +428,13 @@ namespace Yummy.Payroll
         {
             if (e is Stp2EventPayer)
             {
-                var e2 = e as Stp2EventPayer;
-                UpdateFromPayload(s, e2, username, stationName);
+                var payer = e as Stp2EventPayer;
+                UpdateFromPayload(s, payer, username, stationName);
             }
             else if (e is STPEventViewModel)
             {
-                var e2 = e as STPEventViewModel;
-                UpdateFromPayload(s, e2, username, stationName);
+                var eventViewModel = e as STPEventViewModel;
+                UpdateFromPayload(s, eventViewModel, username, stationName);
             }
             else
             {
