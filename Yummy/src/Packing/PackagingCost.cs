@@ -30,8 +30,7 @@ public class PackagingCost(DateTime effectiveDate, int punnetTypeId, decimal out
         if (asOfDate <= sorted.First().EffectiveDate)
             return sorted.First().OuterCost;
         // Entries sharing the same date keep their input order, so the last one in the input wins.
-        var c = sorted.Where(a => a.EffectiveDate <= asOfDate).Last().OuterCost;
-        return c;
+        return sorted.Where(a => a.EffectiveDate <= asOfDate).Last().OuterCost;
     }
 
     /// <summary>
@@ -46,7 +45,6 @@ public class PackagingCost(DateTime effectiveDate, int punnetTypeId, decimal out
 
         if (asOfDate <= sorted.First().EffectiveDate)
             return sorted.First().InnerCost!;
-        var c = sorted.Where(a => a.EffectiveDate <= asOfDate).Last().InnerCost!;
-        return c;
+        return sorted.Where(a => a.EffectiveDate <= asOfDate).Last().InnerCost!;
     }
 }
