@@ -28,8 +28,7 @@ namespace Yummy.Payroll
     /// </summary>
     public PaymentSummariesSentEvent Accept(DateTimeOffset processStart, DateTimeOffset processEnd)
     {
-      var e = new PaymentSummariesSentEvent(id, year, contractorId, processStart, processEnd);
-      return e;
+      return new PaymentSummariesSentEvent(id, year, contractorId, processStart, processEnd);
     }
 
     /// <summary>
@@ -37,8 +36,7 @@ namespace Yummy.Payroll
     /// </summary>
     public IEnvelope Envelop(string orgCode, string username, string stationName)
     {
-      var envelope = Envelope<EmailPaymentSummariesCommand>.Create(this, orgCode, username, stationName);
-      return envelope;
+      return Envelope<EmailPaymentSummariesCommand>.Create(this, orgCode, username, stationName);
     }
 
     public Guid Id

@@ -27,14 +27,12 @@ namespace Yummy.Payroll
     /// </summary>
     public SomePaymentSummariesSentEvent Accept(DateTimeOffset processStart, DateTimeOffset processEnd)
     {
-      var e = new SomePaymentSummariesSentEvent(id, year, employeeIds, processStart, processEnd);
-      return e;
+      return new SomePaymentSummariesSentEvent(id, year, employeeIds, processStart, processEnd);
     }
 
     public IEnvelope Envelop(string orgCode, string username, string stationName)
     {
-      var envelope = Envelope<EmailSomePaymentSummariesCommand>.Create(this, orgCode, username, stationName);
-      return envelope;
+      return Envelope<EmailSomePaymentSummariesCommand>.Create(this, orgCode, username, stationName);
     }
 
     public Guid Id
