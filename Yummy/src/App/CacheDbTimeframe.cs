@@ -300,10 +300,10 @@ namespace Yummy.App
 			}
 
 			blocks = source.ToList();
-			var target2 = makeTargetBlocks(blocks.Min(a => a.StartDate));
+			var targetBlocks = makeTargetBlocks(blocks.Min(a => a.StartDate));
 			// Stored blocks are compared in order with the layout for today, so a layout from an
 			// earlier day is regrouped on load.
-			if (!blocksAreSame(blocks, target2)) await rebuild(target2);
+			if (!blocksAreSame(blocks, targetBlocks)) await rebuild(targetBlocks);
 		}
 
 		/// <summary>
