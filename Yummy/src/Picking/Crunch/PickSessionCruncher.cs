@@ -153,20 +153,20 @@ namespace Yummy.Picking.Crunch
 
         private async Task loadLists()
         {
-            var  l =  blockQuery.GetAllAsync();
-            var tg= growerQuery.GetAllAsync();
-            var tc =  cultivarQuery.GetAllAsync();
-            var te =  employeeQuery.GetAllAsync();
-            var tcon=  contractorQuery.GetAllAsync();
+            var  blocksTask =  blockQuery.GetAllAsync();
+            var growersTask= growerQuery.GetAllAsync();
+            var cultivarsTask =  cultivarQuery.GetAllAsync();
+            var employeesTask =  employeeQuery.GetAllAsync();
+            var contractorsTask=  contractorQuery.GetAllAsync();
 
             
             // All five queries are started before any is awaited so they run concurrently;
             // awaiting each at its call would load them one after another.
-            blocks = await l;
-            growers = await tg;
-            cultivars = await tc;
-            employees = await te;
-            contractors = await tcon;
+            blocks = await blocksTask;
+            growers = await growersTask;
+            cultivars = await cultivarsTask;
+            employees = await employeesTask;
+            contractors = await contractorsTask;
         }
     }
 
