@@ -86,14 +86,14 @@ public class CachedOrganisationQuery:IOrganisationInfoQuery, IOrganisationQuery
     public static IEnumerable<OrganisationInfo> GetSampleData()
     {
         var apiroot = "https://api.farmplatform.example/";
-        var sr = new OrganisationInfo("HO", "hillside","HILL","Hillside Orchards", 0, 1, new Types.SemVersion(1,3,0), new Types.SemVersion(1,0,0), new Types.SemVersion(1,0,0), apiroot, 1, FeatureSet.FromFeatures("Agronomy,Payroll,PayrollPaymentSummaries,PayrollCostBreakdown"));
-        var ma = new OrganisationInfo("GV", "greenvale", "GRNV", "Greenvale Produce", 3, 1, new Types.SemVersion(1,3,0), new Types.SemVersion(1,0,0), new Types.SemVersion(1,0,0), apiroot, 1, FeatureSet.FromFeatures("Payroll") );
-        var zmy = new OrganisationInfo("RB", "riverbend", "RIVB", "Riverbend", 2, 1, new Types.SemVersion(1,3,0), new Types.SemVersion(1,0,0), new Types.SemVersion(1,0,0), apiroot, 7, FeatureSet.FromFeatures("Agronomy,Payroll,PayrollPaymentSummaries,PayrollCostBreakdown"));
+        var hillside = new OrganisationInfo("HO", "hillside","HILL","Hillside Orchards", 0, 1, new Types.SemVersion(1,3,0), new Types.SemVersion(1,0,0), new Types.SemVersion(1,0,0), apiroot, 1, FeatureSet.FromFeatures("Agronomy,Payroll,PayrollPaymentSummaries,PayrollCostBreakdown"));
+        var greenvale = new OrganisationInfo("GV", "greenvale", "GRNV", "Greenvale Produce", 3, 1, new Types.SemVersion(1,3,0), new Types.SemVersion(1,0,0), new Types.SemVersion(1,0,0), apiroot, 1, FeatureSet.FromFeatures("Payroll") );
+        var riverbend = new OrganisationInfo("RB", "riverbend", "RIVB", "Riverbend", 2, 1, new Types.SemVersion(1,3,0), new Types.SemVersion(1,0,0), new Types.SemVersion(1,0,0), apiroot, 7, FeatureSet.FromFeatures("Agronomy,Payroll,PayrollPaymentSummaries,PayrollCostBreakdown"));
         
-        var yy = new OrganisationInfo("YF", "yummyfarm", "YUMM", "Yummy Farm", 1, 1, new Types.SemVersion(1,3,0), new Types.SemVersion(1,0,0), new Types.SemVersion(1,0,0), apiroot, 1, FeatureSet.FromFeatures("Agronomy,Payroll,PayrollPaymentSummaries,PayrollCostBreakdown"));
-        var bry = new OrganisationInfo("BYM", "berryyummy", "BYM", "Berry Yummy", 1, 1, new Types.SemVersion(1,3,0), new Types.SemVersion(1,0,0), new Types.SemVersion(1,0,0), apiroot, 1, FeatureSet.FromFeatures("Payroll,PayrollPaymentSummaries,PayrollCostBreakdown"));
-        var dc = new OrganisationInfo("SDC", "strawberrydc", "STDC", "Strawberry DC", 1, 1, new Types.SemVersion(1,3,0), new Types.SemVersion(1,0,0), new Types.SemVersion(1,0,0), apiroot, 1, FeatureSet.FromFeatures("Payroll,PayrollPaymentSummaries,PayrollCostBreakdown"));
+        var yummyFarm = new OrganisationInfo("YF", "yummyfarm", "YUMM", "Yummy Farm", 1, 1, new Types.SemVersion(1,3,0), new Types.SemVersion(1,0,0), new Types.SemVersion(1,0,0), apiroot, 1, FeatureSet.FromFeatures("Agronomy,Payroll,PayrollPaymentSummaries,PayrollCostBreakdown"));
+        var berryYummy = new OrganisationInfo("BYM", "berryyummy", "BYM", "Berry Yummy", 1, 1, new Types.SemVersion(1,3,0), new Types.SemVersion(1,0,0), new Types.SemVersion(1,0,0), apiroot, 1, FeatureSet.FromFeatures("Payroll,PayrollPaymentSummaries,PayrollCostBreakdown"));
+        var strawberryDc = new OrganisationInfo("SDC", "strawberrydc", "STDC", "Strawberry DC", 1, 1, new Types.SemVersion(1,3,0), new Types.SemVersion(1,0,0), new Types.SemVersion(1,0,0), apiroot, 1, FeatureSet.FromFeatures("Payroll,PayrollPaymentSummaries,PayrollCostBreakdown"));
         
-        return new List<OrganisationInfo>(new OrganisationInfo[]{sr,ma,zmy,yy, bry, dc});
+        return new List<OrganisationInfo>(new OrganisationInfo[]{hillside,greenvale,riverbend,yummyFarm, berryYummy, strawberryDc});
     }
 }
