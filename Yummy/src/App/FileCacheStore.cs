@@ -15,11 +15,11 @@ namespace Yummy.App
     public class FileCacheStore : ICacheStore
     {
         string folder;
-        IYummySerializer sz;
-        public FileCacheStore(string folder, IYummySerializer sz)
+        IYummySerializer serializer;
+        public FileCacheStore(string folder, IYummySerializer serializer)
         {
             this.folder = folder;
-            this.sz = sz;
+            this.serializer = serializer;
         }
 
         void ensurePath()
@@ -30,7 +30,7 @@ namespace Yummy.App
         }
         string getFileName(string key)
         {
-            return Path.Combine(folder, key + "." + getFileExt(sz.SerializationMethod));
+            return Path.Combine(folder, key + "." + getFileExt(serializer.SerializationMethod));
         }
 
         static string getFileExt(SerializationMethod method)
@@ -94,9 +94,9 @@ namespace Yummy.App
             using var ms = new MemoryStream();
 
             await file.CopyToAsync(ms);
-            var ba = ms.ToArray();
+            var bytes = ms.ToArray();
 
-            return sz.Deserialize<T>(ba);
+            return serializer.Deserialize<T>(bytes);
         }
 
         public async Task<IEnumerable<T>> GetManyAsync<T>(string key)
@@ -115,7 +115,7 @@ namespace Yummy.App
 
             var cts = new CancellationTokenSource();
             // Reads with the serializer's own method, so this pairs with SetManyAsync.
-            await Serialisation.Utils.ProcessFile<T>(fname, sz.SerializationMethod, batchHandler, cts.Token);
+            await Serialisation.Utils.ProcessFile<T>(fname, serializer.SerializationMethod, batchHandler, cts.Token);
 
             return list;
         }
@@ -129,7 +129,7 @@ namespace Yummy.App
             // than appending.
             using (var stream = new FileStream(fname, FileMode.Create, FileAccess.Write, FileShare.None))
             {
-                var data = sz.Serialize(value);
+                var data = serializer.Serialize(value);
                 await stream.WriteAsync(data, 0, data.Length);
             }
         }
@@ -147,7 +147,7 @@ namespace Yummy.App
                 {
                     foreach (var item in list)
                     {
-                        sz.Serialize(mstream, item);
+                        serializer.Serialize(mstream, item);
                     }
 
                     // Rewind the buffer, otherwise CopyToAsync starts at the end and writes
