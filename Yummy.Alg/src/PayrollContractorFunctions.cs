@@ -27,16 +27,16 @@ public static partial class PayrollContractorFunctions
             throw new ArgumentNullException("array");
         }
 
-        bool flag = false;
-        int num = 0;
-        while (!flag && num < array.Length)
+        bool found = false;
+        int index = 0;
+        while (!found && index < array.Length)
         {
-            T val = array[num];
-            flag = LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<T>(x, val);
-            num++;
+            T element = array[index];
+            found = LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<T>(x, element);
+            index++;
         }
 
-        return flag;
+        return found;
     }
 
     /// <summary>
