@@ -23,7 +23,7 @@ namespace Yummy.Alg
         {
             // A null array throws ArgumentNullException instead of returning false. An empty array
             // falls straight through to return false.
-            if (object.ReferenceEquals(array, (object)null))
+            if (object.ReferenceEquals(array, null))
             {
                 throw new ArgumentNullException("array");
             }
