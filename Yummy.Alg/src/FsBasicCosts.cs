@@ -63,48 +63,41 @@ public static partial class FsBasicCosts
             throw new ArgumentNullException("array");
         }
 
-        decimal num;
-        decimal num2 = 0m;
+        decimal grandTotal = 0m;
         for (int i = 0; i < costs.Length; i++)
         {
-            num2 += costs[i].Total;
+            grandTotal += costs[i].Total;
         }
 
-        num = num2;
         // Returns an empty array rather than dividing by zero. This happens when the input is
         // empty or the totals cancel out.
-        if (num == 0)
+        if (grandTotal == 0)
         {
             return Array.Empty<BasicCostGroup>();
         }
 
-        BasicCostGroup[] array = costs;
-        BasicCostGroup[] array2 = new BasicCostGroup[array.Length];
-        for (int i = 0; i < array2.Length; i++)
+        BasicCostGroup[] spreadGroups = new BasicCostGroup[costs.Length];
+        for (int i = 0; i < spreadGroups.Length; i++)
         {
-            BasicCostGroup[] array3 = array2;
-            int num3 = i;
-            BasicCostGroup basicCostGroup = array[i];
+            BasicCostGroup basicCostGroup = costs[i];
             string label = basicCostGroup.Label;
-            BasicCost[] costs2 = basicCostGroup.Costs;
-            BasicCost[] array4 = new BasicCost[costs2.Length];
-            int num5 = 0;
-            while (num5 < array4.Length)
+            BasicCost[] groupCosts = basicCostGroup.Costs;
+            BasicCost[] spreadCosts = new BasicCost[groupCosts.Length];
+            int j = 0;
+            while (j < spreadCosts.Length)
             {
-                BasicCost[] array5 = array4;
-                int num4 = num5;
-                BasicCost basicCost = costs2[num5];
+                BasicCost basicCost = groupCosts[j];
                 // Multiplying before dividing keeps decimal precision. For example, 200 * 15 / 100
                 // gives exactly 30, while (15 / 100) * 200 would round the intermediate value
                 // first. The product can overflow decimal for very large values.
-                array5[num4] = new BasicCost(basicCost.Label, basicCost.CostTypeId, basicCost.LocationId, basicCost.DivisionCode, total * basicCost.Cost / num);
-                num5++;
+                spreadCosts[j] = new BasicCost(basicCost.Label, basicCost.CostTypeId, basicCost.LocationId, basicCost.DivisionCode, total * basicCost.Cost / grandTotal);
+                j++;
             }
 
-            array3[num3] = new BasicCostGroup(label, array4);
+            spreadGroups[i] = new BasicCostGroup(label, spreadCosts);
         }
 
-        return array2;
+        return spreadGroups;
     }
 
     /// <summary>
