@@ -184,11 +184,9 @@ public static partial class FsBasicCosts
                         return num;
                     }
 
-                    int num2 = locationId;
-                    int num3 = obj.locationId;
+                    int otherLocationId = obj.locationId;
                     // Yields -1, 0 or 1 without subtracting, so extreme ids cannot overflow.
-                    int num4 = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
-                    return num4;
+                    return ((locationId > otherLocationId) ? 1 : 0) - ((locationId < otherLocationId) ? 1 : 0);
                 }
 
                 // Any value sorts after null.
@@ -228,10 +226,8 @@ public static partial class FsBasicCosts
                         return num;
                     }
 
-                    int num2 = locationId;
-                    int num3 = divLocCombo.locationId;
-                    int num4 = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
-                    return num4;
+                    int otherLocationId = divLocCombo.locationId;
+                    return ((locationId > otherLocationId) ? 1 : 0) - ((locationId < otherLocationId) ? 1 : 0);
                 }
 
                 return 1;
