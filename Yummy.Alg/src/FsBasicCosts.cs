@@ -213,7 +213,7 @@ public static partial class FsBasicCosts
             DivLocCombo divLocCombo = (DivLocCombo)obj;
             if (this != null)
             {
-                if ((DivLocCombo)obj != null)
+                if (divLocCombo != null)
                 {
                     int num = string.CompareOrdinal(divisionCode, divLocCombo.divisionCode);
                     if (num < 0)
@@ -233,7 +233,7 @@ public static partial class FsBasicCosts
                 return 1;
             }
 
-            if ((DivLocCombo)obj != null)
+            if (divLocCombo != null)
             {
                 return -1;
             }
