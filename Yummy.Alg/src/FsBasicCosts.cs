@@ -379,15 +379,12 @@ public static partial class FsBasicCosts
         public override bool Invoke(BasicCost a)
         {
             int locationId = a.LocationId;
-            int num = i;
             // Three-way compare of the location ids; only equality (0) proceeds to the division
             // check.
-            int num2 = ((locationId < num) ? (-1) : 0) + ((locationId > num) ? 1 : 0);
-            if (num2 == 0)
+            int locationOrder = ((locationId < i) ? (-1) : 0) + ((locationId > i) ? 1 : 0);
+            if (locationOrder == 0)
             {
-                string divisionCode = a.DivisionCode;
-                string obj = div;
-                return string.Equals(divisionCode, obj);
+                return string.Equals(a.DivisionCode, div);
             }
 
             return false;
