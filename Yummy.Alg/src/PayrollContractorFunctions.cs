@@ -68,9 +68,9 @@ public static partial class PayrollContractorFunctions
     /// Builds payroll cost lines from combined location costs. The location ids are passed sorted
     /// and without duplicates, e.g. costs at locations 7, 3, 7 give [3, 7].
     /// </summary>
-    internal static FSharpList<PayrollCost> RealFullLocationCostsToBusinessPayrollCosts(FSharpList<LocationCost> gsCmWcLCs)
+    internal static FSharpList<PayrollCost> RealFullLocationCostsToBusinessPayrollCosts(FSharpList<LocationCost> combinedCosts)
     {
-        return FsPayrollCosts.MapToPayrollCosts(gsCmWcLCs, ListModule.ToArray(ListModule.Sort(ListModule.Distinct(ListModule.Map((FSharpFunc<LocationCost, int>)PayrollContractorFunctions.LocationIdOfCost.Instance, gsCmWcLCs)))));
+        return FsPayrollCosts.MapToPayrollCosts(combinedCosts, ListModule.ToArray(ListModule.Sort(ListModule.Distinct(ListModule.Map((FSharpFunc<LocationCost, int>)PayrollContractorFunctions.LocationIdOfCost.Instance, combinedCosts)))));
     }
     /// <summary>
     /// The contractor's bill for the week, worked out from the weekly costs as
@@ -114,8 +114,8 @@ public static partial class PayrollContractorFunctions
         // GroupBy keeps keys in order of first appearance. Tuple keys compare by value, so the
         // same expense at the same location merges across contractors.
         FSharpList<Tuple<Tuple<string, int>, FSharpList<LocationCost>>> tuplesOfExpenseAndLocAndCosts = ListModule.GroupBy(funResultOfKeys, acc);
-        FSharpList<LocationCost> gsCmWcLCs = ListModule.Map((FSharpFunc<Tuple<Tuple<string, int>, FSharpList<LocationCost>>, LocationCost>)PayrollContractorFunctions.CombineGroupedCosts.Instance, tuplesOfExpenseAndLocAndCosts);
-        return RealFullLocationCostsToBusinessPayrollCosts(gsCmWcLCs);
+        FSharpList<LocationCost> combinedCosts = ListModule.Map((FSharpFunc<Tuple<Tuple<string, int>, FSharpList<LocationCost>>, LocationCost>)PayrollContractorFunctions.CombineGroupedCosts.Instance, tuplesOfExpenseAndLocAndCosts);
+        return RealFullLocationCostsToBusinessPayrollCosts(combinedCosts);
     }
 
     [Serializable]
