@@ -121,17 +121,17 @@ public static partial class PayrollContractorFunctions
     [Serializable]
     internal sealed partial class IsInClosure<T> : FSharpFunc<T[], bool>
     {
-        public T x0;
+        public T value;
 
         [DebuggerNonUserCode]
-        internal IsInClosure(T x0)
+        internal IsInClosure(T value)
         {
-            this.x0 = x0;
+            this.value = value;
         }
 
         public override bool Invoke(T[] array)
         {
-            return ArrayContains(x0, array);
+            return ArrayContains(value, array);
         }
     }
 
