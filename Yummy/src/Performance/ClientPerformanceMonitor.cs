@@ -45,16 +45,16 @@ public static class ClientPerformanceMonitor {
         double payable = 0.0D;
         if (!sessions.Any()) {
             foreach (var record in pickRecords) {
-                Block? g = blocks.FirstOrDefault(a => a.BlockId == record.BlockId);
+                Block? block = blocks.FirstOrDefault(a => a.BlockId == record.BlockId);
                 BlockRow? r = record.RowId.HasValue ? rows.FirstOrDefault(a => a.RowId == record.RowId)! : null;
                 BlockCell? c = record.CellId.HasValue ? cells.FirstOrDefault(a => a.CellId == record.CellId) : null;
                 // A row or cell id that is set but not found fails the whole run instead of
                 // falling back to the block alone.
-                if (g == null || (record.RowId.HasValue && r == null) || (record.CellId.HasValue && c == null)) {
+                if (block == null || (record.RowId.HasValue && r == null) || (record.CellId.HasValue && c == null)) {
                     return ResultMessage<int>.Fail("Can't locate the block combo");
                 }
-                int locId = g!.LocationId;
-                string div = Division.GetDivisionCode(cultivars, g!, r, c);
+                int locId = block!.LocationId;
+                string div = Division.GetDivisionCode(cultivars, block!, r, c);
                 // GENERAL is treated like no division, since it cannot pick a division-specific
                 // activity or rate.
                 if (string.IsNullOrWhiteSpace(div) || div == "GENERAL") {
