@@ -86,7 +86,7 @@ public class YummyWebApiClient
     /// Retries a GET once after asking the token service for a fresh token; if none comes back, the
     /// first response is kept so the caller still sees the original failure.
     /// </summary>
-    private static async Task<HttpResponseMessage?> PlanB(HttpResponseMessage planA, HttpClient client, string path, UserTokenService tokenService)
+    private static async Task<HttpResponseMessage?> RetryWithFreshTokenAsync(HttpResponseMessage firstResponse, HttpClient client, string path, UserTokenService tokenService)
     {
         await tokenService.RequestTokenAsync();
         HttpResponseMessage? response;
@@ -101,7 +101,7 @@ public class YummyWebApiClient
         }
         else
         {
-            response = planA;
+            response = firstResponse;
         }
         return response;
     }
@@ -132,7 +132,7 @@ public class YummyWebApiClient
         // refresh and retry.
         if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized || (token==null && response.StatusCode == System.Net.HttpStatusCode.BadRequest))
         {
-            var r=await PlanB(response, client, path, tokenService);
+            var r=await RetryWithFreshTokenAsync(response, client, path, tokenService);
             if (r != null)
                 response = r;
         }
