@@ -130,9 +130,9 @@ namespace GalviVan.Sync
             {
                 // Pull the entire collection. To get the most complete picture, 
                 // we'll just ask for the complete timeframe we keep on storage.
-                var apulled = this.query.PullSinceAsync(DateTimeOffset.Now.Add(-this.keepWindow));
-                await Task.WhenAll(apulled);
-                var pulled = await apulled;
+                var pullTask = this.query.PullSinceAsync(DateTimeOffset.Now.Add(-this.keepWindow));
+                await Task.WhenAll(pullTask);
+                var pulled = await pullTask;
 
                 if (!pulled.Success)
                 {
@@ -298,9 +298,9 @@ namespace GalviVan.Sync
         {
             // A status check is not allowed to overwrite Syncing while a pull is running.
             if (this.syncroStatus == SyncerStatus.Syncing) return;
-            var newSuncStatus = await SyncUtil.WotsMyStatus(this, this.webapi);
-            if (this.syncroStatus == newSuncStatus) return;
-            this.UpdateSyncStatus(newSuncStatus);
+            var newSyncStatus = await SyncUtil.WotsMyStatus(this, this.webapi);
+            if (this.syncroStatus == newSyncStatus) return;
+            this.UpdateSyncStatus(newSyncStatus);
         }
     }
 }
