@@ -27,8 +27,8 @@ namespace GalviVan.Work
         public async Task<IEnumerable<int>> GetWorkersWhoClockedOnAsAsync(DateTime date, int activityId)
         {
             // Only the date part goes in the URL, so the time of day never affects the query.
-            var dateSring = date.ToString("yyyy-MM-dd");
-            return await webapi.GetAsync<IEnumerable<int>>($"{path}/workersclocked/{dateSring}/{activityId}");
+            var dateString = date.ToString("yyyy-MM-dd");
+            return await webapi.GetAsync<IEnumerable<int>>($"{path}/workersclocked/{dateString}/{activityId}");
         }
 
         public async Task<IEnumerable<PieceworkBatch>> GetCustomPiecemealBatchesForWeekAsync(DateTime date)
