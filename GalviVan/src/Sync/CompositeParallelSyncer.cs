@@ -68,26 +68,26 @@ namespace GalviVan.Sync
         }
         public async Task<ResultMessage> HardReset()
         {
-            var rms = await Task.WhenAll(syncers.Select(a => a.HardReset()).ToArray());
-            var fail = rms.FirstOrDefault(a => !a.Success);
+            var results = await Task.WhenAll(syncers.Select(a => a.HardReset()).ToArray());
+            var fail = results.FirstOrDefault(a => !a.Success);
             // The first failure in child order is returned; otherwise the first child's success
             // stands for all.
             if(fail != null) return fail;
-            return rms.First();
+            return results.First();
         }
         public async Task<ResultMessage> PullAll()
         {
-            var rms = await Task.WhenAll(syncers.Select(a => a.PullAll()).ToArray());
-            var fail = rms.FirstOrDefault(a => !a.Success);
+            var results = await Task.WhenAll(syncers.Select(a => a.PullAll()).ToArray());
+            var fail = results.FirstOrDefault(a => !a.Success);
             if(fail != null) return fail;
-            return rms.First();
+            return results.First();
         }
         public async Task<ResultMessage> PullChanges()
         {
-            var rms = await Task.WhenAll(syncers.Select(a => a.PullChanges()).ToArray());
-            var fail = rms.FirstOrDefault(a => !a.Success);
+            var results = await Task.WhenAll(syncers.Select(a => a.PullChanges()).ToArray());
+            var fail = results.FirstOrDefault(a => !a.Success);
             if(fail != null) return fail;
-            return rms.First();
+            return results.First();
         }
 
         #endregion ISyncSlave Members
