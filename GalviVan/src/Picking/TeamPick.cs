@@ -72,10 +72,10 @@ namespace GalviVan.Picking
 			TeamTagScannedEvent ev = message.TBody;
 			var teambins = ev.Trays;
 			// ToPure takes the whole event, so each tray can draw on event-level data.
-			var pureStuff = teambins.Select((a) => a.ToPure(ev)).ToArray();
+			var teamPicks = teambins.Select((a) => a.ToPure(ev)).ToArray();
 			// Persisted first, then memory, so memory only gains picks that were stored.
-			await datastore.MergeAsync(pureStuff);
-			memstore.Merge(pureStuff);
+			await datastore.MergeAsync(teamPicks);
+			memstore.Merge(teamPicks);
 		}
 	}
 }
