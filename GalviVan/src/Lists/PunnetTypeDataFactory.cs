@@ -40,12 +40,12 @@ namespace GalviVan.Lists
         /// </summary>
         public (PunnetTypeLocalQuery LocalQ, ISyncSlave SyncS) Create()
         {
-            var pal = new PunnetTypeDataStore(dbPath, logger);
-            var pam = new PunnetTypeMemoryStore();
-            var paw = new PunnetTypeWebQuery(apiClient);
-            localQuery = new PunnetTypeLocalQuery(pal, pam, paw);
-            var pas = new PunnetTypeSyncSlave(pal, pam, apiClient, paw, logger, maxTimeOffline, refreshPeriod, thingTitle);
-            return ( localQuery, pas );
+            var dataStore = new PunnetTypeDataStore(dbPath, logger);
+            var memoryStore = new PunnetTypeMemoryStore();
+            var webQuery = new PunnetTypeWebQuery(apiClient);
+            localQuery = new PunnetTypeLocalQuery(dataStore, memoryStore, webQuery);
+            var syncSlave = new PunnetTypeSyncSlave(dataStore, memoryStore, apiClient, webQuery, logger, maxTimeOffline, refreshPeriod, thingTitle);
+            return ( localQuery, syncSlave );
         }
 
         /// <summary>
