@@ -107,31 +107,31 @@ namespace GalviVan.App
                 } catch(HttpRequestException httpEx)
                 {
                     ApiStatus = ApiStatusCode.NetworkError;
-                    var did = "Network error. " + httpEx.Message;
-                    if(httpEx.InnerException != null) did += "; " + httpEx.InnerException.Message;
-                    logger.Log(did, Category.Exception, Priority.High);
+                    var errorMessage = "Network error. " + httpEx.Message;
+                    if(httpEx.InnerException != null) errorMessage += "; " + httpEx.InnerException.Message;
+                    logger.Log(errorMessage, Category.Exception, Priority.High);
                     logger.Debug(httpEx.ToString());
                     var u = request.RequestUri.AbsoluteUri;                    
                     logger.Log(u, Category.Debug, Priority.High);
-                    return ResultMessage.Fail(did);
+                    return ResultMessage.Fail(errorMessage);
                 }
                 catch(TaskCanceledException tcanceledEx)
                 {
                     ApiStatus = ApiStatusCode.Timeout;
-                    var did = "Authorisation request has timed out. " + tcanceledEx.Message;                 
-                    logger.Log(did, Category.Exception, Priority.High);                 
+                    var errorMessage = "Authorisation request has timed out. " + tcanceledEx.Message;                 
+                    logger.Log(errorMessage, Category.Exception, Priority.High);                 
                     var u = request.RequestUri.AbsoluteUri;
                     logger.Log(u, Category.Debug, Priority.High);
-                    return ResultMessage.Fail(did);
+                    return ResultMessage.Fail(errorMessage);
                 }
                 catch(Exception ex)
                 {
                     ApiStatus = ApiStatusCode.Unknown;
-                    var did = "Unknown error, here is what happened: " + ex.Message;                 
-                    logger.Log(did, Category.Exception, Priority.High);
+                    var errorMessage = "Unknown error, here is what happened: " + ex.Message;                 
+                    logger.Log(errorMessage, Category.Exception, Priority.High);
                     var u = request.RequestUri.AbsoluteUri;
                     logger.Log(u, Category.Debug, Priority.High);
-                    return ResultMessage.Fail(did);
+                    return ResultMessage.Fail(errorMessage);
                 }
                                 
                 if (response.IsSuccessStatusCode)
