@@ -203,18 +203,18 @@ namespace GalviVan.Sync
                     UpdateSyncStatus(status, result.Message);
                     return ResultMessage.Fail(result.Message);
                 }
-                var dd = result.Result;
+                var trackingStatus = result.Result;
 
                 // If the last sync is older than the server's change retention, changes may have
                 // been purged, so a full pull is needed. E.g. 3 days offline with 2 days
                 // retention.
-                if (syncTime != null && (serverTime - syncTime.Value) > dd.RetentionTime)
+                if (syncTime != null && (serverTime - syncTime.Value) > trackingStatus.RetentionTime)
                 {
                     return await PullAll();
                 }
 
                 // Equal versions mean nothing changed on the server since the last sync.
-                if (syncVer.Value == dd.SyncVersion)
+                if (syncVer.Value == trackingStatus.SyncVersion)
                 {
                     UpdateSyncStatus(SyncerStatus.Connected, string.Empty);
                     return ResultMessage.EmptySuccess;
