@@ -110,15 +110,15 @@ namespace GalviVan.Packing
             await initMemstore();
             var cmd = message.TBody;
             // This path has no null check, unlike the fixed and removed-from-sale handlers.
-            var p1 = await dstore.Get(cmd.PalletGuid);
-            p1.Apply(message);
-            await dstore.UpdateAsync(p1);
+            var storedPallet = await dstore.Get(cmd.PalletGuid);
+            storedPallet.Apply(message);
+            await dstore.UpdateAsync(storedPallet);
 
-            var p2 = memstore.Get(cmd.PalletGuid);
+            var cachedPallet = memstore.Get(cmd.PalletGuid);
             // The cached object is updated on its own, because it may be a separate instance from
             // the stored one.
-            if(p2 != null)
-                p2.Apply(message);
+            if(cachedPallet != null)
+                cachedPallet.Apply(message);
             
         }
 
@@ -133,9 +133,9 @@ namespace GalviVan.Packing
             p.Apply(message);
             await dstore.UpdateAsync(p);
 
-            var p2 = memstore.Get(cmd.PalletGuid);
-            if (p2 != null)
-                p2.Apply(message);
+            var cachedPallet = memstore.Get(cmd.PalletGuid);
+            if (cachedPallet != null)
+                cachedPallet.Apply(message);
         }
 
         public async Task ConsumeAsync(Yummy.Types.IEnvelope<PalletRemovedFromSaleEvent> message)
@@ -149,9 +149,9 @@ namespace GalviVan.Packing
             p.Apply(message);
             await dstore.UpdateAsync(p);
 
-            var p2 = memstore.Get(cmd.PalletGuid);
-            if (p2 != null)
-                p2.Apply(message);
+            var cachedPallet = memstore.Get(cmd.PalletGuid);
+            if (cachedPallet != null)
+                cachedPallet.Apply(message);
         }
 
         public async Task ConsumeAsync(Yummy.Types.IEnvelope<SaleDeletedEvent> message)
