@@ -118,18 +118,18 @@ namespace GalviVan.DataStore
 				    {
 						try
 						{
-							foreach (var conT in things)
+							foreach (var grower in things)
 							{
 								await db.Database.ExecuteSqlRawAsync(
 									@"
                                     Insert into [ContractGrower](Id,Abbreviation,Name,IsActive,OrgCode)
                                     Values({0},{1},{2},{3},{4})
                                ",
-									conT.Id,
-									conT.Abbreviation,
-									conT.Name,
-									conT.IsActive,
-									conT.OrgCode
+									grower.Id,
+									grower.Abbreviation,
+									grower.Name,
+									grower.IsActive,
+									grower.OrgCode
 									);
 							};
 							transaction.Commit();
