@@ -25,8 +25,7 @@ public class AppSettingsWebQuery : IAppSettingsQuery
     public async Task<ResultMessage<Dictionary<string, string>>> GetSettings(DateTime asOf, params ApplicationDomain[] domains)
     {
         var domainList = string.Join(',', domains.Select(a => (int)a).ToArray());
-        var res = await webapi.GetExpectResultMessageAsync<Dictionary<string, string>>($"{path}/settings/{asOf.Date:s}/{domainList}");
-        return res; 
+        return await webapi.GetExpectResultMessageAsync<Dictionary<string, string>>($"{path}/settings/{asOf.Date:s}/{domainList}");
     }
 
     public async Task<ResultMessage<GlobalAppSettings>> GetGlobalAppSettings()

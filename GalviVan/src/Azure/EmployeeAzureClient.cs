@@ -93,8 +93,7 @@ namespace GalviVan.Azure
             try
             {
                 var blobName = employeeId.ToString() + ImageSizeUtils.ImageSizePostfix[size];
-                var result = await UploadBlobFromFileAsync(blobName, pathToImage);
-                return result;
+                return await UploadBlobFromFileAsync(blobName, pathToImage);
             }
             catch (Exception e)
             {
@@ -107,8 +106,7 @@ namespace GalviVan.Azure
             try
             {
                 var blobName = employeeId.ToString() + ImageSizeUtils.ImageSizePostfix[size];
-                var result = await UploadBlobAsync(blobName, image);
-                return result;
+                return await UploadBlobAsync(blobName, image);
             }
             catch (Exception e)
             {
@@ -123,8 +121,7 @@ namespace GalviVan.Azure
                 // No existence check is made here, so a missing blob surfaces as whatever
                 // DownloadBlobAsync reports.
                 var blobName = $"{employeeId}{ImageSizeUtils.ImageSizePostfix[size]}";
-                var result = await DownloadBlobAsync(blobName);
-                return result;
+                return await DownloadBlobAsync(blobName);
             }
             catch (Exception e)
             {

@@ -174,8 +174,7 @@ namespace GalviVan.DataStore
             {
                 using (ClientDataStoreContext db = new ClientDataStoreContext(fullPath))
                 {
-                    var things = await db.EmployeeHourlyPayRate.AsNoTracking().ToArrayAsync();
-                    return things;
+                    return await db.EmployeeHourlyPayRate.AsNoTracking().ToArrayAsync();
                 }
             }
         }

@@ -67,8 +67,7 @@ where PK : IEquatable<PK>
             var existingThing = group.FirstOrDefault(a => keySelector(a).Equals(key));
             if (existingThing is not null)
             {
-                var result = group.Remove(existingThing);
-                return result;
+                return group.Remove(existingThing);
             }
         }
 

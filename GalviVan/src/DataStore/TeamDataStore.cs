@@ -367,8 +367,7 @@ namespace GalviVan.DataStore
                     // MinAsync on an empty table throws, so the empty case is checked first and
                     // returns null.
                     if (await db.TeamMember.AsNoTracking().AnyAsync() == false) return null;
-                    var earliest = await db.TeamMember.AsNoTracking().MinAsync(a => a.Date);
-                    return earliest;
+                    return await db.TeamMember.AsNoTracking().MinAsync(a => a.Date);
                 }
             }
         }

@@ -29,8 +29,7 @@ namespace GalviVan.Employees
         /// </summary>
         public async Task<DongaOccupancyRecord> GetDongaOccupancyRecordAsync(int employeeId)
         {
-            var response = await webApi.GetAsync<DongaOccupancyRecord>($"{path}/employee/{employeeId}", timeoutSeconds: 30);
-            return response;
+            return await webApi.GetAsync<DongaOccupancyRecord>($"{path}/employee/{employeeId}", timeoutSeconds: 30);
         }
 
         /// <summary>
@@ -39,32 +38,27 @@ namespace GalviVan.Employees
         /// </summary>
         public async Task<List<DongaOccupancyRecord>> GetDongaOccupancyRecordsAsync(int dongaId)
         {
-            var response = await webApi.GetAsync<List<DongaOccupancyRecord>>($"{path}/dwellers/records/{dongaId}", timeoutSeconds: 30);
-            return response;
+            return await webApi.GetAsync<List<DongaOccupancyRecord>>($"{path}/dwellers/records/{dongaId}", timeoutSeconds: 30);
         }
 
         public async Task<List<DongaOccupancyRecord>> GetDongasOccupancyOverviewAsync()
         {
-            var response = await webApi.GetAsync<List<DongaOccupancyRecord>>($"{path}/dwellers/overview", timeoutSeconds: 30);
-            return response;
+            return await webApi.GetAsync<List<DongaOccupancyRecord>>($"{path}/dwellers/overview", timeoutSeconds: 30);
         }
 
         public async Task<List<Donga>> GetDongasAsync()
         {
-            var response = await webApi.GetAsync<List<Donga>>($"{path}/", timeoutSeconds: 30);
-            return response;
+            return await webApi.GetAsync<List<Donga>>($"{path}/", timeoutSeconds: 30);
         }
 
         public async Task<List<EmployeeSummary>> GetDongaOccupants(int dongaId)
         {
-            var response = await webApi.GetAsync<List<EmployeeSummary>>($"{path}/dwellers/{dongaId}", timeoutSeconds: 30);
-            return response;
+            return await webApi.GetAsync<List<EmployeeSummary>>($"{path}/dwellers/{dongaId}", timeoutSeconds: 30);
         }
 
         public async Task<List<DongaOccupancyRecord>> GetPreviousOccupancyRecordsAsync(int employeeId)
         {
-            var response = await webApi.GetAsync<List<DongaOccupancyRecord>>($"{path}/employee/previous/{employeeId}", timeoutSeconds: 30);
-            return response;
+            return await webApi.GetAsync<List<DongaOccupancyRecord>>($"{path}/employee/previous/{employeeId}", timeoutSeconds: 30);
         }
 
         /// <summary>
@@ -72,13 +66,11 @@ namespace GalviVan.Employees
         /// </summary>
         public async Task<List<RentInfoRecord>> GetCurrentRentInfoAsync()
         {
-            var response = await webApi.GetAsync<List<RentInfoRecord>>($"{path}/employee/rent",  timeoutSeconds: 30);
-            return response;
+            return await webApi.GetAsync<List<RentInfoRecord>>($"{path}/employee/rent",  timeoutSeconds: 30);
         }
         public async Task<List<WeeklyRentReport>> GetWeeklyRentAudit(int employeeId)
         {
-            var response = await webApi.GetAsync<List<WeeklyRentReport>>($"{path}/employee/audit/{employeeId}", timeoutSeconds: 30);
-            return response;
+            return await webApi.GetAsync<List<WeeklyRentReport>>($"{path}/employee/audit/{employeeId}", timeoutSeconds: 30);
         }
 
 

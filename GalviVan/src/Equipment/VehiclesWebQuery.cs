@@ -24,8 +24,7 @@ namespace GalviVan.Equipment
         public async Task<IEnumerable<Vehicle>> GetAllAsync()
         {
             // The timeout is in seconds, as for the event client.
-            var j = await webapi.GetAsync<List<Vehicle>>(path+"/vehicles", 30);
-            return j;
+            return await webapi.GetAsync<List<Vehicle>>(path+"/vehicles", 30);
         }
 
         /// <summary>

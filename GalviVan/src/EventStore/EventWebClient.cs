@@ -30,8 +30,7 @@ namespace GalviVan.EventStore
         /// <param name="secTimeout">Maximum number of seconds to wait before aborting the attempt</param>
         public async Task<ResultMessage> SendAsync(EventRecord record,CancellationToken cancellationToken,int secTimeout)
         {
-            var result = await webapi.PostAsync(eventPath, record,cancellationToken,secTimeout);
-            return result;
+            return await webapi.PostAsync(eventPath, record,cancellationToken,secTimeout);
         }
     }
 }

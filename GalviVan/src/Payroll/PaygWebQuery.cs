@@ -54,15 +54,13 @@ public class PaygWebQuery : IPaygQueries
     {
 
         // Dates go into the route as yyyy-MM-dd; any time of day is dropped by the format.
-        var result = await webapi.GetExpectResultMessageAsync<PaymentSummaryYtd>($"payg/ytd/one/{periodStart:yyyy-MM-dd}/{periodEnd:yyyy-MM-dd}/{employeeId}/{contractorId}");
-        return result;
+        return await webapi.GetExpectResultMessageAsync<PaymentSummaryYtd>($"payg/ytd/one/{periodStart:yyyy-MM-dd}/{periodEnd:yyyy-MM-dd}/{employeeId}/{contractorId}");
     }
 
     public async Task<ResultMessage<List<PaymentSummaryYtd>>> GetYtdForContractorAsync(DateTime periodStart, DateTime periodEnd, int contractorId)
     {
        
-        var result = await webapi.GetExpectResultMessageAsync<List<PaymentSummaryYtd>>($"payg/ytd/{periodStart:yyyy-MM-dd}/{periodEnd:yyyy-MM-dd}/{contractorId}");
-        return result;
+        return await webapi.GetExpectResultMessageAsync<List<PaymentSummaryYtd>>($"payg/ytd/{periodStart:yyyy-MM-dd}/{periodEnd:yyyy-MM-dd}/{contractorId}");
     }
 
 }

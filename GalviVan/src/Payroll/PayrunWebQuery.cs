@@ -104,7 +104,6 @@ public class PayrunWebQuery : IPayrunQuery
     /// </summary>
     public async Task<ResultMessage<bool>> HasSubmittedThisFY(int fyEnding, int contractorId)
     {
-        var result = await webapi.GetExpectResultMessageAsync<bool>($"{payrunPath}/hassubmitted/{fyEnding}/{contractorId}", SerializationMethod.Json);
-        return result;
+        return await webapi.GetExpectResultMessageAsync<bool>($"{payrunPath}/hassubmitted/{fyEnding}/{contractorId}", SerializationMethod.Json);
     }
 }

@@ -25,8 +25,7 @@ namespace GalviVan.Payroll
             // days at both ends.
             var url = $"{payrollpath}/superp/{periodStart.Date.ToString("yyyy-MM-dd")}/{periodEnd.Date.ToString("yyyy-MM-dd")}/{contractorId}";
 
-            var resp = await webApi.GetExpectResultMessageAsync<IEnumerable<EmployeeSuperRecord>>(url, Yummy.Serialisation.SerializationMethod.Json, 30);
-            return resp;
+            return await webApi.GetExpectResultMessageAsync<IEnumerable<EmployeeSuperRecord>>(url, Yummy.Serialisation.SerializationMethod.Json, 30);
         }
 
         public Task<IEnumerable<SuperFund>> GetSuperFunds()

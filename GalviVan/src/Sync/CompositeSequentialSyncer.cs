@@ -77,8 +77,7 @@ namespace GalviVan.Sync
             var lastSyncDates = await Task.WhenAll(syncers.Select(a => a.GetLastSyncTime()).ToArray());
             if (lastSyncDates.All(a => !a.HasValue))
                 return null;
-            var lastSyncDate = lastSyncDates.Where(a => a.HasValue).Min(a => a.Value);
-            return lastSyncDate;
+            return lastSyncDates.Where(a => a.HasValue).Min(a => a.Value);
         }
 
         /// <summary>

@@ -208,8 +208,7 @@ namespace GalviVan.Sync
                         // The result of the full pull is returned as is. The finally block below
                         // still runs ClearOldAsync on this path, and PullAll has already raised
                         // DataChanged and set the status.
-                        var fullSyncRequest = await this.PullAll();
-                        return fullSyncRequest;
+                        return await this.PullAll();
                     }
                     var lastSync = lastSyncOnDevice.Value;
 
@@ -270,8 +269,7 @@ namespace GalviVan.Sync
                     var status = await SyncUtil.WotsMyStatus(this, this.webapi, ex);
                     this.UpdateSyncStatus(status, ex.Message);
                     this.logger.LogError(ex);
-                    ResultMessage result = ResultMessage.Fail($"Failed to sync {typeof(T).FullName}: {ex.Message}");
-                    return result;
+                    return ResultMessage.Fail($"Failed to sync {typeof(T).FullName}: {ex.Message}");
                 }
             }
             finally

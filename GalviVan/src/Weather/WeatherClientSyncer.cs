@@ -71,8 +71,7 @@ public class WeatherClientSyncer : IProperSyncer<WeatherRecord>
     {
         try
         {
-            var result = await webapi.GetAsync<ResultMessage<TimeSpan>>($"{path}/retentiontime");
-            return result;    
+            return await webapi.GetAsync<ResultMessage<TimeSpan>>($"{path}/retentiontime");
         }
         catch (Exception _)
         {
@@ -84,8 +83,7 @@ public class WeatherClientSyncer : IProperSyncer<WeatherRecord>
     {
         try
         {
-            var result = await webapi.GetAsync<ResultMessage<long>>($"{path}/minvalidversion");
-            return result;
+            return await webapi.GetAsync<ResultMessage<long>>($"{path}/minvalidversion");
         }
         catch (Exception _)
         {
@@ -97,8 +95,7 @@ public class WeatherClientSyncer : IProperSyncer<WeatherRecord>
     {
         try
         {
-            var result = await webapi.GetAsync<ResultMessage<ChangeTrackingStatus>>($"{path}/trackingstatus");
-            return result;    
+            return await webapi.GetAsync<ResultMessage<ChangeTrackingStatus>>($"{path}/trackingstatus");
         }
         catch (Exception ex)
         {

@@ -21,8 +21,7 @@ namespace GalviVan.Work
 
         public async Task<ResultMessage<IEnumerable<TagNumber>>> PullAllAsync()
         {
-            var response = await webapi.GetResultMessageAsync<IEnumerable<TagNumber>>(path, SerializationMethod.NewtonsoftJson);
-            return response;
+            return await webapi.GetResultMessageAsync<IEnumerable<TagNumber>>(path, SerializationMethod.NewtonsoftJson);
         }
 
         /// <summary>
@@ -31,8 +30,7 @@ namespace GalviVan.Work
         /// </summary>
         public async Task<ResultMessage<int>> GetAutoIdAsync(int tagNumber, string region)
         {
-            var response = await webapi.GetExpectResultMessageAsync<int>($"{path}/autoid/{tagNumber}/{region}");
-            return response;
+            return await webapi.GetExpectResultMessageAsync<int>($"{path}/autoid/{tagNumber}/{region}");
         }
     }
 }
