@@ -26,28 +26,28 @@ namespace GalviVan.Lists
         {
             // The settings request starts first and is awaited after the contractor request, so
             // the two run at the same time.
-            var asq = settingsQuery.GetFMSSettings();
+            var settingsTask = settingsQuery.GetFMSSettings();
             var c = await webapi.GetAsync<Contractor>($"{path}/{id}",30);
-            var asr = await asq;
+            var settingsResult = await settingsTask;
             // If the settings fail, the contractor comes back without its options set, not as an
             // error.
-            if (asr.Success)
+            if (settingsResult.Success)
             {
                 // Both options are looked up by the contractor's own Id.
-                c.SetOptions(asr.Result.GlobalAppSettings.GetWorkcoverGrossOnly(c.Id), asr.Result.GlobalAppSettings.GetPayrollTaxGrossOnly(c.Id));
+                c.SetOptions(settingsResult.Result.GlobalAppSettings.GetWorkcoverGrossOnly(c.Id), settingsResult.Result.GlobalAppSettings.GetPayrollTaxGrossOnly(c.Id));
             }
             return c;
         }
 
         public async Task<IEnumerable<Contractor>> GetAllAsync()
         {
-            var asq = settingsQuery.GetFMSSettings();
+            var settingsTask = settingsQuery.GetFMSSettings();
             // The trailing slash is part of the path asked for.
             IEnumerable<Contractor> c = await webapi.GetAsync<IEnumerable<Contractor>>($"{path}/",30);
-            var asr = await asq;
-            if (asr.Success)
+            var settingsResult = await settingsTask;
+            if (settingsResult.Success)
             {
-                Contractor.SetOptions(c, asr.Result.GlobalAppSettings);
+                Contractor.SetOptions(c, settingsResult.Result.GlobalAppSettings);
             }
             return c;
         }
@@ -57,35 +57,35 @@ namespace GalviVan.Lists
         /// </summary>
         public async Task<IEnumerable<Contractor>> GetPaidAsync(YummyYear finYearEnd)
         {
-             var asq = settingsQuery.GetFMSSettings();
+             var settingsTask = settingsQuery.GetFMSSettings();
             IEnumerable<Contractor> c =  await webapi.GetAsync<IEnumerable<Contractor>>($"{path}/paidyear/{finYearEnd}",30);
-            var asr = await asq;
-            if (asr.Success)
+            var settingsResult = await settingsTask;
+            if (settingsResult.Success)
             {
-                Contractor.SetOptions(c, asr.Result.GlobalAppSettings);
+                Contractor.SetOptions(c, settingsResult.Result.GlobalAppSettings);
             }
             return c;
         }
         public async Task<IEnumerable<Contractor>> GetPaidAsync(YummyWeek week)
         {
-            var asq = settingsQuery.GetFMSSettings();
+            var settingsTask = settingsQuery.GetFMSSettings();
             // The week is sent as two path segments, year then week number.
             IEnumerable<Contractor> c = await webapi.GetAsync<IEnumerable<Contractor>>($"{path}/paidweek/{week.Year}/{week.Week}",30);
-            var asr = await asq;
-            if (asr.Success)
+            var settingsResult = await settingsTask;
+            if (settingsResult.Success)
             {
-                Contractor.SetOptions(c, asr.Result.GlobalAppSettings);
+                Contractor.SetOptions(c, settingsResult.Result.GlobalAppSettings);
             }
             return c;
         }
         public async Task<IEnumerable<Contractor>> GetWorkingAsync(YummyWeek week)
         {
-            var asq = settingsQuery.GetFMSSettings();
+            var settingsTask = settingsQuery.GetFMSSettings();
             var c = await webapi.GetAsync<IEnumerable<Contractor>>($"{path}/working/{week.Year}/{week.Week}",30);
-            var asr = await asq;
-            if (asr.Success)
+            var settingsResult = await settingsTask;
+            if (settingsResult.Success)
             {
-                Contractor.SetOptions(c, asr.Result.GlobalAppSettings);
+                Contractor.SetOptions(c, settingsResult.Result.GlobalAppSettings);
             }
             return c;
         }
@@ -95,12 +95,12 @@ namespace GalviVan.Lists
         /// </summary>
         public async Task<Contractor> GetPrimaryCompanyAsync()
         {
-            var asq = settingsQuery.GetFMSSettings();
+            var settingsTask = settingsQuery.GetFMSSettings();
             Contractor c = await webapi.GetAsync<Contractor>($"{path}/primary",30);
-            var asr = await asq;
-            if (asr.Success)
+            var settingsResult = await settingsTask;
+            if (settingsResult.Success)
             {
-                c.SetOptions(asr.Result.GlobalAppSettings.GetWorkcoverGrossOnly(c.Id), asr.Result.GlobalAppSettings.GetPayrollTaxGrossOnly(c.Id));
+                c.SetOptions(settingsResult.Result.GlobalAppSettings.GetWorkcoverGrossOnly(c.Id), settingsResult.Result.GlobalAppSettings.GetPayrollTaxGrossOnly(c.Id));
             }
             return c;
         }
