@@ -11,21 +11,21 @@ namespace GalviVan.Agronomy;
 public class FieldCacheQuery : IFieldQuery
 {
     // FieldQuery
-    private readonly IFieldQuery q;
+    private readonly IFieldQuery fieldQuery;
 
     // Caches (will never change once set as read only object)
     private Dictionary<YummySeason, IEnumerable<Field>> seasonFields;
 
 
-    public FieldCacheQuery(IFieldQuery q)
+    public FieldCacheQuery(IFieldQuery fieldQuery)
     {
-        this.q = q;
+        this.fieldQuery = fieldQuery;
         this.seasonFields = new Dictionary<YummySeason, IEnumerable<Field>>();
     }
 
     public Task<IEnumerable<FieldRow>> GetFieldRowsAsync(DateTime asOfDate)
     {
-        return q.GetFieldRowsAsync(asOfDate);
+        return fieldQuery.GetFieldRowsAsync(asOfDate);
     }
 
     public async Task<IEnumerable<Field>> GetFieldsAsync(YummySeason season)
@@ -35,12 +35,12 @@ public class FieldCacheQuery : IFieldQuery
 
     public Task<ResultMessage<IEnumerable<FieldSummary>>> GetFieldSummariesAsync(YummySeason season)
     {
-        return q.GetFieldSummariesAsync(season);
+        return fieldQuery.GetFieldSummariesAsync(season);
     }
 
     private async Task<IEnumerable<Field>> grabFieldsAsync(YummySeason season)
     {
-        if (!seasonFields.ContainsKey(season)) seasonFields[season] = await q.GetFieldsAsync(season);
+        if (!seasonFields.ContainsKey(season)) seasonFields[season] = await fieldQuery.GetFieldsAsync(season);
         return seasonFields[season];
     }
 
