@@ -182,7 +182,7 @@ namespace ZensaRix.Payroll
 		private bool goFaster;
 		public bool GoFaster { get { return goFaster; } set { goFaster = value; OnPropertyChanged(nameof(GoFaster)); } }
 
-		private FlowDocument flow2;
+		private FlowDocument printDocument;
 
 		// ##### paging #####
 		public CommonViews.PeriodViewModel PeriodVM
@@ -243,7 +243,7 @@ namespace ZensaRix.Payroll
 				return;
 
 			SelectedReport = selected;
-			flow2 = null;
+			printDocument = null;
 			raise();
 
 			if (arg is ITalredexEmployerPayslipsReport prep1)
@@ -272,7 +272,7 @@ namespace ZensaRix.Payroll
 					// reset to position zero after writing
 					strm.Position = 0;
 					// The report stream is copied so two separate FlowDocuments can be built. One
-					// is shown in the viewer and flow2 is kept for printing. A WPF FlowDocument
+					// is shown in the viewer and printDocument is kept for printing. A WPF FlowDocument
 					// can only belong to one viewer at a time.
 					var m = new MemoryStream();
 					strm.CopyTo(m);
@@ -283,7 +283,7 @@ namespace ZensaRix.Payroll
 
 
 					FlowDocument flow = XamlReporter.ProduceFlowDocument(strm);
-					flow2 = XamlReporter.ProduceFlowDocument(m);
+					printDocument = XamlReporter.ProduceFlowDocument(m);
 
 					FlowReportViewer = new FlowDocumentScrollViewer();
 					FlowReportViewer.Document = flow;
@@ -304,7 +304,7 @@ namespace ZensaRix.Payroll
 
 					// reset to position zero after writing
 					strm.Position = 0;
-					// Same copy as the employer branch: one document to display, flow2 to print.
+					// Same copy as the employer branch: one document to display, printDocument to print.
 					var m = new MemoryStream();
 					strm.CopyTo(m);
 
@@ -312,7 +312,7 @@ namespace ZensaRix.Payroll
 					m.Seek(0, SeekOrigin.Begin);
 
 					FlowDocument flow = XamlReporter.ProduceFlowDocument(strm);
-					flow2 = XamlReporter.ProduceFlowDocument(m);
+					printDocument = XamlReporter.ProduceFlowDocument(m);
 
 					FlowReportViewer = new FlowDocumentScrollViewer();
 					FlowReportViewer.Document = flow;
@@ -337,16 +337,16 @@ namespace ZensaRix.Payroll
 			var format = (arg as string)?.ToLower();
 			if (format == "wpf")
 			{
-				// flow2 exists only after a report has been previewed successfully, so printing
+				// printDocument exists only after a report has been previewed successfully, so printing
 				// needs a preview first.
-				if (flow2 == null)
+				if (printDocument == null)
 				{
 					Message = "Choose a report first";
 					return;
 				}
 
 				var printer = new RegularPrinter(PrinterKey, appSettings.LocalConfig, appSettings.Logger);
-				_ = await printer.Print(flow2, new Thickness(20), true);
+				_ = await printer.Print(printDocument, new Thickness(20), true);
 				return;
 			}
 			else
@@ -598,10 +598,10 @@ namespace ZensaRix.Payroll
 				await Task.Delay(5000);
 			}
 
-			// Any earlier preview is discarded because it was built from the previous slips. flow2
+			// Any earlier preview is discarded because it was built from the previous slips. printDocument
 			// is reset too.
 			periodVM.IsWorking = false;
-			flow2 = null;
+			printDocument = null;
 			FlowReportViewer = new FlowDocumentScrollViewer();
 			FlowReportViewer.Document = new FlowDocument();
 			RaisePropertyChanged(nameof(FlowReportViewer));
