@@ -9,7 +9,6 @@ namespace ZensaRix.Utils
         private readonly int smtpPort;
         private readonly string smtpUser;
         private readonly string smtpPass;
-        private readonly string smtpxxxx;
 
         public SmtpSettings(
             string host,
