@@ -176,7 +176,7 @@ namespace ZensaRix.Payroll.Stp
             {
                 // The username is read before the post so it is returned on both success and
                 // failure of the send.
-                username = GetUserIdThingy(authResult);
+                username = GetUserName(authResult);
 
                 HttpClient client = new HttpClient();
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authResult.AccessToken);
@@ -289,7 +289,7 @@ namespace ZensaRix.Payroll.Stp
             }
 
             // Get username from identity token
-            var userName = GetUserIdThingy(authResult);
+            var userName = GetUserName(authResult);
 
             return (true, "Successfully signed in", userName);
         }
@@ -303,7 +303,7 @@ namespace ZensaRix.Payroll.Stp
 
                 authResult = await this._clientApp.AcquireTokenSilent(ApiScopes, user).WithB2CAuthority(Authority).WithForceRefresh(false).ExecuteAsync();
 
-                username = GetUserIdThingy(authResult);
+                username = GetUserName(authResult);
             }
             catch (MsalUiRequiredException ex)
             {
@@ -367,7 +367,7 @@ namespace ZensaRix.Payroll.Stp
             return null;
         }
 
-        private static string GetUserIdThingy(AuthenticationResult authResult)
+        private static string GetUserName(AuthenticationResult authResult)
         {
             string userId = null;
             try
@@ -398,7 +398,7 @@ namespace ZensaRix.Payroll.Stp
             {
                 // The returned text includes the raw access token, so whatever displays or logs it
                 // exposes a bearer credential.
-                result += "Name: " + GetUserIdThingy(authResult) + Environment.NewLine;
+                result += "Name: " + GetUserName(authResult) + Environment.NewLine;
                 
                 result += $"Token Expires: {authResult.ExpiresOn.ToLocalTime()}" + Environment.NewLine;
                 result += "Access Token: " + authResult.AccessToken + Environment.NewLine;
