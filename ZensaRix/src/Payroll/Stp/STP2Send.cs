@@ -381,9 +381,8 @@ namespace ZensaRix.Payroll.Stp
 
             // Falls back through the account name, home account id and unique id, and ends in a
             // fixed text, so the result is never null.
-            var userName = userId ?? authResult.Account.Username ??
+            return userId ?? authResult.Account.Username ??
                            authResult.Account.HomeAccountId?.Identifier ?? authResult.UniqueId ?? "Unknown username";
-            return userName;
         }
 
         /// <summary>
