@@ -148,12 +148,12 @@ namespace ZensaRix.Payroll
 
             await Task.Delay(500);
             // open csv file
-            var infoo = new System.Diagnostics.ProcessStartInfo(file);
+            var startInfo = new System.Diagnostics.ProcessStartInfo(file);
             // Shell execute opens the CSV with whatever program the system has registered for it.
-            infoo.UseShellExecute = true;
+            startInfo.UseShellExecute = true;
             try
             {
-                System.Diagnostics.Process.Start(infoo);
+                System.Diagnostics.Process.Start(startInfo);
             }
             catch (Exception) { }
         }
