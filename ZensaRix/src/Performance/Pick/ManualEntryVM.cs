@@ -417,8 +417,8 @@ namespace ZensaRix.Performance.Pick
 			var filtered = this.allblocks.Where(a => a.DivisionCode == division.DivisionCode && a.LocationId == location.Id);
 
 			this.blocks.Clear();
-			var orderded = filtered.OrderBy(f => f.BlockName);
-			foreach (var o in orderded)
+			var ordered = filtered.OrderBy(f => f.BlockName);
+			foreach (var o in ordered)
 			{
 				this.blocks.Add(o);
 			}
