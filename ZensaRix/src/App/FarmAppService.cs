@@ -587,9 +587,9 @@ namespace ZensaRix.App
 
             // ComposeBarcodeScreen always returns a screen, so the barcode screen is added for
             // every user without a permission check.
-            var boardScreenze = ComposeBarcodeScreen(ou);
-            if (boardScreenze != null)
-                scrs.Add(new Screen(350, "barcodes", "Settings", "Barcodes", commonIcon, "setup", boardScreenze));
+            var barcodeScr = ComposeBarcodeScreen(ou);
+            if (barcodeScr != null)
+                scrs.Add(new Screen(350, "barcodes", "Settings", "Barcodes", commonIcon, "setup", barcodeScr));
 
             return scrs;
         }
