@@ -513,9 +513,9 @@ namespace ZensaRix.People.Employees
 				// determine supported formats
 				const BitmapPixelFormat faceDetectionPixelFormat = BitmapPixelFormat.Gray8;
 				// The detector is given a Gray8 copy and the caller's bitmap stays unchanged.
-				using var convertedBimap = SoftwareBitmap.Convert(originalBitmap, faceDetectionPixelFormat);
+				using var convertedBitmap = SoftwareBitmap.Convert(originalBitmap, faceDetectionPixelFormat);
 				// Run face detection and retrieve face detection result
-				return (await this.faceDetector.DetectFacesAsync(convertedBimap)).FirstOrDefault();
+				return (await this.faceDetector.DetectFacesAsync(convertedBitmap)).FirstOrDefault();
 			}
 			else
 			{
