@@ -1351,8 +1351,7 @@ namespace ZensaRix.Performance
                 Task<OrgConfig> tConf = configQuery.GetCurrentConfig(WorkDate);
                 Task<IEnumerable<Field>> tF = fieldQuery.GetFieldsAsync(YummySeason.FromDate(WorkDate, app.Org.SeasonStartMonth));
                 Task<IEnumerable<(int, string, int, string)>> tPaybys = pickingQuery.GetPayBysAsync();
-                var confx = await tConf;
-                config = confx;
+                config = await tConf;
                 fields = (await tF).ToArray();
                 contractors = (await tCtr).ToArray();
                 cultivars = (await tCult).ToArray();
@@ -1363,8 +1362,7 @@ namespace ZensaRix.Performance
                 Task<OrgConfig> tConf = configQuery.GetCurrentConfig(WorkDate);
                 Task<IEnumerable<Field>> tF = fieldQuery.GetFieldsAsync(YummySeason.FromDate(WorkDate, app.Org.SeasonStartMonth));
                 await Task.WhenAll(tConf, tF);
-                var confx = await tConf;
-                config = confx;
+                config = await tConf;
                 fields = (await tF).ToArray();
             }
         }
