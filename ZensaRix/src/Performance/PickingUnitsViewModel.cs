@@ -733,11 +733,11 @@ namespace ZensaRix.Performance
         private async void ExecuteChangePayBy(PickingUnitStatsVM unit)
         {
             unit.TogglePayBy(2);
-            var flick = paybys.FirstOrDefault(a => a.Unit == unit.UnitName &&
+            var oldPayBy = paybys.FirstOrDefault(a => a.Unit == unit.UnitName &&
                 a.Div == SelectedPicking.DivisionCode &&
                 a.LocId == SelectedPicking.LocationId);
-            paybys.Remove(flick);
-            paybys.Add((unit.PayBy, flick.Div, flick.LocId, flick.Unit));
+            paybys.Remove(oldPayBy);
+            paybys.Add((unit.PayBy, oldPayBy.Div, oldPayBy.LocId, oldPayBy.Unit));
             SelectedPicking.RecalculateRatios();
             await setRate();
         }
