@@ -1598,12 +1598,12 @@ namespace ZensaRix.Performance
 
                     // When there are several stored rows and one has no unit name, the approver
                     // details are taken from a row that does have a unit name.
-                    var firstest =
+                    var approvalRow =
                         dprs.Any(a => a.UnitName == null) && dprs.Count() > 1 ?
                         dprs.Where(a => a.UnitName != null).First() : dprs.First();
-                    ApprovedBy = firstest.ApprovedBy;
-                    ApprovedAt = firstest.ApprovedAt;
-                    ApprovedNotes = firstest.Notes;
+                    ApprovedBy = approvalRow.ApprovedBy;
+                    ApprovedAt = approvalRow.ApprovedAt;
+                    ApprovedNotes = approvalRow.Notes;
                     slunchTimeOverride = "";
                     foreach (var ppp in ppps)
                     {
