@@ -1266,9 +1266,9 @@ namespace ZensaRix.Performance
 
             try
             {
-                var perfsx = daydata.Where(a => a.Item2 == picking.LocationId && a.Item1 == picking.DivisionCode).Select(a => a.Item3).ToArray();
+                var pickerPerfs = daydata.Where(a => a.Item2 == picking.LocationId && a.Item1 == picking.DivisionCode).Select(a => a.Item3).ToArray();
                 // Pickers are listed fastest first, by kgs per hour.
-                var perfs = perfsx.Select(a => new PerfPickerPayUnits(a, MinimumWage, CasualWage, PieceWorkWage)).OrderByDescending(a => a.KgsPerHour).ToArray();
+                var perfs = pickerPerfs.Select(a => new PerfPickerPayUnits(a, MinimumWage, CasualWage, PieceWorkWage)).OrderByDescending(a => a.KgsPerHour).ToArray();
                 foreach (var pp in perfs)
                 {
                     PerfResults.Add(pp);
@@ -1280,7 +1280,7 @@ namespace ZensaRix.Performance
 
                 WeighIns = dayWeighIns.Where(a => picking.DivisionCode == a.DivisionCode && picking.LocationId == a.LocationId)
                     .OrderBy(a => a.WeighedAt).ToArray();
-                PickerTimes = perfsx.SelectMany(a => a.GetTimes());
+                PickerTimes = pickerPerfs.SelectMany(a => a.GetTimes());
 
                 DailyPickingStatsVM.DetermineFullPickingFlags(picking, WeighIns);
 
