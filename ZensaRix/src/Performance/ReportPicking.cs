@@ -141,8 +141,8 @@ namespace ZensaRix.Performance
         /// </summary>
         public static string UnitContainerName(string unitName, (int payBy, string unitTypeName, string pluralName, string descriptionName)[] paybys)
         {
-            var NameendswithPunnet = PayBy(unitName, paybys) == (int)ContainerPayBy.Punnets;
-            var itemToName = paybys.Any(a => a.unitTypeName == unitName) ? paybys.Where(a => a.unitTypeName == unitName).Select(b => NameendswithPunnet ? b.descriptionName : b.pluralName).First() : (NameendswithPunnet ? "punnet" : "tray");
+            var paidByPunnets = PayBy(unitName, paybys) == (int)ContainerPayBy.Punnets;
+            var itemToName = paybys.Any(a => a.unitTypeName == unitName) ? paybys.Where(a => a.unitTypeName == unitName).Select(b => paidByPunnets ? b.descriptionName : b.pluralName).First() : (paidByPunnets ? "punnet" : "tray");
 
             // The container word is never repeated. If the unit name already ends with it, only
             // the name is pluralised; if it appears elsewhere, the name is used as is; otherwise
