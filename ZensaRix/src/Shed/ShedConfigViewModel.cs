@@ -94,9 +94,9 @@ namespace ZensaRix.Shed
 
         private async void ExecuteGetClaimed()
         {
-            var ClaimedPalletNumbers = await this.palletQuery.GetClaimedUnusedAsync(orgCode, this.farmApp.YummyUser.Username, this.farmApp.StationName);
+            var claimed = await this.palletQuery.GetClaimedUnusedAsync(orgCode, this.farmApp.YummyUser.Username, this.farmApp.StationName);
             // Sorted ascending so the numbers are listed in order.
-            this.ClaimedPalletNumbers = ClaimedPalletNumbers.OrderBy(a => a);
+            this.ClaimedPalletNumbers = claimed.OrderBy(a => a);
             this.OnPropertyChanged("ClaimedPalletNumbers");
         }
 
