@@ -107,14 +107,14 @@ namespace ZensaRix.Payroll
             paysPending.Clear();
             // Sorted by contractor name and then employee id, so the grid order stays stable
             // between loads.
-            var gg = (await payrunQuery.GetEmployeesPayPendingLocationAsync(payrun.PayrollWeek))
+            var sortedPays = (await payrunQuery.GetEmployeesPayPendingLocationAsync(payrun.PayrollWeek))
                 .OrderBy(a => a.ContractorName)
                 .ThenBy(b => b.EmployeeId);
             // The week's totals are built from the same sorted pays that are added to the list
             // below.
-            PayrunSummary Pending = PayrunSummary.FromPaysPending(payrun.PayrollWeek, gg);
+            PayrunSummary Pending = PayrunSummary.FromPaysPending(payrun.PayrollWeek, sortedPays);
             this.Pending = Pending;            
-            foreach(var ee in gg)
+            foreach(var ee in sortedPays)
             {
                 paysPending.Add(ee);
             }
