@@ -112,8 +112,7 @@ namespace ZensaRix.Payroll
                 .ThenBy(b => b.EmployeeId);
             // The week's totals are built from the same sorted pays that are added to the list
             // below.
-            PayrunSummary Pending = PayrunSummary.FromPaysPending(payrun.PayrollWeek, sortedPays);
-            this.Pending = Pending;            
+            this.Pending = PayrunSummary.FromPaysPending(payrun.PayrollWeek, sortedPays);
             foreach(var ee in sortedPays)
             {
                 paysPending.Add(ee);
