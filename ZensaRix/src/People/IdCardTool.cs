@@ -298,13 +298,13 @@ namespace ZensaRix.People
             var print = new RegularPrinter(IDCardPrinterKey, farmApp.LocalConfig, farmApp.Logger);
             var queue = await print.GetQueue(true);
             var size = print.GetPageSizeDots(queue, new Size(300, 300), false);
-            var fudge = false;
+            var fullSheet = false;
             // A page larger than 150 mm in both directions is treated as a full sheet. The card is
             // laid out at 80 x 80 mm with a 25 margin.
             if (size.Height > ZensaRix.Utils.WpfUnits.MmToDots(150) && size.Width > ZensaRix.Utils.WpfUnits.MmToDots(150))
             {
                 size = new Size(ZensaRix.Utils.WpfUnits.MmToDots(80), ZensaRix.Utils.WpfUnits.MmToDots(80));
-                fudge = true;
+                fullSheet = true;
                 style = IdCardStyle.SquareFold;
             }
             else
@@ -339,7 +339,7 @@ namespace ZensaRix.People
 
             var pagePrinter = new EmployeeIdLabelGenerator(new[] { employeeVM }, style, scaleX, scaleY, new Thickness(ZensaRix.Utils.WpfUnits.MmToDots(0)), rotation, 0, 0);
             // The 25 margin applies only to the full-sheet case.
-            var thickness = fudge ? new Thickness(25) : new Thickness(0);
+            var thickness = fullSheet ? new Thickness(25) : new Thickness(0);
             print.Print(pagePrinter, queue, thickness, size);
             return ResultMessage.EmptySuccess;
         }
@@ -357,9 +357,9 @@ namespace ZensaRix.People
             var print = new RegularPrinter(IDCardPrinterKey, farmApp.LocalConfig, farmApp.Logger);
             var queue = await print.GetQueue(true);
             var size = print.GetPageSizeDots(queue, new Size(300, 300), false);
-            var fudge = false;
+            var fullSheet = false;
             var pagePrinter = new EmployeeIdLabelGenerator(new[] { employeeVM }, style, scaleX, scaleY, new Thickness(ZensaRix.Utils.WpfUnits.MmToDots(0)), rotation, 0, 0);
-            var thickness = fudge ? new Thickness(25) : new Thickness(0);
+            var thickness = fullSheet ? new Thickness(25) : new Thickness(0);
             print.Print(pagePrinter, queue, thickness, size);
             return ResultMessage.EmptySuccess;
         }
