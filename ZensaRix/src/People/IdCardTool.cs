@@ -311,19 +311,19 @@ namespace ZensaRix.People
             {
                 // Width over height. For example, 100 x 90 gives 1.11, which counts as square, and
                 // 54 x 86 gives 0.63, which is portrait.
-                var dec = size.Width / size.Height;
+                var aspectRatio = size.Width / size.Height;
                 const double tolerance = 18.0 / 100.0;
                 // The square band is 0.82 to 1.18 with both ends excluded. A ratio of exactly 0.82
                 // or 1.18 falls through to portrait or landscape.
-                if (dec > (1 - tolerance) && dec < (1 + tolerance))
+                if (aspectRatio > (1 - tolerance) && aspectRatio < (1 + tolerance))
                 {
                     style = IdCardStyle.SquareFold;
                 }
-                else if (dec < 1)
+                else if (aspectRatio < 1)
                 {
                     style = IdCardStyle.HardPortrait;
                 }
-                else if (dec > 1)
+                else if (aspectRatio > 1)
                 {
                     style = IdCardStyle.LandscapeFold;
                 }
