@@ -128,7 +128,7 @@ namespace ZensaRix.People
 
                 // "farmName" is looked up here as a Run and below as a TextBlock, so either
                 // element type in a layout gets the farm name.
-                var farmName2 = card.FindName("farmName") as Run;
+                var farmName2 = card.FindName(FarmNameXamlElementName) as Run;
                 if (farmName2 != null)
                     farmName2.Text = vm.FarmName;
 
@@ -166,7 +166,7 @@ namespace ZensaRix.People
                 if (employer != null)
                     employer.Text = vm.EmployerName;
 
-                var farmName = card.FindName("farmName") as TextBlock;
+                var farmName = card.FindName(FarmNameTextBlockName) as TextBlock;
                 if (farmName != null)
                     farmName.Text = vm.FarmName;
 
