@@ -128,9 +128,9 @@ namespace ZensaRix.People
 
                 // "farmName" is looked up here as a Run and below as a TextBlock, so either
                 // element type in a layout gets the farm name.
-                var farmName2 = card.FindName(FarmNameXamlElementName) as Run;
-                if (farmName2 != null)
-                    farmName2.Text = vm.FarmName;
+                var farmNameRun = card.FindName(FarmNameXamlElementName) as Run;
+                if (farmNameRun != null)
+                    farmNameRun.Text = vm.FarmName;
 
                 var empId1 = card.FindName(EmployeeId1XamlElementName) as TextBlock;
                 if (empId1 != null)
