@@ -600,10 +600,9 @@ namespace ZensaRix.People
         {
             object cItem = Employees.CurrentItem;
             if (cItem is EmployeeSummary employee) {
-                var temp = employee;
                 toProcess = employee;
                 await Task.Delay(50);
-                if (toProcess != temp) {
+                if (toProcess != employee) {
                     return;
                 }
                 // While the photo view is open, moving the selection reloads photos for the new
