@@ -245,19 +245,19 @@ public class ReportPackingTrays
 
 		foreach (var r in results)
 		{
-			object[] temp = new object[headings.Count];
-			temp[0] = r.WorkDate.ToString("yyyy-MM-dd");
-			temp[1] = r.EmployeeId;
-			temp[2] = r.EmployeeName;
-			temp[3] = r.HoursPacking;
-			temp[4] = r.WarningsReceived;
-			temp[5] = r.WarningsIssued;
-			temp[6] = r.ContractorName;
-			temp[7] = r.TotalTrays;
-			temp[8] = r.PackedKgs;
-			temp[9] = r.WasteKgs;
-			temp[10] = r.Pay;
-			temp[11] = r.PayPerHour;
+			object[] row = new object[headings.Count];
+			row[0] = r.WorkDate.ToString("yyyy-MM-dd");
+			row[1] = r.EmployeeId;
+			row[2] = r.EmployeeName;
+			row[3] = r.HoursPacking;
+			row[4] = r.WarningsReceived;
+			row[5] = r.WarningsIssued;
+			row[6] = r.ContractorName;
+			row[7] = r.TotalTrays;
+			row[8] = r.PackedKgs;
+			row[9] = r.WasteKgs;
+			row[10] = r.Pay;
+			row[11] = r.PayPerHour;
 			// Punnet counts start right after the fixed columns, so offset must equal the number
 			// of fixed headings.
 			int offset = 12;
@@ -268,11 +268,11 @@ public class ReportPackingTrays
 				// A packer with no trays of a punnet type gets 0 in that column rather than an
 				// empty cell.
 				if (pan == null)
-					temp[b + offset] = 0;
+					row[b + offset] = 0;
 				else
-					temp[b + offset] = pan.NumberPacked;
+					row[b + offset] = pan.NumberPacked;
 			}
-			rows.Add(temp);
+			rows.Add(row);
 		}
 
 		parameters.Add("rows", rows);
@@ -308,28 +308,28 @@ public class ReportPackingTrays
 
 		foreach (var r in results)
 		{
-			object[] temp = new object[headings.Count];
-			temp[0] = r.WorkDate.ToString("yyyy-MM-dd");
-			temp[1] = r.EmployeeId;
-			temp[2] = r.EmployeeName;
-			temp[3] = r.HoursPacking;
-			temp[4] = r.WarningsReceived;
-			temp[5] = r.WarningsIssued;
-			temp[6] = r.ContractorName;
-			temp[7] = r.TotalTrays;
-			temp[8] = r.PackedKgs;
-			temp[9] = r.WasteKgs;
+			object[] row = new object[headings.Count];
+			row[0] = r.WorkDate.ToString("yyyy-MM-dd");
+			row[1] = r.EmployeeId;
+			row[2] = r.EmployeeName;
+			row[3] = r.HoursPacking;
+			row[4] = r.WarningsReceived;
+			row[5] = r.WarningsIssued;
+			row[6] = r.ContractorName;
+			row[7] = r.TotalTrays;
+			row[8] = r.PackedKgs;
+			row[9] = r.WasteKgs;
 			int offset = 10;
 
 			for (int b = 0; b < punnetTypes.Length; b++)
 			{
 				var pan = r.PackedTrayCounts.FirstOrDefault(a => a.Punnet.PunnetTypeId == punnetTypes[b].PunnetTypeId);
 				if (pan == null)
-					temp[b + offset] = 0;
+					row[b + offset] = 0;
 				else
-					temp[b + offset] = pan.NumberPacked;
+					row[b + offset] = pan.NumberPacked;
 			}
-			rows.Add(temp);
+			rows.Add(row);
 		}
 
 		parameters.Add("rows", rows);
