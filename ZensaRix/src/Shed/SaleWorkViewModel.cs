@@ -993,17 +993,17 @@ namespace ZensaRix.Shed
             pals.Add(new Pallet(20003, 3203, Guid.NewGuid(), DateTimeOffset.Now.AddHours(2.9), "DEV-PACK", "packer1", null, saleGuid, "yummyfarm", DateTime.Today, null, null, null, (string)null, trays4));
 
             List<SaleCharge> sc = new List<SaleCharge>();
-            Sale temp = new Sale("yummyfarm", -1, saleGuid, DateTimeOffset.Now, DateTimeOffset.Now, "devuser", "devuser", 1, 1, "OOOOMARKETOOA", DateTime.Now, null, "123", pals.ToArray(), "Market Central", DateTime.Today, null, null, (string)null, false, sc.ToArray(), null, null, null, new SalePayment[0], null);
+            Sale sale = new Sale("yummyfarm", -1, saleGuid, DateTimeOffset.Now, DateTimeOffset.Now, "devuser", "devuser", 1, 1, "OOOOMARKETOOA", DateTime.Now, null, "123", pals.ToArray(), "Market Central", DateTime.Today, null, null, (string)null, false, sc.ToArray(), null, null, null, new SalePayment[0], null);
 
-            this.DisplayNumber = temp.GrowerSaleId.ToString();
-            this.Creator = temp.Creator;
-            this.SaleDate = temp.SaleDate;
-            this.DeliveryDate = temp.DeliveryDate;
+            this.DisplayNumber = sale.GrowerSaleId.ToString();
+            this.Creator = sale.Creator;
+            this.SaleDate = sale.SaleDate;
+            this.DeliveryDate = sale.DeliveryDate;
             this.Pallets = new ObservableCollection<AssignedPalletViewModel>(
-                temp.Pallets.Select(p => new AssignedPalletViewModel(p, pts, cults))
+                sale.Pallets.Select(p => new AssignedPalletViewModel(p, pts, cults))
             );
-            this.DateShipped = temp.DateShipped;
-            this.IsPosted = temp.DatePosted != null;
+            this.DateShipped = sale.DateShipped;
+            this.IsPosted = sale.DatePosted != null;
             this.HasDeliveryCustomer = true;
             this.DeliveryCustomerName = "Orchard Blah Blah Pty Ltd";
         }
