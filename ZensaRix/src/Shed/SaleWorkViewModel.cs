@@ -986,14 +986,14 @@ namespace ZensaRix.Shed
             };
 
             List<Pallet> pals = new List<Pallet>();
-            pals.Add(new Pallet(20001, 3201, Guid.NewGuid(), DateTimeOffset.Now.AddHours(1.4), "DEV-PACK", "packer1", null, saleGuid, "yummyfarm", DateTime.Today, null, null, null, (string)null, trays1));
-            pals.Add(new Pallet(20002, 3202, Guid.NewGuid(), DateTimeOffset.Now.AddHours(1.8), "DEV-PACK", "packer1", null, saleGuid, "yummyfarm", DateTime.Today, null, null, null, (string)null, trays2));
-            pals.Add(new Pallet(20003, 3203, Guid.NewGuid(), DateTimeOffset.Now.AddHours(2.1), "DEV-PACK", "packer1", null, saleGuid, "yummyfarm", DateTime.Today, null, null, null, (string)null, trays3));
+            pals.Add(new Pallet(20001, 3201, Guid.NewGuid(), DateTimeOffset.Now.AddHours(1.4), "DEV-PACK", "packer1", null, saleGuid, "yummyfarm", DateTime.Today, null, null, null, null, trays1));
+            pals.Add(new Pallet(20002, 3202, Guid.NewGuid(), DateTimeOffset.Now.AddHours(1.8), "DEV-PACK", "packer1", null, saleGuid, "yummyfarm", DateTime.Today, null, null, null, null, trays2));
+            pals.Add(new Pallet(20003, 3203, Guid.NewGuid(), DateTimeOffset.Now.AddHours(2.1), "DEV-PACK", "packer1", null, saleGuid, "yummyfarm", DateTime.Today, null, null, null, null, trays3));
             // This fourth sample pallet reuses the numbers of the third, with different trays.
-            pals.Add(new Pallet(20003, 3203, Guid.NewGuid(), DateTimeOffset.Now.AddHours(2.9), "DEV-PACK", "packer1", null, saleGuid, "yummyfarm", DateTime.Today, null, null, null, (string)null, trays4));
+            pals.Add(new Pallet(20003, 3203, Guid.NewGuid(), DateTimeOffset.Now.AddHours(2.9), "DEV-PACK", "packer1", null, saleGuid, "yummyfarm", DateTime.Today, null, null, null, null, trays4));
 
             List<SaleCharge> sc = new List<SaleCharge>();
-            Sale sale = new Sale("yummyfarm", -1, saleGuid, DateTimeOffset.Now, DateTimeOffset.Now, "devuser", "devuser", 1, 1, "OOOOMARKETOOA", DateTime.Now, null, "123", pals.ToArray(), "Market Central", DateTime.Today, null, null, (string)null, false, sc.ToArray(), null, null, null, new SalePayment[0], null);
+            Sale sale = new Sale("yummyfarm", -1, saleGuid, DateTimeOffset.Now, DateTimeOffset.Now, "devuser", "devuser", 1, 1, "OOOOMARKETOOA", DateTime.Now, null, "123", pals.ToArray(), "Market Central", DateTime.Today, null, null, null, false, sc.ToArray(), null, null, null, new SalePayment[0], null);
 
             this.DisplayNumber = sale.GrowerSaleId.ToString();
             this.Creator = sale.Creator;
