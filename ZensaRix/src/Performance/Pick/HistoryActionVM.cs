@@ -49,7 +49,7 @@ public class HistoryActionVM : BindableBase, ISessionAction
     /// PayslipDesc and Description are both "All" so the container filter can recognise the
     /// sentinel by either field.
     /// </summary>
-    TrayDefinition nullTdef = new TrayDefinition(-1, 0, 0, "All", "All", 0.0f, false, 0.0f, default(int?), default(int?), default(decimal?), (string)null!, (string)null, false);
+    TrayDefinition nullTdef = new TrayDefinition(-1, 0, 0, "All", "All", 0.0f, false, 0.0f, default(int?), default(int?), default(decimal?), null!, null, false);
     Contractor nullContractor = Contractor.CreateEmpty(-1, "All");
 
     public HistoryActionVM(
