@@ -574,9 +574,9 @@ namespace ZensaRix.Sales
             {
                 punnetTypeList.Clear();
                 cultivarList.Clear();
-                var punnets1 = await punnetQuery.GetAllAsync();
+                var punnets = await punnetQuery.GetAllAsync();
                 var cults = await cultivarQuery.GetAllAsync();
-                punnets1.ToList().ForEach(a => punnetTypeList.Add(a));
+                punnets.ToList().ForEach(a => punnetTypeList.Add(a));
                 cults.ToList().ForEach(a => cultivarList.Add(a));
                 // we assume a GST of 10% hardcoded for now!  
                 var s1 = await settingsQuery.GetFMSSettings();
