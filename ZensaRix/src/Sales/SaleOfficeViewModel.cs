@@ -579,8 +579,8 @@ namespace ZensaRix.Sales
                 punnets.ToList().ForEach(a => punnetTypeList.Add(a));
                 cults.ToList().ForEach(a => cultivarList.Add(a));
                 // we assume a GST of 10% hardcoded for now!  
-                var s1 = await settingsQuery.GetFMSSettings();
-                settings = s1.Result;
+                var settingsResult = await settingsQuery.GetFMSSettings();
+                settings = settingsResult.Result;
                 // GST is fixed at 10%. It is not read from settings.
                 currentGst = 0.1m;
             }
