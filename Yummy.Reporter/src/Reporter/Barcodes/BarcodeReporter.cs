@@ -59,7 +59,7 @@ public class BarcodeReporter
         // made for each call, so calls never share encoder state.
         var encoder = new Code128BEncoder();
         var vm = new Dictionary<string, object>();
-        var barcodes30 = new List<object>();
+        var rows = new List<object>();
         // Each pass builds one row of three labels from indices i, i+1 and i+2. Only the first
         // slot is read without a bounds check; it is always in range because i < Count. With 7
         // barcodes this gives rows starting at 0, 3 and 6, and the last row has slots 2 and 3 set
@@ -67,16 +67,16 @@ public class BarcodeReporter
         for (int i = 0; i < barcodes.Count; i+=3) {
             int n = i + 1;
             int m = i + 2;
-            var b30 = new ExpandoObject();
-            ((dynamic)b30).Title1 = barcodes[i].Title;
-            ((dynamic)b30).BarcodeEncoded1 = encoder.EncodeWithStartAndStop(barcodes[i].Scancode);
-            ((dynamic)b30).Title2 = n < barcodes.Count ? barcodes[n].Title : "";
-            ((dynamic)b30).BarcodeEncoded2 = n < barcodes.Count ? encoder.EncodeWithStartAndStop(barcodes[n].Scancode) : "";
-            ((dynamic)b30).Title3 = m < barcodes.Count ? barcodes[m].Title : "";
-            ((dynamic)b30).BarcodeEncoded3 = m < barcodes.Count ? encoder.EncodeWithStartAndStop(barcodes[m].Scancode) : "";
-            barcodes30.Add(b30);
+            var row = new ExpandoObject();
+            ((dynamic)row).Title1 = barcodes[i].Title;
+            ((dynamic)row).BarcodeEncoded1 = encoder.EncodeWithStartAndStop(barcodes[i].Scancode);
+            ((dynamic)row).Title2 = n < barcodes.Count ? barcodes[n].Title : "";
+            ((dynamic)row).BarcodeEncoded2 = n < barcodes.Count ? encoder.EncodeWithStartAndStop(barcodes[n].Scancode) : "";
+            ((dynamic)row).Title3 = m < barcodes.Count ? barcodes[m].Title : "";
+            ((dynamic)row).BarcodeEncoded3 = m < barcodes.Count ? encoder.EncodeWithStartAndStop(barcodes[m].Scancode) : "";
+            rows.Add(row);
         }
-        vm["rows"] = barcodes30;
+        vm["rows"] = rows;
         // The timestamp is only to the minute, so two sheets with the same filename in one minute
         // map to the same name. FileMode.Create then overwrites the earlier file unless
         // PrepareOutputFilePath changes the path.
@@ -111,22 +111,22 @@ public class BarcodeReporter
     {
         var encoder = new Code128BEncoder();
         var vm = new Dictionary<string, object>();
-        var barcodes30 = new List<object>();
+        var rows = new List<object>();
         // This uses the same three-per-row packing as GenerateSheet3x10; only the template
         // differs. The offset placement belongs to the template, not to this data.
         for (int i = 0; i < barcodes.Count; i+=3) {
             int n = i + 1;
             int m = i + 2;
-            var b30 = new ExpandoObject();
-            ((dynamic)b30).Title1 = barcodes[i].Title;
-            ((dynamic)b30).BarcodeEncoded1 = encoder.EncodeWithStartAndStop(barcodes[i].Scancode);
-            ((dynamic)b30).Title2 = n < barcodes.Count ? barcodes[n].Title : "";
-            ((dynamic)b30).BarcodeEncoded2 = n < barcodes.Count ? encoder.EncodeWithStartAndStop(barcodes[n].Scancode) : "";
-            ((dynamic)b30).Title3 = m < barcodes.Count ? barcodes[m].Title : "";
-            ((dynamic)b30).BarcodeEncoded3 = m < barcodes.Count ? encoder.EncodeWithStartAndStop(barcodes[m].Scancode) : "";
-            barcodes30.Add(b30);
+            var row = new ExpandoObject();
+            ((dynamic)row).Title1 = barcodes[i].Title;
+            ((dynamic)row).BarcodeEncoded1 = encoder.EncodeWithStartAndStop(barcodes[i].Scancode);
+            ((dynamic)row).Title2 = n < barcodes.Count ? barcodes[n].Title : "";
+            ((dynamic)row).BarcodeEncoded2 = n < barcodes.Count ? encoder.EncodeWithStartAndStop(barcodes[n].Scancode) : "";
+            ((dynamic)row).Title3 = m < barcodes.Count ? barcodes[m].Title : "";
+            ((dynamic)row).BarcodeEncoded3 = m < barcodes.Count ? encoder.EncodeWithStartAndStop(barcodes[m].Scancode) : "";
+            rows.Add(row);
         }
-        vm["rows"] = barcodes30;
+        vm["rows"] = rows;
         var path = FileTool.PrepareOutputFilePath(filename + "-" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm") + ".pdf", this.outfolder);
         using var fs = new System.IO.FileStream(path,
             System.IO.FileMode.Create,
@@ -152,27 +152,27 @@ public class BarcodeReporter
     {
         var encoder = new Code128BEncoder();
         var vm = new Dictionary<string, object>();
-        var barcodes30 = new List<object>();
+        var rows = new List<object>();
         // Captions follow the titles: an empty slot gets an empty caption, so the template always
         // sees all nine fields on a row.
         for (int i = 0; i < barcodes.Count; i+=3) {
             int n = i + 1;
             int m = i + 2;
-            var b30 = new ExpandoObject();
-            ((dynamic)b30).Title1 = barcodes[i].Title;
-            ((dynamic)b30).BarcodeEncoded1 = encoder.EncodeWithStartAndStop(barcodes[i].Scancode);
-            ((dynamic)b30).Caption1 = barcodes[i].Caption;
+            var row = new ExpandoObject();
+            ((dynamic)row).Title1 = barcodes[i].Title;
+            ((dynamic)row).BarcodeEncoded1 = encoder.EncodeWithStartAndStop(barcodes[i].Scancode);
+            ((dynamic)row).Caption1 = barcodes[i].Caption;
             
-            ((dynamic)b30).Title2 = n < barcodes.Count ? barcodes[n].Title : "";
-            ((dynamic)b30).BarcodeEncoded2 = n < barcodes.Count ? encoder.EncodeWithStartAndStop(barcodes[n].Scancode) : "";
-            ((dynamic)b30).Caption2 = n < barcodes.Count ? barcodes[n].Caption : "";
+            ((dynamic)row).Title2 = n < barcodes.Count ? barcodes[n].Title : "";
+            ((dynamic)row).BarcodeEncoded2 = n < barcodes.Count ? encoder.EncodeWithStartAndStop(barcodes[n].Scancode) : "";
+            ((dynamic)row).Caption2 = n < barcodes.Count ? barcodes[n].Caption : "";
             
-            ((dynamic)b30).Title3 = m < barcodes.Count ? barcodes[m].Title : "";
-            ((dynamic)b30).BarcodeEncoded3 = m < barcodes.Count ? encoder.EncodeWithStartAndStop(barcodes[m].Scancode) : "";
-            ((dynamic)b30).Caption3 = m < barcodes.Count ? barcodes[m].Caption : "";
-            barcodes30.Add(b30);
+            ((dynamic)row).Title3 = m < barcodes.Count ? barcodes[m].Title : "";
+            ((dynamic)row).BarcodeEncoded3 = m < barcodes.Count ? encoder.EncodeWithStartAndStop(barcodes[m].Scancode) : "";
+            ((dynamic)row).Caption3 = m < barcodes.Count ? barcodes[m].Caption : "";
+            rows.Add(row);
         }
-        vm["rows"] = barcodes30;
+        vm["rows"] = rows;
         var path = FileTool.PrepareOutputFilePath(filename + "-" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm") + ".pdf", this.outfolder);
         using var fs = new System.IO.FileStream(path,
             System.IO.FileMode.Create,
@@ -198,15 +198,15 @@ public class BarcodeReporter
     {
         var encoder = new Code128BEncoder();
         var vm = new Dictionary<string, object>();
-        var barcodes30 = new List<object>();
+        var rows = new List<object>();
         // The single-column layout gives each barcode its own row, so no padding is needed.
         for (int i = 0; i < barcodes.Count; i++) {
-            var b30 = new ExpandoObject();
-            ((dynamic)b30).Title1 = barcodes[i].Title;
-            ((dynamic)b30).BarcodeEncoded1 = encoder.EncodeWithStartAndStop(barcodes[i].Scancode);
-            barcodes30.Add(b30);
+            var row = new ExpandoObject();
+            ((dynamic)row).Title1 = barcodes[i].Title;
+            ((dynamic)row).BarcodeEncoded1 = encoder.EncodeWithStartAndStop(barcodes[i].Scancode);
+            rows.Add(row);
         }
-        vm["rows"] = barcodes30;
+        vm["rows"] = rows;
         var path = FileTool.PrepareOutputFilePath(filename + "-" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm") + ".pdf", this.outfolder);
         using var fs = new System.IO.FileStream(path,
             System.IO.FileMode.Create,
@@ -234,15 +234,15 @@ public class BarcodeReporter
     {
         var encoder = new Code128BEncoder();
         var vm = new Dictionary<string, object>();
-        var barcodes30 = new List<object>();
+        var rows = new List<object>();
         for (int i = 0; i < barcodes.Count; i++) {
-            var b30 = new ExpandoObject();
-            ((dynamic)b30).Title1 = barcodes[i].Title;
-            ((dynamic)b30).Caption1 = barcodes[i].Caption;
-            ((dynamic)b30).BarcodeEncoded1 = encoder.EncodeWithStartAndStop(barcodes[i].Scancode);
-            barcodes30.Add(b30);
+            var row = new ExpandoObject();
+            ((dynamic)row).Title1 = barcodes[i].Title;
+            ((dynamic)row).Caption1 = barcodes[i].Caption;
+            ((dynamic)row).BarcodeEncoded1 = encoder.EncodeWithStartAndStop(barcodes[i].Scancode);
+            rows.Add(row);
         }
-        vm["rows"] = barcodes30;
+        vm["rows"] = rows;
         var path = FileTool.PrepareOutputFilePath(filename + "-" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm") + ".pdf", this.outfolder);
         using var fs = new System.IO.FileStream(path,
             System.IO.FileMode.Create,
