@@ -201,17 +201,17 @@ public class PeriodPerfReporter : IPerfReporter
                 // Matches by division and activity only, not location, which agrees with the
                 // column key above. Quantities and pay for the same unit at different locations
                 // are summed into one cell.
-                var pus = workers
+                var units = workers
                     .Where(p =>
                     {
-                        var ss = p.GetSession();
-                        return ss.DivisionCode == u.DivisionCode && ss.ActivityId == u.ActivityId;
+                        var session = p.GetSession();
+                        return session.DivisionCode == u.DivisionCode && session.ActivityId == u.ActivityId;
                     })
                     .SelectMany(p => p.WorkUnits.Where(pu => pu.UnitName == u.UnitName && pu.PayableVariantName == u.PayableVariantName));
 
                 // An employee with no work in this unit gets 0 from Sum, not a blank.
-                rec.Add(pus.Sum(f => f.PayableQty));
-                rec.Add(pus.Sum(f => f.Pay));
+                rec.Add(units.Sum(f => f.PayableQty));
+                rec.Add(units.Sum(f => f.Pay));
             }
             rec.Add(r.Perf.EmployerName);
             rows.Add(rec);
@@ -252,7 +252,7 @@ public class PeriodPerfReporter : IPerfReporter
             foreach (var p in workers)
             {
                 var perf = new PerfWorkerPay(p, calc);
-                var ss = p.GetSession();
+                var session = p.GetSession();
                 // Hours, $/hr, Qty/hr and Score describe the whole session, so only its first unit
                 // row carries them. Later rows leave them blank so that summing the columns
                 // doesn't count a session twice.
@@ -261,12 +261,12 @@ public class PeriodPerfReporter : IPerfReporter
                 foreach (var u in p.WorkUnits)
                 {
                     var rec = new List<object>();
-                    rec.Add(ss.WorkDate.ToString("dd/MM/yyyy"));
+                    rec.Add(session.WorkDate.ToString("dd/MM/yyyy"));
                     rec.Add(w.Perf.EmployeeId);
                     rec.Add(w.Perf.EmployeeName);
-                    rec.Add(ss.DivisionCode);
-                    rec.Add(ss.LocationName);
-                    rec.Add(ss.ActivityName);
+                    rec.Add(session.DivisionCode);
+                    rec.Add(session.LocationName);
+                    rec.Add(session.ActivityName);
                     rec.Add(u.UnitName);
                     // The quantity is rounded to 4 places and then normalised, so a value such as
                     // 12.50000 prints as 12.5 and not with trailing zeros.
@@ -287,12 +287,12 @@ public class PeriodPerfReporter : IPerfReporter
                 if (p.WorkUnits.Length == 0)
                 {
                     var rec = new List<object>();
-                    rec.Add(ss.WorkDate.ToString("dd/MM/yyyy"));
+                    rec.Add(session.WorkDate.ToString("dd/MM/yyyy"));
                     rec.Add(w.Perf.EmployeeId);
                     rec.Add(w.Perf.EmployeeName);
-                    rec.Add(ss.DivisionCode);
-                    rec.Add(ss.LocationName);
-                    rec.Add(ss.ActivityName);
+                    rec.Add(session.DivisionCode);
+                    rec.Add(session.LocationName);
+                    rec.Add(session.ActivityName);
                     rec.Add("Hourly wage");
                     rec.Add(p.HoursWorked);
                     rec.Add("hours");
