@@ -58,18 +58,18 @@ namespace Yummy.Reporter.Payroll
 
             // Wage columns come from activity names, so two activities that share a name share one
             // column. Names are ordinal-sorted so every row uses the same column order.
-            var wageheaders1 = plainActivity.Where(a => a.ActivityId != null)
+            var activityWageHeaders = plainActivity.Where(a => a.ActivityId != null)
                 .Select(i => i.ActivityName).Distinct().OrderBy(a => a);
 
             // Wage items with no activity id have no name to head a column, so they are gathered
             // into a single "Other wage" column placed last.
             if (plainActivity.Any(a => a.ActivityId == null))
             {
-                wageheaders = wageheaders1.Concat(["Other wage"]).ToArray();
+                wageheaders = activityWageHeaders.Concat(["Other wage"]).ToArray();
             }
             else
             {
-                wageheaders = wageheaders1.ToArray();
+                wageheaders = activityWageHeaders.ToArray();
             }
             // Non-wage columns are keyed by item type name, sorted after the wage columns. For
             // example, two item types named "Leave" fill one column.
@@ -77,14 +77,14 @@ namespace Yummy.Reporter.Payroll
             var dict = new Dictionary<string, object?>();
 
             //First row is header row
-            var rows1 = new List<List<object?>> { getEmployeeStatsHeader(wageheaders, nongrossheaders) };
+            var rows = new List<List<object?>> { getEmployeeStatsHeader(wageheaders, nongrossheaders) };
 
             //All remaining rows are employee paystats
-            var rows2 = paystats.Select(a => getEmployeeStatsRow(a, wageheaders, nongrossheaders));
+            var employeeRows = paystats.Select(a => getEmployeeStatsRow(a, wageheaders, nongrossheaders));
             // Rows are a lazy projection, so each employee's row is built here, after the headers
             // are fixed.
-            rows1.AddRange(rows2);
-            dict["rows"] = rows1;
+            rows.AddRange(employeeRows);
+            dict["rows"] = rows;
 
             // The report is written to the path returned here. The FileStream uses
             // FileMode.Create, so an existing file at that path is overwritten.
