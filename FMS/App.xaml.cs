@@ -65,37 +65,37 @@ public partial class App : Application
                 Shutdown();
                 return;
             }
-            var ou = login.ChosenOrganisation;
-            var yu = login.AuthenticatedUser;
+            var orgUser = login.ChosenOrganisation;
+            var yummyUser = login.AuthenticatedUser;
             config.Set(LocalConfig.RememberMeKey, login.RememberMe);
 
             // Organisation.
             var orgQuery = new OrganisationWebQuery(central);
-            var org = await orgQuery.GetAsync(ou.OrganisationCode)
-                      ?? throw new InvalidOperationException($"Organisation {ou.OrganisationCode} could not be read.");
+            var org = await orgQuery.GetAsync(orgUser.OrganisationCode)
+                      ?? throw new InvalidOperationException($"Organisation {orgUser.OrganisationCode} could not be read.");
             config.Set(LocalConfig.OrgCodeKey, org.Code);
             await config.Save();
 
             // The organisation's services.
-            var stream = new Mediator(org.Code, yu.Username, station, logger);
+            var stream = new Mediator(org.Code, yummyUser.Username, station, logger);
             var connections = new ConnectionManager(org.Code, config, logger, stream);
             var checkedConnections = await connections.EnsureValidConnections();
             if (!checkedConnections.Success) logger.Warn(checkedConnections.Message);
             var farmApi = new YummyWebApiClient(new Uri(connections.Connections.ApiFarm), logger, stream, connections.TokenService);
             connections.AddUpdateMethod(farmApi.UpdateBaseAddress);
             var version = Assembly.GetExecutingAssembly().GetName().Version;
-            var farmApp = new FarmAppSettings(org, yu, ou, station, outputFolder, new SemVersion(version.Major, version.Minor, version.Build),
+            var farmApp = new FarmAppSettings(org, yummyUser, orgUser, station, outputFolder, new SemVersion(version.Major, version.Minor, version.Build),
                                               config, localAppFolder, logger, new AppSettingsWebQuery(farmApi, stream, logger));
             // This computer's own permissions (set on the shed configuration page).
             string[] pcPermissions = config.GetBoolean(LocalConfig.PalletMasterKey) == true ? ["shed.pallets"] : [];
 
             // Composition.
-            farmAppService = new FarmAppService(ou, connections, outputFolder, farmApi, org, orgQuery, yu, new EventAggregator(), stream,
+            farmAppService = new FarmAppService(orgUser, connections, outputFolder, farmApi, org, orgQuery, yummyUser, new EventAggregator(), stream,
                                                 farmApp, config, logger, localAppFolder, Path.Combine(localAppFolder, org.Code + ".db"), pcPermissions);
             await farmAppService.EnsureFarmDBCreatedAsync();
             mainViewModel = farmAppService.Compose();
-            mainViewModel.FriendlyName = ou.DisplayName ?? yu.DisplayName;
-            mainViewModel.UserRoles = string.Join(", ", ou.Roles ?? []);
+            mainViewModel.FriendlyName = orgUser.DisplayName ?? yummyUser.DisplayName;
+            mainViewModel.UserRoles = string.Join(", ", orgUser.Roles ?? []);
             mainViewModel.VersionString = $"{farmApp.CurrentVersion.Major}.{farmApp.CurrentVersion.Minor}.{farmApp.CurrentVersion.Patch}";
             var bounds = config.Get(WindowRestoreBoundsKey) is string saved ? Rect.Parse(saved) : new Rect(100, 100, 900, 600);
             Enum.TryParse(config.Get(WindowStateKey), out WindowState state);
