@@ -50,9 +50,8 @@ public class PeriodPerfReporter : IPerfReporter
         {
             new ReportInfo.Builder().NoScriptCsv("csv").Build()
         };
-        var resourceservice = await ReportingService.CreateAssemblyEmbedded(
+        return await ReportingService.CreateAssemblyEmbedded(
             types, Assembly.GetExecutingAssembly(), reports);
-        return resourceservice;
     }
 
     public static async Task<PeriodPerfReporter> Create(string outputFolder, ILoggerFacade logger)

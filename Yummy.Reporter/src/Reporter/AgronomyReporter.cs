@@ -35,13 +35,11 @@ public class AgronomyReporter
 
         // Both report infos share one CSV report type instance, so Distinct leaves a single report
         // type to register.
-        var cv= await Dorrafen.Report.ReportingService.CreateAssemblyEmbedded(
+        return await Dorrafen.Report.ReportingService.CreateAssemblyEmbedded(
             reportAssockList.Select(a => a.Item2).Distinct().ToArray(),
             Assembly.GetExecutingAssembly(),
             reportAssockList.Select(a => a.Item1).ToArray()
             );
-
-        return cv;
     }
     
     

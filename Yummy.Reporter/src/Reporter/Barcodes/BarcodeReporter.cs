@@ -39,16 +39,14 @@ public class BarcodeReporter
     public static async Task<Dorrafen.Report.IReportingService> CreateService()
     {
         var (reportInfos, reportTypes) = BarcodeReporter.ComposeReportInfos();
-        var reportingService = await Dorrafen.Report.ReportingService.CreateAssemblyEmbedded(
+        return await Dorrafen.Report.ReportingService.CreateAssemblyEmbedded(
             reportTypes, System.Reflection.Assembly.GetExecutingAssembly(), reportInfos);
-        return reportingService;
     }
 
     public static async Task<BarcodeReporter> Create(string outputFolder, ILoggerFacade logger)
     {
         var reportingService = await CreateService();
-        var reporter = new BarcodeReporter(outputFolder, reportingService, logger);
-        return reporter;
+        return new BarcodeReporter(outputFolder, reportingService, logger);
     }
 
     // 2 pages AFX23
