@@ -130,12 +130,10 @@ namespace Yummy.WpfShell.Print
                     pageSize);
 
             // Create the interface object
-            DocumentPage result = new DocumentPage(
+            return new DocumentPage(
                 this.containerVisual,
                 this.pageSize,
                 imageableArea, bleedArea);
-
-            return result;
         }
 
     }

@@ -56,8 +56,7 @@ namespace Yummy.WpfShell.Print
         /// </summary>
         public static Thickness ParseThicknessConverter1(string input)
         {
-            var s = (Thickness)new ThicknessConverter().ConvertFromString(input);
-            return s;
+            return (Thickness)new ThicknessConverter().ConvertFromString(input);
         }
 
         /// <summary>

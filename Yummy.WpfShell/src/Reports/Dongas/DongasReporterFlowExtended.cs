@@ -137,14 +137,12 @@ public class DongasReporterFlowExtended : DongasReporter
         var reportInfos = ComposeReportInfos(xamlReportType);
         Assembly a = Assembly.GetExecutingAssembly();
 
-        var reportingService = await ReportingService.CreateAssemblyEmbedded(
+        return await ReportingService.CreateAssemblyEmbedded(
             reportInfos.Select(a => a.Item2).Distinct().ToArray(),
 
             a,
             reportInfos.Select(a => a.Item1).ToArray()
             );
-
-        return reportingService;
     }//CreateService
 
     /// <summary>

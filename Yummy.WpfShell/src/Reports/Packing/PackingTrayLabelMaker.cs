@@ -37,12 +37,10 @@ public static async Task<IReportingService> CreateService()
             reportFontInfo.TemplateFileName = "Yummy.WpfShell.Reports.Packing.tray_label_font.xml";
             reportInfos.Add(reportFontInfo);
 
-            var reportingService = await ReportingService.CreateAssemblyEmbedded(wpfXamlReports,
+            return await ReportingService.CreateAssemblyEmbedded(wpfXamlReports,
                 Assembly.GetExecutingAssembly(),
                 reportInfos
                 );
-
-            return reportingService;
         }
 
         /// <summary>

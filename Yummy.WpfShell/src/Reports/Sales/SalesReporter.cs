@@ -33,11 +33,10 @@ namespace Yummy.WpfShell.Reports.Sales
             {
                 TemplateFileName = $"{typeof(SalesReporter).Assembly.GetName().Name}.Reports.Sales.connote.xml"
             });
-            var service = await ReportingService.CreateAssemblyEmbedded(
+            return await ReportingService.CreateAssemblyEmbedded(
                 new[] { wpfXamlType },
                 Assembly.GetExecutingAssembly(),
                 cn);
-            return service;
         }
 
         public static async Task<FlowDocument> ProduceConNoteXaml(SaleDisplayViewModel saleVM, ILoggerFacade logger)
