@@ -28,15 +28,15 @@ namespace Yummy.WpfShell.Reports.Sales
         public static async Task<IReportingService> CreateService()
         {
             var wpfXamlType = new WpfXamlReportType();
-            var cn = new List<ReportInfo>();
-            cn.Add(new ReportInfo(REPORTNAME_ConNoteWpf, wpfXamlType.Name, "PassThrough", null)
+            var reportInfos = new List<ReportInfo>();
+            reportInfos.Add(new ReportInfo(REPORTNAME_ConNoteWpf, wpfXamlType.Name, "PassThrough", null)
             {
                 TemplateFileName = $"{typeof(SalesReporter).Assembly.GetName().Name}.Reports.Sales.connote.xml"
             });
             return await ReportingService.CreateAssemblyEmbedded(
                 new[] { wpfXamlType },
                 Assembly.GetExecutingAssembly(),
-                cn);
+                reportInfos);
         }
 
         public static async Task<FlowDocument> ProduceConNoteXaml(SaleDisplayViewModel saleVM, ILoggerFacade logger)
@@ -70,19 +70,19 @@ namespace Yummy.WpfShell.Reports.Sales
             // XmlReader.Create reads flowXaml from position 0. ToArray and the UTF-8 decode above
             // do not move the stream position.
             var xmlReader = XmlReader.Create(flowXaml, new XmlReaderSettings());
-            var rv = new FlowDocument();
-            rv.Blocks.Add(new Paragraph(new Run("Hello")));
+            var document = new FlowDocument();
+            document.Blocks.Add(new Paragraph(new Run("Hello")));
             try
             {
                 // If the root element is not a FlowDocument, the "as" cast yields null and this
                 // method returns null. The placeholder document built above is always replaced.
-                rv = XamlReader.Load(xmlReader) as FlowDocument;
+                document = XamlReader.Load(xmlReader) as FlowDocument;
             }
             catch(Exception ex)
             {
                 throw;
             }
-            return rv;
+            return document;
         }
 
         static void ToDic(SaleDisplayViewModel sale, Dictionary<string, object> dic)
