@@ -57,25 +57,25 @@ public class DongasReporterFlowExtended : DongasReporter
         // position.
         flowXaml.Position = 0;
         var bytesXaml = flowXaml.ToArray();
-        var raw8 = System.Text.Encoding.UTF8.GetString(bytesXaml);
+        var xamlText = System.Text.Encoding.UTF8.GetString(bytesXaml);
         // stdout holds any side output from the generator; it is read here but does not affect the
         // result.
         stdout.Position = 0;
         var rawOut = new StreamReader(stdout).ReadToEnd();
 
         var xReader = XmlReader.Create(flowXaml, new XmlReaderSettings());
-        var dc = new FlowDocument();
-        dc.Blocks.Add(new Paragraph(new Run("Hello")));
+        var document = new FlowDocument();
+        document.Blocks.Add(new Paragraph(new Run("Hello")));
 
         try
         {
-            dc = XamlReader.Load(xReader) as FlowDocument;
+            document = XamlReader.Load(xReader) as FlowDocument;
         }
         catch (Exception e)
         {
             throw e;
         }
-        return dc;
+        return document;
 
 
     }//ProduceOverviewXaml
@@ -106,24 +106,24 @@ public class DongasReporterFlowExtended : DongasReporter
 
         flowXaml.Position = 0;
         var bytesXaml = flowXaml.ToArray();
-        var raw8 = System.Text.Encoding.UTF8.GetString(bytesXaml);
+        var xamlText = System.Text.Encoding.UTF8.GetString(bytesXaml);
         stdout.Position = 0;
         var rawOut = new StreamReader(stdout).ReadToEnd();
 
 
         var xReader = XmlReader.Create(flowXaml, new XmlReaderSettings());
-        var dc = new FlowDocument();
-        dc.Blocks.Add(new Paragraph(new Run("Hello")));
+        var document = new FlowDocument();
+        document.Blocks.Add(new Paragraph(new Run("Hello")));
 
         try
         {
-            dc = XamlReader.Load(xReader) as FlowDocument;
+            document = XamlReader.Load(xReader) as FlowDocument;
         }
         catch (Exception e)
         {
             throw e;
         }
-        return dc;
+        return document;
 
 
     }//ProduceAuditXaml
