@@ -92,8 +92,8 @@ namespace Yummy.Reporter.Payroll
           ["HoursWorked"] = row.HoursWorked?.Normalize(),
           ["Quantity"] = row.Quantity,
           ["Rate"] = row.Rate?.Normalize(),
-          ["HourlyPay"] = (row.CostTypeId == 2) ? 0M : row.Cost.Normalize(),
-          ["PiecePay"] = (row.CostTypeId == 2) ? row.Cost.Normalize() : 0M,
+          ["HourlyPay"] = (row.CostTypeId == (int)PayslipItemTypes.PieceRateWage) ? 0M : row.Cost.Normalize(),
+          ["PiecePay"] = (row.CostTypeId == (int)PayslipItemTypes.PieceRateWage) ? row.Cost.Normalize() : 0M,
           ["Pay"] = row.Cost.Normalize(),
         };
         rows.Add(pay);
@@ -121,8 +121,8 @@ namespace Yummy.Reporter.Payroll
           ["HoursWorked"] = item.HoursWorked?.Normalize(),
           ["Quantity"] = item.Quantity,
           ["Rate"] = item.Rate?.Normalize(),
-          ["HourlyPay"] = (item.CostTypeId == 2) ? 0M : item.Cost.Normalize(),
-          ["PiecePay"] = (item.CostTypeId == 2) ? item.Cost.Normalize() : 0M,
+          ["HourlyPay"] = (item.CostTypeId == (int)PayslipItemTypes.PieceRateWage) ? 0M : item.Cost.Normalize(),
+          ["PiecePay"] = (item.CostTypeId == (int)PayslipItemTypes.PieceRateWage) ? item.Cost.Normalize() : 0M,
           ["Pay"] = $"{item.Cost:c2}"
         };
         Items.Add(payItem);
