@@ -31,7 +31,7 @@ namespace Yummy.WpfShell.Controls
     {
         public DataGridWithFooter()
         {
-            ((INotifyCollectionChanged)Items).CollectionChanged += OnItemsCollectionChanged2;
+            ((INotifyCollectionChanged)Items).CollectionChanged += OnItemsCollectionChanged;
             // Each instance gets its own empty list so the shared metadata default is never used
             // and specifications are never shared between grids.
             FooterSpecifications = new List<FooterSpecification>();
@@ -124,15 +124,15 @@ namespace Yummy.WpfShell.Controls
         /// GetHorizontalOffset, and every change is pushed on to the footers presenter.
         /// </summary>
         public static readonly DependencyProperty HorizontalScrollOffset90Property = DependencyProperty.Register("HorizontalScrollOffset90", typeof(double), typeof(DataGridWithFooter), 
-            new FrameworkPropertyMetadata(0.0, new PropertyChangedCallback(OnNotifyHorizontalOffset2PropertyChanged)));
+            new FrameworkPropertyMetadata(0.0, new PropertyChangedCallback(OnHorizontalScrollOffsetChanged)));
 
 
-        private static void OnNotifyHorizontalOffset2PropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnHorizontalScrollOffsetChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((DataGridWithFooter)d).NotifyPropertyChanged2( d, "HorizontalScrollOffset90", e);
+            ((DataGridWithFooter)d).NotifyFootersPresenter( d, "HorizontalScrollOffset90", e);
         }
 
-        internal void NotifyPropertyChanged2(DependencyObject d, string propertyName, DependencyPropertyChangedEventArgs e)
+        internal void NotifyFootersPresenter(DependencyObject d, string propertyName, DependencyPropertyChangedEventArgs e)
         {
             // There is no presenter until the template is applied; the callback runs on every scroll
             // offset change once the binding exists.
@@ -216,11 +216,11 @@ namespace Yummy.WpfShell.Controls
 
             // The new source is sent to the footers presenter as an ItemsSource change so the
             // aggregates are computed again.
-            this.NotifyPropertyChanged2( this, "ItemsSource", new DependencyPropertyChangedEventArgs( ItemsControl.ItemsSourceProperty, oldValue, newValue));
+            this.NotifyFootersPresenter( this, "ItemsSource", new DependencyPropertyChangedEventArgs( ItemsControl.ItemsSourceProperty, oldValue, newValue));
         }
 
 
-        private void OnItemsCollectionChanged2(object sender, NotifyCollectionChangedEventArgs e)
+        private void OnItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             this.ColumnFootersPresenter?.NotifyPropertyChanged("ItemsCollectionChanged");
         }
