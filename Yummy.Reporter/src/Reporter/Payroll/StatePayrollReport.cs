@@ -60,8 +60,8 @@ namespace Yummy.Reporter.Payroll
         /// </summary>
         public async Task practice(string format, Dictionary<string, object> data)
         {
-            var ps = (DateTime)data["startDate"];
-            var pe = (DateTime)data["endDate"];
+            var startDate = (DateTime)data["startDate"];
+            var endDate = (DateTime)data["endDate"];
             var employer = (Contractors.Contractor)data["employer"];
             var org = (Central.Organisation)data["org"];
             var rslips = (IEnumerable<Yummy.Payroll.PayslipDisplayViewModel>)data["payslips"];
@@ -70,7 +70,7 @@ namespace Yummy.Reporter.Payroll
 
 
             data["EmployerName"] = employer.GetOfficialName();
-            data["endDateString"] = pe.ToShortDateString();
+            data["endDateString"] = endDate.ToShortDateString();
 
             // One report comes back per contractor and period; rows are added report by report, so
             // the sort order holds only within a report.
