@@ -113,9 +113,9 @@ namespace Yummy.Performance
 			ICultivarQuery cultQuery,
 			IBasicQuery<Block, int> blockQuery)
 		{
-			var ser = await CreateService();
+			var reportingService = await CreateService();
 
-			return new PickPerfReporter(outputFolder, ser, logger, cultQuery, blockQuery);
+			return new PickPerfReporter(outputFolder, reportingService, logger, cultQuery, blockQuery);
 		}
 
 		public static async Task<IPerfReporter> CreateNoPay(string outputFolder,
@@ -123,9 +123,9 @@ namespace Yummy.Performance
 			ICultivarQuery cultQuery,
 			IBasicQuery<Block, int> blockQuery)
 		{
-			var ser = await CreateService();
+			var reportingService = await CreateService();
 
-			return new PickPerfReporter(outputFolder, ser, logger, cultQuery, blockQuery, false);
+			return new PickPerfReporter(outputFolder, reportingService, logger, cultQuery, blockQuery, false);
 		}
 
 		public Task<string?> RunReport(string reportName, IEnumerable<PerfWorkerPay> records, string fileName)

@@ -43,8 +43,8 @@ namespace Yummy.Reporter.Dongas
         /// </summary>
         public static async Task<DongasReporter> Create(string outputFolder, Yummy.Logging.ILoggerFacade logger)
         {
-            var rs = await CreateService(new XmlReportType());
-            return new DongasReporter(outputFolder, rs, logger);
+            var reportingService = await CreateService(new XmlReportType());
+            return new DongasReporter(outputFolder, reportingService, logger);
         }
 
         public async Task<string> GenerateOverviewPDF(List<ExtendedDongaOccupancyViewModel> overview)
