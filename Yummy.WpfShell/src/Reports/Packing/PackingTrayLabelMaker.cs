@@ -85,22 +85,22 @@ public static async Task<IReportingService> CreateService()
             // Rewind the stream first, otherwise the reader starts at the end and sees no XAML.
             flowXaml.Position = 0;
             var xReader = XmlReader.Create(flowXaml, new XmlReaderSettings());
-            var dc = new FlowDocument();
+            var document = new FlowDocument();
             // This placeholder is discarded whenever the load succeeds.
-            dc.Blocks.Add(new Paragraph(new Run("Whoops...")));
+            document.Blocks.Add(new Paragraph(new Run("Whoops...")));
 
             try
             {
-                dc = XamlReader.Load(xReader) as FlowDocument;
+                document = XamlReader.Load(xReader) as FlowDocument;
                 // Clears any page break before the first block, so the first label does not start
                 // with a blank page.
-                dc.Blocks.FirstBlock.BreakPageBefore = false;
+                document.Blocks.FirstBlock.BreakPageBefore = false;
             }
             catch (Exception e)
             {
                 throw e;
             }
-            return dc;
+            return document;
         }//ProduceTrayLabelsFlow
     }//PackingTrayLabelMaker
 
