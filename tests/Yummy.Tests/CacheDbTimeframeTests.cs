@@ -30,6 +30,20 @@ public class CacheDbTimeframeTests
     }
 
     [Fact]
+    public async Task A_rebuild_keeps_the_ids_and_index_of_blocks_that_stay()
+    {
+        var cache = NewCache();
+        var now = new Sale(1, DateTime.Today, "D1");
+        await cache.MergeAsync(new[] { now });
+
+        // a record older than the first block widens the layout and rebuilds it
+        await cache.MergeAsync(new[] { new Sale(2, DateTime.Today.AddYears(-4), "D2") });
+
+        Assert.Equal(now, await cache.GetAsync(1));
+        Assert.Equal(now, await cache.FindAsync("D1"));
+    }
+
+    [Fact]
     public async Task Delete_AndClearOld_RemoveRecords()
     {
         var cache = NewCache();

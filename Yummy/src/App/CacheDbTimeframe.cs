@@ -314,8 +314,8 @@ namespace Yummy.App
 			// 1. find meta not in target
 			var dead = blocks.Where(a => !targetBlocks.Any(t => t.Period == a.Period && t.StartDate == a.StartDate));
 
-			// 2. assign blocks to targets
-			blocks = targetBlocks;
+			// 2. assign blocks to targets; a block that stays keeps its ids and index
+			blocks = targetBlocks.Select(t => blocks.FirstOrDefault(a => a.Period == t.Period && a.StartDate == t.StartDate) ?? t).ToList();
 
 			// 3. migrate data from source to target
 			var migrants = new List<T>();
