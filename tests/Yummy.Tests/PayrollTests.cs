@@ -35,6 +35,13 @@ public class PayrollTests
     }
 
     [Fact]
+    public void A_bonus_is_not_ordinary_time_earnings()
+    {
+        Assert.False(PayslipItemType.IsOTE((int)PayslipItemTypes.Bonus));
+        Assert.True(PayslipItemType.IsOTE((int)PayslipItemTypes.HourlyWage));
+    }
+
+    [Fact]
     public void Salary_sacrifice_counts_in_gross_but_not_in_super_payable()
     {
         IPayCosts costs = Slip(

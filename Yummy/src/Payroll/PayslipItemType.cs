@@ -25,10 +25,10 @@ public class PayslipItemType {
     }
 
     /// <summary>
-    /// Pay type ids below 81 count toward ordinary earnings; 81 and above do not.
+    /// Pay type ids below 81 count toward ordinary earnings, except Bonus (8); 81 and above do not.
     /// </summary>
     public static bool IsOTE(int itemTypeId) {
-	if(itemTypeId < (int)PayslipItemTypes.MinimumNonOTE) {return true;}
+	if(itemTypeId < (int)PayslipItemTypes.MinimumNonOTE && itemTypeId != (int)PayslipItemTypes.Bonus) {return true;}
 	return false;
     }
 }
