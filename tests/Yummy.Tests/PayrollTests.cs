@@ -39,6 +39,7 @@ public class PayrollTests
     {
         Assert.False(PayslipItemType.IsOTE((int)PayslipItemTypes.Bonus));
         Assert.True(PayslipItemType.IsOTE((int)PayslipItemTypes.HourlyWage));
+        Assert.Equal(1000m, ((IPayCosts)Slip(Item(PayslipItemTypes.HourlyWage, 1000m), Item(PayslipItemTypes.Bonus, 200m))).GrossOTE);
     }
 
     [Fact]

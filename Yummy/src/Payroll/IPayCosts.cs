@@ -39,11 +39,11 @@ public interface IPayCosts
     /// <summary>Gets the Ordinary Time Earnings or OTE</summary>
     public decimal GrossOTE
     {
-        // Includes every type id below AllowanceTaxLinked, so any row with a lower id counts as
-        // ordinary time.
+        // Includes every type id below AllowanceTaxLinked except Bonus, so any other row with a
+        // lower id counts as ordinary time.
         get => Math.Round(
             this.GetCosts()
-            .Where(a => a.CostTypeId < (int)PayslipItemTypes.AllowanceTaxLinked)
+            .Where(a => a.CostTypeId < (int)PayslipItemTypes.AllowanceTaxLinked && a.CostTypeId != (int)PayslipItemTypes.Bonus)
             .Sum(a => a.Cost), 2);
     }
 
