@@ -192,4 +192,33 @@ public class PerformanceTests
         Assert.True(result.Success, result.Message);
         Assert.Empty(result.Result.PickerSessionPerfStats);
     }
+
+    [Fact]
+    public async Task Pick_crunch_loads_called_while_the_lists_still_load_both_get_the_lists()
+    {
+        var session = new PickSession(5, null, Day, "STRW", "Strawberries", 1, "North", 2, "Picking", 1, "Farm",
+            [new PickSessionStatsUnit(1, "Tray", [new PayVariantQuantity(PayBy.KgsPicked, "kg", 20m)], "Tray", null, PayBy.KgsPicked, 2m, 0m)], 1, Day.AddHours(8), null, true, WorkSourceTable.PickRecord);
+        var picker = new PerfPicker(7, "Pat", 1, null, "Farm", [new PerfWorkerUnit(1, "Tray", [new PayVariantQuantity(PayBy.KgsPicked, "kg", 20m)], 2m, PayBy.KgsPicked)],
+            [new PickEventRecord(1, Day.AddHours(9), 1, "Tray", null, [new QuantityVariant(PayBy.KgsPicked, 20m)], "S1", 3, null, false, WorkSourceTable.PickRecord)],
+            [new WorkerTime(7, 10, Day.AddHours(8), true, Day.AddHours(12), true, 0m, 1, "STRW", 1, true)], 25m, null, 0, null, true, true);
+        picker.SetSession(new WorkSessionVM([session]));
+        var org = new Yummy.Central.Organisation("BF", "BF", null, "Berry Farms", new Yummy.Types.SemVersion(1, 0, 0), new Yummy.Types.SemVersion(1, 0, 0),
+            new Yummy.Types.SemVersion(1, 0, 0), "http://127.0.0.1", 7, new Yummy.Central.FeatureSet(true, true, true, true), [], null);
+        var cultivar = new Cultivar(Guid.NewGuid(), 1, "Albion", null, "STRW", null);
+        var growers = new TaskCompletionSource<List<RunnerGrower>>();
+        var cruncher = new PickSessionCruncher(org,
+            Stub<IBasicQuery<Yummy.Agronomy.Block, int>>.With(_ => Task.FromResult<IEnumerable<Yummy.Agronomy.Block>>([new(3, 1, "B3", Day, null, 1, cultivar.CultivarGuid, null, null, null, null)])),
+            Stub<ICultivarQuery>.With(_ => Task.FromResult<IEnumerable<Cultivar>>([cultivar])),
+            Stub<IRunnerGrowerQuery>.With(_ => growers.Task),
+            Stub<Yummy.Employees.IEmployeeQuery>.With(_ => Task.FromResult<IEnumerable<Yummy.Employees.EmployeeSummary>>([new(7, "Pat", "Lee", null, true, 1, null, null)])),
+            Stub<Yummy.Contractors.IContractorQuery>.With(_ => Task.FromResult<IEnumerable<Yummy.Contractors.Contractor>>([])));
+        PerfWorkerPay[] pays = [new(picker, new HortAward2022())];
+
+        var first = cruncher.Load(session, pays);
+        var second = cruncher.Load(session, pays);
+        growers.SetResult([]);
+
+        Assert.True((await first).Success);
+        Assert.True((await second).Success);
+    }
 }

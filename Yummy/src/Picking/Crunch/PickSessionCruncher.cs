@@ -27,6 +27,7 @@ namespace Yummy.Picking.Crunch
 
 
         private Task<ResultMessage<PickSessionCrunchResult>> resultTask;
+        private Task listsTask;
         private IEnumerable<Block> blocks;
         private IEnumerable<EmployeeSummary> employees;
         private IEnumerable<Contractor> contractors;
@@ -135,13 +136,11 @@ namespace Yummy.Picking.Crunch
             // stamped with the moment the load began, not when the lists arrived.
             DateTimeOffset readTime = DateTimeOffset.UtcNow;
 
-            // Lists load once per instance, keyed on blocks being null. Concurrent Load calls made
-            // before the first finishes can each start a load, and later sessions reuse the lists
-            // without refreshing.
-            if (blocks == null)
-            {
-                await loadLists();
-            }
+            // Lists load once per instance. Load calls made before the first finishes await that
+            // same load, a failed load is tried again, and later sessions reuse the lists without
+            // refreshing.
+            if (listsTask is null or { IsFaulted: true }) listsTask = loadLists();
+            await listsTask;
             
             return LoadSession(org, session, perfWorkers, this.employees, this.contractors, this.blocks, this.cultivars, this.growers, readTime);
         }
