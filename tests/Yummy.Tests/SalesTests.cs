@@ -42,6 +42,18 @@ public class SalesTests
     }
 
     [Fact]
+    public void A_typed_tray_price_sets_the_line_total_and_stays_after_cancel()
+    {
+        var row = new TrayPricingVM(new TrayPricing(Guid.NewGuid(), 1, "Tray", Guid.NewGuid(), "Albion", "L", "A", null, [Tray(10), Tray(4)]), SaleGuid);
+
+        row.TrayPriceText = "12.5";
+        Assert.Equal(175m, row.LineTotal);
+
+        row.CancelEdit();
+        Assert.Equal(12.5m, row.TrayPrice);
+    }
+
+    [Fact]
     public void Replayed_events_are_not_counted_twice()
     {
         var sale = NewSale();

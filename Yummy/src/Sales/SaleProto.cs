@@ -200,11 +200,12 @@ namespace Yummy.Sales
         public decimal LineTotal => (TrayPrice ?? 0) * Convert.ToDecimal(TrayCount);
         /// <summary>
         /// Pushes the priced event down to every tray in the group, so each tray holds the new
-        /// price.
+        /// price, and takes the price as the group's own.
         /// </summary>
         public void Apply(SaleTraysPricedEvent message)
         {
             foreach (var tray in Trays) tray.Apply(message);
+            TrayPrice = message.TrayPrice;
         }
         public override string ToString()
         {
