@@ -122,6 +122,18 @@ public class PayrollTests
     }
 
     [Fact]
+    public void Combining_two_weeks_leaves_each_weeks_own_costs_as_they_were()
+    {
+        PayrollCosts Week(DateTime first) => new(PayrollCosts.ReportTypeInHouse, 7, first, first.AddDays(6), [new Yummy.Financial.BasicCost("Wages", (int)PayslipItemTypes.HourlyWage, 1, "STRW", 100m)], []);
+        var first = Week(DateTime.Today.AddDays(-13));
+
+        var combined = Assert.Single(PayrollCosts.Combine([first, Week(DateTime.Today.AddDays(-6))]));
+
+        Assert.Equal(200m, Assert.Single(combined.Costs).Cost);
+        Assert.Equal(100m, Assert.Single(first.Costs).Cost);
+    }
+
+    [Fact]
     public void Cost_allocation_spreads_on_costs_when_no_line_takes_super()
     {
         var costs = new CostCentres([

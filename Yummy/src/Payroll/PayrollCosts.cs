@@ -179,9 +179,9 @@ namespace Yummy.Payroll
 
 				foreach (var cost in report.Costs)
 				{
-					// Input cost objects are stored by reference in the combined report, and can
-					// then have later amounts added onto them.
-					combinedReport.MergeCost(cost);
+					// Each input cost is merged as a copy, so later amounts added in the combined
+					// report leave the input reports unchanged.
+					combinedReport.MergeCost(cost with { });
 				}
 			}
 
