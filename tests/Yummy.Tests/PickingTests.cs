@@ -40,4 +40,15 @@ public class PickingTests
         ScannedPickBox.SetWeights(unweighed, 22, 0, Defs, "STRW");
         Assert.Equal((10f, 10f), (unweighed[0].NetWeight, unweighed[1].NetWeight));
     }
+
+    [Fact]
+    public void Rates_from_a_total_for_a_day_with_no_kilos_are_left_empty()
+    {
+        var day = new DailyPickingStatsVM(DateTime.Today, "STRW", "Strawberries", 1, "North",
+            [new PickingUnitStatsVM(new PickingUnitStats(1, "Tray", 0m, 0m, 0m, 0, null, "Tray", null))], 2024);
+
+        DailyPickingStatsVM.SetUnitRatesFromTotal(day, 200m, [("Tray", 1m)]);
+
+        Assert.Null(Assert.Single(day.UnitStats).Rate);
+    }
 }

@@ -97,11 +97,11 @@ public class DailyPickingStatsVM
         }
         catch (Exception)
         {
-            // If no kilos were picked this division also throws, and nothing catches it here.
-            var rate = totalCost / s.KgsPicked;
+            // If no kilos were picked there is no rate, so every crew's rate is cleared.
+            var rate = totalCost / (s.KgsPicked == 0 ? null : s.KgsPicked);
             foreach (var b in s.UnitStats)
             {
-                b.Rate = Math.Round(rate, 2);
+                b.Rate = rate == null ? null : Math.Round(rate.Value, 2);
             }
             foreach (var b in s.UnitStats)
             {
