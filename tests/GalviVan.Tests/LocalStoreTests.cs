@@ -103,6 +103,20 @@ public class LocalStoreTests : IDisposable
     }
 
     [Fact]
+    public void TeamPickMemoryStore_ByLocation_GivesOnlyThePicksOfTheAskedDays()
+    {
+        var today = DateTime.Today;
+        TeamPick teamPick(DateTime at) => new(Guid.NewGuid(), null, 4, 3, null, at, 101, 1, 1, 2.5f, 0.3f, 12, "Shed1", null);
+        var store = new TeamPickMemoryStore(TimeSpan.FromDays(30));
+        store.LoadAll([teamPick(today.AddHours(9)), teamPick(today.AddDays(-5).AddHours(9))]);
+        var block = new Block(5, 12, "North", today.AddYears(-1), null, 3, Guid.NewGuid(), null, null, null, null);
+
+        var picks = store.GetPickingDataByLocation(today, today.AddDays(1), [3], [block]);
+
+        Assert.Equal(today.AddHours(9), Assert.Single(picks).PickedAt);
+    }
+
+    [Fact]
     public async Task PickedTrays_ReachTheTrayStoreThroughTheLocalQuery()
     {
         await ensureFarmDbCreatedAsync();

@@ -19,7 +19,7 @@ public class TeamPickMemoryStore :  SeriousMemStore<TeamPick, Guid>, IClientPick
 
         // A pick matches a block with the same field number that took effect on or before the pick
         // and had not expired by the pick's date.
-        return allthings.Where(a => blocksExpiry.Any(b => a.FieldNumber == b.Item1.FieldNumber && b.Item1.EffectiveDate <= a.PickedAt && (b.Item2 is null || b.Item2 > a.PickedAt.Date))).ToArray();
+        return allthings.Where(a => a.PickedAt >= startDate.Date && a.PickedAt < endDate.Date && blocksExpiry.Any(b => a.FieldNumber == b.Item1.FieldNumber && b.Item1.EffectiveDate <= a.PickedAt && (b.Item2 is null || b.Item2 > a.PickedAt.Date))).ToArray();
     }
 
     public IEnumerable<int> GetPickingLocationsForStation(DateTime startDate, DateTime endDate, string stationName, IEnumerable<Block> blocks)
