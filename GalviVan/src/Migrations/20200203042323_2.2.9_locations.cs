@@ -897,8 +897,8 @@ namespace GalviVan.Migrations {
 
                                  b.Property<int>("ActivityId");
 
-                                 // The model declares EmployeeId as a required int. The table
-                                 // created in Up allows nulls in that column.
+                                 // The model declares EmployeeId as a required int, as does the
+                                 // table created in Up.
                                  b.Property<int>("EmployeeId");
 
                                  b.Property<bool>("IsPiecemeal");
