@@ -5,6 +5,7 @@ using GalviVan.DataStore;
 using GalviVan.EventStore;
 using GalviVan.Lists;
 using GalviVan.Packing;
+using GalviVan.Sync;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Yummy.App;
@@ -12,6 +13,7 @@ using Yummy.Central;
 using Yummy.List;
 using Yummy.Logging;
 using Yummy.Packing;
+using Yummy.Sync;
 using Yummy.Types;
 
 namespace GalviVan.Tests;
@@ -102,6 +104,14 @@ public class CentralTests : IAsyncLifetime
         var (query, slave) = new PunnetTypeDataFactory(dbPath, api, logger, TimeSpan.FromDays(1), TimeSpan.FromMinutes(5)).Create();
         Assert.True((await slave.PullAll()).Success);
         Assert.Equal("Strawberry 500g", (await query.GetAsync(42)).Description);
+    }
+
+    [Fact]
+    public void ParallelSyncer_WhoseChildrenAreInError_ReportsError()
+    {
+        var group = new CompositeParallelSyncer(new EmptySyncSlave(), new EmptySyncSlave());
+
+        Assert.Equal(SyncerStatus.Error, group.SyncroStatus);
     }
 
     [Fact]

@@ -106,11 +106,12 @@ namespace GalviVan.Sync
         }
         SyncerStatus getStatus()
         {
-            // Idle needs every child idle; then NotInitialized beats ReadyToSync, and any other
-            // mix, including failure states, reads as Syncing.
+            // Idle needs every child idle; then NotInitialized beats ReadyToSync, then Error, and
+            // any other mix reads as Syncing.
             if(syncers.All(a => a.SyncroStatus == SyncerStatus.Idle)) return SyncerStatus.Idle;
             if(syncers.Any(a => a.SyncroStatus == SyncerStatus.NotInitialized)) return SyncerStatus.NotInitialized;
             if(syncers.Any(a => a.SyncroStatus == SyncerStatus.ReadyToSync)) return SyncerStatus.ReadyToSync;
+            if(syncers.Any(a => a.SyncroStatus == SyncerStatus.Error)) return SyncerStatus.Error;
             return SyncerStatus.Syncing; 
         }
 
