@@ -614,11 +614,13 @@ public class WorkerSnapOffVM : BindableBase, IWorkerAction, ISessionAction
             slowpokes.Insert(0, newest);
         }
 
-        // Never shrinks below one; the first entry is removed, which is where increases insert.
+        // Never shrinks below one; the first entry is removed, which is where increases insert,
+        // only when the list holds more than the new count (fewer scored workers may be listed).
         if (arg == "0" && SlowpokeCount > 1)
         {
             this.SlowpokeCount -= 1;
-            slowpokes.RemoveAt(0);
+            if (slowpokes.Count > SlowpokeCount)
+                slowpokes.RemoveAt(0);
         }
     }
 
