@@ -607,11 +607,13 @@ public class WorkerSnapOffVM : BindableBase, IWorkerAction, ISessionAction
         {
             this.SlowpokeCount += 1;
 
-            // After the increase, takes the record at position SlowpokeCount in ascending
-            // UnitsPerHour order; going from 4 to 5 skips four and takes the fifth.
-            var newest = this.sessionRecords.OrderBy(a => a.Perf.UnitsPerHour).Skip(SlowpokeCount - 1).First();
+            // After the increase, takes the scored worker at position SlowpokeCount from the lowest
+            // score, in reloadSlowpokes' order; going from 4 to 5 takes the fifth lowest. None is
+            // added when fewer scored workers exist.
+            var newest = this.sessionRecords.Where(a => a.ProductivityScore != null).OrderByDescending(a => a.ProductivityScore).SkipLast(SlowpokeCount - 1).LastOrDefault();
 
-            slowpokes.Insert(0, newest);
+            if (newest != null)
+                slowpokes.Insert(0, newest);
         }
 
         // Never shrinks below one; the first entry is removed, which is where increases insert,
