@@ -1574,7 +1574,9 @@ namespace ZensaRix.Performance
             {
                 var ttHours = ppps.Sum(a => a.Pick.HoursPicking);
 
-                CostAtHourly = DailyPickingPay.CalculateHourlyCost(ttHours, conf.CasualPayRate);
+                // With no config the hourly cost is unknown, so it stays empty and the spread
+                // rates below come out at zero, as the wages do in processConfig.
+                CostAtHourly = conf == null ? null : DailyPickingPay.CalculateHourlyCost(ttHours, conf.CasualPayRate);
 
                 if (dprs == null || dprs.Count() == 0)
                 {
