@@ -636,10 +636,10 @@ namespace ZensaRix.Performance
 
                 // View models
                 Rankings.Load(PerfWorkers);
-                // config comes from LoadLists, so this needs LoadSessions to have run first;
-                // before that config is null and this line throws.
-                HeaderStats.LoadPerformance(PerfWorkers, config.CasualPayRate);
-                RateApproval.LoadSession(SelectedSession, PerfWorkers, SessionRates, config.CasualPayRate);
+                // config comes from LoadLists; with no config for the date the reference rate is
+                // zero, so no hourly cost is counted and no unit rates are scaled onto the workers.
+                HeaderStats.LoadPerformance(PerfWorkers, config?.CasualPayRate ?? 0M);
+                RateApproval.LoadSession(SelectedSession, PerfWorkers, SessionRates, config?.CasualPayRate ?? 0M);
                 foreach (var act in MiniActions)
                 {
                     act.LoadSession(SelectedSession, PerfWorkers);
