@@ -303,15 +303,15 @@ public class PalletFixViewModel : NavigationViewModelBase
         NewGrade = tray.Grade;
         NewSize = tray.Size;
         NewTrays = tray.TrayCount.ToString();
-        NewInnerCount = tray.InnerCount.ToString();
         newPrice = tray.TrayPrice;
         // If no loaded punnet type or cultivar matches, the lookup is null. MoveCurrentTo(null)
         // then clears the selection, and the line cannot be added until one is picked.
         var punnetType = punnetTypeList.FirstOrDefault(a => a.PunnetTypeId == tray.PunnetTypeId);
         var cultivar = cultivarList.FirstOrDefault(a => tray.CultivarId != null && a.CultivarGuid == tray.CultivarId);
         // Moving the punnet type raises PunnetTypes_CurrentChanged, which sets NewInnerCount to
-        // that type's default or to empty.
+        // that type's default or to empty, so the line's own inner count is set after it.
         PunnetTypes.MoveCurrentTo(punnetType!);
+        NewInnerCount = tray.InnerCount.ToString();
         Cultivars.MoveCurrentTo(cultivar!);
         Trays.Remove(tray);
         raise();
