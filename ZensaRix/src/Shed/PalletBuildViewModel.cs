@@ -442,12 +442,20 @@ public class PalletBuildViewModel : NavigationViewModelBase
         }
 
         // The local list and the entry state are updated before the server call, so the preset
-        // shows even while the send is pending.
+        // shows even while the send is pending. A failed send puts the list back and reopens the
+        // entry.
         IsSavingPreset = false;
 
         //  Send to server
         var savedEvent = saveCommand.Accept();
         var result = await messageStream.SendAsync<TrayPresetSavedEvent>(savedEvent);
+        if (!result.Success)
+        {
+            presetList.Remove(preset);
+            if (oldPreset != null)
+                presetList.Add(oldPreset);
+            IsSavingPreset = true;
+        }
     }
 
     public async Task BuildANewPallet(int newCentralNumber)
