@@ -497,7 +497,7 @@ public class EmployeeEditViewModel : NavigationViewModelBase
       {
          // if IDBackSrc returns empty, the card will simply not get a back, 
          // but it's probably unwanted
-         var cpo = EmployeeCardPrintOptionsVM.GetCardPrintOptions(farmApp.LocalConfig, currentContractor.ContractorName, currentRecruiter?.ContractorName, farmApp.Org.Name);
+         var cpo = EmployeeCardPrintOptionsVM.GetCardPrintOptions(farmApp.LocalConfig, currentContractor?.ContractorName, currentRecruiter?.ContractorName, farmApp.Org.Name);
          // Farms are looked up only for a worker id; an employee without one prints a card with a
          // null farm list.
          var workerFarms = (WorkerId.HasValue) ?
@@ -521,7 +521,7 @@ public class EmployeeEditViewModel : NavigationViewModelBase
       {
          // if IDBackSrc returns empty, the card will simply not get a back, 
          // but it's probably unwanted
-         var cpo = EmployeeCardPrintOptionsVM.GetCardPrintOptions(farmApp.LocalConfig, currentContractor.ContractorName, currentRecruiter?.ContractorName, farmApp.Org.Name);
+         var cpo = EmployeeCardPrintOptionsVM.GetCardPrintOptions(farmApp.LocalConfig, currentContractor?.ContractorName, currentRecruiter?.ContractorName, farmApp.Org.Name);
          var workerFarms = (WorkerId.HasValue) ?
             (await employeeQuery.GetWorkerFarms(WorkerId.Value)).ToList() : null;
 
@@ -583,7 +583,7 @@ public class EmployeeEditViewModel : NavigationViewModelBase
 
       // Picking the contractor already on record is refused, so the "press save" message only
       // shows when something has changed.
-      if (currentContractor.Id == contractor.Id)
+      if (currentContractor?.Id == contractor.Id)
       {
          ShowError("You've chosen the same contractor!");
          return;
