@@ -451,6 +451,12 @@ public class EmployeeEditViewModel : NavigationViewModelBase
    void ExecuteSave()
    {
       var ee = ReadInput();
+      // The subscriber makes a summary of the saved record, and a summary needs a contractor.
+      if (ee.ContractorId is null)
+      {
+         ShowError("Choose the contractor first");
+         return;
+      }
       savedSubject.OnNext(ee);
    }
 
@@ -1099,8 +1105,8 @@ public class EmployeeEditViewModel : NavigationViewModelBase
          nationality: Nationality?.Trim(),
          dateOfBirth: DateOfBirth,
          gender: Gender,
-         contractorId: contractor.Id,
-         contractorName: contractor.ContractorName,
+         contractorId: contractor?.Id,
+         contractorName: contractor?.ContractorName,
          recruiterId: recruiterId,
          recruiterName: recruiterName,
          isActive: IsActive,
