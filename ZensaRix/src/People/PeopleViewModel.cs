@@ -41,7 +41,7 @@ namespace ZensaRix.People
         private void PagesCV_CurrentChanging(object sender, System.EventArgs e)
         {
             var sheet = PagesCV.CurrentItem as IPeoplePage;
-            sheet.OnNavigatedFrom();
+            sheet?.OnNavigatedFrom();
         }
 
         /// <summary>
@@ -51,6 +51,8 @@ namespace ZensaRix.People
         private void PagesCV_CurrentChanged(object sender, System.EventArgs e)
         {
             var sheet = PagesCV.CurrentItem as IPeoplePage;
+            if (sheet is null)
+                return;
             System.Console.WriteLine("changed people tab to: " + sheet.Title);
             RunQueryOnSingleSheet(sheet);
         }
