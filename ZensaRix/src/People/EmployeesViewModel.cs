@@ -418,18 +418,23 @@ namespace ZensaRix.People
         }
 
         /// <summary>
-        /// Applies the activation to the selected row and reports "Activated" without checking the
-        /// send result.
+        /// Applies the activation to the selected row and reports "Activated" only when the send
+        /// succeeded.
         /// </summary>
         private async void current_Activated(int employeeId)
         {
             var msg = new EmployeeActivatedEvent(Guid.NewGuid(), employeeId);
             Message = "Activating...";
-            await mediator.SendAsync(msg);
-            if (Employees.CurrentItem is EmployeeSummary s) {
-                s.Apply(msg);
+            var t = await mediator.SendAsync(msg);
+            if (t.Success) {
+                if (Employees.CurrentItem is EmployeeSummary s) {
+                    s.Apply(msg);
+                }
+                await ShowMessageAsync("Activated", 5000);
             }
-            await ShowMessageAsync("Activated", 5000);
+            else {
+                await ShowMessageAsync("Activation failed, check your connection", 5000);
+            }
         }
         private void current_MessageAnnounced(ValueTuple<string, bool> msg)
         {
