@@ -82,4 +82,15 @@ public class WorkTests
         Assert.Equal(2, recs.Length);
         Assert.Equal(((DateTime?)null, (DateTime?)Day.AddHours(12)), (recs[1].ClockOn, recs[1].ClockOff));
     }
+
+    [Fact]
+    public void Unassigning_a_tag_with_no_region_when_every_location_has_one_changes_nothing()
+    {
+        var north = new Location(1, "North", null, "North", null, null, null, false);
+        var model = TagNumberDomainModel.Create([north], [new TagNumber(5, 12, 101, "North")]);
+
+        model.Apply(new TagUnassignedEvent(Guid.NewGuid(), new TagNumber(6, 12, 102, null!)));
+
+        Assert.Equal(12, Assert.Single(Assert.Single(model.TagNumberRegions).Tags).Number);
+    }
 }

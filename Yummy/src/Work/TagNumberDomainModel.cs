@@ -81,11 +81,11 @@ namespace Yummy.Work
 
         public void Apply(TagUnassignedEvent msg)
         {
-            // The same exact match applies; an unknown region throws, while a missing tag makes
-            // Remove a no-op.
+            // The same exact match applies; a region that is not in the model (such as Default when
+            // every location has a region) holds no tag, so it is a no-op, as a missing tag is.
             var reg = TagNumberRegions.FirstOrDefault(a => a.Region == (string.IsNullOrEmpty(msg.TagNumber.Region) ? Work.TagNumber.RegionUnspecified : msg.TagNumber.Region));
-            var tag = reg.Tags.FirstOrDefault(t => t.Id == msg.TagNumber.Id);
-            reg.Tags.Remove(tag);
+            var tag = reg?.Tags.FirstOrDefault(t => t.Id == msg.TagNumber.Id);
+            reg?.Tags.Remove(tag);
         }
     }
 }
