@@ -25,7 +25,9 @@ public class PdfTests
         var reporter = await EmployeesReporter.Create(folder, new EmptyLogger());
         var employee = Sample.Employee(101, "Ann", "Lee", "062000", "12345678");
 
-        Assert.Equal(1, Pages(await reporter.GenerateSecondVisaForm(employee, [Sample.Employer()], new SecondVisaWorkSummary(Sample.WeekStart, Sample.WeekEnd.AddDays(80), 88, 101))));
+        var summary = new SecondVisaWorkSummary(Sample.WeekStart, Sample.WeekEnd.AddDays(80), 88, 101);
+        Assert.Equal(1, Pages(await reporter.GenerateSecondVisaForm(employee, [Sample.Employer()], summary)));
+        Assert.Equal(1, Pages(await reporter.GenerateSecondVisaForm(employee, [], summary)));   // no contractor on record: its boxes stay blank
         Assert.Equal(1, Pages(await reporter.GenerateBlankSecondVisaForm()));
 
         var cards = Enumerable.Range(101, 12).Select(i => new EmployeeCardVM(i, null, "Ann", "Lee", null, "Berry Labour", null, "North Farm"));

@@ -74,14 +74,15 @@ namespace Yummy.Reporter.Employees
             e["YearOfBirth"] = employee.DateOfBirth?.ToString("yyyy");
             data["e"] = e;
 
-            // SingleOrDefault expects at most one contractor with the employee's ContractorId.
+            // SingleOrDefault expects at most one contractor with the employee's ContractorId; with
+            // none, the contractor boxes stay blank as on the blank form.
             var tmpcontrac = contractors.SingleOrDefault((a) => a.Id == employee.ContractorId);
-            IDictionary<string, object?> contractor = DicTool.ToDic<Contractor>(tmpcontrac);
+            IDictionary<string, object?> contractor = tmpcontrac == null ? new Dictionary<string, object?>() : DicTool.ToDic<Contractor>(tmpcontrac);
             // Splits the email at '@' into a local part and a domain, e.g. "name@host" gives
             // "name" and "host". Without an '@', both fields get the whole string. A blank email
             // gives null for both.
-            contractor["BusinessEmail"] = string.IsNullOrWhiteSpace(tmpcontrac.BusinessEmail) ? null : tmpcontrac.BusinessEmail.Split('@').FirstOrDefault();
-            contractor["BusinessEmailDomain"] = string.IsNullOrWhiteSpace(tmpcontrac.BusinessEmail) ? null : tmpcontrac.BusinessEmail.Split('@').LastOrDefault();
+            contractor["BusinessEmail"] = string.IsNullOrWhiteSpace(tmpcontrac?.BusinessEmail) ? null : tmpcontrac.BusinessEmail.Split('@').FirstOrDefault();
+            contractor["BusinessEmailDomain"] = string.IsNullOrWhiteSpace(tmpcontrac?.BusinessEmail) ? null : tmpcontrac.BusinessEmail.Split('@').LastOrDefault();
 
             data["c"] = contractor;
 
