@@ -90,15 +90,20 @@ namespace ZensaRix.People
 
         public async Task RunQueryOnSingleSheet(IPeoplePage sheet)
         {
-            // isLoading brackets the load. raise refreshes LoadCommand's enabled state on both
-            // sides.
+            // isLoading brackets the load, and is cleared even when the load throws. raise
+            // refreshes LoadCommand's enabled state on both sides.
             isLoading = true;
             raise();
 
-            await sheet.LoadAsync();
-
-            isLoading = false;
-            raise();
+            try
+            {
+                await sheet.LoadAsync();
+            }
+            finally
+            {
+                isLoading = false;
+                raise();
+            }
         }
 
         bool isLoading;
