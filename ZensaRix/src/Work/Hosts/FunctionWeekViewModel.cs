@@ -11,6 +11,7 @@ using Yummy.List;
 using System.Reactive.Subjects;
 using Yummy.Types;
 using System.Linq;
+using System.Globalization;
 using Yummy.App;
 
 namespace ZensaRix.Work.Hosts
@@ -33,6 +34,7 @@ namespace ZensaRix.Work.Hosts
         /// </summary>
         float? lunchTime;
         double? workHours;
+        static readonly string[] timeFormats = { "d/M/yyyy H:mm:ss", "d/M/yyyy H:mm" };
 
         string message;
         bool isSaving;
@@ -266,8 +268,8 @@ namespace ZensaRix.Work.Hosts
         void setStartTime(DateTime? time)
         {
             startTime = time;
-            // Text is written as dd/MM/yyyy HH:mm:ss but read back with DateTime.TryParse under
-            // the current culture.
+            // Text is written as dd/MM/yyyy HH:mm:ss and read back day-first with timeFormats, both
+            // under the current culture.
             startText = startTime.HasValue ? startTime.Value.ToString("dd/MM/yyyy HH:mm:ss") : "";
 
             setWorkHours();
@@ -298,7 +300,7 @@ namespace ZensaRix.Work.Hosts
         void setStartText(string stime)
         {
             // Text that does not parse clears the time, blanks the hours and disables Save.
-            if (DateTime.TryParse(stime, out DateTime time))
+            if (DateTime.TryParseExact(stime, timeFormats, CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out DateTime time))
                 startTime = time;
             else
                 startTime = null;
@@ -312,7 +314,7 @@ namespace ZensaRix.Work.Hosts
 
         void setFinishText(string stime)
         {
-            if (DateTime.TryParse(stime, out DateTime time))
+            if (DateTime.TryParseExact(stime, timeFormats, CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out DateTime time))
                 finishTime = time;
             else
                 finishTime = null;
