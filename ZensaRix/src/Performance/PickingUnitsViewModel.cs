@@ -1292,8 +1292,8 @@ namespace ZensaRix.Performance
                 // worked out in processCosts instead.
                 if (picking.Approved)
                 {
-                    // okay, now get rates from db - this needs to happen after our ratings are determined
-                    dprs = await pickingQuery.GetPickRateAsync(picking.WorkDate, picking.DivisionCode, picking.LocationId.Value);
+                    // okay, now get rates from db, under the key ExecuteSubmit stores them with - this needs to happen after our ratings are determined
+                    dprs = await pickingQuery.GetPickRateAsync(picking.WorkDate, picking.DivisionCode ?? "GENERAL", picking.LocationId.GetValueOrDefault(1));
                 }
 
                 // get rates
