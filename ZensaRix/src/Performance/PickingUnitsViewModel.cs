@@ -735,9 +735,9 @@ namespace ZensaRix.Performance
             unit.TogglePayBy(2);
             var oldPayBy = paybys.FirstOrDefault(a => a.Unit == unit.UnitName &&
                 a.Div == SelectedPicking.DivisionCode &&
-                a.LocId == SelectedPicking.LocationId);
+                a.LocId == SelectedPicking.LocationId.GetValueOrDefault());
             paybys.Remove(oldPayBy);
-            paybys.Add((unit.PayBy, oldPayBy.Div, oldPayBy.LocId, oldPayBy.Unit));
+            paybys.Add((unit.PayBy, SelectedPicking.DivisionCode, SelectedPicking.LocationId.GetValueOrDefault(), unit.UnitName));
             SelectedPicking.RecalculateRatios();
             await setRate();
         }
