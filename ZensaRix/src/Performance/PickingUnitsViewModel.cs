@@ -1242,6 +1242,8 @@ namespace ZensaRix.Performance
             {
                 // Any failure empties the day rather than leaving a half-loaded day on screen.
                 clearDay();
+                RateMessage = "error: " + ex.Message;
+                OnPropertyChanged(nameof(RateMessage));
             }
             stillLoadingEverything = false;
             ScreenMode = ScreenContextMode.PickSessionState;
@@ -1329,7 +1331,10 @@ namespace ZensaRix.Performance
                 }).ToArray();
             }
             catch (Exception ex)
-            { }
+            {
+                RateMessage = "error: " + ex.Message;
+                OnPropertyChanged(nameof(RateMessage));
+            }
             stillLoadingEverything = false;
         }
 
@@ -1394,6 +1399,8 @@ namespace ZensaRix.Performance
             WeighIns = null;
             PickerTimes = null;
             currentContractors.Clear();
+            RateMessage = "";
+            OnPropertyChanged(nameof(RateMessage));
         }
 
         /// <summary>
