@@ -1,3 +1,4 @@
+using System.Globalization;
 using Yummy.Employees;
 using Yummy.List;
 using Yummy.Work;
@@ -67,6 +68,14 @@ public class WorkTests
         Assert.False(row.IsEditing);
         Assert.Equal(7, evt.TimesheetRecordId);
         Assert.Equal(Day.AddHours(13), rec.FinishedAt!.Value.DateTime);
+
+        // Under a month-first culture the day-first text still reads back as 5 March.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+        row.StartText = row.StartText;
+        row.FinishText = "5/03/2024 13:30";
+        CultureInfo.CurrentCulture = culture;
+        Assert.Equal((Day.AddHours(8), Day.AddHours(13.5)), (row.StartTime, row.FinishTime));
 
         row.StartTime = null;
         row.FinishTime = null;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Collections.Generic;
 using Yummy.Types;
@@ -214,7 +215,7 @@ namespace Yummy.Work
 
 		private void setStartText(string stime)
 		{
-			if (DateTime.TryParse(stime, out DateTime time))
+			if (DateTime.TryParseExact(stime, timeFormats, CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out DateTime time))
 			{
 				startTime = time;
 			}
@@ -262,7 +263,7 @@ namespace Yummy.Work
 
 		private void setFinishText(string stime)
 		{
-			if (DateTime.TryParse(stime, out DateTime time))
+			if (DateTime.TryParseExact(stime, timeFormats, CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out DateTime time))
 			{
 				finishTime = time;
 			}
@@ -386,6 +387,8 @@ namespace Yummy.Work
 
 		private DateTime? startTime;
 		private DateTime? finishTime;
+		// Start and finish text is shown day-first, so it is read back day-first.
+		static readonly string[] timeFormats = { "d/M/yyyy H:mm:ss", "d/M/yyyy H:mm" };
 		private float? lunchTime;
 		private bool isEditing;
 

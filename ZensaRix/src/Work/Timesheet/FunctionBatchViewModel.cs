@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -111,6 +112,8 @@ public class FunctionBatchViewModel : BindableBase
 
 	private DateTime? startTime;
 	private DateTime? finishTime;
+	// Start and finish text is shown day-first, so it is read back day-first.
+	static readonly string[] timeFormats = { "d/M/yyyy H:mm:ss", "d/M/yyyy H:mm" };
 	private float? lunchTime;
 	private double? workHours;
 
@@ -448,7 +451,7 @@ public class FunctionBatchViewModel : BindableBase
 
 	private void setStartText(string stime)
 	{
-		if (DateTime.TryParse(stime, out DateTime time))
+		if (DateTime.TryParseExact(stime, timeFormats, CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out DateTime time))
 		{
 			startTime = time;
 		}
@@ -466,7 +469,7 @@ public class FunctionBatchViewModel : BindableBase
 
 	private void setFinishText(string stime)
 	{
-		if (DateTime.TryParse(stime, out DateTime time))
+		if (DateTime.TryParseExact(stime, timeFormats, CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out DateTime time))
 		{
 			finishTime = time;
 		}
